@@ -1,0 +1,501 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json;
+using System.Windows;
+using System.Windows.Controls;
+using FenriNor.Core;
+
+namespace FenriNor.App;
+
+public partial class MainWindow
+{
+    private sealed partial class DataGridDragHandler
+    {
+        /// <summary>
+        /// Accepts only drops whose payload came from this same grid. The target is the row under
+        /// the pointer; with no row, the last non-blank key in the grid is used.
+        /// </summary>
+        internal void OnDrop(object cj, System.Windows.DragEventArgs ck)
+        {
+            if (!ck.Data.GetDataPresent(typeof(DragPayload)))
+            {
+                return;
+            }
+
+            var keys = ck.Data.GetData(typeof(DragPayload)) as DragPayload;
+            if (keys == null || keys.Grid != Grid3)
+            {
+                return;
+            }
+
+            // Walks up from the element under the pointer to its row, so a drop on a cell or its
+            // text still finds the row.
+            DataGridRow target = ck.OriginalSource is DependencyObject source ? ItemsControl.ContainerFromElement(Grid3, source) as DataGridRow : null;
+            string targetName = target != null
+                ? KeySelector(target.Item)
+                : Grid3.Items.Cast<object>().Select(KeySelector).LastOrDefault(DelegateCache2.CachedIsNotBlankValue ?? (DelegateCache2.CachedIsNotBlankValue = new(DelegateCache2.Instance2.IsNotDefaultText))) ?? Localization.MenuText.aN();
+            // A drop that resolves to the fallback text (an empty grid, or no usable key) moves
+            // nothing, but the event is still marked handled.
+            if (targetName != Localization.MenuText.aN())
+            {
+                // True means place after the target: always when dropped below every row,
+                // otherwise when the pointer is past the row's vertical midpoint. For example, a
+                // 24-pixel row with the pointer at Y=13 places after it.
+                DropCallback(keys.Keys, targetName, target == null || ck.GetPosition(target).Y > target.ActualHeight / 2);
+            }
+
+            ck.Handled = true;
+        }
+    }
+
+    private sealed class NameFilter
+    {
+        public string Name6;
+        internal bool Matches(CharacterRow cj) => GetRowKey(cj) == Name6;
+    }
+
+    private sealed class ScheduleTeamClosure
+    {
+        public ScheduleTeam Team4;
+        internal bool MatchesEnabledTeam(ScheduleTeam cj) => cj.Id == Team4.Id && cj.Enabled;
+        internal bool BelongsToTeam(AutoSchedule cj) => cj.TeamId == Team4.Id;
+    }
+
+    private sealed class CharacterFilter
+    {
+        public ScheduleTeam Team2;
+        public string[] Names3;
+        public MainWindow Owner;
+        public Func<CharacterRow, bool> Predicate;
+        internal bool IsLeader(CharacterRow cj) => cj.HasCharacter && cj.Name == Team2.Leader;
+        /// <summary>
+        /// Unlike IsReadyMember, this also requires auto mode to be off for the character and its
+        /// account session to be ready.
+        /// </summary>
+        internal bool IsReadyAutoMember(CharacterRow cj) => cj.HasCharacter && Names3.Contains(cj.Name) && !cj.AutoEnabled && cj.Snapshot.Ready && Owner.IsSessionReady(cj.Account);
+        internal bool IsReadyMember(CharacterRow cj) => cj.HasCharacter && Names3.Contains(cj.Name) && cj.Snapshot.Ready;
+    }
+
+    private sealed class TeamGroupClosure
+    {
+        public int Value;
+        /// <summary>
+        /// A zero value never matches, even when Value itself is zero.
+        /// </summary>
+        internal bool HasValue(KeyValuePair<string, int> cj) => cj.Value != 0 && cj.Value == Value;
+    }
+
+    private sealed class TeamScheduleFilter
+    {
+        public ScheduleTeam Team3;
+        public MainWindow Owner;
+        internal bool BelongsToTeamSchedule(AutoSchedule cj) => cj.TeamId == Team3.Id;
+    }
+
+    private sealed class ScheduleCandidateFilter
+    {
+        public ScheduleWindow Window;
+        public string[] Names4;
+        public CharacterRow[] Characters;
+        public string KeyPrefix;
+        public TeamScheduleFilter Context;
+        /// <summary>
+        /// Strictly later than the window start, so a run starting exactly at it is excluded.
+        /// </summary>
+        internal bool IsInWindow(ScheduleRun cj) => cj.TeamId == Context.Team3.Id && cj.Start > Window.Start;
+        internal bool IsNamed(CharacterRow cj) => cj.HasCharacter && Names4.Contains(cj.Name);
+        internal bool IsUniqueName(string cj)
+        {
+            var matcher = new NameMatcher();
+            matcher.Name = cj;
+            // True when the name matches no row or several rows, and false only when exactly one
+            // row has it.
+            return !(Characters.Count(matcher.MatchesName) == 1);
+        }
+
+        internal bool IsEligibleTeam(ScheduleTeam cj)
+        {
+            var filter = new TeamIdFilter();
+            filter.Team5 = cj;
+            // Eligible means: another team, enabled, with at least one schedule entry, and sharing
+            // at least one member name with Names4.
+            return filter.Team5.Id != Context.Team3.Id && filter.Team5.Enabled && Context.Owner.scheduleStore.Entries.Any(filter.BelongsToSelectedTeam) && Context.Owner.GetTeamMembers(filter.Team5).Intersect(Names4).Any();
+        }
+
+        /// <summary>
+        /// IsKeyStoredFor builds the same prefix, separator, account, separator, guid shape; the
+        /// two must stay identical, or started-key lookups stop matching.
+        /// </summary>
+        internal string BuildKey(CharacterRow cj) => KeyPrefix + Localization.MenuText.jg() + cj.Account + Localization.MenuText.jg() + cj.Guid;
+        internal bool IsKeyStored(CharacterRow cj) => Context.Owner.startedKeys.Contains(BuildKey(cj));
+        /// <summary>
+        /// &amp;&amp; binds tighter than ||, so the thief check applies only to the action
+        /// comparison. A gate count of zero passes on its own.
+        /// </summary>
+        internal bool CanStart(CharacterRow cj) => cj.OperationGate.CurrentCount == 0 || Window.Entry.Action == Localization.MenuText.RT() && cj.ThiefEnabled;
+        internal bool IsKeyStoredFor((CharacterRow character, string account, string guid, string name) i) => Context.Owner.startedKeys.Contains(KeyPrefix + Localization.MenuText.jg() + i.account + Localization.MenuText.jg() + i.guid);
+    }
+
+    private sealed class NameMatcher
+    {
+        public string Name;
+        internal bool MatchesName(CharacterRow cj) => cj.Name == Name;
+    }
+
+    private sealed class TeamIdFilter
+    {
+        public ScheduleTeam Team5;
+        internal bool BelongsToSelectedTeam(AutoSchedule cj) => cj.TeamId == Team5.Id;
+    }
+
+    private sealed class ReceiptKeyFilter
+    {
+        public (CharacterRow character, string account, string guid, string name) Key3;
+        internal bool DiffersFromKey(ScheduleReceipt cj) => cj.Account != Key3.account || cj.Guid != Key3.guid;
+    }
+
+    private sealed class ReceiptStateUpdater
+    {
+        public bool UseFirstState;
+        public ReceiptKeyFilter KeyFilter;
+        internal ScheduleReceipt ApplyState(ScheduleReceipt cj)
+        {
+            // Only the receipt for this account and guid gets a new state; the with-expression
+            // leaves every other field as it was.
+            return cj.Account != KeyFilter.Key3.account || cj.Guid != KeyFilter.Key3.guid
+                ? cj
+                : cj with { State = UseFirstState ? Localization.MenuText.RU() : Localization.MenuText.Rt() };
+        }
+    }
+
+    private sealed class ProfileListPanel
+    {
+        public System.Windows.Controls.ComboBox ProfileSelector;
+        public CharacterSummary[] Profiles;
+        public List<CharacterSummary> Entries;
+        public bool LoadFailed;
+        public MainWindow Owner;
+        public System.Windows.Controls.Button AddButton;
+        public bool IsLoading;
+        public System.Windows.Controls.TextBox JsonEditor;
+        public System.Windows.Controls.TextBlock StatusText;
+        public System.Windows.Controls.DataGrid EntryGrid;
+        public System.Windows.Controls.TextBlock PlaceholderText;
+        public System.Windows.Controls.MenuItem RemoveMenuItem;
+        public Func<CharacterSummary, bool> FilterPredicate;
+
+        internal void RefreshItems()
+        {
+            ProfileSelector.SelectedItem = null;
+            ProfileSelector.ItemsSource = Profiles.Where(HasNewId).ToArray();
+            // The selector stays disabled after a parse failure. In premium mode it is also
+            // disabled while no profiles are loaded.
+            ProfileSelector.IsEnabled = !LoadFailed && (Profiles.Length != 0 || !Owner.isPremium);
+            AddButton.IsEnabled = false;
+        }
+
+        internal bool HasNewId(CharacterSummary cj)
+        {
+            var filter = new CandidateIdFilter();
+            filter.Candidate = cj;
+            return Entries.All(filter.HasDifferentId);
+        }
+
+        internal async void OnLoaded(object cj, EventArgs ck)
+        {
+            // IsLoading stops a second Loaded event from starting an overlapping load, since this
+            // async void handler returns at its first await.
+            if (Owner.isPremium || IsLoading)
+            {
+                return;
+            }
+
+            IsLoading = true;
+            try
+            {
+                CharacterSummary[] summaries = await Owner.LoadSavedEntriesAsync();
+                // An empty result keeps the previously loaded profiles rather than clearing the
+                // selector.
+                if (summaries.Length != 0)
+                {
+                    Profiles = summaries;
+                    ProfileSelector.ItemsSource = Profiles.Where(FilterPredicate ?? (FilterPredicate = new Func<CharacterSummary, bool>(HasUniqueEntryId))).ToArray();
+                }
+            }
+            finally
+            {
+                IsLoading = false;
+            }
+        }
+
+        internal bool HasUniqueEntryId(CharacterSummary cj)
+        {
+            var filter = new ReplacedIdFilter();
+            filter.Replaced = cj;
+            return Entries.All(filter.IsNotReplaced);
+        }
+
+        internal void LoadFromJson()
+        {
+            try
+            {
+                // JSON text "null" deserializes to null, which becomes an empty list rather than a
+                // failure.
+                Entries = JsonSerializer.Deserialize<List<CharacterSummary>>(JsonEditor.Text) ?? new List<CharacterSummary>();
+                if (Entries.Any(DelegateCache2.CachedIsValidEntry ?? (DelegateCache2.CachedIsValidEntry = new(DelegateCache2.Instance2.IsBlankEntry))))
+                {
+                    // One entry flagged by the blank check rejects the whole text, the same way
+                    // malformed JSON is rejected.
+                    throw new JsonException();
+                }
+
+                // DistinctBy keeps the first entry for each id and drops later duplicates.
+                Entries = Entries.DistinctBy(DelegateCache2.CachedEntryIdOf ?? (DelegateCache2.CachedEntryIdOf = new(DelegateCache2.Instance2.EntryIdOf))).ToList();
+                LoadFailed = false;
+                StatusText.Text = Owner.isPremium ? Localization.MenuText.bk() : Localization.MenuText.bK();
+            }
+            catch (JsonException)
+            {
+                // On failure the list is cleared, so the grid shows nothing and adding stays
+                // disabled until valid JSON returns.
+                LoadFailed = true;
+                Entries = new List<CharacterSummary>();
+                StatusText.Text = Localization.MenuText.Ru();
+            }
+
+            EntryGrid.ItemsSource = Entries.ToArray();
+            EntryGrid.Columns[0].Header = Localization.MenuText.RV() + $"{Entries.Count}" + Localization.MenuText.BR();
+            // Runs after Entries is replaced, so the selector's filter compares against the new
+            // list.
+            RefreshItems();
+        }
+
+        internal void SaveToJson()
+        {
+            // Rewriting the editor text raises its TextChanged event; where OnJsonChanged is
+            // attached, this re-parses and redisplays the list just saved.
+            JsonEditor.Text = JsonSerializer.Serialize(Entries);
+            Owner.SaveOptions(false, true);
+        }
+
+        internal void OnSelectionChanged(object cj, System.Windows.Controls.SelectionChangedEventArgs ck)
+        {
+            PlaceholderText.Visibility = ProfileSelector.SelectedItem == null ? Visibility.Visible : Visibility.Collapsed;
+            AddButton.IsEnabled = !LoadFailed && ProfileSelector.SelectedItem is CharacterSummary;
+        }
+
+        internal void OnAddClicked(object cj, RoutedEventArgs ck)
+        {
+            var filter = new EntryIdRemovalFilter();
+            object selectedItem = ProfileSelector.SelectedItem;
+            filter.Entry2 = selectedItem as CharacterSummary;
+            // Skips an entry whose id is already in the list.
+            if (filter.Entry2 != null && Entries.All(filter.IsNotSelectedEntry))
+            {
+                Entries.Add(filter.Entry2);
+                SaveToJson();
+                EntryGrid.ScrollIntoView(filter.Entry2);
+            }
+        }
+
+        internal void RemoveSelected()
+        {
+            var filter = new IdSetFilter();
+            filter.SelectedIds = EntryGrid.SelectedItems.OfType<CharacterSummary>().Select(DelegateCache2.CachedEntryLabelOf ?? (DelegateCache2.CachedEntryLabelOf = new(DelegateCache2.Instance2.EntryKeyOf))).ToHashSet();
+            if (filter.SelectedIds.Count == 0)
+            {
+                return;
+            }
+
+            Entries.RemoveAll(filter.IsSelected);
+            SaveToJson();
+        }
+
+        internal void OnRemoveClicked(object cj, RoutedEventArgs ck) => RemoveSelected();
+        internal void OnSelectionCountChanged(object cj, RoutedEventArgs ck) => RemoveMenuItem.IsEnabled = EntryGrid.SelectedItems.Count > 0;
+        internal void OnPreviewMouseDown(object cj, System.Windows.Input.MouseButtonEventArgs ck)
+        {
+            // Clicks outside any row, such as on headers or empty space, fall through to the
+            // grid's normal handling.
+            if (!(ck.OriginalSource is DependencyObject source) || !(ItemsControl.ContainerFromElement(EntryGrid, source) is DataGridRow dataGridRow))
+            {
+                return;
+            }
+
+            // Pressing on a row that is already selected keeps a multi-row selection intact.
+            // Marking the event handled stops the grid from reducing it to one row.
+            if (!dataGridRow.IsSelected)
+            {
+                EntryGrid.UnselectAll();
+                dataGridRow.IsSelected = true;
+            }
+
+            ck.Handled = true;
+        }
+
+        internal void OnKeyDown(object cj, System.Windows.Input.KeyEventArgs ck)
+        {
+            if (ck.Key != System.Windows.Input.Key.Delete)
+            {
+                return;
+            }
+
+            RemoveSelected();
+            ck.Handled = true;
+        }
+
+        internal void OnJsonChanged(object cj, TextChangedEventArgs ck) => LoadFromJson();
+    }
+
+    private sealed class CandidateIdFilter
+    {
+        public CharacterSummary Candidate;
+        internal bool HasDifferentId(CharacterSummary cj) => cj.Id != Candidate.Id;
+    }
+
+    private sealed class ReplacedIdFilter
+    {
+        public CharacterSummary Replaced;
+        internal bool IsNotReplaced(CharacterSummary cj) => cj.Id != Replaced.Id;
+    }
+
+    private sealed class EntryIdRemovalFilter
+    {
+        public CharacterSummary Entry2;
+        internal bool IsNotSelectedEntry(CharacterSummary cj) => cj.Id != Entry2.Id;
+    }
+
+    private sealed class IdSetFilter
+    {
+        public HashSet<string> SelectedIds;
+        internal bool IsSelected(CharacterSummary cj) => SelectedIds.Contains(cj.Id);
+    }
+
+    private sealed class CharacterContext
+    {
+        public string Guid;
+        internal bool HasGuid(CharacterRow cj) => cj.HasCharacter && cj.Guid == Guid;
+        internal bool IsBridgeWithGuid(BridgeObject cj) => cj.Kind == 2 && cj.Guid == Guid;
+    }
+
+    private sealed class CharacterNameRowFilter
+    {
+        public CharacterRow Character9;
+        /// <summary>
+        /// Requires each array to have at least two elements; a shorter one throws.
+        /// </summary>
+        internal bool MatchesCharacterName(string[] cj) => cj[1] == Character9.Name;
+    }
+
+    private sealed class HwndHookInstaller
+    {
+        public System.Windows.Interop.HwndSource Source;
+        public MainWindow Owner;
+        public Action Callback;
+        internal void OnSourceInitialized(object cj, EventArgs ck)
+        {
+            Source = System.Windows.Interop.HwndSource.FromHwnd(new System.Windows.Interop.WindowInteropHelper(Owner).Handle);
+            // The hook is attached later, at Loaded priority, once the window handle exists.
+            Owner.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Loaded, Callback ?? (Callback = new(AttachHookAndInit)));
+        }
+
+        internal void AttachHookAndInit()
+        {
+            // The window can close before the queued callback runs, so a disposed source gets no
+            // hook. OnWindowReady still runs either way.
+            if (Source != null && !Source.IsDisposed)
+            {
+                Source.AddHook(Owner.WndProc);
+            }
+
+            Owner.OnWindowReady();
+        }
+
+        /// <summary>
+        /// Source is null if the window closed before SourceInitialized.
+        /// </summary>
+        internal void OnClosed(object cj, EventArgs ck) => Source?.RemoveHook(Owner.WndProc);
+    }
+
+    private sealed class CharacterHolder
+    {
+        public CharacterRow Reference;
+        /// <summary>
+        /// Reference comparison excludes the holder's own row even when another row has equal
+        /// values.
+        /// </summary>
+        internal bool IsOtherSameAccount(CharacterRow cj) => cj != Reference && cj.Account == Reference.Account && (cj.AutoEnabled || cj.Snapshot.Running);
+    }
+
+    private sealed class ClientHeaderUpdater
+    {
+        public MainWindow Owner;
+        public System.Windows.Controls.MenuItem HeaderItem;
+
+        internal async void OnHeaderLoadedAsync(object cj, RoutedEventArgs ck)
+        {
+            await Owner.CheckClientUpdateAsync(true);
+        }
+
+        internal void UpdateHeader(object cj, RoutedEventArgs ck)
+        {
+            // A sequence of zero gives the short header, without the sequence number or the
+            // key-storage suffix.
+            HeaderItem.Header = ClientBuild.Sequence == 0
+                ? Localization.MenuText.Rv() + ClientBuild.Version + Localization.MenuText.RY()
+                : Localization.MenuText.Rv() + ClientBuild.Version + Localization.MenuText.RW() + ClientBuild.Sequence + Localization.MenuText.Rw() +
+                  (Owner.licenseInfo?.KeyStorage == Localization.MenuText.mY() ? Localization.MenuText.Rx() : Localization.MenuText.RX());
+        }
+    }
+
+    private sealed class SettingContext
+    {
+        public MainWindow Owner;
+        public string SettingKey;
+
+        internal void OnRefreshClicked(object cj, RoutedEventArgs ck) => Owner.RefreshSettings();
+
+        internal void OnFilterClicked(object cj, RoutedEventArgs ck) => Owner.MarkSettingChanged(SettingKey);
+
+        internal void OnTextChanged(object cj, TextChangedEventArgs ck) => Owner.MarkSettingChanged(SettingKey);
+
+        internal void OnValueChanged(object cj, RoutedPropertyChangedEventArgs<double> ck) => Owner.MarkSettingChanged(SettingKey);
+    }
+
+    private sealed class ControlBinding
+    {
+        public System.Windows.Controls.ComboBox Combo;
+        public SettingContext Context;
+
+        internal void OnSettingChanged(object cj, System.Windows.Controls.SelectionChangedEventArgs ck)
+        {
+            // While a draft is being applied, the stored value is left alone but the key is still
+            // marked changed. A null selection is stored as the fallback text.
+            if (!Context.Owner.isApplyingDraft && (Context.SettingKey == Localization.MenuText.Ct() || Context.SettingKey == Localization.MenuText.CU()))
+            {
+                Context.Owner.settingValues[Context.SettingKey] = Combo.SelectedItem as string ?? Localization.MenuText.aN();
+            }
+
+            Context.Owner.MarkSettingChanged(Context.SettingKey);
+        }
+    }
+
+    private sealed class SettingValueMatcher
+    {
+        public MainWindow Owner;
+        public Dictionary<string, string> Defaults;
+
+        /// <summary>
+        /// True when the control's current value differs from the default; a key with no default
+        /// compares against the fallback text.
+        /// </summary>
+        internal bool MatchesSetting(string cj) => MainWindow.ReadControlValue(Owner.controlsByKey[cj]) != Defaults.GetValueOrDefault(cj, Localization.MenuText.aN());
+    }
+
+    private sealed class PidFilter3
+    {
+        public int Pid;
+        internal bool HasPid(CharacterRow cj) => cj.Pid == Pid;
+    }
+}

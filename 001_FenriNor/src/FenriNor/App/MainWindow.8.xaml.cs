@@ -1,0 +1,221 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Controls;
+using FenriNor.App.Internal;
+using FenriNor.Core;
+
+namespace FenriNor.App;
+
+public partial class MainWindow : Window
+{
+    private sealed partial class ComboRowBuilder
+    {
+        internal void RefreshCombos()
+        {
+            ComboBox1.ItemsSource = GetBagGems(DelegateCache2.Instance2.HasFewHoles);
+            // With no sheet loaded, each list is bound to an empty array instead of null.
+            ComboBox2.ItemsSource = Sheet is null
+                ? Array.Empty<BagGemItem>()
+                : Sheet.Bridge.Items.Where(IsFillableItem)
+                    .GroupBy(DelegateCache2.Instance2.GetItemId)
+                    .Select(DelegateCache2.Instance2.CountGroupRows)
+                    .Select(ToGemOption)
+                    .OrderBy(DelegateCache2.Instance2.GetTextValue, StringComparer.CurrentCultureIgnoreCase)
+                    .ToArray();
+            CarveGemCombo.ItemsSource = GetBagGems(DelegateCache2.Instance2.HasOpenHoles);
+            CarveSourceCombo.ItemsSource = Sheet is null
+                ? Array.Empty<BagGemItem>()
+                : Sheet.Details.Where(DelegateCache2.Instance2.IsGem).Select(ToCarveOption).ToArray();
+            ComboBox5.ItemsSource = GetBagGems(DelegateCache2.Instance2.HasSocketedGems);
+            CarveTargetCombo.ItemsSource = Sheet is null
+                ? Array.Empty<BagGemItem>()
+                : Sheet.Details.Where(DelegateCache2.Instance2.HasValidCarve).Select(ToAmkimOption).ToArray();
+            CombineGemCombo.ItemsSource = Sheet is null
+                ? Array.Empty<BagGemItem>()
+                : Sheet.Details.Where(DelegateCache2.Instance2.IsGemAlt)
+                    .GroupBy(DelegateCache2.Instance2.GetGemId)
+                    .Where(HasThreeCopies)
+                    .Select(ToGroupOption)
+                    .ToArray();
+            RefreshPages();
+        }
+
+        internal bool IsFillableItem(BridgeItem item)
+        {
+            var filter = new BagItemFilter { anchorItem = item };
+            // An item qualifies only if its stack count is positive and every sheet detail passes
+            // IsOtherSlot against it.
+            return filter.anchorItem.Count > 0 && Sheet.Details.All(filter.IsOtherSlot);
+        }
+
+        internal BagGemItem ToGemOption(BridgeItem item)
+            => new BagGemItem(item.Slot, item.Id, Sheet.GetName(item.Id), null, -1);
+
+        internal BagGemItem ToCarveOption(BridgeBagGem gem)
+            => new BagGemItem(gem.Slot, gem.Id, Sheet.GetName(gem.Id) + Localization.MenuText.RB() + gem.Slot, gem, -1);
+
+        internal BagGemItem ToAmkimOption(BridgeBagGem gem)
+            => new BagGemItem(gem.Slot, gem.Id,
+                Sheet.GetName(gem.Id) + (gem.Amkim
+                    ? Localization.MenuText.Rc() + gem.Slot
+                    : Localization.MenuText.RC() + Sheet.GetName(gem.Carve[0])),
+                gem, -1);
+
+        internal bool HasThreeCopies(IGrouping<int, BridgeBagGem> group) => Sheet.CountById(group.Key) >= 3;
+
+        internal BagGemItem ToGroupOption(IGrouping<int, BridgeBagGem> group)
+            => new BagGemItem(group.First().Slot, group.Key,
+                Sheet.GetName(group.Key) + Localization.MenuText.RD() + Sheet.CountById(group.Key),
+                group.First(), -1);
+
+        internal void RefreshPages()
+        {
+            var builder = new HoleSlotBuilder { owner = this };
+            var none = new BagGemItem(-1, 0, Localization.MenuText.KL(), null, -1);
+            builder.gem = (ComboBox5.SelectedItem as BagGemItem)?.Detail;
+            var items = builder.gem is not null && Sheet is not null
+                ? new[] { none }.Concat(builder.gem.GemIds
+                    .Select(DelegateCache2.Instance2.MakePair)
+                    .Where(builder.IsOpenHole)
+                    .Select(builder.CreateHoleEntry)).ToArray()
+                : new[] { none };
+            ComboBox8.ItemsSource = items;
+            // Index 0 is always the leading "none" entry, so each refresh resets the hole choice.
+            ComboBox8.SelectedIndex = 0;
+        }
+
+        internal void OnGemSelectionChanged(object sender, SelectionChangedEventArgs e) => RefreshPages();
+
+        internal async Task ApplyPlanAsync(string message, Func<BagGemSource, BridgeAction[]> plan)
+        {
+            // The device id is checked before the plan is built, so an unparsable id never runs a
+            // builder.
+            if (!int.TryParse(Owner.DeviceIdText.Text.Trim(), out var deviceId)) { Owner.AppendLog(Localization.MenuText.Rl()); return; }
+            BridgeAction[] actions;
+            // A null plan result means the builder has already logged why it stopped, so nothing
+            // is sent. ArgumentException messages are logged here instead.
+            try { actions = plan(Sheet); }
+            catch (ArgumentException exc) { Owner.AppendLog(exc.Message); return; }
+            if (actions is null) return;
+            // The tabs stay disabled until the send and the refresh finish, which blocks a second
+            // action from starting mid-flight. The finally block re-enables them and restores the
+            // title even when the call fails.
+            Owner.MainTabs.IsEnabled = false;
+            var oldTitle = Owner.Title;
+            try
+            {
+                Owner.Title = Sheet.GetName(20410104);
+                // The client call runs off the UI thread so the window keeps responding while it
+                // blocks.
+                await Task.Run(() => Owner._client.Receive(deviceId, message, actions));
+                // Selections are cleared only after a successful send, so a failed attempt keeps
+                // them for a retry.
+                Owner.ClearReceiveSelections();
+                await Owner.RefreshAsync();
+            }
+            catch (TpuClientException exc) { Owner.AppendLog(Owner.DescribeError(exc)); }
+            catch (Exception exc) { Owner.AppendLog(exc.Message); }
+            finally { Owner.MainTabs.IsEnabled = true; Owner.Title = oldTitle; }
+        }
+
+        internal async void OnApplyClick(object sender, RoutedEventArgs e) => await ApplyPlanAsync(Sheet.GetName(20211007), BuildGemPlan);
+
+        internal BridgeAction[] BuildGemPlan(BagGemSource vocab)
+        {
+            BridgeBagGem? dst = (ComboBox1.SelectedItem as BagGemItem)?.Detail;
+            BagGemItem? amkim = ComboBox2.SelectedItem as BagGemItem;
+            if (dst is null || amkim is null) { Owner.AppendLog(Localization.MenuText.Rd()); return null!; }
+            // Targets with fewer than 3 holes take action 1 with no hole kind. With 3 or more, the
+            // gem id must map to a fourth-hole kind, and 0 means it does not.
+            if (dst.Holes < 3) return [BridgeAction.Gem(1, [dst.Slot, amkim.Slot])];
+            var fourthKind = GemRules.FourthHoleKind(amkim.Id);
+            if (fourthKind == 0) { Owner.AppendLog(Localization.MenuText.RE() + vocab.GetName(20109101) + Localization.MenuText.Re() + vocab.GetName(20310111) + Localization.MenuText.RF()); return null!; }
+            return [BridgeAction.Gem(2, [dst.Slot, amkim.Slot, fourthKind])];
+        }
+
+        internal async void OnAddClick(object sender, RoutedEventArgs e) => await ApplyPlanAsync(Sheet.GetName(20210904), BuildInlayPlan);
+
+        internal BridgeAction[] BuildInlayPlan(BagGemSource vocab)
+        {
+            var context = new CarveContext { bag2 = vocab };
+            context.gem = (CarveGemCombo.SelectedItem as BagGemItem)?.Detail;
+            BagGemItem? gem = CarveSourceCombo.SelectedItem as BagGemItem;
+            if (context.gem is null || gem is null) { Owner.AppendLog(Localization.MenuText.Rf()); return null!; }
+            BridgeBagGem dst = context.gem;
+            // Only hole indexes 0 to 3 are scanned. Clamp keeps a negative or oversized Holes
+            // value from producing a bad range, and -1 means no empty hole was found.
+            var free = Enumerable.Range(0, Math.Clamp(dst.Holes, 0, 4))
+                .FirstOrDefault(context.IsEmptySlot, -1);
+            if (free < 0) { Owner.AppendLog(Localization.MenuText.RG()); return null!; }
+            // Holes 0 to 2 take the special charm stack. Hole 3 takes the first FourthHoleCharms
+            // entry present in the bag, tried in that list's order.
+            var charm = free < 3
+                ? vocab.Bridge.Items.FirstOrDefault(DelegateCache2.Instance2.IsSpecialCharmStack)
+                : GemRules.FourthHoleCharms.Select(context.FindBagItem).FirstOrDefault(DelegateCache2.Instance2.IsNonNullItem);
+            if (charm is null) { Owner.AppendLog(Localization.MenuText.Rg() + (free < 3 ? vocab.GetName(30900010) : string.Join(Localization.MenuText.Re(), GemRules.FourthHoleCharms.Select(vocab.GetName))) + Localization.MenuText.RH()); return null!; }
+            // An Amkim source goes into a non-Longvan target through action 8, which needs bridge
+            // support. Every other pairing uses the plain inlay actions 3 and 4.
+            if ((gem.Detail?.Amkim ?? false) && !dst.Longvan)
+            {
+                if (!vocab.Bridge.Supports(Localization.MenuText.Rh())) { Owner.AppendLog(Localization.MenuText.RI()); return null!; }
+                return [free < 3
+                    ? BridgeAction.Gem(8, [16, dst.Slot, gem.Slot, GemRules.AmkimInlay(free, charm.Slot)])
+                    : BridgeAction.Gem(8, [15, dst.Slot, gem.Slot, GemRules.AmkimInlayFourth(charm.Slot)])];
+            }
+            return [free < 3
+                ? BridgeAction.Gem(3, [gem.Slot, dst.Slot, charm.Slot, -1, free])
+                : BridgeAction.Gem(4, [gem.Slot, dst.Slot, charm.Slot, -1, 3])];
+        }
+
+        internal async void OnCarveCharmClick(object sender, RoutedEventArgs e) => await ApplyPlanAsync(Sheet.GetName(20508140), BuildCarvePlan);
+
+        internal BridgeAction[] BuildCarvePlan(BagGemSource vocab)
+        {
+            BridgeBagGem? dst = (CarveTargetCombo.SelectedItem as BagGemItem)?.Detail;
+            if (dst is null) { Owner.AppendLog(Localization.MenuText.Ri()); return null!; }
+            if (dst.Amkim)
+            {
+                if (!vocab.Bridge.Supports(Localization.MenuText.Rh())) { Owner.AppendLog(Localization.MenuText.RI()); return null!; }
+                var required = new AmkimCarveContext { itemId = GemRules.AmkimCarveCharm(dst.Level) };
+                var charm = vocab.Bridge.Items.FirstOrDefault(required.Matches);
+                if (charm is null) { Owner.AppendLog(Localization.MenuText.RJ() + dst.Level + Localization.MenuText.Rj() + vocab.GetName(required.itemId) + Localization.MenuText.RH()); return null!; }
+                return [BridgeAction.Gem(8, [2, dst.Slot, charm.Slot, 0])];
+            }
+            var needed = new CarveCharmContext { itemId = dst.Carve[1] };
+            // A Carve[1] of zero or less means no charm is required, and the charm slot is sent as
+            // -1.
+            var gemCharm = needed.itemId > 0 ? vocab.Bridge.Items.FirstOrDefault(needed.Matches) : null;
+            if (needed.itemId > 0 && gemCharm is null) { Owner.AppendLog(Localization.MenuText.RK() + vocab.GetName(needed.itemId) + Localization.MenuText.RH()); return null!; }
+            return [BridgeAction.Gem(6, [dst.Slot, gemCharm?.Slot ?? -1, vocab.Bridge.Self])];
+        }
+
+        internal async void OnCombineClick(object sender, RoutedEventArgs e) => await ApplyPlanAsync(Sheet.GetName(20107102), BuildCombinePlan);
+
+        internal BridgeAction[] BuildCombinePlan(BagGemSource vocab)
+        {
+            if (CombineGemCombo.SelectedItem is not BagGemItem gem) { Owner.AppendLog(Localization.MenuText.Rk()); return null!; }
+            var count = vocab.CountById(gem.Id);
+            // The mapping is count 5 or more gives 0 and 100, 4 gives 1 and 75, anything lower
+            // gives 2 and 50. For example, 4 copies send chance 1 with base 75. Both values are
+            // computed before the count check below, so a count under 3 still passes through the
+            // lowest tier first.
+            var chance = count switch { >= 5 => 0, 4 => 1, _ => 2 };
+            var basePct = count switch { >= 5 => 100, 4 => 75, _ => 50 };
+            // At least three copies are needed. This repeats the HasThreeCopies filter against the
+            // current sheet, because the bag may have changed since the list was built.
+            if (count < 3) { Owner.AppendLog(Localization.MenuText.RL()); return null!; }
+            var amkim = gem.Detail?.Amkim ?? false;
+            // The level cap of 7 is read from the gem's own Level for Amkim gems and from
+            // GemRules.Level of the id for all others.
+            if ((amkim ? gem.Detail!.Level : GemRules.Level(gem.Id)) >= 7) { Owner.AppendLog(Localization.MenuText.Rl()); return null!; }
+            var charm = vocab.Bridge.Items.FirstOrDefault(DelegateCache2.Instance2.IsCombinableCharm);
+            if (charm is null) { Owner.AppendLog(Localization.MenuText.RM() + string.Join(Localization.MenuText.Rm(), GemRules.CombineCharms.Select(vocab.GetName)) + Localization.MenuText.RN()); return null!; }
+            if (amkim && !vocab.Bridge.Supports(Localization.MenuText.Rh())) { Owner.AppendLog(Localization.MenuText.RI()); return null!; }
+            return [amkim ? BridgeAction.Gem(8, [6, gem.Id, charm.Slot, chance])
+                : BridgeAction.Gem(7, [gem.Id, charm.Slot, chance, basePct])];
+        }
+    }
+}
