@@ -10,12 +10,6 @@ namespace FenriNor.Core;
 
 public sealed partial class AutoUpdater
 {
-    public const string ExecutableName = "SelviVio_Auto.exe";
-
-    public const string DownloadPath = "/auto-download/";
-    public const string MirrorHost = "patch.mirror.example";
-    public const string MirrorPath = "/auto/";
-
     readonly ApiClient api;
     readonly string staging;
     readonly Func<IReadOnlyDictionary<string, System.Security.Cryptography.ECParameters>> keys;
@@ -222,6 +216,89 @@ public sealed partial class AutoUpdater
         return best;
     }
 
+    // Downloads the offered zip (the API address first, then each accepted mirror), takes the
+    // desktop executable out of it, checks its size and hash against the validated offer, writes the
+    // offer's manifest beside it as its signature and verifies the pair before the staging folder
+    // for this sequence is replaced. Progress runs from 0 to 1 over the download.
+    public async Task<StagedUpdate> DownloadAsync(DesktopReleaseInfo release, IProgress<double>? progress = null, CancellationToken ct = default)
+    {
+        Validate(release);
+        var sources = release.Mirrors.Select(url => Mirror(url, release.Sequence)).OfType<Uri>().Prepend(ValidateUrl(release));
+        Directory.CreateDirectory(staging);
+        var part = Path.Combine(staging, release.Sequence.ToString(System.Globalization.CultureInfo.InvariantCulture) + ".part-" + Guid.NewGuid().ToString("N"));
+        var zip = part + ".zip";
+        try
+        {
+            Exception? failure = null;
+            foreach (var source in sources)
+            {
+                try
+                {
+                    using var response = await api.DownloadAsync(source, ct).ConfigureAwait(false);
+                    response.EnsureSuccessStatusCode();
+                    var expected = response.Content.Headers.ContentLength ?? release.Bytes;
+                    using var input = await response.Content.ReadAsStreamAsync(ct).ConfigureAwait(false);
+                    using (var output = new FileStream(zip, FileMode.Create, FileAccess.Write, FileShare.None))
+                        // A zip holds the executable plus a little overhead, so 1 MiB over its size is the cap.
+                        await CopyAsync(input, output, release.Bytes + (1 << 20), total => progress?.Report(Math.Min(1, (double)total / Math.Max(1, expected))), ct).ConfigureAwait(false);
+                    failure = null;
+                    break;
+                }
+                catch (Exception ex) when (ex is HttpRequestException or IOException or InvalidDataException)
+                {
+                    failure ??= ex;
+                }
+            }
+            if (failure is not null) throw failure;
+
+            Directory.CreateDirectory(part);
+            var executable = Path.Combine(part, StringTable.DesktopExecutableName());
+            using (var archive = System.IO.Compression.ZipFile.OpenRead(zip))
+            {
+                var entry = archive.GetEntry(StringTable.DesktopExecutableName()) ?? throw new InvalidDataException(StringTable.PatchHashMismatch());
+                using var input = entry.Open();
+                using var output = new FileStream(executable, FileMode.CreateNew, FileAccess.Write, FileShare.None);
+                await CopyAsync(input, output, release.Bytes, null, ct).ConfigureAwait(false);
+            }
+            if (new FileInfo(executable).Length != release.Bytes
+                || !string.Equals(ClientPackage.Hash(executable), release.Sha256, StringComparison.OrdinalIgnoreCase))
+                throw new InvalidDataException(StringTable.PatchHashMismatch());
+            File.WriteAllText(ReleaseVerifier.DesktopSignaturePath(executable), release.Manifest, new UTF8Encoding(false));
+            if (ReleaseVerifier.VerifyDesktopPair(executable, ReleaseVerifier.DesktopSignaturePath(executable), keys(), null).Sequence != release.Sequence)
+                throw new InvalidDataException(StringTable.PatchCandidateMismatch());
+
+            var directory = StagingDirectory(release.Sequence);
+            if (Directory.Exists(directory)) Directory.Delete(directory, true);
+            Directory.Move(part, directory);
+            progress?.Report(1);
+            var staged = Path.Combine(directory, StringTable.DesktopExecutableName());
+            return new StagedUpdate { Sequence = release.Sequence, Version = release.Version, Executable = staged,
+                Signature = ReleaseVerifier.DesktopSignaturePath(staged) };
+        }
+        finally
+        {
+            try
+            {
+                if (File.Exists(zip)) File.Delete(zip);
+                if (Directory.Exists(part)) Directory.Delete(part, true);
+            }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
+        }
+    }
+
+    static async Task CopyAsync(Stream input, Stream output, long limit, Action<long>? copied, CancellationToken ct)
+    {
+        var buffer = new byte[81920];
+        long total = 0;
+        int read;
+        while ((read = await input.ReadAsync(buffer, ct).ConfigureAwait(false)) > 0)
+        {
+            if ((total += read) > limit) throw new InvalidDataException(StringTable.PatchTooLargeError());
+            await output.WriteAsync(buffer.AsMemory(0, read), ct).ConfigureAwait(false);
+            copied?.Invoke(total);
+        }
+    }
+
     static void Hide(string file)
     {
         try
@@ -371,6 +448,53 @@ public sealed partial class AutoUpdater
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
 
+        return applied;
+    }
+
+    // Install path for an executable that carries its own signature: the staged file is copied
+    // hidden beside the installed one, re-verified and swapped in with the same rollback as Apply.
+    // The detached signature files and the retired executable then go to the archive.
+    static SignedRelease ApplyEmbedded(StagedUpdate staged, string installedExecutable, int installedSequence,
+        IReadOnlyDictionary<string, System.Security.Cryptography.ECParameters>? keys, string archive)
+    {
+        var release = ReleaseVerifier.VerifyEmbeddedDesktop(staged.Executable, keys)
+                      ?? throw new InvalidDataException(StringTable.PatchCandidateMismatch());
+        if (release.Sequence <= installedSequence)
+            throw new InvalidDataException(StringTable.PatchNotNewer());
+        var candidate = installedExecutable + StringTable.NewExtension();
+        var retired = installedExecutable + StringTable.OldExtension();
+        CopyHidden(staged.Executable, candidate);
+        try
+        {
+            if (ReleaseVerifier.VerifyEmbeddedDesktop(candidate, keys)?.Sequence != release.Sequence)
+                throw new InvalidDataException(StringTable.PatchCandidateMismatch());
+            Publish(installedExecutable, retired);
+            try
+            {
+                File.Move(candidate, installedExecutable);
+                RevealSignature(installedExecutable);
+            }
+            catch
+            {
+                File.Move(retired, installedExecutable);
+                RevealSignature(installedExecutable);
+                throw;
+            }
+        }
+        finally
+        {
+            try
+            {
+                RevealSignature(candidate);
+                if (File.Exists(candidate)) File.Delete(candidate);
+            }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
+        }
+        var applied = ReleaseVerifier.VerifyEmbeddedDesktop(installedExecutable, keys)
+                      ?? throw new InvalidDataException(StringTable.PatchCandidateMismatch());
+        // What cannot be moved now is moved or hidden by CleanupAfterStart on the next start.
+        try { RelocateLeftovers(installedExecutable, archive, keys); }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or InvalidDataException) { }
         return applied;
     }
 

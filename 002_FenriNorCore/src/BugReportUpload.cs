@@ -125,6 +125,20 @@ public static class BugReportUpload
         return prepared;
     }
 
+    /// <summary>
+    /// MIME type chosen from a file name's extension; application/octet-stream when unknown.
+    /// </summary>
+    public static string ContentType(string fileName) => Path.GetExtension(fileName).ToLowerInvariant() switch
+    {
+        ".png" => "image/png",
+        ".jpg" or ".jpeg" => "image/jpeg",
+        ".bmp" => "image/bmp",
+        ".zip" => "application/zip",
+        ".json" => "application/json",
+        ".txt" or ".log" => "text/plain",
+        _ => "application/octet-stream",
+    };
+
     /// <param name="progress">Fraction of the upload's bytes sent so far, reported after each part. The denominator's lower bound is 1 so an
     /// empty report never divides by zero.</param>
     /// <returns>The id (32 hex digits) the service issued for the report.</returns>

@@ -197,6 +197,13 @@ public sealed class CharacterRow : INotifyPropertyChanged
         return Math.Clamp(value / max * 100, 0, 100).ToString(StringTable.dR()) + StringTable.jt();
     }
 
+    /// <summary>A bound character whose game reports ready, so it can be started or asked for data.</summary>
+    public bool CanStart => HasCharacter && Snapshot.Ready;
+    /// <summary>What the row is doing now (its Status), or null without a character.</summary>
+    public string? CurrentTodo => HasCharacter ? Status : null;
+    /// <summary>True when the character has no HP or no MP potion left to pick.</summary>
+    public bool BuyRecommended => HasCharacter && (Snapshot.HpPotions is not { Count: > 0 } || Snapshot.MpPotions is not { Count: > 0 });
+
     public string Health => Percent(Snapshot.Hp, Snapshot.MaxHp);
     public string Mana => Percent(Snapshot.Mp, Snapshot.MaxMp);
 

@@ -33,6 +33,32 @@ public static partial class ClientUpdateCheck
     [GeneratedRegex(@"^[A-Za-z0-9._-]{1,40}$")]
     private static partial Regex VersionRx();
 
+    /// <summary>
+    /// FetchFailed when no live release is known; otherwise as Compare.
+    /// </summary>
+    public static ClientUpdateState Evaluate(string clientRoot, string? liveRelease) =>
+        liveRelease is null ? ClientUpdateState.FetchFailed : Compare(clientRoot, liveRelease);
+
+    /// <summary>
+    /// Compares the release recorded by the last managed install (the "release" of the install
+    /// state file that ClientPackage writes) with a version: UpToDate when equal, Blocked when not,
+    /// FetchFailed when no readable record exists.
+    /// </summary>
+    public static ClientUpdateState Compare(string clientRoot, string version)
+    {
+        try
+        {
+            using var state = JsonDocument.Parse(File.ReadAllBytes(Path.Combine(clientRoot, App.Text.StringTable.gs(), App.Text.StringTable.Hf())));
+            return state.RootElement.ValueKind == JsonValueKind.Object && state.RootElement.TryGetProperty("release", out var release) && release.ValueKind == JsonValueKind.String
+                ? release.GetString() == version ? ClientUpdateState.UpToDate : ClientUpdateState.Blocked
+                : ClientUpdateState.FetchFailed;
+        }
+        catch (Exception error) when (error is IOException or UnauthorizedAccessException or JsonException or ArgumentException)
+        {
+            return ClientUpdateState.FetchFailed;
+        }
+    }
+
     private static byte[] Sha256OfFile(string path)
     {
         // Allowing others to write or delete lets the hash be taken while another process still

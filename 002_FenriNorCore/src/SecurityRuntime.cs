@@ -8,7 +8,7 @@ public sealed partial class SecurityRuntime : IDisposable{
  private readonly ApiClient _api;private readonly PermitVerifier _verifier;private string _releaseManifest;private SignedRelease _release;private readonly Action<string>? _diagnostic;
  private readonly ConcurrentDictionary<int,(string Message,DateTimeOffset At)>_lastErrors=new();
  private readonly ConcurrentDictionary<int,LeaseSlot>_slots=new();private readonly ConcurrentDictionary<int,SemaphoreSlim>_gates=new();private readonly ConcurrentDictionary<int,(DateTimeOffset Retry,string Reason)>_backoff=new();private readonly CancellationTokenSource _shutdown=new();
- public SecurityRuntime(ApiClient api,string releaseManifest,PermitVerifier? verifier=null,Action<string>? diagnostic=null){_api=api;_verifier=verifier??new PermitVerifier();_releaseManifest=releaseManifest;_release=ReleaseVerifier.Verify(releaseManifest,FenriNorEnvironment.KeyId);_diagnostic=diagnostic;}
+ public SecurityRuntime(ApiClient api,string releaseManifest,PermitVerifier? verifier=null,Action<string>? diagnostic=null){_api=api;_verifier=verifier??new PermitVerifier();_releaseManifest=releaseManifest;_release=ReleaseVerifier.Verify(releaseManifest,FenriNorEnvironment.ManifestKind);_diagnostic=diagnostic;}
  /// <summary>
  /// The same message for the same PID is reported at most once per 30 seconds. An error at 0s and
  /// again at 20s gives one report, and a repeat at 31s is reported again.
@@ -19,7 +19,7 @@ public sealed partial class SecurityRuntime : IDisposable{
  /// The manifest and the parsed release are replaced together, and only after every identity field
  /// matches. On a mismatch the previous pair stays in effect.
  /// </summary>
- public void SetReleaseManifest(string manifest){var release=ReleaseVerifier.Verify(manifest,FenriNorEnvironment.KeyId);if(release.Release!=FenriNorEnvironment.ActiveRelease||release.Realm!=FenriNorEnvironment.NativeRealm||release.Attestation!=FenriNorEnvironment.StrongAttestation||release.InstanceUuid!=FenriNorEnvironment.InstanceUuid||release.BridgeProtocol!=3)throw new InvalidDataException("The server does not expose this exact managed release identity.");_releaseManifest=manifest;_release=release;}
+ public void SetReleaseManifest(string manifest){var release=ReleaseVerifier.Verify(manifest,FenriNorEnvironment.ManifestKind);if(release.Release!=FenriNorEnvironment.ActiveRelease||release.Realm!=FenriNorEnvironment.NativeRealm||release.Attestation!=FenriNorEnvironment.StrongAttestation||release.InstanceUuid!=FenriNorEnvironment.InstanceUuid||release.BridgeProtocol!=3)throw new InvalidDataException("The server does not expose this exact managed release identity.");_releaseManifest=manifest;_release=release;}
  /// <summary>
  /// A PID can be reused after a game exits, so ownership also needs the start stamp to match. A
  /// vanished process stamps 0, and Register never stores 0, so a dead game never matches.
@@ -42,7 +42,7 @@ public sealed partial class SecurityRuntime : IDisposable{
   if(release!=_release.Release||realm!=_release.Realm||_release.Attestation!=FenriNorEnvironment.StrongAttestation||_release.BridgeProtocol!=3)throw new InvalidOperationException("Launch release identity does not match the managed security manifest.");
   var id=requestId??Guid.NewGuid().ToString("D");
   var reply=await _api.SendAsync<LaunchPermitReply>("v1/launch/attest",new{realm,release,releaseManifest=_releaseManifest,requestId=id,sponsorAccessToken=sponsor?.AccessToken},session.AccessToken,ct).ConfigureAwait(false);
-  var verified=_verifier.Verify(reply.Permit,FenriNorEnvironment.LaunchAudience,FenriNorEnvironment.PermitIssuer,new Dictionary<string,string>{[Permit.MachineClaim]=_api.Identity.MachineId,[Permit.AppClaim]=_api.Identity.AppInstanceId,[Permit.DeviceClaim]=_api.Identity.DeviceId,[Permit.MicrosoftUserClaim]=account,[Permit.RealmClaim]=realm,[Permit.ReleaseClaim]=release,[Permit.KeyThumbprintClaim]=_api.Identity.KeyThumbprint,[Permit.SecurityClaim]=FenriNorEnvironment.StrongAttestation,[Permit.InstanceClaim]=_release.InstanceUuid??string.Empty},_api.ServerNow);
+  var verified=_verifier.Verify(reply.Permit,FenriNorEnvironment.PermitType,FenriNorEnvironment.LaunchAudience,new Dictionary<string,string>{[Permit.MachineClaim]=_api.Identity.MachineId,[Permit.AppClaim]=_api.Identity.AppInstanceId,[Permit.DeviceClaim]=_api.Identity.DeviceId,[Permit.MicrosoftUserClaim]=account,[Permit.RealmClaim]=realm,[Permit.ReleaseClaim]=release,[Permit.KeyThumbprintClaim]=_api.Identity.KeyThumbprint,[Permit.SecurityClaim]=FenriNorEnvironment.StrongAttestation,[Permit.InstanceClaim]=_release.InstanceUuid??string.Empty},_api.ServerNow);
   // The permit must carry the manifest's sequence, so a permit for an older manifest is rejected.
   // Its slotId must also equal the one in the reply.
   if(verified.Number(Permit.SequenceClaim)!=_release.Sequence||verified.Text("slotId")!=reply.SlotId)throw new InvalidDataException("Launch permit identity is stale or mismatched.");
@@ -51,7 +51,7 @@ public sealed partial class SecurityRuntime : IDisposable{
  /// <summary>
  /// TryAdd rejects a second registration for the same PID rather than overwriting its grant.
  /// </summary>
- public void Register(int pid,LaunchAuthorization grant){var stamp=ProcessStamp(pid);if(stamp==0)throw new IOException("The Minecraft process exited before security registration.");if(!_slots.TryAdd(pid,new LeaseSlot{Grant=grant,StartStamp=stamp}))throw new InvalidOperationException("This process is already under security control.");}
+ public void Register(int pid,LaunchAuthorization grant){var stamp=ProcessStamp(pid);if(stamp==0)throw new IOException("The game process exited before security registration.");if(!_slots.TryAdd(pid,new LeaseSlot{Grant=grant,StartStamp=stamp}))throw new InvalidOperationException("This process is already under security control.");}
  public static async Task<BridgeSecurityInfo> HelloAsync(int pid,CancellationToken ct=default){
   var info=JsonSerializer.Deserialize<BridgeSecurityInfo>(await GameBridge.ExchangeAsync(pid,"HELLO",ct).ConfigureAwait(false),ApiClient.Json)??throw new InvalidDataException("The game returned an empty security hello.");
   if(info.Version!=3||info.Attestation!=FenriNorEnvironment.StrongAttestation||info.Pid!=pid||info.BridgeId.Length!=32||info.OwnerNonce.Length!=32||info.PublicJwk==null||info.KeyThumbprint!=DeviceIdentity.Thumbprint(info.PublicJwk))throw new InvalidDataException("The game returned an invalid security hello.");
@@ -103,6 +103,21 @@ public sealed partial class SecurityRuntime : IDisposable{
   try{await ReconcileCoreAsync(snapshot,session,realm,release,sponsor,ct).ConfigureAwait(false);_backoff.TryRemove(snapshot.Pid,out _);}
   catch(Exception error)when(error is IOException or ApiException or HttpRequestException or TimeoutException or OperationCanceledException or JsonException or InvalidOperationException){ReportError(snapshot.Pid,error);_backoff[snapshot.Pid]=(DateTimeOffset.UtcNow+TimeSpan.FromSeconds(4),Describe(error));}
   finally{gate.Release();}
+ }
+ /// <summary>
+ /// Per-snapshot work for a registered process: renew and bind through EnsureLoginOwnerAsync, then
+ /// mark the slot active for the snapshot's character with the permit in force. Unregistered PIDs
+ /// are left alone.
+ /// </summary>
+ private async Task ReconcileCoreAsync(GameSnapshot snapshot,AuthSession session,string realm,string release,AuthSession? sponsor,CancellationToken ct){
+  if(!_slots.TryGetValue(snapshot.Pid,out var slot))return;
+  if(slot.Grant.Realm!=realm||slot.Grant.Release!=release)throw new InvalidOperationException("Launch release identity does not match the managed security manifest.");
+  using var linked=CancellationTokenSource.CreateLinkedTokenSource(ct,_shutdown.Token);
+  await EnsureLoginOwnerAsync(snapshot.Pid,session,sponsor,linked.Token).ConfigureAwait(false);
+  var permit=slot.Grant.Verified;var now=DateTimeOffset.UtcNow;
+  if(!ReferenceEquals(slot.Permit,permit)){if(slot.Permit is null)slot.IssuedAt=now;slot.RenewedAt=now;slot.Permit=permit;}
+  slot.SnapshotGuid=snapshot.Guid;slot.IsActive=slot.Handshaken&&permit.IsCurrent;
+  slot.StatusText=slot.IsActive?"Secured":"Waiting for native ownership";
  }
  public async Task ReleaseLaunchAsync(LaunchAuthorization grant,AuthSession session,CancellationToken ct=default){await _api.SendAsync<JsonElement>("v1/launch/release",new{slotId=grant.Reply.SlotId},session.AccessToken,ct).ConfigureAwait(false);}
  public async Task SweepExitedAsync(IReadOnlyDictionary<string,AuthSession> sessions,CancellationToken ct=default){

@@ -236,6 +236,32 @@ public static class SupportBundle
     }
 
     /// <summary>
+    /// The bundle for a bug-report upload, built in memory: report.json (build, account summary,
+    /// current task, detail, notice and the snapshot, all sanitized), the images under images/, and
+    /// each artifact as one part. A (name, bytes) pair or a BugUploadFile is kept as it is; any other
+    /// artifact is written as sanitized JSON under artifacts/.
+    /// </summary>
+    public static SupportExport Export(GameSnapshot? snapshot, string? accountSummary, string? currentTodo, string? detail,
+        IReadOnlyList<BugUploadFile>? images, IEnumerable<object> artifacts, string notice)
+    {
+        static byte[] Json(object? value) => System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(
+            ToPlainValue(System.Text.Json.JsonSerializer.SerializeToElement(value, ApiClient.Json)),
+            new System.Text.Json.JsonSerializerOptions(ApiClient.Json) { WriteIndented = true });
+        var parts = new List<(string Name, byte[] Data)> { ("report.json", Json(new { format = 1, createdUtc = DateTimeOffset.UtcNow,
+            version = ClientBuild.Version, sequence = ClientBuild.Sequence, accountSummary, currentTodo, detail, notice, snapshot })) };
+        foreach (var image in images ?? [])
+            parts.Add(("images/" + image.Name, image.Bytes));
+        foreach (var artifact in artifacts)
+            parts.Add(artifact switch
+            {
+                (string name, byte[] data) => (name, data),
+                BugUploadFile file => (file.Name, file.Bytes),
+                _ => ("artifacts/" + parts.Count + ".json", Json(artifact)),
+            });
+        return new SupportExport("", parts.Count, parts.Sum(part => (long)part.Data.Length)) { Artifacts = parts };
+    }
+
+    /// <summary>
     /// Values are rebuilt from a JsonElement so every string, at any depth, passes through
     /// Sanitize. Numbers and other kinds are kept as cloned elements.
     /// </summary>
@@ -271,7 +297,11 @@ public static class SupportBundle
     }
 }
 
-public sealed record SupportExport(string Path, int Files, long Bytes);
+public sealed record SupportExport(string Path, int Files, long Bytes)
+{
+    /// <summary>The parts of an in-memory export (Export); empty for a ZIP written by Create.</summary>
+    public IReadOnlyList<(string Name, byte[] Data)> Artifacts { get; init; } = [];
+}
 
 public sealed record SupportClientState(
     int Pid,

@@ -5,7 +5,7 @@ internal partial class StringTable
     /// <summary>
     /// One slot per entry; null means the entry is not loaded yet.
     /// </summary>
-    private static readonly string?[] cache = new string?[2248];
+    private static readonly string?[] cache = new string?[2251];
 
     /// <summary>
     /// The packed string store these entries are read from is not part of this source, so every
@@ -1575,5 +1575,14 @@ internal partial class StringTable
     }
     public static string z() {
       return cache[2247] ?? LoadString(2247, 0, 0);
+    }
+    public static string ActiveRelease() {
+      return cache[2248] ?? LoadString(2248, 0, 0);
+    }
+    public static string PermitType() {
+      return cache[2249] ?? LoadString(2249, 0, 0);
+    }
+    public static string LaunchAudience() {
+      return cache[2250] ?? LoadString(2250, 0, 0);
     }
 }

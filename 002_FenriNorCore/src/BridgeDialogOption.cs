@@ -1,0 +1,4 @@
+namespace FenriNor.Core;
+
+/// <summary>One option of an open NPC dialog.</summary>
+public sealed record BridgeDialogOption;

@@ -1,0 +1,126 @@
+using System.Diagnostics;
+using System.Reflection;
+using System.Text.Json.Nodes;
+
+namespace FenriNor.Core.Tests;
+
+/// <summary>Runs the in-game bridge stand-in (stubs/GameBridge) once for the class; each test writes the file it answers from.</summary>
+public sealed class BridgeProcess : IDisposable
+{
+    private static readonly string Dll = typeof(BridgeProcess).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "GameBridgeDll").Value!;
+    private readonly string _file = Path.Combine(Path.GetTempPath(), $"bridge-{Guid.NewGuid():N}.json");
+    private readonly Process _process;
+
+    public BridgeProcess()
+    {
+        Write(_ => { });
+        _process = Process.Start(new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet", [Dll, _file]) { RedirectStandardOutput = true })!;
+        // The stand-in prints one line once its pipe is listening.
+        Assert.NotNull(_process.StandardOutput.ReadLine());
+    }
+
+    public int Pid => _process.Id;
+
+    /// <summary>Writes the sample file shipped beside the stand-in, changed by <paramref name="change"/>.</summary>
+    public void Write(Action<JsonObject> change)
+    {
+        var document = JsonNode.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(Dll)!, "snapshot.json")))!.AsObject();
+        document["Snapshot"]!["AckStatus"] = "done";
+        change(document);
+        File.WriteAllText(_file, document.ToJsonString());
+    }
+
+    public void Dispose()
+    {
+        _process.Kill();
+        _process.Dispose();
+        File.Delete(_file);
+    }
+}
+
+public sealed class BridgeTests(BridgeProcess bridge) : IClassFixture<BridgeProcess>
+{
+    private readonly GameBridge _client = new();
+
+    [Fact]
+    public async Task HelloAsync_AcceptsTheBridgeIdentity()
+    {
+        bridge.Write(_ => { });
+        var info = await SecurityRuntime.HelloAsync(bridge.Pid);
+        Assert.Equal(bridge.Pid, info.Pid);
+        Assert.Equal(32, info.OwnerNonce.Length);
+    }
+
+    [Theory]
+    [InlineData("Version", 2)]
+    [InlineData("Pid", 1)]
+    [InlineData("KeyThumbprint", "not-the-key")]
+    public async Task HelloAsync_RefusesAHelloThatDoesNotBind(string field, object value)
+    {
+        bridge.Write(document => document["Hello"] = new JsonObject { [field] = System.Text.Json.JsonSerializer.SerializeToNode(value) });
+        await Assert.ThrowsAsync<InvalidDataException>(() => SecurityRuntime.HelloAsync(bridge.Pid));
+    }
+
+    [Fact]
+    public async Task HelloAsync_TimesOutWhereNoBridgeServes()
+    {
+        await Assert.ThrowsAsync<TimeoutException>(() => SecurityRuntime.HelloAsync(Environment.ProcessId));
+    }
+
+    /// <summary>Sends as the app's WaitForSnapshotAsync does: poll every 150 ms until the ack or the deadline.</summary>
+    [Fact]
+    public async Task Request_IsAcknowledgedInALaterSnapshot()
+    {
+        bridge.Write(_ => { });
+        var snapshot = await _client.SnapshotAsync(bridge.Pid, default);
+        var action = BridgeAction.Move(1, 2, snapshot.Scene);
+        var request = BridgeRequest.Create(snapshot, action, snapshot.Bridge!.Sequence + 1, Environment.TickCount64);
+        await _client.SendApiAsync(bridge.Pid, request, default);
+        while (snapshot.AckId != request.Id)
+        {
+            Assert.True(Environment.TickCount64 <= request.Deadline, "no acknowledgement before the deadline");
+            await Task.Delay(150);
+            snapshot = await _client.SnapshotAsync(bridge.Pid, default);
+        }
+        Assert.Equal("done", snapshot.AckStatus);
+        // The acknowledged sequence is now the bridge's, so a request may not reuse it.
+        Assert.Equal(request.Sequence, snapshot.Bridge!.Sequence);
+        Assert.Throws<ArgumentException>(() => BridgeRequest.Create(snapshot, action, request.Sequence, Environment.TickCount64));
+    }
+
+    /// <summary>As the app's WaitForAckAsync: 12 polls of 250 ms for the command's ack id.</summary>
+    [Fact]
+    public async Task Command_IsAcknowledgedByItsId()
+    {
+        bridge.Write(_ => { });
+        var snapshot = await _client.SnapshotAsync(bridge.Pid, default);
+        var ackId = await _client.CommandAsync(snapshot, "Stop", null, default);
+        for (var i = 0; i < 12 && snapshot.AckId != ackId; i++)
+        {
+            await Task.Delay(250);
+            snapshot = await _client.SnapshotAsync(bridge.Pid, default);
+        }
+        Assert.Equal(ackId, snapshot.AckId);
+        Assert.Equal("done", snapshot.AckStatus);
+    }
+
+    [Fact]
+    public async Task ProbeMany_LeavesAClientWithoutABridgeWithoutSnapshot()
+    {
+        bridge.Write(_ => { });
+        var probes = await _client.ProbeManyAsync([bridge.Pid, Environment.ProcessId], new HashSet<string>(), default, new HashSet<string>(), new HashSet<int>());
+        Assert.Equal("5f0c2a9e8b7d4c1e9a3b6d2f1e4c7a90", probes.Single(probe => probe.Pid == bridge.Pid).Snapshot?.Guid);
+        Assert.Null(probes.Single(probe => probe.Pid == Environment.ProcessId).Snapshot);
+    }
+
+    [Fact]
+    public async Task LoginState_DecodesTheRolesOfTheLoginScreen()
+    {
+        // Bytes below 32 in a role name are dropped.
+        bridge.Write(document => document["Login"]!["Roles"]![0]!["NameHex"] = "53746101" + "6e642d696e");
+        using var timeout = new CancellationTokenSource(500);
+        var state = await _client.LoginStateAsync(bridge.Pid, timeout.Token, false);
+        Assert.Equal(bridge.Pid, state.Pid);
+        Assert.Equal("Stand-in", state.Roles.Single().DisplayName);
+    }
+}

@@ -1,0 +1,168 @@
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
+
+namespace FenriNor.Core.Tests;
+
+/// <summary>The rules and error paths the service jobs rest on.</summary>
+public sealed class ServicesRulesTests : IDisposable
+{
+    private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "fenrinor-rules-" + Guid.NewGuid().ToString("N"))).FullName;
+
+    public void Dispose() => Directory.Delete(_dir, true);
+
+    [Theory]
+    [InlineData(HttpStatusCode.Conflict, """{"ok":false,"code":"revision_conflict","message":"stale"}""", "revision_conflict", "stale")]
+    [InlineData(HttpStatusCode.BadGateway, "<html>down</html>", "http_502", null)]
+    public async Task ApiErrorsBecomeApiExceptionsWithTheServiceCodeOrTheStatus(HttpStatusCode status, string body, string code, string? message)
+    {
+        using var api = ServicesJobsTests.Api(new FakeHandler((_, _) => FakeHandler.Reply(status, body)));
+
+        var error = await Assert.ThrowsAsync<ApiException>(() => api.SendAsync<JsonElement>("api/Bug/UploadComplete", new { uploadId = "u" }, null));
+
+        Assert.Equal((code, status), (error.Code, error.Status));
+        if (message is not null) Assert.Equal(message, error.Message);
+    }
+
+    [Fact]
+    public async Task TypedCallsUnwrapTheEnvelopeAndRefuseOneWithoutData()
+    {
+        var replies = new Queue<string>(["""{"ok":true,"data":{"characterGuid":"g1","revision":4,"profile":{"radius":9}}}""", """{"ok":false}"""]);
+        var handler = new FakeHandler((_, _) => FakeHandler.Reply(HttpStatusCode.OK, replies.Dequeue()));
+        using var api = ServicesJobsTests.Api(handler);
+
+        var profile = await api.SendAsync<CloudProfile>("v1/profiles/g1", new { }, null);
+
+        Assert.Equal(("g1", 4, 9), (profile.CharacterGuid, profile.Revision, profile.Profile.Radius));
+        await Assert.ThrowsAsync<InvalidDataException>(() => api.SendAsync<CloudProfile>("v1/profiles/g1", new { }, null));
+    }
+
+    [Fact]
+    public async Task PublicDocumentsOverTheirLimitAreRefused()
+    {
+        var handler = new FakeHandler((_, _) => FakeHandler.Reply(HttpStatusCode.OK, "{\"pad\":\"" + new string('x', 300) + "\"}"));
+        using var api = ServicesJobsTests.Api(handler);
+
+        await Assert.ThrowsAsync<InvalidDataException>(() => api.GetPublicAsync("v1/info", null, default, 256));
+        Assert.Equal(JsonValueKind.Object, (await api.GetPublicAsync("v1/info", new Dictionary<string, string> { ["channel"] = "a b" }, default, 4096)).ValueKind);
+        Assert.Equal("?channel=a%20b", handler.Seen[^1].Request.RequestUri!.Query);
+    }
+
+    [Theory]
+    [InlineData("http://backend.test/")]
+    [InlineData("ftp://127.0.0.1/")]
+    public void PlainHttpIsAcceptedOnlyOnLoopback(string address)
+    {
+        Assert.Throws<ArgumentException>(() => new ApiClient(new Uri(address), new FakeHandler((_, _) => new HttpResponseMessage())));
+        using var loopback = new ApiClient(new Uri("http://127.0.0.1:5080"), new FakeHandler((_, _) => new HttpResponseMessage()));
+        Assert.Equal("http://127.0.0.1:5080/", loopback.SecureEndpoint.AbsoluteUri);
+    }
+
+    [Fact]
+    public async Task TrustRefreshRefusedByTheBackendKeepsTheKeysInForce()
+    {
+        var handler = new FakeHandler((_, _) => FakeHandler.Reply(HttpStatusCode.Forbidden, """{"ok":false,"code":"trust_refused","message":"no"}"""));
+        using var api = ServicesJobsTests.Api(handler);
+        var keys = new Dictionary<string, ECParameters>();
+        var trust = new TrustStore(keys, keys);
+
+        await Assert.ThrowsAsync<ApiException>(() => trust.RefreshAsync(api));
+
+        Assert.Equal("/v1/trust/root", handler.Seen.Single().Request.RequestUri!.AbsolutePath);
+        Assert.Equal(0, trust.Sequence);
+        Assert.Same(keys, trust.RuntimeKeys);
+    }
+
+    [Fact]
+    public async Task ATrustRootNotSignedByABuiltInKeyIsRefusedAndAnUnverifiableCacheIgnored()
+    {
+        using var key = ECDsa.Create(ECCurve.NamedCurves.nistP256);
+        var point = key.ExportParameters(false).Q;
+        var jwk = $$"""{"crv":"P-256","x":"{{Base64Url.Encode(point.X)}}","y":"{{Base64Url.Encode(point.Y)}}"}""";
+        var token = ServicesJobsTests.Jws(key, """{"":""}""", $$$"""{"sequence":5,"runtimeKeys":{"k":{{{jwk}}}},"releaseKeys":{"k":{{{jwk}}}}}""");
+        using var api = ServicesJobsTests.Api(new FakeHandler((_, _) => FakeHandler.Reply(HttpStatusCode.OK, $$"""{"token":"{{token}}"}""")));
+        var cache = Path.Combine(_dir, "trusted-root.json");
+        File.WriteAllText(cache, token);
+        var trust = new TrustStore(new Dictionary<string, ECParameters>(), new Dictionary<string, ECParameters>());
+
+        trust.UseCache(cache);
+        await Assert.ThrowsAsync<InvalidDataException>(() => trust.RefreshAsync(api));
+
+        Assert.Equal((0, 0), (trust.Sequence, trust.ReleaseKeys.Count));
+        Assert.Equal(token, File.ReadAllText(cache));
+    }
+
+    [Fact]
+    public void EmbeddedDesktopSignatureIsAbsentWithoutTrailerAndRefusedWhenMalformedOrUnsigned()
+    {
+        var plain = Path.Combine(_dir, "plain.exe");
+        File.WriteAllBytes(plain, new byte[100]);
+        var broken = Path.Combine(_dir, "broken.exe");
+        File.WriteAllBytes(broken, [1, 2, .. BitConverter.GetBytes(5000), .. ReleaseVerifier.EmbeddedMagic]);
+        var unsigned = Path.Combine(_dir, "unsigned.exe");
+        var token = Encoding.ASCII.GetBytes("eyIiOiIifQ.e30.");
+        File.WriteAllBytes(unsigned, [1, 2, .. token, .. BitConverter.GetBytes(token.Length), .. ReleaseVerifier.EmbeddedMagic]);
+
+        Assert.Null(ReleaseVerifier.VerifyEmbeddedDesktop(plain));
+        Assert.Throws<InvalidDataException>(() => ReleaseVerifier.VerifyEmbeddedDesktop(broken));
+        Assert.Throws<InvalidDataException>(() => ReleaseVerifier.VerifyEmbeddedDesktop(unsigned));
+        Assert.Throws<InvalidDataException>(() => ReleaseVerifier.VerifyDesktop(unsigned));
+    }
+
+    [Fact]
+    public void FindStagedSkipsStagedReleasesThatDoNotVerify()
+    {
+        var staging = Path.Combine(_dir, "staging");
+        var folder = Directory.CreateDirectory(Path.Combine(staging, "9")).FullName;
+        File.WriteAllBytes(Path.Combine(folder, "FenriNor.exe"), [1]);
+        File.WriteAllText(Path.Combine(folder, "FenriNor.sig"), "a.b.c");
+        using var api = ServicesJobsTests.Api(new FakeHandler((_, _) => new HttpResponseMessage()));
+
+        Assert.Null(new AutoUpdater(api, staging).FindStaged(1));
+    }
+
+    [Fact]
+    public void SecurityRuntimeRefusesAnUnsignedManagedManifest()
+    {
+        using var api = ServicesJobsTests.Api(new FakeHandler((_, _) => new HttpResponseMessage()));
+
+        Assert.Throws<InvalidDataException>(() => new SecurityRuntime(api, "eyIiOiIifQ.e30.AAAA"));
+    }
+
+    [Theory]
+    [InlineData(6.0, "a.b.c")]
+    [InlineData(1.0, "a.b")]
+    public void ClockTokensAreRefusedForASlowRoundTripOrAMalformedToken(double seconds, string token)
+    {
+        Assert.Throws<InvalidDataException>(() => new PermitVerifier(new Dictionary<string, ECParameters>()).VerifyClock(token, new string('a', 32), TimeSpan.FromSeconds(seconds)));
+    }
+
+    [Fact]
+    public void PermitsOverTheSizeLimitAreRefusedBeforeParsing()
+    {
+        Assert.Throws<InvalidDataException>(() => new PermitVerifier().Verify(new string('a', 8193), "", "", new Dictionary<string, string>()));
+    }
+
+    [Fact]
+    public async Task BugUploadStopsBeforeAnyPartWhenTheServiceOffersBadParameters()
+    {
+        var handler = new FakeHandler((_, _) => FakeHandler.Reply(HttpStatusCode.OK, """{"ok":true,"data":{"Guid":"not-hex","ChunkSize":100}}"""));
+        using var api = ServicesJobsTests.Api(handler);
+        var prepared = BugReportUpload.Prepare("text", [new BugUploadFile("log", "a.zip", [(byte)'P', (byte)'K', 0, 0])]);
+
+        await Assert.ThrowsAsync<InvalidDataException>(() => BugReportUpload.SendAsync(api, null, "text", prepared, null, "", ""));
+        Assert.Single(handler.Seen);
+    }
+
+    [Theory]
+    [InlineData("Authorization: Bearer abc.def-123", "Authorization: Bearer [redacted]")]
+    [InlineData("GET /x?h=Bearer%20abc123&y=1", "GET /x?h=Bearer%20[redacted]&y=1")]
+    [InlineData("{\"refreshToken\":\"r-1\",\"n\":2}", "{\"refreshToken\":\"[redacted]\",\"n\":2}")]
+    [InlineData("token eyJhbGciOi.eyJzdWIi.c2ln end", "token [redacted] end")]
+    [InlineData("card=4111111111111111", "card=[redacted]")]
+    public void SupportTextIsSanitizedBeforeItLeavesTheMachine(string text, string expected)
+    {
+        Assert.Equal(expected, SupportDiagnostics.Sanitize(text));
+    }
+}
