@@ -34,14 +34,12 @@ static class Bootstrap2
                                 !s[diagIndex + 1].StartsWith("--", StringComparison.Ordinal)
                                     ? s[diagIndex + 1]
                                     : SupportBundle.DefaultOutput();
-                // A value after --remove-after-export only overrides the diagnostics root. Removal
-                // is requested on every export whether or not the flag is given.
+                // A value after --remove-after-export only overrides the diagnostics root.
                 int removeIndex = Array.IndexOf(s, "--remove-after-export");
                 string root = removeIndex >= 0 && removeIndex + 1 < s.Length
                     ? s[removeIndex + 1]
                     : SupportDiagnostics.DefaultRoot;
-                SupportExport exported = SupportBundle.Create(output, root, Environment.ProcessPath,
-                    removeAfterExport: true);
+                SupportExport exported = SupportBundle.Create(output, root, Environment.ProcessPath);
                 // With --quiet the exit code is the only result: 0 for success, 1 for failure.
                 if (!s.Contains("--quiet"))
                     MessageBoxW(0, "Đã tạo gói chẩn đoán tại:\n" + exported.Path,
@@ -92,7 +90,7 @@ static class Bootstrap2
                     try
                     {
                         SupportExport exported = SupportBundle.Create(SupportBundle.DefaultOutput(),
-                            SupportDiagnostics.DefaultRoot, Environment.ProcessPath, removeAfterExport: true);
+                            SupportDiagnostics.DefaultRoot, Environment.ProcessPath);
                         MessageBoxW(0, "Đã tạo gói chẩn đoán tại:\n" + exported.Path,
                             "Lắc Anh Kiệm", 0x40);
                     }

@@ -214,7 +214,7 @@ public partial class MainWindow
             IsLoading = true;
             try
             {
-                CharacterSummary[] summaries = await Owner.LoadSavedEntriesAsync();
+                CharacterSummary[] summaries = await Owner.LoadBagItemsAsync();
                 // An empty result keeps the previously loaded profiles rather than clearing the
                 // selector.
                 if (summaries.Length != 0)
@@ -435,7 +435,7 @@ public partial class MainWindow
 
         internal async void OnHeaderLoadedAsync(object cj, RoutedEventArgs ck)
         {
-            await Owner.CheckClientUpdateAsync(true);
+            await Owner.CheckClientUpdate(true);
         }
 
         internal void UpdateHeader(object cj, RoutedEventArgs ck)

@@ -69,7 +69,7 @@ public partial class MainWindow : Window
                     // Ids use the invariant culture. Names are trimmed, blank ones are dropped,
                     // and the rest are sorted case-insensitively in the current culture.
                     return items
-                        .Select(item => new CharacterSummary(item.Id.ToString(CultureInfo.InvariantCulture), item.Name?.Trim() ?? string.Empty))
+                        .Select(item => new CharacterSummary(item.Id.ToString(CultureInfo.InvariantCulture), GameText.DecodeHex(item.NameHex).Trim()))
                         .Where(entry => !string.IsNullOrWhiteSpace(entry.Name))
                         .OrderBy(entry => entry.Name, StringComparer.CurrentCultureIgnoreCase)
                         .ToArray();

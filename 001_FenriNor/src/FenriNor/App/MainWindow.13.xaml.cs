@@ -226,7 +226,7 @@ public partial class MainWindow : System.Windows.Window
         if (armToggle is null) { return; }
         var arm = armToggle.IsChecked.GetValueOrDefault();
         // Copied to an array so selection changes during the awaits do not alter the loop.
-        var rows = characterGrid.SelectedItems.OfType<CharacterRow>().Where(HasCharacterRow).ToArray();
+        var rows = characterGrid.SelectedItems.OfType<CharacterRow>().Where(DelegateCache2.Instance2.HasCharacterRow).ToArray();
         armToggle.IsEnabled = false;
         try
         {
@@ -279,32 +279,5 @@ public partial class MainWindow : System.Windows.Window
             armToggle.IsEnabled = true;
             Persist();
         }
-    }
-
-    async Task ForgetAccountAsync(string account)
-    {
-        if (isPremium)
-        {
-            AppendLog("Account removal is unavailable.");
-            return;
-        }
-        await LoadCharactersAsync(account);
-        settings.KnownAccounts.Remove(account);
-        if (settings.LastAccount == account)
-        {
-            settings.LastAccount = string.Empty;
-        }
-        // ToArray is needed because the dictionary is modified inside the loop.
-        foreach (var key in settings.LastCharacters.Keys.Where(key => key.StartsWith(account, StringComparison.Ordinal)).ToArray())
-        {
-            settings.LastCharacters.Remove(key);
-        }
-        foreach (var key in settings.ForgottenSelections.Keys.Where(key => key.StartsWith(account, StringComparison.Ordinal)).ToArray())
-        {
-            settings.ForgottenSelections.Remove(key);
-        }
-        Db.SaveSettings(settings);
-        RefreshDisplay();
-        AppendLog(account + " removed.");
     }
 }

@@ -66,7 +66,7 @@ public partial class MainWindow : Window
             foreach (var pid in pids)
                 GetOrAddRow(pid, clientSessions.TryGetValue(pid, out var clientSession) ? clientSession.Account6 : MenuText.Unknown());
 
-            var characterGuids = authSessions.Values.Where(IsSessionUsable).SelectMany(session => session.Characters).Select(info => info.Guid).ToHashSet();
+            var characterGuids = authSessions.Values.Where(IsSessionUsable).SelectMany(session => session.Account.Characters).Select(info => info.Guid).ToHashSet();
             var readyAccounts = authSessions.Keys.Where(IsSessionReady).ToHashSet();
             if (loginQueue is not null)
                 _ = loginQueue.SweepExitedAsync(authSessions.ToDictionary(static pair => pair.Key, static pair => pair.Value), shutdownSource.Token);
@@ -113,7 +113,7 @@ public partial class MainWindow : Window
                 }
 
                 var account = string.IsNullOrEmpty(snapshot.Account)
-                    ? authSessions.Values.FirstOrDefault(candidate => candidate.Characters.Any(info => info.Guid == snapshot.Guid))
+                    ? authSessions.Values.FirstOrDefault(candidate => candidate.Account.Characters.Any(info => info.Guid == snapshot.Guid))
                     : authSessions.GetValueOrDefault(snapshot.Account);
                 var accountName = account?.Account.Name ?? snapshot.Account ?? MenuText.Unknown();
                 var character = GetOrAddRow(pid, MenuText.Unknown());

@@ -1,6 +1,7 @@
 using FenriNor.Core;
 using Microsoft.Win32;
 using System.Diagnostics.CodeAnalysis;
+using System.IO;
 using System.IO.Packaging;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
@@ -18,26 +19,26 @@ public partial class MainWindow : Window
     {
         // aiu blocks a second submission while one is running; it is cleared in the finally block.
         if (aiu) return;
-        if (isPremium) { aiv.Visibility = Visibility.Visible; aiv.Text = Resources.StringTable.tS(); return; }
+        if (isPremium) { aiv.Visibility = Visibility.Visible; aiv.Text = global::Resources.StringTable.tS(); return; }
         CharacterRow? selected = asd.SelectedItem as CharacterRow;
         // The selected row's account is used only if its session is ready; otherwise the first
         // ready session signs the upload.
         string? account = selected is not null && IsSessionReady(selected.Account)
             ? selected.Account
             : authSessions.Keys.FirstOrDefault(IsSessionReady);
-        if (account is null) { aiv.Visibility = Visibility.Visible; aiv.Text = Resources.StringTable.ts(); return; }
+        if (account is null) { aiv.Visibility = Visibility.Visible; aiv.Text = global::Resources.StringTable.ts(); return; }
         aiu = true; ait.IsEnabled = false;
-        aiv.Visibility = Visibility.Visible; aiv.Text = Resources.StringTable.So();
-        string archivePath = Path.Combine(Path.GetTempPath(), $"{Resources.StringTable.tT()}{Guid.NewGuid().ToString(Resources.StringTable.LookupString677())}{Resources.StringTable.SO()}");
+        aiv.Visibility = Visibility.Visible; aiv.Text = global::Resources.StringTable.So();
+        string archivePath = Path.Combine(Path.GetTempPath(), $"{(global::Resources.StringTable.tT())}{System.Guid.NewGuid().ToString(global::Resources.StringTable.LookupString677())}{(global::Resources.StringTable.SO())}");
         try
         {
             string description = ais.Text;
-            List<BugUploadFile> files = [.. aix.Select(static entry => new BugUploadFile(entry.Name, BugReportUpload.ContentType(entry.Name), entry.Data))];
+            List<BugUploadFile> files = [.. aix.Select(static entry => new BugUploadFile("image", entry.Name, entry.Data))];
             // A report needs either a non-blank description or at least one attached file.
-            if (description.Trim().Length == 0 && files.Count == 0) throw new ArgumentException(Resources.StringTable.tt());
-            string processPath = Environment.ProcessPath ?? throw new IOException(Resources.StringTable.SP());
+            if (description.Trim().Length == 0 && files.Count == 0) throw new ArgumentException(global::Resources.StringTable.tt());
+            string processPath = Environment.ProcessPath ?? throw new IOException(global::Resources.StringTable.SP());
             string clientRoot = aoc.ClientRoot;
-            string notice = Resources.StringTable.aN();
+            string notice = global::Resources.StringTable.aN();
             // Diagnostics failures of these three kinds do not stop the report; it is sent without
             // the bundle and with a notice.
             try
@@ -53,7 +54,7 @@ public partial class MainWindow : Window
                     artifacts.AddRange(LogExport.Export(logText));
                     return SupportBundle.Export(selected?.Snapshot, AccountSummary(selected),
                         selected?.CurrentTodo, dde, apt is null ? null : [new("Window screenshot", "window.png", apt)],
-                        artifacts, isPremium ? Resources.StringTable.aN() : ani);
+                        artifacts, isPremium ? global::Resources.StringTable.aN() : ani);
                 });
                 await Task.Run(() =>
                 {
@@ -74,26 +75,26 @@ public partial class MainWindow : Window
                     // catch turns into a notice.
                     using (Package check = Package.Open(archivePath, FileMode.Open, FileAccess.Read, FileShare.Read))
                     {
-                        if (check.GetParts().Count() != export.Artifacts.Count + 1 || !check.PartExists(new Uri(Resources.StringTable.SH(), UriKind.Relative)))
-                            throw new InvalidDataException(Resources.StringTable.SJ());
+                        if (check.GetParts().Count() != export.Artifacts.Count + 1 || !check.PartExists(new Uri(global::Resources.StringTable.SH(), UriKind.Relative)))
+                            throw new InvalidDataException(global::Resources.StringTable.SJ());
                     }
                 });
                 byte[] archive = await File.ReadAllBytesAsync(archivePath, aof.Token);
                 // Bundles up to 25 MiB (26,214,400 bytes) are attached; larger ones are left out
                 // with a notice and the report still goes out.
                 if (archive.Length <= 25 * 1024 * 1024)
-                    files.Add(new BugUploadFile(Resources.StringTable.tU(), Resources.StringTable.tu(), archive));
+                    files.Add(new BugUploadFile(global::Resources.StringTable.tU(), global::Resources.StringTable.tu(), archive));
                 else
-                    notice = Resources.StringTable.tV();
+                    notice = global::Resources.StringTable.tV();
             }
             catch (Exception exception) when (exception is IOException or UnauthorizedAccessException or InvalidDataException)
             {
-                SupportDiagnostics.Failure(Resources.StringTable.tv(), exception);
-                notice = Resources.StringTable.tW();
+                SupportDiagnostics.Failure(global::Resources.StringTable.tv(), exception);
+                notice = global::Resources.StringTable.tW();
             }
 
             var prepared = BugReportUpload.Prepare(description, files);
-            aiv.Text = Resources.StringTable.tw();
+            aiv.Text = global::Resources.StringTable.tw();
             CharacterRow? character = selected is not null && selected.Account == account
                 ? selected : Rows.FirstOrDefault(row => row.Account == account);
             var progress = new Progress<double>(OnUploadProgress);
@@ -101,18 +102,18 @@ public partial class MainWindow : Window
             timeout.CancelAfter(TimeSpan.FromMinutes(10));
             string uploadId = await BugReportUpload.SendAsync(
                 aoa, authSessions[account].AccessToken, description, prepared,
-                character?.HasCharacter == true ? character.Guid : Resources.StringTable.aN(), character?.HasCharacter == true ? character.Name : Resources.StringTable.aN(),
-                ame == ClientUpdateState.UpToDate ? amc ?? Resources.StringTable.aN() : Resources.StringTable.aN(),
+                character?.HasCharacter == true ? character.Guid : global::Resources.StringTable.aN(), character?.HasCharacter == true ? character.Name : global::Resources.StringTable.aN(),
+                ame == ClientUpdateState.UpToDate ? amc ?? global::Resources.StringTable.aN() : global::Resources.StringTable.aN(),
                 progress, timeout.Token);
             // Inputs are cleared only after a successful send, so a failed upload keeps them for
             // another try.
             ais.Clear(); aix.Clear();
             RebuildThumbnails();
-            aiv.Text = Resources.StringTable.tX() + uploadId.Substring(0, 8) + Resources.StringTable.BX() + notice;
-            AppendLog(Resources.StringTable.tx() + uploadId.Substring(0, 8) + Resources.StringTable.BX());
+            aiv.Text = global::Resources.StringTable.tX() + uploadId.Substring(0, 8) + global::Resources.StringTable.BX() + notice;
+            AppendLog(global::Resources.StringTable.tx() + uploadId.Substring(0, 8) + global::Resources.StringTable.BX());
         }
-        catch (OperationCanceledException) { aiv.Text = Resources.StringTable.tY(); }
-        catch (Exception exception) { SupportDiagnostics.Failure(Resources.StringTable.ty(), exception); aiv.Text = Resources.StringTable.tZ() + DescribeError(exception); }
+        catch (OperationCanceledException) { aiv.Text = global::Resources.StringTable.tY(); }
+        catch (Exception exception) { SupportDiagnostics.Failure(global::Resources.StringTable.ty(), exception); aiv.Text = global::Resources.StringTable.tZ() + DescribeError(exception); }
         finally
         {
             // The temp archive is removed on every outcome; a failed delete is ignored so it

@@ -152,7 +152,7 @@ public partial class MainWindow : Window
         // The package is disposed at once, and only these two values are kept.
         using (var package = EmbeddedPackageLoader.Load()) { _login_password_sha = package.Profile.LoginSha256; _release_api_key = package.ReleaseSignature; }
         BuildSettingsPages(); InitializeState(); BuildSettingsContent(); RefreshDisplay(); InitializeServices();
-        MainTabs.SelectedIndex = 0; _refresh_timer.Tick += workflows.OnStartupAsync; _keepalive_timer.Tick += workflows.OnTimerTickAsync; _background_timer.Tick += workflows.OnPeriodicRefreshAsync; Loaded += workflows.OnButtonClickAsync; Closing += workflows.OnClosingAsync;
+        MainTabs.SelectedIndex = 0; _refresh_timer.Tick += workflows.OnStartupAsync; _keepalive_timer.Tick += workflows.OnTimerTickAsync; _background_timer.Tick += workflows.OnPeriodicRefreshAsync; Loaded += workflows.OnLoaded; Closing += workflows.OnClosing;
     }
     /// <summary>
     /// IgnoreNonSpace drops combining accents, but Đ/đ is a separate letter rather than D plus a

@@ -106,6 +106,10 @@ public partial class MainWindow : Window
         public bool Current { get => field; set { if (field != value) { field = value; RaisePropertyChanged(Messages.StringTable.LookupString664()); } } }
         public bool Past { get => field; set { if (field != value) { field = value; RaisePropertyChanged(Messages.StringTable.LookupString665()); } } }
         public string Status { get => field; set { if (field != value) { field = value; RaisePropertyChanged(Messages.StringTable.LookupString513()); } } } = "";
+        public bool IsEditing { get => field; set { if (field != value) { field = value; RaisePropertyChanged(nameof(IsEditing)); } } }
+        public bool IsRunning { get => field; set { if (field != value) { field = value; RaisePropertyChanged(nameof(IsRunning)); } } }
+        public bool IsPaused { get => field; set { if (field != value) { field = value; RaisePropertyChanged(nameof(IsPaused)); } } }
+        public bool Supported { get => field; set { if (field != value) { field = value; RaisePropertyChanged(nameof(Supported)); } } } = entry.Supported;
         public event PropertyChangedEventHandler? PropertyChanged;
         private void RaisePropertyChanged(string name) => PropertyChanged?.Invoke(this, new(name));
     }

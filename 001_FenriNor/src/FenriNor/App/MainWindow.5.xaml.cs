@@ -12,8 +12,8 @@ public partial class MainWindow
             Guid = guid;
             Profile = profile;
             Controller = new DesktopPlayController();
-            PrimaryToken = Resources.StringTable.LookupInitialString();
-            SecondaryToken = Resources.StringTable.LookupInitialString();
+            PrimaryToken = global::Resources.StringTable.LookupInitialString();
+            SecondaryToken = global::Resources.StringTable.LookupInitialString();
         }
     }
 
@@ -25,7 +25,7 @@ public partial class MainWindow
         public readonly ClientMissionExecutor Executor;
         public CharacterContext2(string guid, string name, int[] scenes, double x, double z, int action, int via)
         {
-            Token = Resources.StringTable.LookupInitialString();
+            Token = global::Resources.StringTable.LookupInitialString();
             Guid = guid;
             Name7 = name;
             Scenes = scenes;
@@ -59,7 +59,7 @@ public partial class MainWindow
         /// A stored name equal to the initial string counts as missing, so the fallback prefix plus
         /// the id is returned, e.g. the prefix followed by 42 for id 42.
         /// </summary>
-        public string GetName(int id) => Names.TryGetValue(id, out var n) && n != Resources.StringTable.LookupInitialString() ? n : Resources.StringTable.LookupString412() + id;
+        public string GetName(int id) => Names.TryGetValue(id, out var n) && n != global::Resources.StringTable.LookupInitialString() ? n : global::Resources.StringTable.LookupString412() + id;
         /// <summary>
         /// Never null: a missing gem list reads as an empty array.
         /// </summary>
@@ -83,8 +83,8 @@ public partial class MainWindow
         {
             Account6 = account;
             Realm = realm;
-            SessionToken = Resources.StringTable.LookupInitialString();
-            RefreshToken = Resources.StringTable.LookupInitialString();
+            SessionToken = global::Resources.StringTable.LookupInitialString();
+            RefreshToken = global::Resources.StringTable.LookupInitialString();
             Retry = new LoginRetry();
             // LockedUntil and Expiry keep their default values until assigned.
             LastAttempt = DateTimeOffset.UtcNow;
@@ -102,11 +102,11 @@ public partial class MainWindow
         public AutoRunState(string guid)
         {
             Guid = guid;
-            DeviceId = Resources.StringTable.LookupDeviceIdString();
-            SessionId = Resources.StringTable.LookupString431();
+            DeviceId = global::Resources.StringTable.LookupDeviceIdString();
+            SessionId = global::Resources.StringTable.LookupString431();
             Executor = new ClientMissionExecutor();
-            ClientToken = Resources.StringTable.LookupInitialString();
-            ServerToken = Resources.StringTable.LookupInitialString();
+            ClientToken = global::Resources.StringTable.LookupInitialString();
+            ServerToken = global::Resources.StringTable.LookupInitialString();
         }
     }
 }

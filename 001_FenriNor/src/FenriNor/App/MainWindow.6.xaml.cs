@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using FenriNor.Core;
+using FenriNor.Core.Protocol;
 
 namespace FenriNor.App;
 

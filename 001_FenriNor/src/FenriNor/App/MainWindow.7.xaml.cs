@@ -552,7 +552,7 @@ namespace FenriNor.App
 
             internal bool MatchesActionId(BridgeObject item)
             {
-                return item.Id == (int)Action4.A;
+                return item.Id == (int)Action4.Primary;
             }
         }
 
@@ -611,7 +611,7 @@ namespace FenriNor.App
             {
                 // Only rows with a loaded character count. The row's own process is excluded, so a
                 // character is never matched against itself.
-                return row.HasCharacter && row.Guid == Context.Token && row.Pid != Row15.Pid;
+                return row.HasCharacter && row.Guid == Context.Guid && row.Pid != Row15.Pid;
             }
         }
 

@@ -89,40 +89,6 @@ public partial class MainWindow : Window
 
         internal void OnGemSelectionChanged(object sender, SelectionChangedEventArgs e) => RefreshPages();
 
-        internal async Task ApplyPlanAsync(string message, Func<BagGemSource, BridgeAction[]> plan)
-        {
-            // The device id is checked before the plan is built, so an unparsable id never runs a
-            // builder.
-            if (!int.TryParse(Owner.DeviceIdText.Text.Trim(), out var deviceId)) { Owner.AppendLog(Localization.MenuText.Rl()); return; }
-            BridgeAction[] actions;
-            // A null plan result means the builder has already logged why it stopped, so nothing
-            // is sent. ArgumentException messages are logged here instead.
-            try { actions = plan(Sheet); }
-            catch (ArgumentException exc) { Owner.AppendLog(exc.Message); return; }
-            if (actions is null) return;
-            // The tabs stay disabled until the send and the refresh finish, which blocks a second
-            // action from starting mid-flight. The finally block re-enables them and restores the
-            // title even when the call fails.
-            Owner.MainTabs.IsEnabled = false;
-            var oldTitle = Owner.Title;
-            try
-            {
-                Owner.Title = Sheet.GetName(20410104);
-                // The client call runs off the UI thread so the window keeps responding while it
-                // blocks.
-                await Task.Run(() => Owner._client.Receive(deviceId, message, actions));
-                // Selections are cleared only after a successful send, so a failed attempt keeps
-                // them for a retry.
-                Owner.ClearReceiveSelections();
-                await Owner.RefreshAsync();
-            }
-            catch (TpuClientException exc) { Owner.AppendLog(Owner.DescribeError(exc)); }
-            catch (Exception exc) { Owner.AppendLog(exc.Message); }
-            finally { Owner.MainTabs.IsEnabled = true; Owner.Title = oldTitle; }
-        }
-
-        internal async void OnApplyClick(object sender, RoutedEventArgs e) => await ApplyPlanAsync(Sheet.GetName(20211007), BuildGemPlan);
-
         internal BridgeAction[] BuildGemPlan(BagGemSource vocab)
         {
             BridgeBagGem? dst = (ComboBox1.SelectedItem as BagGemItem)?.Detail;
@@ -135,8 +101,6 @@ public partial class MainWindow : Window
             if (fourthKind == 0) { Owner.AppendLog(Localization.MenuText.RE() + vocab.GetName(20109101) + Localization.MenuText.Re() + vocab.GetName(20310111) + Localization.MenuText.RF()); return null!; }
             return [BridgeAction.Gem(2, [dst.Slot, amkim.Slot, fourthKind])];
         }
-
-        internal async void OnAddClick(object sender, RoutedEventArgs e) => await ApplyPlanAsync(Sheet.GetName(20210904), BuildInlayPlan);
 
         internal BridgeAction[] BuildInlayPlan(BagGemSource vocab)
         {
@@ -170,8 +134,6 @@ public partial class MainWindow : Window
                 : BridgeAction.Gem(4, [gem.Slot, dst.Slot, charm.Slot, -1, 3])];
         }
 
-        internal async void OnCarveCharmClick(object sender, RoutedEventArgs e) => await ApplyPlanAsync(Sheet.GetName(20508140), BuildCarvePlan);
-
         internal BridgeAction[] BuildCarvePlan(BagGemSource vocab)
         {
             BridgeBagGem? dst = (CarveTargetCombo.SelectedItem as BagGemItem)?.Detail;
@@ -191,8 +153,6 @@ public partial class MainWindow : Window
             if (needed.itemId > 0 && gemCharm is null) { Owner.AppendLog(Localization.MenuText.RK() + vocab.GetName(needed.itemId) + Localization.MenuText.RH()); return null!; }
             return [BridgeAction.Gem(6, [dst.Slot, gemCharm?.Slot ?? -1, vocab.Bridge.Self])];
         }
-
-        internal async void OnCombineClick(object sender, RoutedEventArgs e) => await ApplyPlanAsync(Sheet.GetName(20107102), BuildCombinePlan);
 
         internal BridgeAction[] BuildCombinePlan(BagGemSource vocab)
         {

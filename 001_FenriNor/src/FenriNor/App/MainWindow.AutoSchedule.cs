@@ -137,14 +137,14 @@ public partial class MainWindow
                 TeamId = selected.Id,
                 Time = ScheduleTimeBox.Normalize(_autoScheduleTime.Text)
             };
-            entry.Action = _autoScheduleAction.SelectedItem as string ?? string.Empty;
+            entry = entry with { Action = _autoScheduleAction.SelectedItem as string ?? string.Empty };
             // Detached helper actions take the mode from the combo. Other actions take their first
             // option that is not a none marker, or empty.
-            entry.Mode = IsDetachedHelperAction(entry.Action)
+            entry = entry with { Mode = IsDetachedHelperAction(entry.Action)
                 ? _autoScheduleMode.SelectedItem as string ?? string.Empty
                 : _scheduleActionOptions.TryGetValue(entry.Action, out var modes)
                     ? modes.FirstOrDefault(IsNotNoneMarker) ?? string.Empty
-                    : string.Empty;
+                    : string.Empty };
             ValidateSchedule(entry);
             // The copy gets new Teams and Entries collections, so the current book is unchanged if
             // the save fails.
@@ -152,9 +152,9 @@ public partial class MainWindow
             // A new team is persisted together with its first entry.
             if (!_autoSchedule.Teams.Any(visible => visible.Id == selected.Id))
             {
-                book.Teams = [.. _autoSchedule.Teams, selected];
+                book = book with { Teams = [.. _autoSchedule.Teams, selected] };
             }
-            book.Entries = [.. _autoSchedule.Entries, entry];
+            book = book with { Entries = [.. _autoSchedule.Entries, entry] };
             if (SaveScheduleBook(book, true))
             {
                 _autoScheduleAttention.Text = entry.Supported
@@ -223,6 +223,11 @@ public partial class MainWindow
     {
         RemoveEntriesForLeaders(_autoScheduleGrid.SelectedItems.OfType<ScheduleRow>().Select(row => row.Entry.Id).ToArray());
     }
+
+    // The rows stand for the teams they lead (the team's source account and guid); their entries go.
+    private void RemoveEntriesForLeaders(IEnumerable<CharacterRow> rows) =>
+        RemoveEntriesForLeaders(_autoSchedule.Entries.Where(entry => _autoSchedule.Teams.Any(team => team.Id == entry.TeamId
+            && rows.Any(row => row.Account == team.SourceAccount && row.Guid == team.SourceGuid))).Select(entry => entry.Id).ToArray());
 
     private void RemoveEntriesForLeaders(IEnumerable<string> entryIds)
     {

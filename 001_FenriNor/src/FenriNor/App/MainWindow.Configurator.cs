@@ -21,22 +21,22 @@ public partial class MainWindow
     }
     private async Task SendActionsAsync(CharacterRow row, string label, BridgeAction[] actions)
     {
-        if (!IsSessionReady(row.Account) || !CanControlRow(row) || !OwnsRow(row)) { AppendLog(row.Name + Resources.StringTable.rd()); return; }
+        if (!IsSessionReady(row.Account) || !CanControlRow(row) || !OwnsRow(row)) { AppendLog(row.Name + global::Resources.StringTable.rd()); return; }
         // Serializes operations on one row; the gate is released in the finally block, including
         // on the early return below.
         await row.OperationGate.WaitAsync(aof.Token);
         try
         {
             GameSnapshot snapshot = await aob.SnapshotAsync(row.Pid, aof.Token);
-            if (snapshot.Guid != row.Guid || snapshot.State != Resources.StringTable.Ka() || snapshot.Bridge is null)
+            if (snapshot.Guid != row.Guid || snapshot.State != global::Resources.StringTable.Ka() || snapshot.Bridge is null)
             {
-                AppendLog(row.Name + Resources.StringTable.SG()); return;
+                AppendLog(row.Name + global::Resources.StringTable.SG()); return;
             }
             // A client that is not yet running gets the buff subscription first, so the queued
             // actions follow it.
             if (!snapshot.Running)
                 snapshot = await WaitForSnapshotAsync(row, snapshot, new(BridgeOperation.SetBuffSubscription,
-                    DesktopPlayController.BuffSubscription), 150);
+                    Key: DesktopPlayController.BuffSubscription), 150);
             foreach (BridgeAction action in actions)
             {
                 snapshot = await WaitForSnapshotAsync(row, snapshot, action, 150);
@@ -50,12 +50,12 @@ public partial class MainWindow
                     if (snapshot.Guid != row.Guid || snapshot.Bridge is null) return;
                 }
             }
-            AppendLog(row.Name + Resources.StringTable.tz() + label
-                + (actions.Length > 1 ? Resources.StringTable.BQ() + actions.Length.ToString() + Resources.StringTable.UA() : Resources.StringTable.aN())
-                + Resources.StringTable.Ua());
+            AppendLog(row.Name + global::Resources.StringTable.tz() + label
+                + (actions.Length > 1 ? global::Resources.StringTable.BQ() + actions.Length.ToString() + global::Resources.StringTable.UA() : global::Resources.StringTable.aN())
+                + global::Resources.StringTable.Ua());
         }
         catch (OperationCanceledException) when (aou) { }
-        catch (Exception exception) { AppendLog(row.Name + Resources.StringTable.aY() + label + Resources.StringTable.SI() + DescribeError(exception)); }
+        catch (Exception exception) { AppendLog(row.Name + global::Resources.StringTable.aY() + label + global::Resources.StringTable.SI() + DescribeError(exception)); }
         finally { row.OperationGate.Release(); }
     }
     private async Task<GameSnapshot> WaitForSnapshotAsync(CharacterRow row, GameSnapshot snapshot, BridgeAction action, int delayMs)
@@ -73,7 +73,7 @@ public partial class MainWindow
             }
             state!.request = null;
         }
-        if (snapshot.Guid != row.Guid || snapshot.Bridge is null) throw new InvalidOperationException(Resources.StringTable.UB());
+        if (snapshot.Guid != row.Guid || snapshot.Bridge is null) throw new InvalidOperationException(global::Resources.StringTable.UB());
         // The sequence must exceed both the bridge's counter and the last one sent here: bridge 5
         // and last sent 7 give 8.
         long sequence = Math.Max(snapshot.Bridge.Sequence, state?.startTicks ?? 0) + 1;
@@ -91,10 +91,10 @@ public partial class MainWindow
             // A different Guid or bridge Epoch means this acknowledgement can no longer arrive, so
             // waiting stops at once.
             if (snapshot.Guid != row.Guid || snapshot.Bridge?.Epoch != request.Epoch)
-                throw new InvalidOperationException(Resources.StringTable.Ub());
+                throw new InvalidOperationException(global::Resources.StringTable.Ub());
             if (snapshot.AckId == request.Id)
             {
-                if (snapshot.AckStatus != Resources.StringTable.TH()) throw new InvalidOperationException(Resources.StringTable.sV() + snapshot.AckStatus);
+                if (snapshot.AckStatus != global::Resources.StringTable.TH()) throw new InvalidOperationException(global::Resources.StringTable.sV() + snapshot.AckStatus);
                 row.Snapshot = snapshot; return snapshot;
             }
             if (Environment.TickCount64 >= lastSend)
@@ -103,6 +103,6 @@ public partial class MainWindow
                 lastSend = Environment.TickCount64 + 600;
             }
         }
-        throw new TimeoutException(Resources.StringTable.UC());
+        throw new TimeoutException(global::Resources.StringTable.UC());
     }
 }

@@ -34,8 +34,8 @@ public partial class MainWindow
             {
                 // Falls back to a prefix plus the pid when the row is no longer listed.
                 var name = Rows.FirstOrDefault(row => row.Pid == memory.Pid)?.Name
-                    ?? string.Concat(Resources.StringTable.sr(), memory.Pid.ToString());
-                AppendLog(string.Concat(name, Resources.StringTable.sS()));
+                    ?? string.Concat(global::Resources.StringTable.sr(), memory.Pid.ToString());
+                AppendLog(string.Concat(name, global::Resources.StringTable.sS()));
             }
         }
         catch (OperationCanceledException) when (aou)
@@ -45,7 +45,7 @@ public partial class MainWindow
         {
             if (!aou)
             {
-                AppendLog(string.Concat(Resources.StringTable.ss(), DescribeError(ex)));
+                AppendLog(string.Concat(global::Resources.StringTable.ss(), DescribeError(ex)));
             }
         }
     }
@@ -53,22 +53,22 @@ public partial class MainWindow
     private async Task MarkEarthBeadsAsync(CharacterRow row, GameSnapshot snapshot)
     {
         var bridge = snapshot.Bridge;
-        if (!bridge.Supports(Resources.StringTable.sT()))
+        if (!bridge.Supports(global::Resources.StringTable.sT()))
         {
-            AppendLog(string.Concat(row.Name, Resources.StringTable.st()));
+            AppendLog(string.Concat(row.Name, global::Resources.StringTable.st()));
             return;
         }
 
         if (!EarthBeads.All(bridge).Any())
         {
-            AppendLog(string.Concat(row.Name, Resources.StringTable.Sg()));
+            AppendLog(string.Concat(row.Name, global::Resources.StringTable.Sg()));
             return;
         }
 
         var visitedSlots = new HashSet<int>();
         var markedCount = 0;
         var skippedCount = 0;
-        if (bridge.Supports(Resources.StringTable.sU()))
+        if (bridge.Supports(global::Resources.StringTable.sU()))
         {
             var instance = bridge.Instance;
             var playerX = snapshot.X;
@@ -102,7 +102,7 @@ public partial class MainWindow
                     {
                         snapshot = await WaitForSnapshotAsync(row, snapshot, new BridgeAction(BridgeOperation.SelectBead, bead.Slot, bead.Id, 1, 0, bead.Key), 50);
                     }
-                    catch (InvalidOperationException ex) when (ex.Message.EndsWith(Resources.StringTable.su(), StringComparison.Ordinal))
+                    catch (InvalidOperationException ex) when (ex.Message.EndsWith(global::Resources.StringTable.su(), StringComparison.Ordinal))
                     {
                         retry = true;
                     }
@@ -123,14 +123,14 @@ public partial class MainWindow
                         snapshot = await WaitForSnapshotAsync(row, snapshot, new BridgeAction(BridgeOperation.SelectBead, bead.Slot, bead.Id, 1, 0, bead.Key), 50);
                     }
                 }
-                catch (InvalidOperationException ex) when (ex.Message.StartsWith(Resources.StringTable.sV(), StringComparison.Ordinal))
+                catch (InvalidOperationException ex) when (ex.Message.StartsWith(global::Resources.StringTable.sV(), StringComparison.Ordinal))
                 {
                     anz.AppendDiagnostic(string.Concat(
-                        Resources.StringTable.sv(),
+                        global::Resources.StringTable.sv(),
                         row.Name,
-                        Resources.StringTable.sW(),
+                        global::Resources.StringTable.sW(),
                         slot.ToString(),
-                        Resources.StringTable.aY(),
+                        global::Resources.StringTable.aY(),
                         ex.Message));
                     continue;
                 }
@@ -145,13 +145,13 @@ public partial class MainWindow
                     snapshot = await aob.SnapshotAsync(row.Pid, aof.Token);
                     if (snapshot.Guid != row.Guid || snapshot.Bridge is null)
                     {
-                        AppendLog(string.Concat(row.Name, Resources.StringTable.sw()));
+                        AppendLog(string.Concat(row.Name, global::Resources.StringTable.sw()));
                         return;
                     }
 
                     if (snapshot.Bridge.Instance != instance)
                     {
-                        AppendLog(string.Concat(row.Name, Resources.StringTable.sX()));
+                        AppendLog(string.Concat(row.Name, global::Resources.StringTable.sX()));
                         return;
                     }
 
@@ -200,7 +200,7 @@ public partial class MainWindow
             {
                 snapshot = await WaitForSnapshotAsync(row, snapshot, BridgeAction.MarkBead(bead), 50);
             }
-            catch (InvalidOperationException ex) when (ex.Message.EndsWith(Resources.StringTable.su(), StringComparison.Ordinal))
+            catch (InvalidOperationException ex) when (ex.Message.EndsWith(global::Resources.StringTable.su(), StringComparison.Ordinal))
             {
                 retry = true;
             }
@@ -228,16 +228,16 @@ public partial class MainWindow
                 snapshot = await aob.SnapshotAsync(row.Pid, aof.Token);
                 if (snapshot.Guid != row.Guid || snapshot.Bridge is null)
                 {
-                    AppendLog(string.Concat(row.Name, Resources.StringTable.sw()));
+                    AppendLog(string.Concat(row.Name, global::Resources.StringTable.sw()));
                     return;
                 }
 
                 if (snapshot.Bridge.Box is { Info: 0xE1 } box
                     && box.Receipt != lastReceipt
-                    && snapshot.Bridge.Supports(Resources.StringTable.sx()))
+                    && snapshot.Bridge.Supports(global::Resources.StringTable.sx()))
                 {
                     lastReceipt = box.Receipt;
-                    snapshot = await WaitForSnapshotAsync(row, snapshot, new BridgeAction(BridgeOperation.DismissClientBox, 2, box.Receipt, 1, 0, Resources.StringTable.Db()), 50);
+                    snapshot = await WaitForSnapshotAsync(row, snapshot, new BridgeAction(BridgeOperation.DismissClientBox, 2, box.Receipt, 1, 0, global::Resources.StringTable.Db()), 50);
                     // Skips the mark check for this poll, but the 5-second deadline keeps running.
                     continue;
                 }
@@ -255,9 +255,9 @@ public partial class MainWindow
             {
                 AppendLog(string.Concat(
                     row.Name,
-                    Resources.StringTable.sY(),
+                    global::Resources.StringTable.sY(),
                     bead.Slot.ToString(),
-                    Resources.StringTable.sy()));
+                    global::Resources.StringTable.sy()));
             }
         }
 
@@ -265,18 +265,18 @@ public partial class MainWindow
         // plus 5 visited later with 2 already marked gives 8 - 2 = 6.
         AppendLog(string.Concat(
             row.Name,
-            Resources.StringTable.sZ(),
+            global::Resources.StringTable.sZ(),
             markedCount.ToString(),
-            Resources.StringTable.LookupString417(),
+            global::Resources.StringTable.LookupString417(),
             (visitedSlots.Count - skippedCount).ToString(),
-            Resources.StringTable.sz(),
+            global::Resources.StringTable.sz(),
             snapshot.Scene.ToString(),
-            Resources.StringTable.BQ(),
+            global::Resources.StringTable.BQ(),
             ((int)snapshot.X).ToString(),
-            Resources.StringTable.jV(),
+            global::Resources.StringTable.jV(),
             ((int)snapshot.Z).ToString(),
-            Resources.StringTable.BR(),
-            skippedCount > 0 ? string.Concat(Resources.StringTable.LookupString635(), skippedCount.ToString(), Resources.StringTable.TA()) : Resources.StringTable.BX()));
+            global::Resources.StringTable.BR(),
+            skippedCount > 0 ? string.Concat(global::Resources.StringTable.LookupString635(), skippedCount.ToString(), global::Resources.StringTable.TA()) : global::Resources.StringTable.BX()));
     }
 
     /// <summary>

@@ -259,6 +259,21 @@ public partial class MainWindow
         accountStates.Remove(account);
         accountErrors.Remove(account);
         credentialStore.Remove(account);
+        settings.KnownAccounts.Remove(account);
+        if (settings.LastAccount == account)
+        {
+            settings.LastAccount = string.Empty;
+        }
+        // ToArray is needed because the dictionary is modified inside the loop.
+        foreach (var key in settings.LastCharacters.Keys.Where(key => key.StartsWith(account, StringComparison.Ordinal)).ToArray())
+        {
+            settings.LastCharacters.Remove(key);
+        }
+        foreach (var key in settings.ForgottenSelections.Keys.Where(key => key.StartsWith(account, StringComparison.Ordinal)).ToArray())
+        {
+            settings.ForgottenSelections.Remove(key);
+        }
+        Db.SaveSettings(settings);
         PersistState();
         RefreshDisplay();
         UpdateStatusText();

@@ -416,7 +416,7 @@ public partial class MainWindow
             // de-duplicated in first-seen order.
             return (JsonSerializer.Deserialize<List<CharacterSummary>>(json) ?? new List<CharacterSummary>())
                 .Select(DelegateCache2.Instance2.ParseSlotIdOf)
-                .Where(DelegateCache2.Instance2.IsPositiveNumber)
+                .Where(DelegateCache2.Instance2.IsPositiveNumber2)
                 .Distinct()
                 .ToArray();
         }
