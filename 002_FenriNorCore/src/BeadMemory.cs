@@ -20,7 +20,7 @@ public static class BeadMemory
     /// <summary>
     /// Only these item ids have passcodes that are remembered.
     /// </summary>
-    private static bool Decodable(int id) => id is 30008007 or 30008030 or 30505216;
+    internal static bool Decodable(int id) => id is 30008007 or 30008030 or 30505216;
 
     public static void Use(string file)
     {

@@ -29,6 +29,8 @@ public sealed record BridgeObservation
     public BridgeGraphics? Graphics { get; init; }
     public BridgeHotkey[]? Hotkeys { get; init; }
     public BridgeQuest[]? Quests { get; init; }
+    /// <summary>The world objects around the character (players are kind 2).</summary>
+    public BridgeObject[]? Objects { get; init; }
 
     /// <summary>
     /// Refuses a state whose clock, sequence or epoch lies outside 0..2^53-1 (the numbers a request

@@ -9,7 +9,7 @@ public static class SupportBundle
 {
     private const int MaxLogBytes = 512 * 1024;
 
-    private static readonly string[] LogFiles =
+    internal static readonly string[] LogFiles =
     {
         Names.Log, "ClientBridge.log", "ClientBridge-session.json",
         "WindowsClientInjector.log", "AccountSlate.log", "probe-session.json"
@@ -33,7 +33,7 @@ public static class SupportBundle
         Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory),
             $"FenriNor-support-{DateTime.Now:yyyyMMdd-HHmmss}-{Guid.NewGuid():N}.zip");
 
-    static string? Tail(string path)
+    internal static string? Tail(string path)
     {
         // An absent file returns null and is simply skipped. Only read errors reach the caller and
         // are recorded as missing.

@@ -142,6 +142,33 @@ public partial class App : Application
         catch(Exception exception) when(exception is IOException or UnauthorizedAccessException) {}
         Shutdown(code);
     }
+    private async void VerifyUpdate(bool relaunchedAfterUpdate,bool forceCheck,string? storePath)
+    {
+        // ShutdownMode is OnExplicitShutdown here, so every path ends in Shutdown or in the shown
+        // window, whose closing then ends the app.
+        try
+        {
+            var path=Environment.ProcessPath??throw new IOException("Không xác định được đường dẫn ứng dụng.");
+            var root=new LocalStore().Root;
+            // The first start after an update removes what the applied update left behind.
+            if(relaunchedAfterUpdate)AutoUpdater.CleanupAfterStart(path,Path.Combine(root,"staging"),ClientBuild.Sequence,Path.Combine(root,"install-backup"),null);
+            // Right after an update relaunch the check runs again only with --force-check. When the
+            // flow has applied an update and started the new copy, this copy ends.
+            if((!relaunchedAfterUpdate||forceCheck)&&await AutoUpdateFlow.RunUpdateAsync(true,Environment.GetCommandLineArgs().Skip(1).ToArray(),new LocalStore().AppendDiagnostic)){Shutdown(0);return;}
+            var window=new MainWindow(false,storePath,!firstInstance);
+            MainWindow=window;
+            ShutdownMode=ShutdownMode.OnMainWindowClose;
+            // A pending update is applied only after the window has closed.
+            window.Closed+=(_,_)=>{var update=window.PendingUpdate;if(update is not null)Apply(update);};
+            window.Show();
+        }
+        catch(Exception exception)
+        {
+            SupportDiagnostics.Failure("StartupUpdate",exception);
+            System.Windows.MessageBox.Show("Ứng dụng gặp lỗi bất ngờ: "+exception.Message,"LacAnhKiem_Auto",MessageBoxButton.OK,MessageBoxImage.Error);
+            Shutdown(1);
+        }
+    }
     protected override void OnStartup(StartupEventArgs e)
     {
         base.OnStartup(e);

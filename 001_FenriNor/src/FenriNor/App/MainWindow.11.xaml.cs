@@ -121,6 +121,7 @@ public partial class MainWindow : Window
                 bool started = false;
                 bool restartRequired = false;
                 await item.OperationGate.WaitAsync(_lifecycle.Token);
+                _graphSwitching[item] = true;
                 try
                 {
                     var begin = await _bridge.SnapshotAsync(item.Pid, _lifecycle.Token);
@@ -159,6 +160,7 @@ public partial class MainWindow : Window
                         }
                         catch (Exception ex) { _storage.AppendDiagnostic(StringTable.GraphRestoreFailed() + ex.Message); }
                     }
+                    _graphSwitching.Remove(item);
                     item.OperationGate.Release();
                 }
                 // This runs after the gate is released, so the row processing it starts, which is

@@ -165,10 +165,10 @@ public partial class MainWindow : Window
 
                 try
                 {
-                    GameWindowState state = hide
+                    GameWindowState? state = hide
                         ? await gameWindowManager.HideAsync(clientSettings.ClientRoot, row.Pid, shutdownTokenSource.Token)
                         : await gameWindowManager.ShowAsync(clientSettings.ClientRoot, row.Pid, true, shutdownTokenSource.Token);
-                    row.GameHidden = state.Hidden;
+                    row.GameHidden = state?.Hidden;
                     AppendLog(string.Concat(row.Name, hide ? Localization.MenuText.rn() : Localization.MenuText.rN()));
                 }
                 catch (OperationCanceledException) when (isClosing)
@@ -223,8 +223,8 @@ public partial class MainWindow : Window
         try
         {
             shownPids.Add(row.Pid);
-            GameWindowState state = await gameWindowManager.ShowAsync(clientSettings.ClientRoot, row.Pid, true, shutdownTokenSource.Token);
-            row.GameHidden = state.Hidden;
+            GameWindowState? state = await gameWindowManager.ShowAsync(clientSettings.ClientRoot, row.Pid, true, shutdownTokenSource.Token);
+            row.GameHidden = state?.Hidden;
         }
         catch (OperationCanceledException) when (isClosing)
         {

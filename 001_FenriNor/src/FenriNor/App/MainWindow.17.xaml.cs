@@ -147,6 +147,7 @@ public partial class MainWindow : Window
             reply.Directive.Validate();
             if (!state.IsRunning)
             {
+                state.IsRunning = true;
                 state.DeviceId = reply.MissionId;
                 state.SessionId = missionCatalog.FirstOrDefault(
                     entry => entry.Value.Item1 == reply.MissionId).Key

@@ -69,6 +69,12 @@ public partial class MainWindow : Window
                             using Stream stream = part.GetStream(FileMode.Create, FileAccess.Write);
                             stream.Write(artifact.Item2, 0, artifact.Item2.Length);
                         }
+                        // The manifest part SH() lists each artifact's name, size and SHA-256; the
+                        // check below expects it beside the artifacts.
+                        PackagePart manifest = package.CreatePart(new Uri(global::Resources.StringTable.SH(), UriKind.Relative), BugReportUpload.ContentType(global::Resources.StringTable.SH()), CompressionOption.Maximum);
+                        using Stream manifestStream = manifest.GetStream(FileMode.Create, FileAccess.Write);
+                        System.Text.Json.JsonSerializer.Serialize(manifestStream, export.Artifacts.Select(artifact => new { name = artifact.Name, size = artifact.Data.Length,
+                            sha256 = Convert.ToHexString(SHA256.HashData(artifact.Data)).ToLowerInvariant() }));
                     }
                     // Reopened only after the writer is disposed, because its FileShare.None would
                     // block this open; a mismatch throws InvalidDataException, which the inner

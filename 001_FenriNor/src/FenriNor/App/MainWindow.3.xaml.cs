@@ -149,8 +149,13 @@ public partial class MainWindow : Window
         AccountIdentity.Text = _settings.LastAccount; GamePath.Text = _settings.ClientRoot;
         // Data is persisted only when neither an isolated store nor preview is in use.
         _persist = workflows.Name5 is null && !preview;
-        // The package is disposed at once, and only these two values are kept.
+        // The package is disposed at once, and only these two values are kept. A package that is
+        // missing or does not verify leaves them empty; the client status then reports it.
+        try
+        {
         using (var package = EmbeddedPackageLoader.Load()) { _login_password_sha = package.Profile.LoginSha256; _release_api_key = package.ReleaseSignature; }
+        }
+        catch (Exception ex) when (ex is IOException or InvalidDataException or JsonException) { AppendLog(ex.Message); }
         BuildSettingsPages(); InitializeState(); BuildSettingsContent(); RefreshDisplay(); InitializeServices();
         MainTabs.SelectedIndex = 0; _refresh_timer.Tick += workflows.OnStartupAsync; _keepalive_timer.Tick += workflows.OnTimerTickAsync; _background_timer.Tick += workflows.OnPeriodicRefreshAsync; Loaded += workflows.OnLoaded; Closing += workflows.OnClosing;
     }

@@ -77,8 +77,8 @@ public partial class MainWindow
             await Window.StopAllWorkersAsync();
             Window.refreshSubscription?.Dispose();
             Window.monitorSubscription?.Dispose();
-            Window.bridgeHost.Dispose();
-            Window.agent.Dispose();
+            Window.bridgeHost?.Dispose();
+            Window.agent?.Dispose();
             // Queued rather than called directly so the second Close runs after this handler has
             // returned. isClosing now lets it through.
             Window.Dispatcher.BeginInvoke(new Action(Window.Close));

@@ -1,9 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
+using System.Text.Json;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Threading;
 using FenriNor.Core;
+using Resources;
 
 namespace FenriNor.App;
 
@@ -224,10 +229,11 @@ public partial class MainWindow
         RemoveEntriesForLeaders(_autoScheduleGrid.SelectedItems.OfType<ScheduleRow>().Select(row => row.Entry.Id).ToArray());
     }
 
-    // The rows stand for the teams they lead (the team's source account and guid); their entries go.
+    // A character whose list or toggle was set by hand stops its schedule: the entries of the teams
+    // it leads (the team leader is a character name, as CharacterFilter.IsLeader matches it) go.
     private void RemoveEntriesForLeaders(IEnumerable<CharacterRow> rows) =>
         RemoveEntriesForLeaders(_autoSchedule.Entries.Where(entry => _autoSchedule.Teams.Any(team => team.Id == entry.TeamId
-            && rows.Any(row => row.Account == team.SourceAccount && row.Guid == team.SourceGuid))).Select(entry => entry.Id).ToArray());
+            && rows.Any(row => row.HasCharacter && row.Name == team.Leader))).Select(entry => entry.Id).ToArray());
 
     private void RemoveEntriesForLeaders(IEnumerable<string> entryIds)
     {
@@ -245,4 +251,166 @@ public partial class MainWindow
             _autoScheduleAttention.Text = Texts.ScheduleDeletedPrefix + removed + Texts.ScheduleDeletedSuffix;
         }
     }
+
+    /// <summary>The window-load step: the stored book, then the team list and its rows.</summary>
+    private void LoadSchedules()
+    {
+        RefreshAutoSchedule();
+        PopulateTeamList();
+    }
+
+    /// <summary>
+    /// Every 5 s and when the card shows: reloads the stored book (not in preview) and runs a
+    /// schedule pass. Once the file failed to load, neither happens again, so the broken file is
+    /// never overwritten and nothing runs from a book that is not the stored one.
+    /// </summary>
+    private void RefreshAutoSchedule()
+    {
+        if (!isPremium && !_autoScheduleStorageUnavailable)
+        {
+            try { _autoSchedule = AutoScheduleBook.Load(SchedulePath); }
+            catch (Exception error) when (error is IOException or UnauthorizedAccessException or JsonException or ArgumentException)
+            {
+                _autoScheduleStorageUnavailable = true;
+                AppendLog(Texts.ScheduleLoadPrefix + error.Message);
+            }
+        }
+        UpdateAutoScheduleClock();
+        if (!_autoScheduleStorageUnavailable) _ = RunSchedulesAsync();
+    }
+
+    /// <summary>An action offers the mode box when it has more than one mode to choose from.</summary>
+    private static bool ActionUsesMode(string action) => ActionModes.TryGetValue(action, out var modes) && modes.Count(mode => mode != "All") > 1;
+
+    private bool IsDetachedHelperAction(string action) => ActionUsesMode(action);
+
+    /// <summary>"All" is the placeholder mode that is never offered (ScheduleRow.Modes).</summary>
+    private bool IsNotPlaceholder(string mode) => DelegateCache2.Instance2.IsNotPlaceholderText(mode);
+
+    private bool IsNotNoneMarker(string mode) => IsNotPlaceholder(mode) && mode.Length > 0 && mode != StringTable.None();
+
+    /// <summary>
+    /// Saves and adopts the book (in preview it is only validated and kept). A book that failed to
+    /// load is never saved over. With show the view is refreshed, and a failure is shown on the
+    /// card; otherwise it is logged.
+    /// </summary>
+    private bool SaveScheduleBook(AutoScheduleBook book, bool show)
+    {
+        try
+        {
+            if (_autoScheduleStorageUnavailable) throw new IOException(Texts.ScheduleUnavailable);
+            if (isPremium) book.Validate(); else book.Save(SchedulePath);
+            _autoSchedule = book;
+            if (show) RefreshScheduleView();
+            return true;
+        }
+        catch (Exception error) when (error is IOException or UnauthorizedAccessException or ArgumentException)
+        {
+            if (show) _autoScheduleAttention.Text = error.Message; else AppendLog(StringTable.ScheduleErrorPrefix() + error.Message);
+            return false;
+        }
+    }
+
+    /// <summary>The clock line, and which rows of the selected team are current, past, running or paused.</summary>
+    private void UpdateAutoScheduleClock()
+    {
+        if (_autoScheduleRunStatus is null) return;
+        var now = DateTime.Now;
+        var team = SelectedScheduleTeam;
+        var window = team is null ? null : DailySchedule.Current(_autoSchedule.Entries.Where(entry => entry.TeamId == team.Id), now);
+        var run = window is null ? null : _autoSchedule.Progress(window);
+        foreach (var row in _autoScheduleRows)
+        {
+            row.Current = window?.Entry.Id == row.Entry.Id;
+            row.Past = !row.Current && string.CompareOrdinal(row.Entry.Time, now.ToString("HH:mm")) <= 0;
+            row.IsRunning = row.Current && run is { Completed: false, Skipped: false };
+            row.IsPaused = team?.Enabled == false;
+        }
+        _autoScheduleRunStatus.Text = now.ToString("HH:mm:ss") + (window is null ? "" : $"  {window.Entry.Activity} {window.Start:HH:mm}-{window.End:HH:mm}");
+        ((FrameworkElement)_autoScheduleRunStatus.Parent).Visibility = Visibility.Visible;
+    }
+
+    /// <summary>The action combo changed: the mode box shows for actions with modes and offers them.</summary>
+    private void UpdateAutoScheduleActionControls()
+    {
+        var action = _autoScheduleAction.SelectedItem as string ?? string.Empty;
+        _autoScheduleMode.ItemsSource = ActionModes.TryGetValue(action, out var modes) ? modes.Where(IsNotPlaceholder).ToArray() : [];
+        _autoScheduleMode.SelectedIndex = _autoScheduleMode.Items.Count > 0 ? 0 : -1;
+        _autoScheduleMode.Visibility = IsDetachedHelperAction(action) ? Visibility.Visible : Visibility.Collapsed;
+    }
+
+    private void AutoScheduleGridPreparingCellForEdit(object? sender, DataGridPreparingCellForEditEventArgs e)
+    {
+        if (e.Row.Item is ScheduleRow row) row.IsEditing = true;
+    }
+
+    /// <summary>
+    /// A committed cell is saved once the grid has written it into the row: the row edit is
+    /// committed first, then SaveScheduleRow validates and stores it. Delete stays off meanwhile.
+    /// </summary>
+    private void AutoScheduleGridCellEditEnding(object? sender, DataGridCellEditEndingEventArgs e)
+    {
+        if (e.Row.Item is not ScheduleRow row) return;
+        row.IsEditing = false;
+        if (e.EditAction != DataGridEditAction.Commit) return;
+        Dispatcher.BeginInvoke(() =>
+        {
+            _autoScheduleGridUpdating = true;
+            try { _autoScheduleGrid.CommitEdit(DataGridEditingUnit.Row, true); SaveScheduleRow(row); }
+            finally { _autoScheduleGridUpdating = false; }
+        }, DispatcherPriority.Background);
+    }
+
+    /// <summary>Delete removes the selected entries unless a cell is being edited.</summary>
+    private void AutoScheduleGridPreviewKeyDown(object sender, KeyEventArgs e)
+    {
+        if (e.Key != Key.Delete || _autoScheduleRows.Any(row => row.IsEditing)) return;
+        DeleteSelectedRows();
+        e.Handled = true;
+    }
+
+    /// <summary>The team is still enabled in the book and its entries still give this window now.</summary>
+    private bool IsTeamScheduleCurrent(ScheduleTeam team, ScheduleWindow window)
+    {
+        var closure = new ScheduleTeamClosure { Team4 = team };
+        return scheduleStore.Teams.Any(closure.MatchesEnabledTeam)
+            && DailySchedule.Same(DailySchedule.Current(scheduleStore.Entries.Where(closure.BelongsToTeam), DateTime.Now)!, window);
+    }
+
+    /// <summary>Team id, entry id and window start; TeamFilter.StartsWithTeamId matches keys by the first part.</summary>
+    private static string BuildScheduleKey(ScheduleWindow window) =>
+        string.Join(StringTable.TeamKeySeparator(), window.Entry.TeamId, window.Entry.Id, window.Start.Ticks);
+
+    /// <summary>Stores the run's progress in the book; a failed save ends the pass.</summary>
+    private bool ShouldStartRun(ScheduleRun run) => SaveScheduleBook(scheduleStore.WithRun(run), false);
+
+    /// <summary>The team's latest status; the card shows it for the selected team.</summary>
+    private void StoreTeamStatus(ScheduleTeam team, string status)
+    {
+        _autoScheduleEntryTexts[team.Id] = status;
+        if (SelectedScheduleTeam?.Id == team.Id) _autoScheduleEntryStatus.Text = status;
+    }
+
+    /// <summary>
+    /// A dungeon needs the whole team: every member online and ready, the leader among them. Then
+    /// each ready member whose auto is off is started; the team is done once every member runs auto.
+    /// </summary>
+    private async Task<(bool Done, string Status)> TryStartTeamAsync(ScheduleTeam team, ScheduleWindow window)
+    {
+        var members = new CharacterFilter { Team2 = team, Names3 = GetTeamMembers(team), Owner = this };
+        if (members.Names3.Length == 0) return (false, StringTable.NoTeamMembersText());
+        if (!Rows.Any(members.IsLeader) || Rows.Count(members.IsReadyMember) < members.Names3.Length) return (false, StringTable.WaitingForMembersText());
+        if (Rows.Where(members.IsReadyMember).Any(IsBlockedRow)) return (false, StringTable.MemberBusyText());
+        foreach (var row in Rows.Where(members.IsReadyAutoMember).ToArray())
+        {
+            if (!IsTeamScheduleCurrent(team, window)) break;
+            if (OwnsRow(row) && CanControlRow(row)) await StartAutoAsync(row, false);
+        }
+        return Rows.Where(members.IsReadyMember).All(row => row.AutoEnabled && row.Snapshot.Running)
+            ? (true, StringTable.StartedPrefix() + team.Leader)
+            : (false, StringTable.StartFailedPrefix() + team.Leader + StringTable.StartFailedSuffix());
+    }
+
+    /// <summary>A member restarting, held by the automation rules or busy with a thief run keeps the team waiting.</summary>
+    private bool IsBlockedRow(CharacterRow row) => restartingPids.Contains(row.Pid) || row.SchedulePaused || row.ThiefBusy;
 }

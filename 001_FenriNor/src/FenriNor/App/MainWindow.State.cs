@@ -176,7 +176,8 @@ public partial class MainWindow
     static readonly Dictionary<string, string[]> ActionModes = new();
     static Dictionary<string, string[]> actionModes => ActionModes;
     Dictionary<string, string[]> _scheduleActionOptions => ActionModes;
-    static readonly string[] ScheduleActions = [];
+    // The actions the runner carries out (AutoSchedule.Supported): grinding, the abyss and the dungeons.
+    static readonly string[] ScheduleActions = ["Grinding", "Abyss", .. AutoSchedule.Dungeons];
     static readonly Dictionary<string, string> KnownActions = new();
     static readonly Dictionary<string, (int, int, int, int)> ActionTimings = new();
     static readonly HttpClient Deployment = new();
@@ -190,7 +191,9 @@ public partial class MainWindow
     readonly Dictionary<string, string[]> _menuActions = new();
     readonly Dictionary<int, string> bridgeErrors = new();
     readonly HashSet<int> shownPids = new(), autoEnabledPids = new(), autoPids = new(), restartingPids = new();
-    readonly HashSet<string> completedScheduleKeys = new(), startedKeys = new(), profileSyncsInFlight = new();
+    readonly HashSet<string> completedScheduleKeys = new(), profileSyncsInFlight = new();
+    // The runner stores each member it started under completedScheduleKeys and counts them under startedKeys.
+    HashSet<string> startedKeys => completedScheduleKeys;
     readonly Dictionary<string, DateTime> scheduleCooldowns = new();
     readonly Dictionary<string, (string, Dictionary<string, int>)> missionCatalog = new();
     readonly List<Button> titleButtons = new();
@@ -200,9 +203,11 @@ public partial class MainWindow
         sensorPrimed, titleLocked, isSerialized, hasChanges, isApplyingDraft, isDraftEnabled, isWindowActionRunning, isClosing, isRefreshingClients, beadMemoryLoaded, closing,
         updateBusy, startupUpdateChecked, autoEnableNewClients, allowUnauthorizedClients, isLoggingIn, isRefreshingSessions, isSessionLocked, sessionsLoaded, isBusy, isDebugSession,
         isHidingWindows, keepWindowsVisible, schedulesPaused, isRunningSchedules, isScheduleBlocked, isSampling, usageStopped, isClosed, isDragging, isExiting,
-        _logging_in, _refreshing_identity, _loading_sessions;
+        _refreshing_identity;
+    bool _logging_in => isLoggingIn;
+    bool _loading_sessions { get => isRefreshingSessions; set => isRefreshingSessions = value; }
     byte[]? apt;
-    string? dde, ani, liveRelease, _skillSignature, announcedSect, sessionTag, titleNotice, titleHeader, titleDetail, desktopVersion, memoryUsageText, cpuFreeText, skillIconPath;
+    string? dde, ani, liveRelease, _skillSignature, announcedSect, sessionTag, titleNotice, titleHeader, desktopVersion, memoryUsageText, cpuFreeText, skillIconPath;
     ClientUpdateState clientState;
     ComboBox _autoScheduleAction, _autoScheduleMode, _autoScheduleTeam;
     TextBlock _autoScheduleAttention, _autoScheduleEntryStatus, _autoScheduleRunStatus, engineHeading, selectionInfo;

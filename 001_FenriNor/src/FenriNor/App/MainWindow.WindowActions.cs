@@ -256,6 +256,7 @@ public partial class MainWindow
         }
 
         authSessions.Remove(account);
+        storedSessions.Remove(account);
         accountStates.Remove(account);
         accountErrors.Remove(account);
         credentialStore.Remove(account);
@@ -315,6 +316,7 @@ public partial class MainWindow
         }
 
         authSessions.Clear();
+        storedSessions.Clear();
         accountStates.Clear();
         accountErrors.Clear();
         Rows.Clear();
@@ -366,7 +368,7 @@ public partial class MainWindow
                 try
                 {
                     var state = await windowController.HideAsync(settings.ClientRoot, row.Pid, shutdownCts.Token);
-                    row.GameHidden = state.Hidden;
+                    row.GameHidden = state?.Hidden;
                 }
                 catch (OperationCanceledException) when (isClosing)
                 {

@@ -303,6 +303,11 @@ public partial class MainWindow
         updateMenuItem.Click += OnUpdateMenuItemClick;
         menu.Items.Add(updateMenuItem);
         menu.SubmenuOpened += OnUpdateSubmenuOpened;
+        // The menu holding the item shows the running version; each time it loads, an interactive
+        // update check runs.
+        var header = new ClientHeaderUpdater { Owner = this, HeaderItem = menu };
+        menu.Loaded += header.UpdateHeader;
+        menu.Loaded += header.OnHeaderLoadedAsync;
     }
 
     private void RefreshUpdateMenuHeader()

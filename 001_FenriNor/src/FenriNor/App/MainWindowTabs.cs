@@ -278,7 +278,7 @@ public partial class MainWindow
                     }
                     else
                     {
-                        leaf.Click += (_, _) => OnMenuCommand(item.Label);
+                        leaf.Click += (_, _) => HandleMenuAction(item.Label);
                         var tip = GetTooltipText(name, item.Label);
                         if (tip is not null) leaf.ToolTip = tip;
                     }

@@ -9,7 +9,7 @@ internal partial class MenuText
     /// <summary>
     /// One slot per entry; null means the entry is not loaded yet.
     /// </summary>
-    private static readonly string?[] cache = new string?[886];
+    private static readonly string?[] cache = new string?[889];
 
     /// <summary>
     /// The packed string store these entries are read from is not part of this source, so every
@@ -2676,6 +2676,15 @@ internal partial class MenuText
     }
     public static string vg() {
       return cache[885] ?? LoadString(885, 0, 0);
+    }
+    public static string GraphRestartConfirm() {
+      return cache[886] ?? LoadString(886, 0, 0);
+    }
+    public static string ThiefCommand() {
+      return cache[887] ?? LoadString(887, 0, 0);
+    }
+    public static string ThiefPath() {
+      return cache[888] ?? LoadString(888, 0, 0);
     }
 }
 }

@@ -1,0 +1,95 @@
+using System.IO.Compression;
+using System.Text;
+using System.Text.Json;
+
+namespace FenriNor.Core.Tests;
+
+/// <summary>The bug report's in-memory bundle (W23) and the Core rules the schedule runner rests on (W15).</summary>
+public sealed class SupportAndScheduleTests : IDisposable
+{
+    private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "fenrinor-support-" + Guid.NewGuid().ToString("N"))).FullName;
+
+    public void Dispose() => Directory.Delete(_dir, true);
+
+    [Fact]
+    public void BugReportBundleCarriesTheCollectedArtifactsAndUploadsAsOneLog()
+    {
+        // The artifacts as SubmitSupportReportAsync collects them.
+        List<object> artifacts = [WindowsProvenanceArtifacts.Collect(_dir)];
+        var timeline = SupportTimeline.Export(Environment.ProcessPath!);
+        if (timeline.Log != default) artifacts.Add(timeline.Log);
+        artifacts.AddRange(LocalSupportArtifacts.Collect());
+        artifacts.AddRange(LogExport.Export("12:00 sign-in Authorization: Bearer abc123secret ok"));
+        byte[] png = [137, 80, 78, 71, 13, 10, 26, 10, 1];
+
+        var export = SupportBundle.Export(null, "acc", null, null, [new("Window screenshot", "window.png", png)], artifacts, "");
+
+        Assert.Equal("report.json", export.Artifacts[0].Name);
+        Assert.Equal(png, export.Artifacts.Single(part => part.Name == "images/window.png").Data);
+        var log = Encoding.UTF8.GetString(export.Artifacts.Single(part => part.Name == "logs/window.log").Data);
+        Assert.DoesNotContain("abc123secret", log);
+        Assert.Contains("[redacted]", log);
+        Assert.Equal(artifacts.Count + 2, export.Files);
+        using var stream = new MemoryStream();
+        using (var zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
+            foreach (var (name, data) in export.Artifacts)
+                using (var entry = zip.CreateEntry(name).Open()) entry.Write(data);
+
+        var prepared = BugReportUpload.Prepare("It froze.", [new BugUploadFile("image", "window.png", png), new BugUploadFile("log", "bundle.zip", stream.ToArray())]);
+
+        Assert.Equal(["image1.png", "logs.zip"], prepared.Select(file => file.Name));
+    }
+
+    [Fact]
+    public void BundleSanitizesObjectArtifactsAsJsonAndKeepsNamedPartsAsTheyAre()
+    {
+        byte[] raw = Encoding.UTF8.GetBytes("access_token=kept-as-is");
+        var provenance = WindowsProvenanceArtifacts.Collect(Path.Combine(_dir, "missing"));
+
+        var export = SupportBundle.Export(null, "Bearer summarysecret", null, null, null, [provenance, new { note = "refresh_token=hidden1" }, ("raw.bin", raw)], "notice");
+
+        var report = Encoding.UTF8.GetString(export.Artifacts[0].Data);
+        var note = Encoding.UTF8.GetString(export.Artifacts.Single(part => part.Name == "artifacts/2.json").Data);
+        using var provenanceJson = JsonDocument.Parse(export.Artifacts.Single(part => part.Name == "artifacts/1.json").Data);
+        Assert.DoesNotContain("summarysecret", report);
+        Assert.DoesNotContain("hidden1", note);
+        Assert.False(provenanceJson.RootElement.GetProperty("available").GetBoolean());
+        Assert.Equal(raw, export.Artifacts.Single(part => part.Name == "raw.bin").Data);
+        Assert.Empty(LogExport.Export("  \n "));
+    }
+
+    [Fact]
+    public void RunProgressSurvivesTheBookFileForItsWindowOnly()
+    {
+        // The runner stores each pass's run and reloads the book every 5 s; a waiting run must come
+        // back with its BusySince and receipts, and the next day's window starts a new run.
+        var path = Path.Combine(_dir, "auto-schedule.v2.json");
+        var team = new ScheduleTeam { SourceAccount = "acc", SourceGuid = "g", Leader = "Lead" };
+        var entry = new AutoSchedule { TeamId = team.Id, Action = "Grinding", Time = "07:30" };
+        var window = DailySchedule.Current([entry], new DateTime(2024, 5, 10, 9, 0, 0))!;
+        var run = new ScheduleRun { TeamId = team.Id, EntryId = entry.Id, Start = window.Start, BusySince = window.Start.AddMinutes(2), Status = "waiting", Receipts = [new("acc", "g", "pending")] };
+
+        new AutoScheduleBook { Teams = [team], Entries = [entry] }.WithRun(run).Save(path);
+        var book = AutoScheduleBook.Load(path);
+
+        var stored = book.Progress(window)!;
+        Assert.Equal(run.BusySince, stored.BusySince);
+        Assert.Equal(run.Receipts, stored.Receipts);
+        Assert.Null(book.Progress(DailySchedule.Current([entry], new DateTime(2024, 5, 11, 9, 0, 0))!));
+    }
+
+    [Fact]
+    public void BookKeepsTheNewestThousandRunsAndRefusesARepeatedRun()
+    {
+        var team = new ScheduleTeam { SourceAccount = "acc", SourceGuid = "g", Leader = "Lead" };
+        var entry = new AutoSchedule { TeamId = team.Id, Action = "Abyss", Time = "08:00" };
+        var book = new AutoScheduleBook { Teams = [team], Entries = [entry] };
+        var first = new DateTime(2024, 1, 1, 8, 0, 0);
+
+        for (var day = 0; day <= 1000; day++) book = book.WithRun(new ScheduleRun { TeamId = team.Id, EntryId = entry.Id, Start = first.AddDays(day) });
+
+        Assert.Equal(1000, book.Runs.Count);
+        Assert.DoesNotContain(book.Runs, run => run.Start == first);
+        Assert.Throws<ArgumentException>((book with { Runs = [book.Runs[0], book.Runs[0]] }).Validate);
+    }
+}
