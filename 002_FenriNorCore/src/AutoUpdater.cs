@@ -327,6 +327,28 @@ public sealed partial class AutoUpdater
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
     }
 
+    // Simple two-step update with rollback: move the current executable out, move the new one
+    // in. If the second fails, put the first back.
+    static void SwapIn(string candidate, string installedExecutable, string retired)
+    {
+        Publish(installedExecutable, retired);
+        try
+        {
+            File.Move(candidate, installedExecutable);
+            // File.Copy carried over the staged file's attributes, so the hidden flag is
+            // cleared on the live executable.
+            RevealSignature(installedExecutable);
+        }
+        catch
+        {
+            // Publish hid the retired file, so it has to be unhidden once it is back under the
+            // installed name.
+            File.Move(retired, installedExecutable);
+            RevealSignature(installedExecutable);
+            throw;
+        }
+    }
+
     static void Publish(string source, string destination)
     {
         // A destination that cannot be deleted is moved aside under a unique name and hidden.
@@ -385,24 +407,7 @@ public sealed partial class AutoUpdater
                     StringTable.DesktopExecutableName()).Sequence != release.Sequence)
                 throw new InvalidDataException(StringTable.PatchCandidateMismatch());
 
-            // Simple two-step update with rollback: move the current executable out, move the new one
-            // in. If the second fails, put the first back.
-            Publish(installedExecutable, retired);
-            try
-            {
-                File.Move(candidate, installedExecutable);
-                // File.Copy carried over the staged file's attributes, so the hidden flag is
-                // cleared on the live executable.
-                RevealSignature(installedExecutable);
-            }
-            catch
-            {
-                // Publish hid the retired file, so it has to be unhidden once it is back under the
-                // installed name.
-                File.Move(retired, installedExecutable);
-                RevealSignature(installedExecutable);
-                throw;
-            }
+            SwapIn(candidate, installedExecutable, retired);
 
             try
             {
@@ -468,18 +473,7 @@ public sealed partial class AutoUpdater
         {
             if (ReleaseVerifier.VerifyEmbeddedDesktop(candidate, keys)?.Sequence != release.Sequence)
                 throw new InvalidDataException(StringTable.PatchCandidateMismatch());
-            Publish(installedExecutable, retired);
-            try
-            {
-                File.Move(candidate, installedExecutable);
-                RevealSignature(installedExecutable);
-            }
-            catch
-            {
-                File.Move(retired, installedExecutable);
-                RevealSignature(installedExecutable);
-                throw;
-            }
+            SwapIn(candidate, installedExecutable, retired);
         }
         finally
         {
