@@ -172,6 +172,10 @@ public partial class App : Application
     protected override void OnStartup(StartupEventArgs e)
     {
         base.OnStartup(e);
+        // The windows look these up by table entry. Brushes go in before styles: keys that coincide
+        // then hold the style, which the windows cast to; their brush lookups tolerate that.
+        foreach(var (key,brush) in new[]{(Messages.StringTable.TextBrushKey(),SystemColors.ControlTextBrush),(Messages.StringTable.MutedBrushKey(),SystemColors.GrayTextBrush),(Messages.StringTable.HintBrushKey(),SystemColors.GrayTextBrush),(Messages.StringTable.LookupString554(),SystemColors.ActiveBorderBrush),(Messages.StringTable.LookupString80(),SystemColors.WindowBrush)})Resources[key]=brush;
+        foreach(var key in new[]{Messages.StringTable.LookupString485(),Messages.StringTable.LookupString486(),Messages.StringTable.AccountGridStyleKey(),Messages.StringTable.SectionStyleKey(),Messages.StringTable.GridStyleKey()})Resources[key]=new Style();
         // "--preview-window" followed by two values always takes this hidden-window path. The
         // screenshot path further down runs only when exactly one value follows the flag, as in
         // "--preview-window out.png".

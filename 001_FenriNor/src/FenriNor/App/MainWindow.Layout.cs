@@ -217,7 +217,7 @@ public partial class MainWindow
     /// <summary>Advanced keys (the shared store's) are the flagged ones.</summary>
     static bool IsKnownLabel(string key) => IsAdvancedKey(key);
 
-    Brush FindBrush(string key) => (Brush)FindResource(key);
+    Brush? FindBrush(string key) => FindResource(key) as Brush;
 
     void ApplyMenuStyle(Menu menu, string key)
     {
