@@ -85,7 +85,7 @@ public static class SupportBundle
     // Bounded, atomically created diagnostic archive.
     public static SupportExport Create(string output, string root, string executable,
         string? client = null, string? description = null, IReadOnlyList<SupportImage>? images = null,
-        bool windowsEvents = true)
+        bool windowsEvents = true, bool removeAfterExport = false)
     {
         output = Path.GetFullPath(output);
         root = Path.GetFullPath(root);
@@ -105,6 +105,7 @@ public static class SupportBundle
         var temp = output + ".part-" + Guid.NewGuid().ToString("N") + ".tmp";
         var entries = new List<object>();
         var missing = new List<object>();
+        var exportedLogs = new List<string>();
         client ??= Json(root);
         try
         {
@@ -160,6 +161,7 @@ public static class SupportBundle
                                     // Distinguish an absent file from a
                                     // present file whose read failed.
                                     if (text is not null) PutText(support.Prefix + "/" + name, text, entries, zip);
+                                    if (text is not null && support.Path == root) exportedLogs.Add(path);
                                 }
                                 catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
                                 { missing.Add(new { name = support.Prefix + "/" + name, error = ex.GetType().Name }); }
@@ -230,6 +232,8 @@ public static class SupportBundle
             // check above, the move throws. The finally block then deletes the temp file and no
             // partial archive is left at the output path.
             File.Move(temp, output);  // final archive appears only when complete
+            // Only once the archive is in place are the exported logs of the given root removed.
+            if (removeAfterExport) foreach (var path in exportedLogs) File.Delete(path);
             return new SupportExport(output, entries.Count, new FileInfo(output).Length);
         }
         finally { if (File.Exists(temp)) File.Delete(temp); }

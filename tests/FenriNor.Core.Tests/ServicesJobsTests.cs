@@ -144,6 +144,24 @@ public sealed class ServicesJobsTests : IDisposable
     }
 
     [Fact]
+    public void SupportBundleCreateRemovesTheExportedLogsOfItsRootOnceAsked()
+    {
+        var root = Directory.CreateDirectory(Path.Combine(_dir, "data")).FullName;
+        File.WriteAllText(Path.Combine(root, Names.Log), "login ok\n");
+        File.WriteAllText(Path.Combine(root, "ClientBridge.log"), "bridge up\n");
+        SupportDiagnostics.SaveClients(root, []);
+        var executable = Path.Combine(_dir, "FenriNor.exe");
+        File.WriteAllBytes(executable, [1, 2]);
+        var output = Path.Combine(_dir, "support.zip");
+
+        SupportBundle.Create(output, root, executable, removeAfterExport: true);
+
+        using var zip = ZipFile.OpenRead(output);
+        Assert.NotNull(zip.GetEntry("desktop/ClientBridge.log"));
+        Assert.Equal(["bridge-session.json"], Directory.GetFiles(root).Select(Path.GetFileName));
+    }
+
+    [Fact]
     public async Task BugReportUploadSendsTheReportEveryPartAndComplete()
     {
         var id = new string('c', 32);

@@ -34,12 +34,14 @@ static class Bootstrap2
                                 !s[diagIndex + 1].StartsWith("--", StringComparison.Ordinal)
                                     ? s[diagIndex + 1]
                                     : SupportBundle.DefaultOutput();
-                // A value after --remove-after-export only overrides the diagnostics root.
+                // A value after --remove-after-export only overrides the diagnostics root. Removal
+                // is requested on every export whether or not the flag is given.
                 int removeIndex = Array.IndexOf(s, "--remove-after-export");
                 string root = removeIndex >= 0 && removeIndex + 1 < s.Length
                     ? s[removeIndex + 1]
                     : SupportDiagnostics.DefaultRoot;
-                SupportExport exported = SupportBundle.Create(output, root, Environment.ProcessPath);
+                SupportExport exported = SupportBundle.Create(output, root, Environment.ProcessPath,
+                    removeAfterExport: true);
                 // With --quiet the exit code is the only result: 0 for success, 1 for failure.
                 if (!s.Contains("--quiet"))
                     MessageBoxW(0, "Đã tạo gói chẩn đoán tại:\n" + exported.Path,
@@ -90,7 +92,7 @@ static class Bootstrap2
                     try
                     {
                         SupportExport exported = SupportBundle.Create(SupportBundle.DefaultOutput(),
-                            SupportDiagnostics.DefaultRoot, Environment.ProcessPath);
+                            SupportDiagnostics.DefaultRoot, Environment.ProcessPath, removeAfterExport: true);
                         MessageBoxW(0, "Đã tạo gói chẩn đoán tại:\n" + exported.Path,
                             "Lắc Anh Kiệm", 0x40);
                     }

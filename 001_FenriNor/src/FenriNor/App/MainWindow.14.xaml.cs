@@ -217,6 +217,10 @@ public partial class MainWindow : Window
             {
                 lastClientsSavedAt = DateTimeOffset.UtcNow;
                 SupportDiagnostics.SaveClients(appStorage.Root, Rows.Select(ToSupportClientState));
+                // The support export reads the linked client from the bridge session held (Names.Session).
+                if (bridgeSessions.Values.FirstOrDefault(session => session.Guid is not null) is { Guid: { } guid })
+                    try { LocalStore.Atomic(Path.Combine(appStorage.Root, Names.Session), System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(new { Guid = guid })); }
+                    catch (Exception error) when (error is IOException or UnauthorizedAccessException) { }
             }
         }
     }
