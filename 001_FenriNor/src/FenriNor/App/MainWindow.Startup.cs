@@ -142,7 +142,7 @@ public partial class MainWindow
             row.Snapshot = row.Snapshot with { Guid = "preview-" + i, Name = "Preview " + (i + 1), Level = 80 + i, Hp = 1, MaxHp = 1, Mp = 1, MaxMp = 1 };
             Rows.Add(row);
         }
-        MainTabs.SelectedIndex = 0;
+        MainTabs.SelectedItem = _sessionsTab;
         UpdateStatusText();
     }
 
