@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using System.Text.Json;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 using System.Windows.Threading;
 using FenriNor.Core;
 using Resources;
@@ -15,6 +16,7 @@ namespace FenriNor.App;
 public partial class MainWindow
 {
     Window? reportWindow;
+    Grid? titleBar;
 
     /// <summary>The title's detail: free CPU and free memory, as RefreshUsage last sampled them.</summary>
     string titleDetail => cpuFreeText + StringTable.TitleSeparator() + memoryUsageText;
@@ -174,12 +176,34 @@ public partial class MainWindow
     void SetupWindow()
     {
         SubscribeEvents();
+        BuildTitleBar();
         var hook = new HwndHookInstaller { Owner = this };
         SourceInitialized += hook.OnSourceInitialized;
         Closed += hook.OnClosed;
         // Every 4 s once the sessions are loaded: CPU and memory in the title, and the client status.
         statusTimer.Tick += (_, _) => { RefreshUsage(); _ = RefreshClientStatusAsync(); };
         _update_timer.Tick += async (_, _) => await CheckClientUpdate(false);
+    }
+
+    /// <summary>
+    /// The custom title bar on top of rootPanel: the title, then the factory's minimize and close
+    /// buttons. The caption height matches the bar, and WndProc answers its hit test.
+    /// </summary>
+    void BuildTitleBar()
+    {
+        titleBar = new Grid { Height = 30, Background = Brushes.White };
+        titleBar.ColumnDefinitions.Add(new() { Width = new GridLength(1, GridUnitType.Star) });
+        var factory = new TitleBarButtonFactory { Grid4 = titleBar, Owner = this };
+        var title = new TextBlock { Margin = new Thickness(8, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
+        title.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding(nameof(Title)) { Source = this });
+        titleBar.Children.Add(title);
+        titleBar.MouseLeftButtonDown += factory.OnTitleBarMouseDown;
+        // Add sizes the button columns as Auto; each button is 40 wide.
+        factory.CreateTitleButton("\u2013", 1, factory.OnMaximizeClick).Width = 40;
+        factory.CreateTitleButton("\u2715", 2, factory.OnCloseClick).Width = 40;
+        DockPanel.SetDock(titleBar, Dock.Top);
+        rootPanel.Children.Insert(0, titleBar);
+        System.Windows.Shell.WindowChrome.SetWindowChrome(this, new System.Windows.Shell.WindowChrome { CaptionHeight = titleBar.Height, GlassFrameThickness = new Thickness(0), UseAeroCaptionButtons = false });
     }
 
     /// <summary>The values the title and the update item compare against start as the table's "none" entries.</summary>
@@ -269,8 +293,20 @@ public partial class MainWindow
         reportWindow?.Close();
     }
 
-    /// <summary>No message is handled here; every message goes on to WPF.</summary>
-    IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled) => IntPtr.Zero;
+    /// <summary>
+    /// WM_NCHITTEST (0x84): the title bar is caption (2) except its buttons. Every other message,
+    /// and every other point, goes on to WPF.
+    /// </summary>
+    IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+    {
+        if (msg != 0x84 || titleBar is not { IsVisible: true }) return IntPtr.Zero;
+        var position = lParam.ToInt64();
+        var probe = new PointInRectChecker { Point = rootPanel.PointFromScreen(new Point((short)(position & 0xFFFF), (short)((position >> 16) & 0xFFFF))) };
+        var buttons = new ButtonBoundsProvider { Element = rootPanel };
+        if (!probe.ContainsPoint(new Rect(0, 0, rootPanel.ActualWidth, titleBar.ActualHeight)) || titleButtons.Select(buttons.GetButtonBounds).Any(probe.ContainsPoint)) return IntPtr.Zero;
+        handled = true;
+        return 2;
+    }
 
     /// <summary>The first usage sample only primes the CPU counter, so it is taken as soon as the window exists.</summary>
     void OnWindowReady() { if (!isPremium) RefreshUsage(); }
