@@ -23,8 +23,7 @@ public partial class MainWindow
     /// drafts and the skill panel follows the selection. The settings tab gets the team boxes the
     /// schedules read and the classic options (BuildSettingsContent later moves that tab's content
     /// into its Expander); the schedule card goes into the jobs rail, the profile list into the
-    /// preview host, the trade chat into its tab, and the classic search panel takes the sign-in
-    /// inputs' place in the account tab.
+    /// preview host, and the classic search panel takes the sign-in inputs' place in the account tab.
     /// </summary>
     void BuildSettingsPages()
     {
@@ -35,7 +34,6 @@ public partial class MainWindow
         settingsPage.Children.Add(BuildOptionsPanel());
         _jobsRail.Child = BuildLayout();
         previewHost.Content = BuildLayout2();
-        ChatGrid.ItemsSource = chatMessages;
         var at = LoginPanel.Children.IndexOf(AccountIdentity);
         foreach (var element in new FrameworkElement[] { list, accountInput, classicPasswordInput, loginButton }) Detach(element);
         LoginPanel.Children.Insert(at, BuildSearchPanel());
