@@ -88,8 +88,9 @@ public partial class MainWindow
 
     /// <summary>
     /// --write-diagnostics: a preview window on its own temporary store is built, filled and laid
-    /// out off screen; every check that passes is counted. A failed check throws, and App writes
-    /// the error instead.
+    /// out off screen (tabs, account list, team schedule, report), and a second instance on the
+    /// same store builds the menu; every check that passes is counted. A failed check throws, and
+    /// App writes the error instead.
     /// </summary>
     public static object RunPreviewScenario()
     {
@@ -110,6 +111,27 @@ public partial class MainWindow
                 state.MeasureAndArrange();
                 context.EnsureCondition(state.Window.MainTabs.SelectedIndex == tab, "tab " + tab);
             }
+            // The account list holds the sample character's account, and selecting that row selects it.
+            var account = state.Window.list.Items.Cast<object>().FirstOrDefault(state.MatchesAccountObject);
+            context.EnsureCondition(account is not null, "account row");
+            state.Window.list.SelectedItem = account;
+            context.EnsureCondition(state.Window.list.SelectedItems.OfType<AccountRow>().Any(state.MatchesAccount), "account selected");
+            // The character leads a team: its lines name it, and an entry at the first slot lands in
+            // the owner's schedule book.
+            ((TextBox)state.Owner.controlsByKey[MainControlKind.Members]).Text = state.CharacterRow.Name;
+            state.Owner.PopulateTeamList();
+            var team = state.Owner.SelectedScheduleTeam;
+            context.EnsureCondition(team is not null && state.HasTeamLines(team) && state.GetTeamLines(team).Contains(state.CharacterRow.Name), "team lines");
+            state.Owner._autoScheduleTime.Text = StringTable.FirstSlotTime();
+            state.Owner._autoScheduleAction.SelectedIndex = 0;
+            state.Owner.SaveSchedule();
+            context.EnsureCondition(state.Owner._autoSchedule.Entries.Any(state.IsSelectedSlot), "schedule slot");
+            // A second instance on the same store hosts the menu; every root is found by its tag.
+            state.Host = new MainWindow(true, context.Name9, true);
+            state.Host.Closed += context.TrackWindowClosed;
+            context.Windows.Add(state.Host);
+            state.Host.OnMainMenuLoaded(state.Host.mainMenu, new RoutedEventArgs());
+            foreach (var name in state.Host._menus.Keys) context.EnsureCondition(state.FindMenuItem(name).Tag as string == name, "menu " + name);
             state.Window.ShowPreviewReport(false);
             state.Element = state.Window.BugReportContent;
             state.MeasureAndArrange();
@@ -119,6 +141,10 @@ public partial class MainWindow
             state.Window.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(state.StopFrame));
             Dispatcher.PushFrame(state.StopFrame2);
             foreach (var window in context.Windows) window.Close();
+            // The Closed handlers run before the count is compared.
+            state.SecondStopFrame = new DispatcherFrame();
+            state.Window.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(state.StopSecondFrame));
+            Dispatcher.PushFrame(state.SecondStopFrame);
             context.EnsureCondition(context.Count == context.Windows.Count, "windows closed");
             return new { status = "passed", checks = context.Index14 };
         }
@@ -134,7 +160,10 @@ public partial class MainWindow
     /// <summary>Preview: the tutorial tab of the classic layout, where the video is, or back to the first tab.</summary>
     public void ShowPreviewClassicVideo(bool show) { if (isPremium) PreviewClassicTab(show ? 2 : 0); }
 
-    /// <summary>Preview has no sessions or clients, so the dashboard shows three sample characters.</summary>
+    /// <summary>
+    /// Preview has no sessions or clients, so the dashboard shows three sample characters; their
+    /// account counts as known, so the account lists offer it.
+    /// </summary>
     public void ShowPreviewDashboard()
     {
         if (!isPremium) return;
@@ -143,7 +172,9 @@ public partial class MainWindow
             var row = CharacterRow.Pending(1000 + i, "preview");
             row.Snapshot = row.Snapshot with { Guid = "preview-" + i, Name = "Preview " + (i + 1), Level = 80 + i, Hp = 1, MaxHp = 1, Mp = 1, MaxMp = 1 };
             Rows.Add(row);
+            if (!settings.KnownAccounts.Contains(row.Account)) settings.KnownAccounts.Add(row.Account);
         }
+        RefreshAccountLists();
         MainTabs.SelectedItem = _sessionsTab;
         UpdateStatusText();
     }
