@@ -2,6 +2,9 @@ namespace FenriNor.Core;
 
 public static class AcBaAnnouncement
 {
+	/// <summary>What Sect returns for text that names no single sect.</summary>
+	public const string Unknown = "UNKNOWN_INCOMPATIBLE";
+
 	private static readonly (string Sect, string[] Words)[] Sects =
 	[
 		("Boranı",["Boranı"]),
@@ -25,11 +28,11 @@ public static class AcBaAnnouncement
 		// and null text throws.
 		if (!(text.Contains("MLG", StringComparison.OrdinalIgnoreCase) && text.Contains("Autocheque", StringComparison.OrdinalIgnoreCase))
 		    && text.IndexOf("MLS", StringComparison.OrdinalIgnoreCase) < 0)
-			return "UNKNOWN_INCOMPATIBLE";
+			return Unknown;
 		// A category counts once, however many of its words appear.
 		var matches = Sects.Where(x => x.Words.Any(b => text.Contains(b, StringComparison.OrdinalIgnoreCase))).Select(x => x.Sect).ToArray();
 		// No match and several matches both give the unknown marker, so the order of Sects never
 		// changes the result.
-		return matches.Length == 1 ? matches[0] : "UNKNOWN_INCOMPATIBLE";
+		return matches.Length == 1 ? matches[0] : Unknown;
 	}
 }

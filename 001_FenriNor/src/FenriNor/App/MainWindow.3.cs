@@ -44,7 +44,7 @@ public partial class MainWindow : Window
             try
             {
                 // Read on the UI thread, since the text box cannot be touched inside Task.Run.
-                string logText = ald.Text;
+                string logText = string.Join(Environment.NewLine, Logs.Items.Cast<object>());
                 SupportExport export = await Task.Run(() =>
                 {
                     List<object> artifacts = [WindowsProvenanceArtifacts.Collect(clientRoot)];

@@ -227,6 +227,8 @@ public partial class MainWindow : Window
         authSessions[session.Account.Name]=session;
         // This timestamp feeds the 60-second window in IsSessionActive.
         _session_seen[session.Account.Name]=DateTimeOffset.UtcNow;
+        // LogoutAll stopped the schedule refresh; a session coming back starts it again.
+        scheduleTimer.Start();
         RefreshSessionList();
         UpdateStatusText();
         RefreshDisplay();

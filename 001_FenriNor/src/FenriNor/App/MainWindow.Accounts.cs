@@ -195,7 +195,7 @@ public partial class MainWindow
                 s.ClassId, s.Protocol, null!, b.Social!, b.Box is { } box ? new(box.Receipt, box.Info, box.Text) : null!,
                 (b.Party ?? []).Select(member => new Bootstrap.EnrollmentRecord<int, string, int, string, bool>(member.Slot, member.Guid, member.Level, member.Name, member.Kin)).ToArray(),
                 b.Chat?.Seq, (b.Quests ?? []).Select(quest => quest.Script).ToArray()),
-            draftStore.LoadDraftSettings(row.Account, row.Guid));
+            draftStore.LoadDraftSettings(MenuText.CharacterDraftPrefix() + row.Account, row.Guid));
     }
 
     Bootstrap.AccountAuthorization<string, bool> ToAccountAuthorization(string account) => new(account, IsSessionReady(account));

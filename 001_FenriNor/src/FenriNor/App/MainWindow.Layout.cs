@@ -454,11 +454,11 @@ public partial class MainWindow
     static string ResolveRowSetting(CharacterRow row, ref RowMatrixHolder holder) =>
         holder.Matrix.FirstOrDefault(new CharacterNameRowFilter { Character9 = row }.MatchesCharacterName) is { } pair ? DelegateCache2.Instance2.GetFirstField(pair) : StringTable.None();
 
-    /// <summary>The last characters remembered for the selected row's account, else for the last account.</summary>
+    /// <summary>The names of the last characters remembered for the selected row's account, else for the last account.</summary>
     void UpdateLastCharacterText()
     {
         var account = (CharacterGrid.SelectedItem as CharacterRow)?.Account ?? settings.LastAccount;
-        selectionInfo?.Text = string.Join(StringTable.ListSeparator(), settings.LastCharacters.Where(pair => pair.Key.StartsWith(account, StringComparison.Ordinal)).Select(pair => pair.Value));
+        selectionInfo?.Text = string.Join(StringTable.ListSeparator(), settings.LastCharacters.Where(pair => pair.Key.StartsWith(account, StringComparison.Ordinal)).Select(pair => System.Text.Json.JsonSerializer.Deserialize<RememberedCharacter>(pair.Value)?.DisplayName));
     }
 
     /// <summary>The check box adds this program to, or removes it from, the user's Windows start-up programs.</summary>

@@ -24,11 +24,12 @@ public partial class MainWindow
         var clientRoot = aoc.ClientRoot;
         var selectedIds = FilterDistinctIds(Rows, ids);
         var trimGameMemory = aoc.TrimGameMemory;
+        var windows = gameMemory;
         try
         {
             // Inputs are captured first so the background work reads no window state. The token
             // only stops Task.Run from starting; Sm does not receive it.
-            var memory = await Task.Run(() => new hy(clientRoot, trimGameMemory).Sm(selectedIds), aof.Token);
+            var memory = await Task.Run(() => new hy(windows, clientRoot, trimGameMemory).Sm(selectedIds), aof.Token);
             // aou is checked again because it may have changed during the await.
             if (memory.Trimmed && !aou)
             {

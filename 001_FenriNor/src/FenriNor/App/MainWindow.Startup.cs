@@ -182,13 +182,14 @@ public partial class MainWindow
         _update_timer.Tick += async (_, _) => await CheckClientUpdate(false);
     }
 
-    /// <summary>The values the title and the update item compare against start as the table's "none" entries.</summary>
+    /// <summary>The values the title and the update item compare against start as the table's "none" entries; the window owns its dialogs.</summary>
     void InitializeState()
     {
         titleNotice = StringTable.None();
         announcedSect = StringTable.NoSect();
         cpuFreeText = memoryUsageText = StringTable.UnknownValue();
         sessionId = System.Guid.NewGuid();
+        dialogOwner = this;
     }
 
     /// <summary>

@@ -366,7 +366,7 @@ public partial class MainWindow
                 {
                     DraftStore.AppendDiagnostic(MenuText.SectChatLogPrefix() + row.Name + MenuText.ChatOpen() + string.Join(MenuText.ChatFieldSeparator(), Enumerable.Range(0, 5).Select(decoder.DecodeArg)) + MenuText.ChatClose());
                     string sect = AcBaAnnouncement.Sect(joined);
-                    if (!string.IsNullOrEmpty(sect))
+                    if (sect != AcBaAnnouncement.Unknown)
                     {
                         // The same sect repeated within a minute is ignored. A different sect, or
                         // the same one more than a minute later, re-stamps the time and logs
