@@ -133,7 +133,8 @@ public partial class MainWindow
 
     /// <summary>
     /// Keeps the account selector to the known, signed-in and stored accounts without touching the
-    /// selection, and shows the selected account's error or state.
+    /// selection, and shows the selected account's error or state. The classic list gets one row per
+    /// account in the saved order (its last character and state); it is replaced only when a row changed.
     /// </summary>
     void RefreshAccountLists()
     {
@@ -141,7 +142,16 @@ public partial class MainWindow
         foreach (var gone in accountSelector.Items.OfType<string>().Except(accounts).ToArray()) accountSelector.Items.Remove(gone);
         foreach (var added in accounts.Except(accountSelector.Items.OfType<string>()).ToArray()) accountSelector.Items.Add(added);
         var selected = accountSelector.SelectedItem as string ?? MenuText.EmptyText();
-        LoginMessage.Text = loginErrors.GetValueOrDefault(selected) ?? accountErrors.GetValueOrDefault(selected) ?? accountStates.GetValueOrDefault(selected) ?? MenuText.EmptyText();
+        LoginMessage.Text = StateOf(selected);
+        var rows = accounts.Select(account => new AccountRow(account,
+            settings.LastCharacters.TryGetValue(account, out var last) ? JsonSerializer.Deserialize<RememberedCharacter>(last)?.DisplayName ?? MenuText.EmptyText() : MenuText.EmptyText(),
+            StateOf(account))).ToArray();
+        if (!list.Items.OfType<AccountRow>().SequenceEqual(rows))
+        {
+            list.Items.Clear();
+            foreach (var row in rows) list.Items.Add(row);
+        }
+        string StateOf(string account) => loginErrors.GetValueOrDefault(account) ?? accountErrors.GetValueOrDefault(account) ?? accountStates.GetValueOrDefault(account) ?? MenuText.EmptyText();
     }
 
     void OnSignInClicked(object sender, RoutedEventArgs e) => SignIn();

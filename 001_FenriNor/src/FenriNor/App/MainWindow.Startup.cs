@@ -182,7 +182,7 @@ public partial class MainWindow
         _update_timer.Tick += async (_, _) => await CheckClientUpdate(false);
     }
 
-    /// <summary>The values the title and the update item compare against start as the table's "none" entries; the window owns its dialogs.</summary>
+    /// <summary>The values the title and the update item compare against start as the table's "none" entries; the window owns its dialogs, and the chat tab lists the trade chat.</summary>
     void InitializeState()
     {
         titleNotice = StringTable.None();
@@ -190,6 +190,7 @@ public partial class MainWindow
         cpuFreeText = memoryUsageText = StringTable.UnknownValue();
         sessionId = System.Guid.NewGuid();
         dialogOwner = this;
+        chatList.ItemsSource = chatMessages;
     }
 
     /// <summary>
