@@ -129,6 +129,11 @@ public partial class MainWindow : Window
         AppendLog(string.Concat(clientKey ?? Localization.MenuText.rM(), Localization.MenuText.rm()));
     }
 
+    /// <summary>The client keys are the realms of the launched clients' sessions, as StopLoginsForSelectedClient reads them.</summary>
+    private void OnClientKeysOpened(object? sender, EventArgs e) => clientKeyComboBox.ItemsSource = clientSessions.Values.Select(session => session.Realm).Distinct().ToArray();
+
+    private void OnStopLoginsClicked(object sender, RoutedEventArgs e) => StopLoginsForSelectedClient();
+
     private async Task SetGameWindowsHiddenAsync(bool allRows, bool hide)
     {
         // This flag is shared with the row click handler, so only one window action runs at a

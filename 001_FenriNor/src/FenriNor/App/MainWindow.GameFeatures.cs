@@ -298,16 +298,17 @@ public partial class MainWindow
         OnMainMenuLoaded(mainMenu, new RoutedEventArgs());
     }
 
-    /// <summary>The entry becomes the group's setting, as a combo choice does.</summary>
+    /// <summary>The entry becomes the group's option value, saved with the drafts as a combo choice is.</summary>
     void SwitchMenuEntry(string group, string label)
     {
-        settingValues[group] = label;
+        currentDraftValues[group] = label;
         MarkSettingChanged(group);
     }
 
+    /// <summary>The option the entry names is cleared to the none value, as a cleared list is.</summary>
     void ResetMenuEntry(string group, string label)
     {
-        settingValues[label] = StringTable.None();
+        currentDraftValues[label] = StringTable.None();
         MarkSettingChanged(label);
     }
 

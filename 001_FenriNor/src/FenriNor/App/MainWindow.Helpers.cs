@@ -155,7 +155,7 @@ public partial class MainWindow
         }
     }
 
-    /// <summary>Row menu of the character grid; every command goes to OnMenuCommand under its header.</summary>
+    /// <summary>Row menu of the character grid; every command goes to OnMenuCommand under its header, and Run restarts the selected clients.</summary>
     private sealed class ContextMenuState
     {
         public MainWindow Window;
@@ -170,7 +170,12 @@ public partial class MainWindow
         {
             foreach (var item in ExpandMenuItem.Items.OfType<MenuItem>()) item.IsEnabled = Window.selectedRow is not null;
         }
-        internal void OnRunSelectedClick(object sender, RoutedEventArgs e) => Window.OnMenuCommand(MenuText.RunSelectedLabel());
+        /// <summary>Run: the selected clients are restarted (preview only logs the command).</summary>
+        internal async void OnRunSelectedClick(object sender, RoutedEventArgs e)
+        {
+            Window.OnMenuCommand(MenuText.RunSelectedLabel());
+            await Window.RestartSelectedClientsAsync();
+        }
         internal void OnCheckAccountsClick(object sender, RoutedEventArgs e) => Window.OnMenuCommand(MenuText.StopLabel());
         internal void OnSelectServerClick(object sender, RoutedEventArgs e) => Window.OnMenuCommand(MenuText.RemoveLabel());
         internal void OnSelectionChanged(object sender, RoutedEventArgs e) => HeaderMenuItem.IsEnabled = Window.selectedRow is not null;

@@ -170,13 +170,14 @@ public partial class MainWindow
         if (show) reportWindow.Show();
     }
 
-    /// <summary>First step after InitializeComponent: the window's own events, the message hook and the timers' ticks.</summary>
+    /// <summary>First step after InitializeComponent: the window's own events, the message hook, the characters' row menu and the timers' ticks.</summary>
     void SetupWindow()
     {
         SubscribeEvents();
         var hook = new HwndHookInstaller { Owner = this };
         SourceInitialized += hook.OnSourceInitialized;
         Closed += hook.OnClosed;
+        RowsGrid.ContextMenu = BuildContextMenu();
         // Every 4 s once the sessions are loaded: CPU and memory in the title, and the client status.
         statusTimer.Tick += (_, _) => { RefreshUsage(); _ = RefreshClientStatusAsync(); };
         _update_timer.Tick += async (_, _) => await CheckClientUpdate(false);

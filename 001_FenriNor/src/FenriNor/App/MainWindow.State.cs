@@ -188,7 +188,10 @@ public partial class MainWindow
     readonly Dictionary<CharacterRow, bool> _graphSwitching = new();
     readonly Dictionary<string, int> _cloudRevisions = new();
     readonly Dictionary<string, string> _autoScheduleEntryTexts = new(), loginErrors = new(), accountErrors = new(), accountStates = new();
-    readonly Dictionary<string, string[]> _menuActions = new();
+    // The top menu's submenus, group -> entries (BuildSubmenu). The update group holds only the update
+    // item, which BuildSubmenu appends; the root lists name no entries for their other groups, which
+    // keep BuildMenu's single item.
+    readonly Dictionary<string, string[]> _menuActions = new() { [global::Resources.StringTable.LookupString146()] = [] };
     readonly Dictionary<int, string> bridgeErrors = new();
     readonly HashSet<int> shownPids = new(), autoEnabledPids = new(), autoPids = new(), restartingPids = new();
     readonly HashSet<string> completedScheduleKeys = new(), profileSyncsInFlight = new();
