@@ -37,6 +37,8 @@ public partial class MainWindow
         var at = LoginPanel.Children.IndexOf(AccountIdentity);
         foreach (var element in new FrameworkElement[] { list, accountInput, classicPasswordInput, loginButton }) Detach(element);
         LoginPanel.Children.Insert(at, BuildSearchPanel());
+        // The classic list shows the accounts (RefreshAccountLists refills it); its cells are not edited.
+        list.IsReadOnly = true;
         if (!isPremium)
             foreach (var (key, value) in DraftStore.LoadDraftSettings(draftFolder, draftFile)) currentDraftValues.TryAdd(key, value);
         // The skill panel: the selected character's skill rows and its pet and party boxes (RefreshCharacter).
