@@ -155,7 +155,7 @@ public partial class MainWindow
         }
     }
 
-    /// <summary>Row menu of the character grid; every command goes to OnMenuCommand under its header, and Run restarts the selected clients.</summary>
+    /// <summary>Row menu of the character grid; every command goes to OnMenuCommand under its header; Run restarts and Stop stops the selected characters.</summary>
     private sealed class ContextMenuState
     {
         public MainWindow Window;
@@ -176,7 +176,12 @@ public partial class MainWindow
             Window.OnMenuCommand(MenuText.RunSelectedLabel());
             await Window.RestartSelectedClientsAsync();
         }
-        internal void OnCheckAccountsClick(object sender, RoutedEventArgs e) => Window.OnMenuCommand(MenuText.StopLabel());
+        /// <summary>Stop: the selected characters stop as the classic list's Stop does (preview only changes the row).</summary>
+        internal async void OnCheckAccountsClick(object sender, RoutedEventArgs e)
+        {
+            Window.OnMenuCommand(MenuText.StopLabel());
+            if (!Window.isPremium) await Window.RunCharacterCommandAsync(Window.RowsGrid.SelectedItems.OfType<CharacterRow>().ToArray(), false, MenuText.StopLabel());
+        }
         internal void OnSelectServerClick(object sender, RoutedEventArgs e) => Window.OnMenuCommand(MenuText.RemoveLabel());
         internal void OnSelectionChanged(object sender, RoutedEventArgs e) => HeaderMenuItem.IsEnabled = Window.selectedRow is not null;
     }
