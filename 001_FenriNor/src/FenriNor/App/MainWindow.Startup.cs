@@ -203,7 +203,7 @@ public partial class MainWindow
         if (show) reportWindow.Show();
     }
 
-    /// <summary>First step after InitializeComponent: the window's own events, the message hook and the timers' ticks.</summary>
+    /// <summary>First step after InitializeComponent: the window's own events, the message hook, the characters' row menu and the timers' ticks.</summary>
     void SetupWindow()
     {
         SubscribeEvents();
@@ -211,6 +211,7 @@ public partial class MainWindow
         var hook = new HwndHookInstaller { Owner = this };
         SourceInitialized += hook.OnSourceInitialized;
         Closed += hook.OnClosed;
+        RowsGrid.ContextMenu = BuildContextMenu();
         // Every 4 s once the sessions are loaded: CPU and memory in the title, and the client status.
         statusTimer.Tick += (_, _) => { RefreshUsage(); _ = RefreshClientStatusAsync(); };
         _update_timer.Tick += async (_, _) => await CheckClientUpdate(false);
@@ -237,13 +238,15 @@ public partial class MainWindow
         System.Windows.Shell.WindowChrome.SetWindowChrome(this, new System.Windows.Shell.WindowChrome { CaptionHeight = titleBar.Height, GlassFrameThickness = new Thickness(0), UseAeroCaptionButtons = false });
     }
 
-    /// <summary>The values the title and the update item compare against start as the table's "none" entries.</summary>
+    /// <summary>The values the title and the update item compare against start as the table's "none" entries; the window owns its dialogs, and the chat tab lists the trade chat.</summary>
     void InitializeState()
     {
         titleNotice = StringTable.None();
         announcedSect = StringTable.NoSect();
         cpuFreeText = memoryUsageText = StringTable.UnknownValue();
         sessionId = System.Guid.NewGuid();
+        dialogOwner = this;
+        chatList.ItemsSource = chatMessages;
     }
 
     /// <summary>
