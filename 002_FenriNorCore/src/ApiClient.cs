@@ -57,6 +57,16 @@ public sealed class ApiClient : IDisposable
         }
     }
 
+    /// <summary>The device changed (a new id after a refused login): its key signs from now on.</summary>
+    public void UseDevice(string deviceId, string keyMode)
+    {
+        lock (http)
+        {
+            identity?.Dispose();
+            identity = DeviceIdentity.Open(deviceId, keyMode);
+        }
+    }
+
     /// <summary>The clock corrected by the Date header of the last reply; null before any reply.</summary>
     public DateTimeOffset? ServerNow => serverOffset is { } offset ? DateTimeOffset.UtcNow + offset : null;
 

@@ -85,12 +85,13 @@ public partial class MainWindow
 
     /// <summary>
     /// Exception filter for the retryable login code: the backend no longer accepts this device, so
-    /// a new device id and key are made and the login is tried once more with them.
+    /// a new device id and key are made, the client signs with them, and the login is tried once more.
     /// </summary>
     bool TryRecoverLogin()
     {
         settings.DeviceId = string.Empty;
         InitializeDevice();
+        api.UseDevice(settings.DeviceId, settings.DeviceKeyMode);
         return true;
     }
 
@@ -155,7 +156,9 @@ public partial class MainWindow
         catch (Exception ex) { AppendLog(account + MenuText.ErrorSeparator() + DescribeError(ex)); }
     }
 
-    async void OnProfileSaveClicked(object sender, RoutedEventArgs e) => await ApplyProfileAsync(MenuText.EmptyText());
+    /// <summary>The mode is the graphics profile the user switched the selected character to (BtnGraphQuality or BtnGraphPerf).</summary>
+    async void OnProfileSaveClicked(object sender, RoutedEventArgs e) =>
+        await ApplyProfileAsync(GraphicsProfiles.Classify((characterGrid.SelectedItem as CharacterRow)?.Snapshot.Bridge?.Graphics) == GraphicsProfiles.Quality ? MenuText.QualityMode() : MenuText.EmptyText());
 
     /// <summary>
     /// The selected character's profile as stored. The option form keeps its own values as drafts

@@ -518,7 +518,7 @@ public partial class MainWindow
         await row.OperationGate.WaitAsync(shutdownCts.Token);
         try
         {
-            await Act(row, await bridge.CommandAsync(row.Snapshot, "Stop", null, shutdownCts.Token));
+            await Act(row, await bridge.CommandAsync(row.Snapshot, MenuText.ReadyCommand(), null, shutdownCts.Token));
             row.OperationNote = MenuText.StoppedNote();
         }
         catch (Exception error) when (error is not OperationCanceledException) { AppendLog(row.Name + ". Stop " + Failed + DescribeError(error)); }
