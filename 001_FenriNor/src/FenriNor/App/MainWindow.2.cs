@@ -40,15 +40,16 @@ public partial class MainWindow : Window
     }
 
     /// <summary>
-    /// Inverse of ApplyDraftSettings, using the same prefix split. With isPremium set, nothing is
-    /// written. draftStore is assumed to be non-null here.
+    /// Inverse of ApplyDraftSettings, using the same prefix split; the stored values of keys without
+    /// a control (the skill rows') are kept. With isPremium set, nothing is written. draftStore is
+    /// assumed to be non-null here.
     /// </summary>
     void SaveSettingsFromControls()
     {
         if (isPremium) return;
         var (folder, fileName) = GetSelectedAccount();
-        var accountDrafts = new Dictionary<string, string>();
-        var worldDrafts = new Dictionary<string, string>();
+        var accountDrafts = draftStore!.LoadDraftSettings(folder, fileName);
+        var worldDrafts = draftStore.LoadDraftSettings(StringTable.BridgeAccountName(), StringTable.AllBots());
         foreach ((string id, FrameworkElement control) in draftControls)
         {
             var value = control switch
@@ -64,7 +65,7 @@ public partial class MainWindow : Window
         draftStore.SaveDraftSettings(StringTable.BridgeAccountName(), StringTable.AllBots(), worldDrafts);
     }
 
-    void OnSaveClicked(object sender, RoutedEventArgs e) { SaveSettingsFromControls(); AppendLog(StringTable.DraftSaved()); }
+    void OnSaveClicked(object sender, RoutedEventArgs e) { SaveOptions(false, true); AppendLog(StringTable.DraftSaved()); }
 
     void UpdateAdvancedPanel(object sender, RoutedEventArgs e)
     {

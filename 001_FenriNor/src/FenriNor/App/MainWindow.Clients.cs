@@ -226,17 +226,25 @@ public partial class MainWindow
     /// <summary>The errands of the selected character: its thief run.</summary>
     void UpdateErrands(CharacterRow? row) => UpdateThiefControls(row, false);
 
-    /// <summary>The draft store follows the selected character; its drafts fill the controls when it changes.</summary>
+    /// <summary>
+    /// The draft store follows the selected character: a pending edit is saved to the previous one,
+    /// then the new one's drafts become the current values and fill the controls; its skill rows are
+    /// rebuilt from them (RefreshCharacter), not adopted from the previous character's rows.
+    /// </summary>
     void UpdateStore(CharacterRow? row)
     {
         if (row is not { HasCharacter: true }) return;
         var folder = MenuText.CharacterDraftPrefix() + row.Account;
         if (folder == draftFolder && row.Guid == draftFile) return;
+        SaveOptions(false, false);
         (draftFolder, draftFile) = (folder, row.Guid);
-        var applying = isApplyingDraft;
-        isApplyingDraft = true;
-        try { ApplyDraftSettings(); }
-        finally { isApplyingDraft = applying; }
+        _skill_rows.Clear();
+        if (!isPremium)
+        {
+            currentDraftValues.Clear();
+            foreach (var (key, value) in DraftStore.LoadDraftSettings(folder, row.Guid)) currentDraftValues[key] = value;
+        }
+        RefreshSettings();
     }
 
     /// <summary>The settings page's heading names the selected character, its info line what it is doing.</summary>
