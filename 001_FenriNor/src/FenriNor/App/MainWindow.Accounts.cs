@@ -161,12 +161,27 @@ public partial class MainWindow
         await ApplyProfileAsync(GraphicsProfiles.Classify((characterGrid.SelectedItem as CharacterRow)?.Snapshot.Bridge?.Graphics) == GraphicsProfiles.Quality ? MenuText.QualityMode() : MenuText.EmptyText());
 
     /// <summary>
-    /// The selected character's profile as stored. The option form keeps its own values as drafts
-    /// (DraftStore); the profile parts it edits are set by the callers.
+    /// The selected character's stored profile with the parts the option form edits (BuildOptionsPanel)
+    /// taken from the form's current values: the radius from the play group's first slider; the
+    /// safety options from the class group, its two boxes (death, sound) and its two switched sliders
+    /// (low HP percent, seconds of silence). A slider no control or draft holds keeps the stored value.
     /// </summary>
-    AutoProfile ReadProfileFromForm() =>
-        characterGrid.SelectedItem is CharacterRow { HasCharacter: true } row ? profileStore.LoadProfile(row.Account, row.Guid) : new AutoProfile();
+    AutoProfile ReadProfileFromForm()
+    {
+        var profile = characterGrid.SelectedItem is CharacterRow { HasCharacter: true } row ? profileStore.LoadProfile(row.Account, row.Guid) : new AutoProfile();
+        var form = new RowMatrixHolder { Window = this };
+        int Number(string key, int stored) => int.TryParse(ReadSettingText(MenuText.LookupString527() + key, ref form), out var value) ? value : stored;
+        bool Switch(string key) => ReadSettingText(MenuText.LookupString527() + key + MenuText.EnabledKeySuffix(), ref form) == MenuText.LookupString76();
+        bool Box(int id) => settingChecks.Any(box => box.Tag is int tag && tag == id && box.IsChecked == true);
+        var safety = (profile.Automation ??= new AutomationOptions()).Safety;
+        profile.Radius = Number(MenuText.LookupString525(), profile.Radius);
+        (safety.AlertDeath, safety.Sound) = (Box(0), Box(1));
+        (safety.AlertLowHp, safety.LowHpPercent) = (Switch(MenuText.LookupString545()), Number(MenuText.LookupString545(), safety.LowHpPercent));
+        (safety.AlertDisconnect, safety.DisconnectSeconds) = (Switch(MenuText.LookupString547()), Number(MenuText.LookupString547(), safety.DisconnectSeconds));
+        return profile;
+    }
 
+    /// <summary>The profile has no graphics or buff part of its own (graphics go to the client live, ApplyGraphicsAsync), so it is the form's profile.</summary>
     AutoProfile GraphAndBuffDraft() => ReadProfileFromForm();
 
     /// <summary>A copy for the row's run session, with the row's targets; the saved profile stays as it is.</summary>
