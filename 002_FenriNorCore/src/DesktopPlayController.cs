@@ -5,8 +5,8 @@ namespace FenriNor.Core;
 /// <summary>
 /// The desktop play engine of one character (BridgeSession.Controller): each Step turns a snapshot
 /// into at most one action. It fights within the profile's radius around the spot where the run
-/// stood when it began, changed profile or changed map: the first ready school skill in range, else
-/// the basic attack, which is pressed again only after a stall.
+/// stood when it began, changed profile or changed map: the first ready school skill in range that
+/// the skill panel chose (Choices), else the basic attack, which is pressed again only after a stall.
 /// </summary>
 public sealed class DesktopPlayController
 {
@@ -17,6 +17,13 @@ public sealed class DesktopPlayController
     private readonly CombatEngagement _engagement = new();
     private readonly SkillReadinessTracker _skills = new();
     private AutoProfile? _profile;
+
+    /// <summary>
+    /// The skill panel's saved choices for the character: only the school skills its Skills list
+    /// names are cast, each no sooner than its DelayMs after the last cast. Null (none given yet)
+    /// casts every usable one.
+    /// </summary>
+    public PlayOptions? Choices { get; set; }
 
     /// <summary>The status of the last step; empty before the first.</summary>
     public string Status { get; private set; } = "";
@@ -59,10 +66,11 @@ public sealed class DesktopPlayController
         }
         _engagement.Observe(snapshot, target, 0, tick);
         var distance = Distance(target.X, target.Z, snapshot.X, snapshot.Z);
-        foreach (var choice in SkillPresentation.Usable(snapshot.Skills, bridge).Where(choice => choice.CanAuto && !SkillPresentation.IsCommon(choice)))
+        var chosen = Choices?.Skills;
+        foreach (var choice in SkillPresentation.Usable(snapshot.Skills, bridge).Where(choice => choice.CanAuto && !SkillPresentation.IsCommon(choice) && (chosen is null || chosen.Any(item => item.Id == choice.Id))))
         {
             if (bridge.Skills?.FirstOrDefault(item => item.Id == choice.Id && !item.Pet) is not { } skill
-                || !_skills.Ready(skill, _options.Skills.FirstOrDefault(item => item.Id == skill.Id)?.DelayMs ?? 0, tick) || !SkillReadinessTracker.InRange(skill, distance)) continue;
+                || !_skills.Ready(skill, chosen?.FirstOrDefault(item => item.Id == skill.Id)?.DelayMs ?? 0, tick) || !SkillReadinessTracker.InRange(skill, distance)) continue;
             _skills.Issued(skill.Id, tick);
             return Decide("Casting", new BridgeAction(BridgeOperation.Cast, skill.Id, target.Id));
         }

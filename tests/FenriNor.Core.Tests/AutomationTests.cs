@@ -96,6 +96,33 @@ public sealed class AutomationTests
     }
 
     [Fact]
+    public void RulesStopAndPauseARunOnTheSafetyOptionsOfASavedProfile()
+    {
+        var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "fenrinor-safety-" + Guid.NewGuid().ToString("N"))).FullName;
+        try
+        {
+            new LocalStore(dir).SaveProfile("acc", "g1", new AutoProfile { Radius = 9, Automation = Safety(lowHpPercent: 40) });
+            var saved = new LocalStore(dir).LoadProfile("acc", "g1").Automation!;
+
+            Assert.True(AutomationRules.Evaluate(saved, Playing(hp: 0), Now, Now, null).Stop);
+            Assert.Equal(new AutomationDecision(false, false, "HP below 40%"), AutomationRules.Evaluate(saved, Playing(hp: 350), Now, Now, null));
+        }
+        finally { Directory.Delete(dir, true); }
+    }
+
+    [Fact]
+    public void ControllerCastsOnlyTheSkillThePanelChose()
+    {
+        var state = Playing(objects: [Monster(5, 2, 0)], skills: [Strike(), Strike() with { Id = 850 }]) with
+        {
+            Skills = [new SkillChoice(0, "Strike", 849, false, true, true, "", 0), new SkillChoice(1, "Slash", 850, false, true, true, "", 0)],
+        };
+        var controller = new DesktopPlayController { Choices = new PlayOptions { Skills = [new Protocol.PlaySkill(850, 1, 0)] } };
+
+        Assert.Equal(new PlayDecision("Casting", new BridgeAction(BridgeOperation.Cast, 850, 5)), controller.Step(state, new AutoProfile(), 0));
+    }
+
+    [Fact]
     public void PendingRowShowsLoginProgressUnderItsAccountUntilACharacterIsBound()
     {
         var row = CharacterRow.Pending(7, "launch");

@@ -174,6 +174,7 @@ public partial class MainWindow
                 await StartAutoAsync(row, false);
                 return;
             }
+            if (row.Snapshot.Skills.Count > 0) bridgeSessions[row.Pid].Controller.Choices ??= SavedChoices(row);
             var step = new PlayStepFilter { Row14 = row, Context = bridgeSessions[row.Pid], Guid = row.Guid, Snapshot = row.Snapshot, Tick = Environment.TickCount64 };
             if (Rows.Any(step.IsSameGuidOtherPid) || !await row.OperationGate.WaitAsync(0)) return;
             try

@@ -352,6 +352,24 @@ public partial class MainWindow
         row.Delay = options.GetValueOrDefault(row.Key + nameof(SkillRow.Delay), row.Delay);
     }
 
+    /// <summary>
+    /// The skill panel's choices saved for the row's character, read as RefreshCharacter fills its
+    /// rows: the usable skills whose auto flag is on, with their target flags (monsters 1, players 2)
+    /// and delay in milliseconds.
+    /// </summary>
+    PlayOptions SavedChoices(CharacterRow row)
+    {
+        var drafts = DraftStore.LoadDraftSettings(StringTable.CharacterDraftPrefix() + row.Account, row.Guid);
+        var skills = new List<FenriNor.Core.Protocol.PlaySkill>();
+        foreach (var skill in SkillPresentation.Usable(row.Snapshot.Skills, row.Snapshot.Bridge))
+        {
+            var item = new SkillRow { Key = StringTable.LookupString419() + skill.Id, SkillId = skill.Id, Enabled = skill.CanAuto, MobEnabled = SkillPresentation.IsBasic(skill.Id) };
+            SetUp(item, drafts);
+            if (item.Enabled) skills.Add(new(skill.Id, (item.MobEnabled ? 1 : 0) | (item.PvpEnabled ? 2 : 0), int.TryParse(item.Delay, out var delay) ? delay : 0));
+        }
+        return new PlayOptions { Skills = skills };
+    }
+
     /// <summary>An edit goes into the options; rows being built or filled from them are not written back.</summary>
     void OnSkillRowEdited(SkillRow row, string property)
     {
@@ -428,7 +446,12 @@ public partial class MainWindow
         foreach (var row in rows)
         {
             await row.OperationGate.WaitAsync(_lifecycle.Token);
-            try { if (_runSessions.TryGetValue(row.Pid, out var session)) session.Profile = BridgeSessionFor(row, _storage.LoadProfile(row.Account, row.Guid)); }
+            try
+            {
+                if (!_runSessions.TryGetValue(row.Pid, out var session)) continue;
+                session.Profile = BridgeSessionFor(row, _storage.LoadProfile(row.Account, row.Guid));
+                session.Controller.Choices = SavedChoices(row);
+            }
             finally { row.OperationGate.Release(); }
         }
         if (log) AppendLog(string.Join(StringTable.ListSeparator(), rows.Select(row => row.Name)) + StringTable.AppliedSuffix());
