@@ -93,6 +93,10 @@ public sealed class ApiClient : IDisposable
     public Task<CloudProfile> SaveProfileAsync(string characterGuid, AutoProfile profile, int revision, string accessToken, CancellationToken ct = default) =>
         SendCoreAsync<CloudProfile>(HttpMethod.Put, "v1/profiles/" + Uri.EscapeDataString(characterGuid), new { revision, profile }, accessToken, ct);
 
+    /// <summary>The signed-in account's mission catalog (see MissionCatalog).</summary>
+    public async Task<MissionCatalog> GetMissionCatalogAsync(string accessToken, CancellationToken ct = default) =>
+        MissionCatalog.Parse(await SendCoreAsync<JsonElement>(HttpMethod.Get, "v1/missions/catalog", null, accessToken, ct).ConfigureAwait(false));
+
     /// <summary>A streamed GET of an absolute address (desktop downloads); the caller checks the status.</summary>
     internal Task<HttpResponseMessage> DownloadAsync(Uri address, CancellationToken ct) =>
         http.GetAsync(address, HttpCompletionOption.ResponseHeadersRead, ct);

@@ -4,7 +4,7 @@ namespace FenriNor.Core;
 
 /// <summary>
 /// An account's mission catalog: one object whose property names are the missions' menu names, each
-/// holding a MissionEntry (available, message), e.g. {"Thief":{"available":false,"message":"..."}}.
+/// holding a MissionEntry (available, message, id), e.g. {"Thief":{"available":false,"message":"...","id":"..."}}.
 /// </summary>
 public sealed class MissionCatalog
 {
@@ -19,4 +19,7 @@ public sealed class MissionCatalog
 
     /// <summary>The entry under this exact menu name, or null.</summary>
     public MissionEntry? FindMenu(string name) => entries.GetValueOrDefault(name);
+
+    /// <summary>Every entry by menu name.</summary>
+    public IReadOnlyDictionary<string, MissionEntry> Entries => entries;
 }

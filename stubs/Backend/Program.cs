@@ -1,5 +1,6 @@
-// Stand-in for the FenriNor backend server (sign-in and sessions, cloud profiles, bug-report upload, launch
-// slot release), so that ApiClient and the code above it run here against a real HTTP server.
+// Stand-in for the FenriNor backend server (sign-in and sessions, cloud profiles, each account's mission
+// catalog from the accounts file, bug-report upload, launch slot release), so that ApiClient and the code above
+// it run here against a real HTTP server.
 // Start: dotnet run --project stubs/Backend -- --port 5080 --accounts accounts.json --reports /tmp/fenrinor-bug-reports
 // (dotnet run works in stubs/Backend, so relative paths start there; --port 0 takes a free port, and the address
 // is logged as "Now listening on: ...").
@@ -68,6 +69,10 @@ app.MapPut("v1/profiles/{characterGuid}", (string characterGuid, ProfileSave bod
     }
 });
 
+// An account without "missions" has an empty catalog.
+app.MapGet("v1/missions/catalog", (HttpRequest request) =>
+    Caller(request) is { } session ? Ok(session.Account.Missions ?? JsonSerializer.SerializeToElement(new { })) : Denied());
+
 app.MapPost("v1/launch/attest", () => Error(403, "attestation_refused", "This stand-in issues no launch permits."));
 app.MapPost("v1/clock/ticket", () => Error(403, "clock_ticket_refused", "This stand-in issues no clock tickets."));
 app.MapGet("v1/trust/root", () => Error(403, "trust_root_refused", "This stand-in holds no trust root."));
@@ -117,7 +122,7 @@ app.MapPost("api/Bug/UploadComplete", (UploadRequest body, HttpRequest request) 
 app.MapFallback(() => Error(404, "not_found", "This stand-in has no such path."));
 app.Run();
 
-sealed record Account(string Name, string Password, bool Enabled, string GameStatus, JsonElement Characters, JsonElement Policies, List<string>? Slots);
+sealed record Account(string Name, string Password, bool Enabled, string GameStatus, JsonElement Characters, JsonElement Policies, List<string>? Slots, JsonElement? Missions);
 sealed record Session(Account Account, string AccessToken, string RefreshToken);
 sealed record LoginRequest(string Account, string Password, string? DeviceId);
 sealed record RefreshRequest(string RefreshToken, string? DeviceId);

@@ -18,7 +18,8 @@ public sealed class BackendServer : IDisposable
         var accounts = Path.Combine(Root, "accounts.json");
         File.WriteAllText(accounts, """
             [{"name":"ann","password":"pw-ann","enabled":true,"gameStatus":"active",
-              "characters":[{"guid":"c0ffee00c0ffee00c0ffee00c0ffee00","level":80}],"policies":{"p":{"isVip":true}}}]
+              "characters":[{"guid":"c0ffee00c0ffee00c0ffee00c0ffee00","level":80}],"policies":{"p":{"isVip":true}},
+              "missions":{"thief":{"available":true,"id":"m-7"}}}]
             """);
         var dll = typeof(BackendServer).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "BackendDll").Value!;
         var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet") { RedirectStandardOutput = true, UseShellExecute = false };

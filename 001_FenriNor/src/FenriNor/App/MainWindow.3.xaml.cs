@@ -231,6 +231,7 @@ public partial class MainWindow : Window
         UpdateStatusText();
         RefreshDisplay();
         if (CharacterGrid.SelectedItem is CharacterRow row) ClearDependentData(row);
+        LoadMissionCatalog(session);
     }
     void RefreshDisplay()
     {

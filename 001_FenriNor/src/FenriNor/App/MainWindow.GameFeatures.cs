@@ -140,6 +140,24 @@ public partial class MainWindow
     /// <summary>Counts the heartbeats of the run state: 1, 2, 3...</summary>
     static long NextHeartbeatSequence(AutoRunState state) => ++state.Attempts;
 
+    /// <summary>
+    /// The account's catalog, loaded on every sign-in and refresh of its session; it also names the
+    /// missions of the heartbeat replies in the log. A failure keeps the last catalog and is logged.
+    /// </summary>
+    async void LoadMissionCatalog(AuthSession session)
+    {
+        try
+        {
+            MissionCatalog catalog = await apiClient.GetMissionCatalogAsync(session.AccessToken, lifetimeCts.Token);
+            _mission_catalogs[session.Account.Name] = catalog;
+            foreach (var (name, entry) in catalog.Entries) missionCatalog[name] = (entry.Id, new());
+        }
+        catch (Exception exception)
+        {
+            if (!isClosing) AppendLog(session.Account.Name + StringTable.LookupString100() + DescribeError(exception));
+        }
+    }
+
     /// <summary>Null while the account's catalog is not loaded or holds no such mission.</summary>
     MissionEntry? FindMission(string account, string name) =>
         _mission_catalogs.TryGetValue(account, out var catalog) ? catalog.FindMenu(name) : null;
