@@ -31,6 +31,8 @@ public sealed record BridgeObservation
     public BridgeQuest[]? Quests { get; init; }
     /// <summary>The world objects around the character (players are kind 2).</summary>
     public BridgeObject[]? Objects { get; init; }
+    /// <summary>The NPC dialog open in the game, if any.</summary>
+    public BridgeDialog? Dialog { get; init; }
 
     /// <summary>
     /// Refuses a state whose clock, sequence or epoch lies outside 0..2^53-1 (the numbers a request

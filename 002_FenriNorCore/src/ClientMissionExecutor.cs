@@ -1,12 +1,16 @@
 namespace FenriNor.Core;
 
 /// <summary>
-/// The client side of the active mission directive, as the mission heartbeat reports it: whether the
-/// NPC dialog is open and the teleport completed, and the tip-channel lines the game printed since
-/// the directive began (its Rules.Done texts are looked for there).
+/// Carries out the active mission directive on the client, one pass at a time, and keeps what the
+/// mission heartbeat reports of it: whether the NPC dialog is open and the teleport completed, and
+/// the tip-channel lines the game printed since the directive began (its Rules.Done texts are
+/// looked for there).
 /// </summary>
 public sealed class ClientMissionExecutor
 {
+    /// <summary>How near a point counts as there, in game units.</summary>
+    const double Reach = 3;
+
     private readonly List<string> tips = [];
 
     public bool NpcReady { get; set; }
@@ -28,4 +32,39 @@ public sealed class ClientMissionExecutor
         NpcReady = Arrived = false;
         tips.Clear();
     }
+
+    /// <summary>
+    /// One pass of the directive on the snapshot. NpcReady: the bridge shows an NPC dialog. Arrived:
+    /// the character is in the scene of Dest, or with no Dest of the last leg's To. Until then it
+    /// walks to the leg of its scene and there talks to the NPC with the leg's script (which takes
+    /// it on to To), else walks to Dest. Then, while no dialog is open, it walks to the first talk
+    /// point and talks to the NPC there with its script; with no talks it walks on to Dest's point.
+    /// Nothing is sent while the character moves, once a tip holds one of Rules.Done, or for what
+    /// the bridge does not support. The talk action carries the NPC's object id and the script.
+    /// </summary>
+    public BridgeAction[] Step(MissionDirective directive, GameSnapshot snapshot)
+    {
+        var bridge = snapshot.Bridge;
+        NpcReady = bridge?.Dialog != null;
+        var goal = directive.Dest?.Scene ?? directive.Legs?.LastOrDefault()?.To;
+        Arrived = goal == snapshot.Scene;
+        if (bridge is null || bridge.Logic == 2 || directive.Rules?.Done?.Any(done => tips.Any(tip => tip.Contains(done, StringComparison.Ordinal))) == true)
+            return [];
+        // Walks to (x, z); there, talks to the NPC nearest to it with the script, if any.
+        BridgeAction[] Go(double x, double z, int scene, int script)
+        {
+            if (Distance(snapshot.X, snapshot.Z, x, z) > Reach) return [BridgeAction.Move(x, z, scene)];
+            var npc = (bridge.Objects ?? []).Where(item => item.Kind != 2 && item.Id != bridge.Self).MinBy(item => Distance(item.X, item.Z, x, z));
+            return script > 0 && npc != null && Distance(npc.X, npc.Z, x, z) <= Reach ? [new BridgeAction(BridgeOperation.NpcTalk, npc.Id, script)] : [];
+        }
+        BridgeAction[] actions;
+        if (!Arrived && goal != null)
+            actions = directive.Legs?.FirstOrDefault(leg => leg.Scene == snapshot.Scene) is { } leg ? Go(leg.X, leg.Z, leg.Scene, leg.Script)
+                : directive.Dest is { } far ? [BridgeAction.Move(far.X, far.Z, far.Scene)] : [];
+        else if (directive.Talks is [var talk, ..]) actions = NpcReady ? [] : Go(talk.X, talk.Z, snapshot.Scene, talk.Script);
+        else actions = directive.Dest is { } dest ? Go(dest.X, dest.Z, dest.Scene, 0) : [];
+        return [.. actions.Where(action => bridge.Supports(action.Capability))];
+    }
+
+    private static double Distance(double x1, double z1, double x2, double z2) => Math.Sqrt((x1 - x2) * (x1 - x2) + (z1 - z2) * (z1 - z2));
 }

@@ -127,7 +127,23 @@ public partial class MainWindow
 
     // Missions.
 
-    void UpdateMissionRow(CharacterRow row) => _ = PollMissionAsync(row);
+    void UpdateMissionRow(CharacterRow row)
+    {
+        _ = RunDirectiveAsync(row);
+        _ = PollMissionAsync(row);
+    }
+
+    /// <summary>
+    /// Carries the row's directive on by one pass; the executor also sets what the next heartbeat
+    /// reports. No action is sent while another operation holds the row.
+    /// </summary>
+    async Task RunDirectiveAsync(CharacterRow row)
+    {
+        AutoRunState state = GetAutoRunState(row);
+        if (isPremium || isClosing || state.Directive is not { } directive) return;
+        BridgeAction[] actions = state.Executor.Step(directive, row.Snapshot);
+        if (actions.Length > 0 && row.OperationGate.CurrentCount > 0) await SendActionsAsync(row, state.SessionId, actions);
+    }
 
     /// <summary>One run state per process, replaced when another character is bound to it.</summary>
     AutoRunState GetAutoRunState(CharacterRow row)
