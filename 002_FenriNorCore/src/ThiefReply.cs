@@ -19,9 +19,10 @@ using App.Text;
 // @param Command The command to execute; required.
 // @param Members The room's members (at most 6); required.
 // @param Target An optional array of target values.
+// @param Proof The proof of this reply's command (ThiefWire.ProofSequence reads its character, account and sequence).
 public sealed record ThiefReply(string Room, string Phase, string Message, string Role,
  int Ready, int Total, int Progress, int Run, int Step, int Sequence, int LeaseMs,
- ThiefCommand Command, List<ThiefMember> Members, int[]? Target = null)
+ ThiefCommand Command, List<ThiefMember> Members, int[]? Target = null, string Proof = "")
 {
  // @brief Validates structural bounds on numeric fields and the command.
  // @throws InvalidDataException If any field falls outside its protocol bounds.

@@ -64,8 +64,9 @@ public partial class MainWindow
     }
 
     /// <summary>
-    /// One exchange per lease: the server gets the last sequence the bridge took and answers the next
-    /// command, which goes to the bridge. A failure waits 3 s, as the mission poll does. A reply past
+    /// One exchange per lease: the server gets the last sequence the bridge took with its proof and
+    /// answers the next command, which goes to the bridge only when the reply's proof names this
+    /// character, account and sequence. A failure waits 3 s, as the mission poll does. A reply past
     /// the MaxRuns saved with the profile ends the mode.
     /// </summary>
     async void UpdateThiefRow(CharacterRow row)
@@ -81,7 +82,7 @@ public partial class MainWindow
             requestCts.CancelAfter(TimeSpan.FromSeconds(3));
             ThiefReply reply = await apiClient.SendAsync<ThiefReply>(StringTable.ThiefPath(), new
             {
-                client = vipRules, characterGuid = guid, ownershipLeaseId = lease, sequence = row.ThiefSequence,
+                client = vipRules, characterGuid = guid, ownershipLeaseId = lease, sequence = row.ThiefSequence, proof = row.ThiefLastProof,
                 game = new { scene = row.Snapshot.Scene, map = row.Snapshot.Bridge?.Instance ?? -1, x = Math.Max(0, row.Snapshot.X), z = Math.Max(0, row.Snapshot.Z) }
             }, authSessions[row.Account].AccessToken, requestCts.Token);
             // The row may have been rebound or the mode ended during the await.
@@ -95,10 +96,11 @@ public partial class MainWindow
                 await StopThiefAsync(row);
                 return;
             }
-            if (reply.Sequence > row.ThiefSequence)
+            if (reply.Sequence > row.ThiefSequence && ThiefWire.ProofSequence(reply.Proof, guid, row.Account) == reply.Sequence)
             {
                 await SendThiefAsync(row, true, reply);
                 row.ThiefSequence = reply.Sequence;
+                row.ThiefLastProof = reply.Proof;
             }
         }
         catch (Exception exception)
