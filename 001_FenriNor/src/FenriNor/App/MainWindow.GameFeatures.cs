@@ -64,8 +64,9 @@ public partial class MainWindow
     }
 
     /// <summary>
-    /// One exchange per lease: the server gets the last sequence the bridge took and answers the next
-    /// command, which goes to the bridge. A failure waits 3 s, as the mission poll does. A reply past
+    /// One exchange per lease: the server gets the last sequence the bridge took with its proof and
+    /// answers the next command, which goes to the bridge only when the reply's proof names this
+    /// character, account and sequence. A failure waits 3 s, as the mission poll does. A reply past
     /// the MaxRuns saved with the profile ends the mode.
     /// </summary>
     async void UpdateThiefRow(CharacterRow row)
@@ -81,7 +82,7 @@ public partial class MainWindow
             requestCts.CancelAfter(TimeSpan.FromSeconds(3));
             ThiefReply reply = await apiClient.SendAsync<ThiefReply>(StringTable.ThiefPath(), new
             {
-                client = vipRules, characterGuid = guid, ownershipLeaseId = lease, sequence = row.ThiefSequence,
+                client = vipRules, characterGuid = guid, ownershipLeaseId = lease, sequence = row.ThiefSequence, proof = row.ThiefLastProof,
                 game = new { scene = row.Snapshot.Scene, map = row.Snapshot.Bridge?.Instance ?? -1, x = Math.Max(0, row.Snapshot.X), z = Math.Max(0, row.Snapshot.Z) }
             }, authSessions[row.Account].AccessToken, requestCts.Token);
             // The row may have been rebound or the mode ended during the await.
@@ -95,10 +96,11 @@ public partial class MainWindow
                 await StopThiefAsync(row);
                 return;
             }
-            if (reply.Sequence > row.ThiefSequence)
+            if (reply.Sequence > row.ThiefSequence && ThiefWire.ProofSequence(reply.Proof, guid, row.Account) == reply.Sequence)
             {
                 await SendThiefAsync(row, true, reply);
                 row.ThiefSequence = reply.Sequence;
+                row.ThiefLastProof = reply.Proof;
             }
         }
         catch (Exception exception)
@@ -127,7 +129,23 @@ public partial class MainWindow
 
     // Missions.
 
-    void UpdateMissionRow(CharacterRow row) => _ = PollMissionAsync(row);
+    void UpdateMissionRow(CharacterRow row)
+    {
+        _ = RunDirectiveAsync(row);
+        _ = PollMissionAsync(row);
+    }
+
+    /// <summary>
+    /// Carries the row's directive on by one pass; the executor also sets what the next heartbeat
+    /// reports. No action is sent while another operation holds the row.
+    /// </summary>
+    async Task RunDirectiveAsync(CharacterRow row)
+    {
+        AutoRunState state = GetAutoRunState(row);
+        if (isPremium || isClosing || state.Directive is not { } directive) return;
+        BridgeAction[] actions = state.Executor.Step(directive, row.Snapshot);
+        if (actions.Length > 0 && row.OperationGate.CurrentCount > 0) await SendActionsAsync(row, state.SessionId, actions);
+    }
 
     /// <summary>One run state per process, replaced when another character is bound to it.</summary>
     AutoRunState GetAutoRunState(CharacterRow row)
@@ -139,6 +157,24 @@ public partial class MainWindow
 
     /// <summary>Counts the heartbeats of the run state: 1, 2, 3...</summary>
     static long NextHeartbeatSequence(AutoRunState state) => ++state.Attempts;
+
+    /// <summary>
+    /// The account's catalog, loaded on every sign-in and refresh of its session; it also names the
+    /// missions of the heartbeat replies in the log. A failure keeps the last catalog and is logged.
+    /// </summary>
+    async void LoadMissionCatalog(AuthSession session)
+    {
+        try
+        {
+            MissionCatalog catalog = await apiClient.GetMissionCatalogAsync(session.AccessToken, lifetimeCts.Token);
+            _mission_catalogs[session.Account.Name] = catalog;
+            foreach (var (name, entry) in catalog.Entries) missionCatalog[name] = (entry.Id, new());
+        }
+        catch (Exception exception)
+        {
+            if (!isClosing) AppendLog(session.Account.Name + StringTable.LookupString100() + DescribeError(exception));
+        }
+    }
 
     /// <summary>Null while the account's catalog is not loaded or holds no such mission.</summary>
     MissionEntry? FindMission(string account, string name) =>
