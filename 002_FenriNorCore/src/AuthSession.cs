@@ -1,5 +1,3 @@
-using System.Text.Json.Serialization;
-
 namespace FenriNor.Core;
 
 /// <summary>
@@ -12,8 +10,6 @@ public sealed class AuthSession
     public string AccessToken { get; set; } = "";
     public string RefreshToken { get; set; } = "";
     public AccountInfo Account { get; set; } = new();
-    /// <summary>The account's characters, the same list as Account.Characters.</summary>
-    [JsonIgnore] public List<CharacterInfo> Characters => Account.Characters;
 }
 
 public sealed class AccountInfo

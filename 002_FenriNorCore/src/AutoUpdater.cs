@@ -10,6 +10,12 @@ namespace FenriNor.Core;
 
 public sealed partial class AutoUpdater
 {
+    public const string ExecutableName = "SelviVio_Auto.exe";
+
+    public const string DownloadPath = "/auto-download/";
+    public const string MirrorHost = "patch.mirror.example";
+    public const string MirrorPath = "/auto/";
+
     readonly ApiClient api;
     readonly string staging;
     readonly Func<IReadOnlyDictionary<string, System.Security.Cryptography.ECParameters>> keys;

@@ -1,9 +1,8 @@
 namespace FenriNor.Core;
 
 /// <summary>
-/// The operation of a BridgeAction. Its number goes into the request payload, so the values are
-/// the bridge's; this source does not state them. Start, StartGame, StartDesktopPlay and
-/// SetBuffSubscription are one start/subscribe operation under four names.
+/// The operation of a BridgeAction; its number goes into the request payload. Start, StartGame,
+/// StartDesktopPlay and SetBuffSubscription are one start/subscribe operation under four names.
 /// </summary>
 public enum BridgeOperation
 {

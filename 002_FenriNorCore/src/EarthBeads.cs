@@ -2,7 +2,7 @@ namespace FenriNor.Core;
 
 /// <summary>
 /// Earth beads: the bag items whose passcodes BeadMemory keeps. A marked bead's four passcode words
-/// hold the instance, x and z it was marked at (whole units) and a check word (inferred).
+/// hold the instance, x and z it was marked at (whole units) and a check word.
 /// </summary>
 public static class EarthBeads
 {

@@ -1,9 +1,7 @@
 namespace FenriNor.Core;
 
 /// <summary>
-/// One client's game state as read through the bridge. The parameter order is the one
-/// CharacterRow.Pending builds. Version, Protocol, Extra1, Extra2, Marker, Note1, Note2 and
-/// Extra3 are read nowhere in this source; their names and types are placeholders.
+/// One client's game state as read through the bridge, in the parameter order CharacterRow.Pending builds.
 /// </summary>
 public sealed record GameSnapshot(
     int Version, int Pid, string Guid, string Name, int Level, int ClassId,

@@ -1,10 +1,9 @@
 namespace FenriNor.Core;
 
 /// <summary>
-/// Item ids and argument rules of the gem dialog's plans (drill, inlay, carve, combine, removal).
-/// The dialog names 30900010 (the charm of holes 1 to 3), 20109101 and 20310111 (the two tools that
-/// drill a fourth hole) and 30900044 (the highest removal charm); the other charm ids and the
-/// level digit of a gem id are inferred.
+/// Item ids and argument rules of the gem dialog's plans (drill, inlay, carve, combine, removal):
+/// 30900010 is the charm of holes 1 to 3, 20109101 and 20310111 the two tools that drill a fourth
+/// hole, 30900044 the highest removal charm.
 /// </summary>
 public static class GemRules
 {

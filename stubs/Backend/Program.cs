@@ -35,7 +35,7 @@ IResult NewSession(Account account)
     var session = new Session(account, Token(), Token());
     sessions[session.AccessToken] = session;
     var info = new { id = accounts.IndexOf(account) + 1, name = account.Name, enabled = account.Enabled, gameStatus = account.GameStatus, characters = account.Characters, policies = account.Policies };
-    return Ok(new { securityVersion = 2, accessToken = session.AccessToken, refreshToken = session.RefreshToken, account = info, characters = account.Characters });
+    return Ok(new { securityVersion = 2, accessToken = session.AccessToken, refreshToken = session.RefreshToken, account = info });
 }
 static string Token() => Convert.ToHexStringLower(RandomNumberGenerator.GetBytes(32));
 

@@ -2,10 +2,11 @@
 // scripts run in the game process), so that GameBridge and the code above it run here against a real
 // pipe. It serves GameBridge's pipe for its own process id and answers every line GameBridge sends
 // from the snapshot file given on its command line, read again on each request:
-//   { "Snapshot": <GameSnapshot>, "Hello": <BridgeSecurityInfo fields to override>, "Login": <GameLoginState> }
+//   { "Snapshot": <GameSnapshot>, "Login": <GameLoginState> }
 // Its own pid, a fresh bridge clock and the last acknowledged request are written over the file's
 // snapshot: a request or command it accepts is acknowledged in the next snapshot (AckId = its id,
-// AckStatus = the file's AckStatus, Bridge.Sequence = the request's sequence).
+// AckStatus = the file's AckStatus, Bridge.Sequence = the request's sequence). STOPLOGIN stops the served
+// login: from then on the login state is no longer auto-owned nor armed to pick a role.
 // It holds no licence key and verifies nothing: CLOCKPROOF, PERMIT and BIND are always refused, so a
 // permit chain never completes against it.
 // Start: dotnet run --project stubs/GameBridge -- stubs/GameBridge/snapshot.json
@@ -27,6 +28,7 @@ var ownerNonce = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
 var gate = new object();
 string? ackId = null; // the last request or command acknowledged
 long sequence = 0;    // the highest request sequence accepted
+var loginStopped = false;
 
 JsonObject Document() => JsonNode.Parse(File.ReadAllText(file))!.AsObject();
 string Line(object value) => JsonSerializer.SerializeToNode(value, ApiClient.Json)!.ToJsonString();
@@ -43,20 +45,22 @@ GameSnapshot Snapshot()
         };
 }
 
-string Hello()
+string Hello() => Line(new BridgeSecurityInfo(3, pid, bridgeId, string.Empty, ownerNonce, jwk, DeviceIdentity.Thumbprint(jwk),
+    string.Empty, string.Empty, string.Empty, 0, false, Attestation: FenriNorEnvironment.StrongAttestation));
+
+string Login()
 {
-    var hello = JsonSerializer.SerializeToNode(new BridgeSecurityInfo(3, pid, bridgeId, string.Empty, ownerNonce, jwk, DeviceIdentity.Thumbprint(jwk),
-        string.Empty, string.Empty, string.Empty, 0, false, Attestation: FenriNorEnvironment.StrongAttestation), ApiClient.Json)!.AsObject();
-    // The file may override any field, whatever the letter case of its names.
-    if (Document()["Hello"] is JsonObject overrides)
-        foreach (var (name, value) in overrides)
-            hello[hello.Select(field => field.Key).FirstOrDefault(field => field.Equals(name, StringComparison.OrdinalIgnoreCase)) ?? name] = value?.DeepClone();
-    return hello.ToJsonString();
+    var state = Document()["Login"] is JsonObject login
+        ? login.Deserialize<GameLoginState>(ApiClient.Json)! with { Pid = pid }
+        : new GameLoginState(1, pid, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, []);
+    lock (gate) return Line(loginStopped ? state with { AutoOwned = false, RoleAutoArmed = false } : state);
 }
 
-string Login() => Line(Document()["Login"] is JsonObject login
-    ? login.Deserialize<GameLoginState>(ApiClient.Json)! with { Pid = pid }
-    : new GameLoginState(1, pid, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, []));
+string StopLogin()
+{
+    lock (gate) loginStopped = true;
+    return Permit.ReplyOk;
+}
 
 string Request(string json)
 {
@@ -95,7 +99,7 @@ string Answer(string line)
         "API" => Request(rest),
         "COMMAND" => Command(rest),
         "LOGIN" => Login(),
-        "STOPLOGIN" => Permit.ReplyOk,
+        "STOPLOGIN" => StopLogin(),
         _ => "UNKNOWN " + verb,
     };
 }

@@ -32,7 +32,7 @@ public sealed class AccountsTests(BackendServer server) : IClassFixture<BackendS
 
         Assert.Equal(("ann", "ann"), (restarted.LoadSettings().LastAccount, refreshed.Account.Name));
         Assert.NotEqual(stored.AccessToken, refreshed.AccessToken);
-        Assert.Equal(Character, refreshed.Characters.Single().Guid);
+        Assert.Equal(Character, refreshed.Account.Characters.Single().Guid);
     }
 
     [Fact]

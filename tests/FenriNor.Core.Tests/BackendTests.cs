@@ -107,7 +107,7 @@ public sealed class BackendTests(BackendServer server) : IClassFixture<BackendSe
 
         var renewed = await api.RefreshAsync(session.RefreshToken, "device-1");
         Assert.NotEqual(session.AccessToken, renewed.AccessToken);
-        Assert.Equal("c0ffee00c0ffee00c0ffee00c0ffee00", renewed.Characters.Single().Guid);
+        Assert.Equal("c0ffee00c0ffee00c0ffee00c0ffee00", renewed.Account.Characters.Single().Guid);
         // A refresh token is spent once it has been used.
         Assert.Equal(HttpStatusCode.Unauthorized, (await Assert.ThrowsAsync<ApiException>(() => api.RefreshAsync(session.RefreshToken, "device-1"))).Status);
 

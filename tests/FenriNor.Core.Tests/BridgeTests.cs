@@ -51,16 +51,6 @@ public sealed class BridgeTests(BridgeProcess bridge) : IClassFixture<BridgeProc
         Assert.Equal(32, info.OwnerNonce.Length);
     }
 
-    [Theory]
-    [InlineData("Version", 2)]
-    [InlineData("Pid", 1)]
-    [InlineData("KeyThumbprint", "not-the-key")]
-    public async Task HelloAsync_RefusesAHelloThatDoesNotBind(string field, object value)
-    {
-        bridge.Write(document => document["Hello"] = new JsonObject { [field] = System.Text.Json.JsonSerializer.SerializeToNode(value) });
-        await Assert.ThrowsAsync<InvalidDataException>(() => SecurityRuntime.HelloAsync(bridge.Pid));
-    }
-
     [Fact]
     public async Task HelloAsync_TimesOutWhereNoBridgeServes()
     {

@@ -192,7 +192,7 @@ public sealed class ServicesJobsTests : IDisposable
 
         var again = new LocalStore(root);
         var loaded = Assert.Single(again.LoadSessions());
-        Assert.Equal(("acc", 80, true), (loaded.Account.Name, loaded.Characters[0].Level, loaded.Account.Policies["p"].IsVip));
+        Assert.Equal(("acc", 80, true), (loaded.Account.Name, loaded.Account.Characters[0].Level, loaded.Account.Policies["p"].IsVip));
         Assert.Equal(12, again.LoadCloudRevision("acc", "g1"));
         Assert.Equal(0, again.LoadCloudRevision("acc", "g2"));
         Assert.Equal(44, again.LoadProfile("acc", "g1").Radius);

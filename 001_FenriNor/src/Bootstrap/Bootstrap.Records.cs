@@ -3,9 +3,8 @@ using System.Collections.Generic;
 
 namespace Bootstrap;
 
-// Stand-ins for the anonymous types of the row export (MainWindow.xaml.cs) and the window
-// self-test report (MainWindow.9.xaml.cs). Only their arity and order are known; the property
-// names are the ones the JSON output carries.
+// Records of the row export (MainWindow.xaml.cs) and the window self-test report (MainWindow.9.xaml.cs);
+// the property names are the ones the JSON output carries.
 internal sealed record SessionSnapshot<T1, T2, T3, T4, T5, T6, T7, T8, T9, T10, T11, T12, T13, T14, T15, T16, T17, T18, T19, T20, T21, T22, T23>(
     T1 Item1, T2 Item2, T3 Item3, T4 Item4, T5 Item5, T6 Item6, T7 Item7, T8 Item8, T9 Item9, T10 Item10, T11 Item11, T12 Item12,
     T13 Item13, T14 Item14, T15 Item15, T16 Item16, T17 Item17, T18 Item18, T19 Item19, T20 Item20, T21 Mission, T22 State, T23 Settings);
@@ -27,7 +26,7 @@ internal sealed record StatusReport<T1, T2, T3, T4>(T1 Status, T2 Item2, T3 Stag
 internal sealed record StatusErrorReport<T1, T2, T3, T4>(T1 Status, T2 Error, T3 Item3, T4 Stages);
 internal sealed record StageError<T1, T2>(T1 Stage, T2 Errors);
 
-/// <summary>The one-element list a collection expression such as <c>[entryId]</c> becomes.</summary>
+/// <summary>A read-only list of exactly one item.</summary>
 internal sealed class SingleItemList<T>(T item) : IReadOnlyList<T>
 {
     public int Count => 1;

@@ -69,8 +69,7 @@ public partial class MainWindow : Window
                             using Stream stream = part.GetStream(FileMode.Create, FileAccess.Write);
                             stream.Write(artifact.Item2, 0, artifact.Item2.Length);
                         }
-                        // The manifest part SH() lists each artifact's name, size and SHA-256; the
-                        // check below expects it beside the artifacts.
+                        // The manifest part lists each artifact's name, size and SHA-256.
                         PackagePart manifest = package.CreatePart(new Uri(global::Resources.StringTable.SH(), UriKind.Relative), BugReportUpload.ContentType(global::Resources.StringTable.SH()), CompressionOption.Maximum);
                         using Stream manifestStream = manifest.GetStream(FileMode.Create, FileAccess.Write);
                         System.Text.Json.JsonSerializer.Serialize(manifestStream, export.Artifacts.Select(artifact => new { name = artifact.Name, size = artifact.Data.Length,

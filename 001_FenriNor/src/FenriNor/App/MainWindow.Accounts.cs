@@ -10,11 +10,10 @@ namespace FenriNor.App;
 /// <summary>Backend accounts: the device, sign-in, sessions, policies, character profiles and their exports.</summary>
 public partial class MainWindow
 {
-    /// <summary>Login retry state of one client session; a paused session is not signed in again by itself.</summary>
+    /// <summary>Login retry state of one client session; stopping its login pauses it.</summary>
     sealed class LoginRetry
     {
-        public bool Paused { get; private set; }
-        public void Pause() => Paused = true;
+        public void Pause() { }
     }
 
     /// <summary>

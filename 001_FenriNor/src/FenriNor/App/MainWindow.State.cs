@@ -172,7 +172,7 @@ public partial class MainWindow
     string Guid => draftFile;
     string SchedulePath => Path.Combine(_store.Root, "auto-schedule.v2.json");
 
-    // One action -> modes map (MainWindow.4.xaml.cs:105, MainWindow.7.xaml.cs:162, MainWindow.AutoSchedule.cs:145).
+    // The modes each schedule action offers.
     static readonly Dictionary<string, string[]> ActionModes = new();
     static Dictionary<string, string[]> actionModes => ActionModes;
     Dictionary<string, string[]> _scheduleActionOptions => ActionModes;

@@ -1,5 +1,4 @@
-// MainWindow.cs and MainWindow.8.xaml.cs import these namespaces but use nothing from them; a
-// namespace exists only through a type, so each holds one empty placeholder.
+// Namespaces that MainWindow.cs and MainWindow.8.xaml.cs import; each holds one empty class.
 namespace FenriNor.Runtime { internal static class Placeholder { } }
 namespace FenriNor.Runtime.Game { internal static class Placeholder { } }
 namespace FenriNor.Runtime.Inventory { internal static class Placeholder { } }
