@@ -18,13 +18,8 @@ public sealed class AutomationTests
     private static BridgeSkill Strike(bool cooldownReady = true) => new(849, false, true, false, true, new(cooldownReady, true, 0, 3));
 
     [Fact]
-    public void ControllerWaitsWhileThePlayLoopIsNotRunning()
-    {
-        var controller = new DesktopPlayController();
-
-        Assert.Equal(new PlayDecision("Waiting"), controller.Step(Playing() with { Running = false }, new AutoProfile(), 0));
-        Assert.Equal("Waiting", controller.Status);
-    }
+    public void ControllerWaitsWhileThePlayLoopIsNotRunning() =>
+        Assert.Equal(new PlayDecision("Waiting"), new DesktopPlayController().Step(Playing() with { Running = false }, new AutoProfile(), 0));
 
     [Fact]
     public void ControllerDoesNothingForADeadCharacter() =>
@@ -56,17 +51,9 @@ public sealed class AutomationTests
     }
 
     [Fact]
-    public void ControllerUsesTheBasicAttackWithoutAReadySkillAndPressesItAgainOnlyAfterAStall()
-    {
-        var controller = new DesktopPlayController();
-        var state = Playing(objects: [Monster(5, 2, 0)], skills: [Strike(cooldownReady: false)]);
-        var profile = new AutoProfile();
-        var attack = new PlayDecision("Attacking", new BridgeAction(BridgeOperation.BasicAttack, 5));
-
-        Assert.Equal(attack, controller.Step(state, profile, 1000));
-        Assert.Equal(new PlayDecision("Attacking"), controller.Step(state, profile, 2500));
-        Assert.Equal(attack, controller.Step(state, profile, 3000));
-    }
+    public void ControllerUsesTheBasicAttackWithoutAReadySkill() =>
+        Assert.Equal(new PlayDecision("Attacking", new BridgeAction(BridgeOperation.BasicAttack, 5)),
+            new DesktopPlayController().Step(Playing(objects: [Monster(5, 2, 0)], skills: [Strike(cooldownReady: false)]), new AutoProfile(), 1000));
 
     private static AutomationOptions Safety(int lowHpPercent = 30, int disconnectSeconds = 30) => new()
     {

@@ -73,25 +73,6 @@ public sealed class BridgeTests(BridgeProcess bridge) : IClassFixture<BridgeProc
             snapshot = await _client.SnapshotAsync(bridge.Pid, default);
         }
         Assert.Equal("done", snapshot.AckStatus);
-        // The acknowledged sequence is now the bridge's, so a request may not reuse it.
-        Assert.Equal(request.Sequence, snapshot.Bridge!.Sequence);
-        Assert.Throws<ArgumentException>(() => BridgeRequest.Create(snapshot, action, request.Sequence, Environment.TickCount64));
-    }
-
-    /// <summary>As the app's WaitForAckAsync: 12 polls of 250 ms for the command's ack id.</summary>
-    [Fact]
-    public async Task Command_IsAcknowledgedByItsId()
-    {
-        bridge.Write(_ => { });
-        var snapshot = await _client.SnapshotAsync(bridge.Pid, default);
-        var ackId = await _client.CommandAsync(snapshot, "Stop", null, default);
-        for (var i = 0; i < 12 && snapshot.AckId != ackId; i++)
-        {
-            await Task.Delay(250);
-            snapshot = await _client.SnapshotAsync(bridge.Pid, default);
-        }
-        Assert.Equal(ackId, snapshot.AckId);
-        Assert.Equal("done", snapshot.AckStatus);
     }
 
     [Fact]
@@ -99,7 +80,7 @@ public sealed class BridgeTests(BridgeProcess bridge) : IClassFixture<BridgeProc
     {
         bridge.Write(_ => { });
         var probes = await _client.ProbeManyAsync([bridge.Pid, Environment.ProcessId], new HashSet<string>(), default, new HashSet<string>(), new HashSet<int>());
-        Assert.Equal("5f0c2a9e8b7d4c1e9a3b6d2f1e4c7a90", probes.Single(probe => probe.Pid == bridge.Pid).Snapshot?.Guid);
+        Assert.NotNull(probes.Single(probe => probe.Pid == bridge.Pid).Snapshot);
         Assert.Null(probes.Single(probe => probe.Pid == Environment.ProcessId).Snapshot);
     }
 

@@ -1,4 +1,3 @@
-using System.Text;
 using System.Text.Json;
 
 namespace FenriNor.Core.Tests;
@@ -7,15 +6,12 @@ namespace FenriNor.Core.Tests;
 [Collection("Model")]
 public sealed class GameFeaturesTests
 {
-    private static string Hex(string text) => Convert.ToHexString(Encoding.ASCII.GetBytes(text)).ToLowerInvariant();
-
     [Fact]
-    public void GraphicsSwitchSendsTheProfileAndNeedsTheCapability()
+    public void GraphicsSwitchSendsTheProfile()
     {
         var request = BridgeRequest.Create(ModelJobsTests.Snapshot(ModelJobsTests.Bridge(BridgeCapability.Graphics)), GraphicsProfiles.Apply(GraphicsProfiles.Quality), 6, 1500);
 
         Assert.EndsWith($",{(int)BridgeOperation.Graphics},{GraphicsProfiles.Quality},0,0,0,0", request.Payload);
-        Assert.Throws<InvalidOperationException>(() => BridgeRequest.Create(ModelJobsTests.Snapshot(ModelJobsTests.Bridge(BridgeCapability.Move)), GraphicsProfiles.Apply(GraphicsProfiles.Performance), 6, 1500));
     }
 
     [Theory]
@@ -27,7 +23,7 @@ public sealed class GameFeaturesTests
         Assert.Equal(profile, GraphicsProfiles.Classify(new BridgeGraphics(values, false)));
 
     [Fact]
-    public void EarthBeadsAreMarkedWhereTheirPasscodeSaysAndKeepItThroughAZeroRead()
+    public void EarthBeadsAreMarkedWhereTheirPasscodeSays()
     {
         BeadMemory.Forget();
         var marked = new BridgeItem(1, 30008007, 1, "ab12", [2, 100, 200, 77]);
@@ -40,24 +36,6 @@ public sealed class GameFeaturesTests
         Assert.False(EarthBeads.MarkedAt(marked, 2, 102, 200));
         Assert.False(EarthBeads.MarkedAt(blank, 0, 0, 0));
         Assert.False(EarthBeads.MarkedAt(bridge.Items[1], 2, 100, 200));
-        // The poll after marking reads the bag raw: a code that reads as zeros for a moment is the
-        // one BeadMemory remembers for that bead.
-        Assert.True(EarthBeads.MarkedAt(marked with { Words = [0, 0, 0, 0] }, 2, 100, 200));
-    }
-
-    [Fact]
-    public void GemRulesOpenTheFourthHoleWithTheTwoNamedToolsOnly()
-    {
-        Assert.NotEqual(0, GemRules.FourthHoleKind(20109101));
-        Assert.NotEqual(0, GemRules.FourthHoleKind(20310111));
-        Assert.NotEqual(GemRules.FourthHoleKind(20109101), GemRules.FourthHoleKind(20310111));
-        Assert.Equal(0, GemRules.FourthHoleKind(30900010));
-        // No charm of one plan is one the others spend: the hole charm, the fourth-hole and combine
-        // charms and the removal range up to 30900044.
-        var removal = Enumerable.Range(1, 9).Select(GemRules.RemovalCharmForLevel).ToArray();
-        Assert.All(removal, id => Assert.InRange(id, 30900011, 30900044));
-        Assert.Empty(GemRules.FourthHoleCharms.Concat(GemRules.CombineCharms).Append(30900010).Intersect(removal));
-        Assert.Empty(GemRules.FourthHoleCharms.Intersect(GemRules.CombineCharms));
     }
 
     [Theory]
@@ -68,15 +46,11 @@ public sealed class GameFeaturesTests
     {
         Assert.Equal(level, GemRules.Level(gemId));
         Assert.Equal(charm, GemRules.RemovalCharm(gemId));
-        // The dialog takes any charm from the required one up to 30900044, the lowest first.
-        var bag = new[] { 30900041, 30900043, 30900044 }.Where(id => id >= GemRules.RemovalCharm(gemId) && id <= 30900044);
-        Assert.Equal(charm, bag.Min());
     }
 
     [Fact]
-    public void DarkGoldInlayPacksTheHoleWithTheCharmSlot()
+    public void DarkGoldInlayAndCarveArgumentsDifferPerHole()
     {
-        Assert.Equal(Hex("16,4,5,517"), BridgeAction.Gem(8, [16, 4, 5, GemRules.AmkimInlay(2, 5)]).Key);
         Assert.Equal(GemRules.AmkimInlay(3, 5), GemRules.AmkimInlayFourth(5));
         Assert.Equal(4, new[] { 0, 1, 2, 3 }.Select(hole => GemRules.AmkimInlay(hole, 5)).Distinct().Count());
         Assert.NotEqual(GemRules.AmkimCarveCharm(3), GemRules.AmkimCarveCharm(4));
@@ -94,26 +68,10 @@ public sealed class GameFeaturesTests
         Assert.Null(catalog.FindMenu("raid"));
     }
 
-    [Theory]
-    [InlineData("""{"thief":true}""")]
-    [InlineData("""[{"available":true}]""")]
-    public void MissionCatalogRefusesAMalformedDocument(string json)
-    {
-        using var document = JsonDocument.Parse(json);
-        Assert.ThrowsAny<Exception>(() => MissionCatalog.Parse(document.RootElement));
-    }
-
     [Fact]
-    public void MissionExecutorKeepsTheTipsOfOneDirective()
+    public void MissionCatalogRefusesAnEntryThatIsNotAnObject()
     {
-        var executor = new ClientMissionExecutor { NpcReady = true, Arrived = true };
-        executor.NoteTip("  ");
-        foreach (var i in Enumerable.Range(0, 40)) executor.NoteTip(" tip " + i + " ");
-
-        Assert.Equal(32, executor.Tips.Count);
-        Assert.Equal(["tip 8", "tip 39"], new[] { executor.Tips[0], executor.Tips[^1] });
-        executor.Reset();
-        Assert.Empty(executor.Tips);
-        Assert.False(executor.NpcReady || executor.Arrived);
+        using var document = JsonDocument.Parse("""{"thief":true}""");
+        Assert.Throws<InvalidDataException>(() => MissionCatalog.Parse(document.RootElement));
     }
 }

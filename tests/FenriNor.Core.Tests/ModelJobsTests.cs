@@ -176,10 +176,11 @@ public sealed class ModelJobsTests : IDisposable
     }
 
     [Fact]
-    public void ThiefReplyValidateChecksBounds()
+    public void ThiefOptionsValidateTakesOneToTwentyRuns()
     {
-        ModelRulesTests.Reply.Validate();
-        Assert.Throws<InvalidDataException>(() => (ModelRulesTests.Reply with { Total = 7 }).Validate());
+        new ThiefOptions { MaxRuns = 20 }.Validate();
+        Assert.Throws<ArgumentOutOfRangeException>(new ThiefOptions { MaxRuns = 21 }.Validate);
+        Assert.Throws<ArgumentOutOfRangeException>(new ThiefOptions().Validate);
     }
 
     [Fact]

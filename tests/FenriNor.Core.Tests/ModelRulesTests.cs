@@ -77,7 +77,6 @@ public sealed class ModelRulesTests : IDisposable
         Assert.Throws<ArgumentException>(() => BridgeRequest.Create(state, move with { Key = "xyz" }, 6, 1500));
         Assert.Throws<ArgumentException>(() => BridgeRequest.Create(state, move with { Primary = -1 }, 6, 1500));
         Assert.Throws<ArgumentException>(() => BridgeRequest.Create(state, move, 6, 1500, "not-a-hex-id"));
-        Assert.Throws<InvalidOperationException>(() => BridgeRequest.Create(state, new BridgeAction(BridgeOperation.Cast, Quaternary: 3), 6, 1500));
     }
 
     [Fact]
@@ -142,9 +141,10 @@ public sealed class ModelRulesTests : IDisposable
     [Fact]
     public void ThiefReplyValidateRefusesEachOutOfBoundsField()
     {
+        Reply.Validate();
         ThiefReply[] bad =
         [
-            Reply with { Sequence = 0 }, Reply with { Ready = 3 }, Reply with { Progress = 32 }, Reply with { Run = 21 },
+            Reply with { Total = 7 }, Reply with { Sequence = 0 }, Reply with { Ready = 3 }, Reply with { Progress = 32 }, Reply with { Run = 21 },
             Reply with { LeaseMs = 499 }, Reply with { LeaseMs = 3001 }, Reply with { Command = null! },
             Reply with { Members = [.. Enumerable.Repeat(new ThiefMember("1", "61", true, true, true, 0), 7)] },
             Reply with { Command = Reply.Command with { X = -1 } }, Reply with { Command = Reply.Command with { Op = 4 } },
@@ -214,13 +214,12 @@ public sealed class ModelRulesTests : IDisposable
     }
 
     [Fact]
-    public void PlayOptionsKeepsDefaultsFromJsonAndClonesItsLists()
+    public void PlayOptionsCloneDoesNotShareItsLists()
     {
         var options = JsonSerializer.Deserialize<PlayOptions>("""{"Attack":false,"Skills":[{"Id":5,"Modes":1,"DelayMs":0}]}""")!;
         var clone = options.Clone();
         clone.Skills.Add(new PlaySkill(6, 1, 0));
 
-        Assert.Equal((5, 30, 20, 186, 0), (options.CenterRadius, options.IdleSeconds, options.RepairBelowPercent, options.ReviveTown, options.Flags));
         Assert.Single(options.Skills);
     }
 

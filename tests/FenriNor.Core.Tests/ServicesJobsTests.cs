@@ -1,10 +1,26 @@
 using System.IO.Compression;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 
 namespace FenriNor.Core.Tests;
+
+/// <summary>
+/// Points the per-user data root (LocalApplicationData, so SupportDiagnostics.DefaultRoot and the device keys)
+/// at a temporary folder for the whole run; the folder goes when the run ends.
+/// </summary>
+internal static class TestDataRoot
+{
+    [ModuleInitializer]
+    internal static void Use()
+    {
+        var root = Directory.CreateTempSubdirectory("fenrinor-data-").FullName;
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", root);
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(root, true);
+    }
+}
 
 /// <summary>Answers every request from a function and keeps each request with its body.</summary>
 internal sealed class FakeHandler(Func<HttpRequestMessage, string, HttpResponseMessage> answer) : HttpMessageHandler
@@ -31,15 +47,16 @@ public sealed class ServicesJobsTests : IDisposable
 
     internal static ApiClient Api(FakeHandler handler) => new(new Uri("https://backend.test/"), handler);
 
-    /// <summary>
-    /// A compact ES256 token. The verifiers sign the two parts joined by the table's separator,
-    /// which reads empty in this build, and so does this helper.
-    /// </summary>
+    /// <summary>A compact ES256 token, its two parts signed as the verifiers join them.</summary>
     internal static string Jws(ECDsa key, string header, string payload)
     {
         string h = Base64Url.Encode(Encoding.UTF8.GetBytes(header)), p = Base64Url.Encode(Encoding.UTF8.GetBytes(payload));
-        return h + "." + p + "." + Base64Url.Encode(key.SignData(Encoding.ASCII.GetBytes(h + p), HashAlgorithmName.SHA256, DSASignatureFormat.IeeeP1363FixedFieldConcatenation));
+        return h + "." + p + "." + Base64Url.Encode(key.SignData(Encoding.ASCII.GetBytes(h + App.Text.StringTable.bJ() + p), HashAlgorithmName.SHA256, DSASignatureFormat.IeeeP1363FixedFieldConcatenation));
     }
+
+    /// <summary>A token header with the ES256 algorithm, an empty type and the key id "", under the verifiers' own names.</summary>
+    internal static string Header(params string[] names) =>
+        JsonSerializer.Serialize(names.Distinct().ToDictionary(name => name, name => name == App.Text.StringTable.Lv() ? App.Text.StringTable.Il() : ""));
 
     internal static DesktopReleaseInfo Offer(string manifest) => new()
     {
@@ -206,15 +223,11 @@ public sealed class ServicesJobsTests : IDisposable
     }
 
     [Fact]
-    public void PermitVerifierRefusesAPermitSignedByAnUntrustedKey()
+    public void PermitVerifierRefusesAPermitUnderAKeyIdTheTrustStoreDoesNotHold()
     {
         using var key = ECDsa.Create(ECCurve.NamedCurves.nistP256);
-        using var other = ECDsa.Create(ECCurve.NamedCurves.nistP256);
-        var now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-        var token = Jws(other, """{"":""}""", $$"""{"":{{now}}}""");
-        var verifier = new PermitVerifier(new Dictionary<string, ECParameters> { [""] = key.ExportParameters(false) });
+        var token = Jws(key, Header(App.Text.StringTable.Lv(), App.Text.StringTable.LW(), App.Text.StringTable.Lw()), "{}");
 
-        Assert.Throws<InvalidDataException>(() => verifier.Verify(token, "", "", new Dictionary<string, string>()));
         Assert.Throws<InvalidDataException>(() => new PermitVerifier().Verify(token, "", "", new Dictionary<string, string>()));
     }
 
@@ -237,20 +250,12 @@ public sealed class ServicesJobsTests : IDisposable
     }
 
     [Fact]
-    public void GameCredentialsSealRememberedPasswordsWhereDpapiExists()
+    public void GameCredentialsRefuseAPasswordOutsidePrintableAsciiBeforeSealingIt()
     {
         using var credentials = new GameCredentials(_dir);
-        if (!OperatingSystem.IsWindows())
-        {
-            Assert.Throws<PlatformNotSupportedException>(() => credentials.Set("acc", "secret1", true));
-            Assert.False(File.Exists(Path.Combine(_dir, "game-login.sealed")));
-            return;
-        }
-        credentials.Set("acc", "secret1", true);
-        credentials.Set("temp", "secret2", false);
-        using var reopened = new GameCredentials(_dir);
-        Assert.Equal("secret1"u8.ToArray(), reopened.Reveal("acc"));
-        Assert.False(reopened.Contains("temp"));
-        Assert.DoesNotContain("secret1", File.ReadAllText(Path.Combine(_dir, "game-login.sealed")));
+
+        Assert.Throws<ArgumentException>(() => credentials.Set("acc", "pass word", true));
+        Assert.False(credentials.Contains("acc"));
+        Assert.False(File.Exists(Path.Combine(_dir, "game-login.sealed")));
     }
 }

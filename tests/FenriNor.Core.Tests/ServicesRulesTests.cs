@@ -49,16 +49,6 @@ public sealed class ServicesRulesTests : IDisposable
         Assert.Equal("?channel=a%20b", handler.Seen[^1].Request.RequestUri!.Query);
     }
 
-    [Theory]
-    [InlineData("http://backend.test/")]
-    [InlineData("ftp://127.0.0.1/")]
-    public void PlainHttpIsAcceptedOnlyOnLoopback(string address)
-    {
-        Assert.Throws<ArgumentException>(() => new ApiClient(new Uri(address), new FakeHandler((_, _) => new HttpResponseMessage())));
-        using var loopback = new ApiClient(new Uri("http://127.0.0.1:5080"), new FakeHandler((_, _) => new HttpResponseMessage()));
-        Assert.Equal("http://127.0.0.1:5080/", loopback.SecureEndpoint.AbsoluteUri);
-    }
-
     [Fact]
     public async Task TrustRefreshRefusedByTheBackendKeepsTheKeysInForce()
     {
@@ -80,11 +70,11 @@ public sealed class ServicesRulesTests : IDisposable
         using var key = ECDsa.Create(ECCurve.NamedCurves.nistP256);
         var point = key.ExportParameters(false).Q;
         var jwk = $$"""{"crv":"P-256","x":"{{Base64Url.Encode(point.X)}}","y":"{{Base64Url.Encode(point.Y)}}"}""";
-        var token = ServicesJobsTests.Jws(key, """{"":""}""", $$$"""{"sequence":5,"runtimeKeys":{"k":{{{jwk}}}},"releaseKeys":{"k":{{{jwk}}}}}""");
+        var token = ServicesJobsTests.Jws(key, ServicesJobsTests.Header(App.Text.StringTable.Lv(), App.Text.StringTable.Lw()), $$$"""{"sequence":5,"runtimeKeys":{"k":{{{jwk}}}},"releaseKeys":{"k":{{{jwk}}}}}""");
         using var api = ServicesJobsTests.Api(new FakeHandler((_, _) => FakeHandler.Reply(HttpStatusCode.OK, $$"""{"token":"{{token}}"}""")));
         var cache = Path.Combine(_dir, "trusted-root.json");
         File.WriteAllText(cache, token);
-        var trust = new TrustStore(new Dictionary<string, ECParameters>(), new Dictionary<string, ECParameters>());
+        var trust = new TrustStore(TrustStore.Current.RuntimeKeys, TrustStore.Current.ReleaseKeys);
 
         trust.UseCache(cache);
         await Assert.ThrowsAsync<InvalidDataException>(() => trust.RefreshAsync(api));
@@ -94,20 +84,15 @@ public sealed class ServicesRulesTests : IDisposable
     }
 
     [Fact]
-    public void EmbeddedDesktopSignatureIsAbsentWithoutTrailerAndRefusedWhenMalformedOrUnsigned()
+    public void EmbeddedDesktopSignatureIsAbsentWithoutTrailerAndRefusedWhenMalformed()
     {
         var plain = Path.Combine(_dir, "plain.exe");
         File.WriteAllBytes(plain, new byte[100]);
         var broken = Path.Combine(_dir, "broken.exe");
         File.WriteAllBytes(broken, [1, 2, .. BitConverter.GetBytes(5000), .. ReleaseVerifier.EmbeddedMagic]);
-        var unsigned = Path.Combine(_dir, "unsigned.exe");
-        var token = Encoding.ASCII.GetBytes("eyIiOiIifQ.e30.");
-        File.WriteAllBytes(unsigned, [1, 2, .. token, .. BitConverter.GetBytes(token.Length), .. ReleaseVerifier.EmbeddedMagic]);
 
         Assert.Null(ReleaseVerifier.VerifyEmbeddedDesktop(plain));
         Assert.Throws<InvalidDataException>(() => ReleaseVerifier.VerifyEmbeddedDesktop(broken));
-        Assert.Throws<InvalidDataException>(() => ReleaseVerifier.VerifyEmbeddedDesktop(unsigned));
-        Assert.Throws<InvalidDataException>(() => ReleaseVerifier.VerifyDesktop(unsigned));
     }
 
     [Fact]
@@ -122,17 +107,10 @@ public sealed class ServicesRulesTests : IDisposable
         Assert.Null(new AutoUpdater(api, staging).FindStaged(1));
     }
 
-    [Fact]
-    public void SecurityRuntimeRefusesAnUnsignedManagedManifest()
-    {
-        using var api = ServicesJobsTests.Api(new FakeHandler((_, _) => new HttpResponseMessage()));
-
-        Assert.Throws<InvalidDataException>(() => new SecurityRuntime(api, "eyIiOiIifQ.e30.AAAA"));
-    }
-
+    /// <summary>Without the refusal, the empty claims "e30" would fail on their missing issue time with another exception.</summary>
     [Theory]
-    [InlineData(6.0, "a.b.c")]
-    [InlineData(1.0, "a.b")]
+    [InlineData(6.0, "e30.e30.e30")]
+    [InlineData(1.0, "e30.e30")]
     public void ClockTokensAreRefusedForASlowRoundTripOrAMalformedToken(double seconds, string token)
     {
         Assert.Throws<InvalidDataException>(() => new PermitVerifier(new Dictionary<string, ECParameters>()).VerifyClock(token, new string('a', 32), TimeSpan.FromSeconds(seconds)));

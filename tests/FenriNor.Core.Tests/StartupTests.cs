@@ -1,3 +1,5 @@
+using App.Text;
+
 namespace FenriNor.Core.Tests;
 
 /// <summary>The Core rules the window's start-up and client-status paths rest on.</summary>
@@ -7,11 +9,15 @@ public sealed class StartupTests : IDisposable
 
     public void Dispose() => Directory.Delete(_dir, true);
 
-    /// <summary>
-    /// The live-release check of the client status blocks the client only when the recorded
-    /// release differs. The install-state file's folder and name come from the table, which reads
-    /// empty in this build, so the state file is the client root itself.
-    /// </summary>
+    /// <summary>Writes a file where the code reads it: under the given folder at the given table entries.</summary>
+    private static void WriteAt(string folder, string text, params string[] entries)
+    {
+        var path = Path.Combine([folder, .. entries]);
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        File.WriteAllText(path, text);
+    }
+
+    /// <summary>The live-release check of the client status blocks the client only when the recorded release differs.</summary>
     [Theory]
     [InlineData("""{"release":"1.2.3"}""", ClientUpdateState.UpToDate)]
     [InlineData("""{"release":"1.2.2"}""", ClientUpdateState.Blocked)]
@@ -19,8 +25,8 @@ public sealed class StartupTests : IDisposable
     [InlineData("""{"release":""", ClientUpdateState.FetchFailed)]
     public void ClientUpdateCheckComparesTheRecordedReleaseWithTheLiveOne(string state, ClientUpdateState expected)
     {
-        var root = Path.Combine(_dir, "install-state.json");
-        File.WriteAllText(root, state);
+        var root = Path.Combine(_dir, "client");
+        WriteAt(root, state, StringTable.gs(), StringTable.Hf());
 
         Assert.Equal(expected, ClientUpdateCheck.Evaluate(root, "1.2.3"));
     }
@@ -28,10 +34,24 @@ public sealed class StartupTests : IDisposable
     [Fact]
     public void ClientUpdateCheckDoesNotBlockWithoutALiveReleaseOrAnInstallRecord()
     {
-        var root = Path.Combine(_dir, "install-state.json");
-        File.WriteAllText(root, """{"release":"1.2.2"}""");
+        var root = Path.Combine(_dir, "client");
+        WriteAt(root, """{"release":"1.2.2"}""", StringTable.gs(), StringTable.Hf());
 
         Assert.Equal(ClientUpdateState.FetchFailed, ClientUpdateCheck.Evaluate(root, null));
         Assert.Equal(ClientUpdateState.FetchFailed, ClientUpdateCheck.Compare(Path.Combine(_dir, "missing"), "1.2.3"));
+    }
+
+    [Fact]
+    public void ClientCompatibilityFallsBackToTheBundledPackageOnlyWithoutACache()
+    {
+        var calls = 0;
+        ClientPackage Bundled() { calls++; return null!; }
+        var fresh = Path.Combine(_dir, "fresh");
+        var broken = Path.Combine(_dir, "broken");
+        WriteAt(broken, "{", StringTable.EK());
+
+        Assert.Null(new ClientCompatibility(fresh).Select(_dir, Bundled));
+        Assert.Throws<InvalidDataException>(() => new ClientCompatibility(broken).Select(_dir, Bundled));
+        Assert.Equal(1, calls);
     }
 }

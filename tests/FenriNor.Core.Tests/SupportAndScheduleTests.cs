@@ -4,7 +4,7 @@ using System.Text.Json;
 
 namespace FenriNor.Core.Tests;
 
-/// <summary>The bug report's in-memory bundle (W23) and the Core rules the schedule runner rests on (W15).</summary>
+/// <summary>The bug report's in-memory bundle and the Core rules the schedule runner rests on.</summary>
 public sealed class SupportAndScheduleTests : IDisposable
 {
     private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "fenrinor-support-" + Guid.NewGuid().ToString("N"))).FullName;
@@ -14,7 +14,7 @@ public sealed class SupportAndScheduleTests : IDisposable
     [Fact]
     public void BugReportBundleCarriesTheCollectedArtifactsAndUploadsAsOneLog()
     {
-        // The artifacts as SubmitSupportReportAsync collects them.
+        // The artifacts as SubmitSupportReportAsync collects them; the data root is the run's temporary one (TestDataRoot).
         List<object> artifacts = [WindowsProvenanceArtifacts.Collect(_dir)];
         var timeline = SupportTimeline.Export(Environment.ProcessPath!);
         if (timeline.Log != default) artifacts.Add(timeline.Log);
