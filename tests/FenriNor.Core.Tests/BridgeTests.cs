@@ -15,8 +15,10 @@ public sealed class BridgeProcess : IDisposable
     {
         Write(_ => { });
         _process = Process.Start(new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet", [Dll, _file]) { RedirectStandardOutput = true })!;
-        // The stand-in prints one line once its pipe is listening.
+        // The stand-in prints one line once its pipe is listening; one snapshot then warms it up, as a
+        // probe waits at most a second.
         Assert.NotNull(_process.StandardOutput.ReadLine());
+        new GameBridge().SnapshotAsync(Pid, default).GetAwaiter().GetResult();
     }
 
     public int Pid => _process.Id;
