@@ -8,8 +8,8 @@ using System.Text.Json;
 namespace FenriNor.Core.Tests;
 
 /// <summary>
-/// Points the per-user data root (LocalApplicationData, so SupportDiagnostics.DefaultRoot and the device keys)
-/// at a temporary folder for the whole run; the folder goes when the run ends.
+/// Points the per-user data root (LocalApplicationData, which Linux reads from XDG_DATA_HOME: SupportDiagnostics.DefaultRoot
+/// and the device keys) at a temporary folder for the whole run; the folder goes when the run ends.
 /// </summary>
 internal static class TestDataRoot
 {
@@ -18,7 +18,7 @@ internal static class TestDataRoot
     {
         var root = Directory.CreateTempSubdirectory("fenrinor-data-").FullName;
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", root);
-        AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(root, true);
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => { try { Directory.Delete(root, true); } catch (IOException) { } };
     }
 }
 
