@@ -10,7 +10,7 @@ namespace FenriNor.App;
 /// <summary>Backend accounts: the device, sign-in, sessions, policies, character profiles and their exports.</summary>
 public partial class MainWindow
 {
-    /// <summary>Login retry state of one client session; stopping its login pauses it.</summary>
+    /// <summary>Login retry of one client session; stopping its login pauses it, and no retry is kept that a pause would end.</summary>
     sealed class LoginRetry
     {
         public void Pause() { }
