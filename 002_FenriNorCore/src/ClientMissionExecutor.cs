@@ -15,8 +15,6 @@ public sealed class ClientMissionExecutor
 
     public bool NpcReady { get; set; }
     public bool Arrived { get; set; }
-    /// <summary>The newest 32 tip lines, oldest first.</summary>
-    public IReadOnlyList<string> Tips => tips;
 
     /// <summary>Blank lines are skipped; past 32 lines the oldest is dropped.</summary>
     public void NoteTip(string text)
@@ -35,12 +33,15 @@ public sealed class ClientMissionExecutor
 
     /// <summary>
     /// One pass of the directive on the snapshot. NpcReady: the bridge shows an NPC dialog. Arrived:
-    /// the character is in the scene of Dest, or with no Dest of the last leg's To. Until then it
-    /// walks to the leg of its scene and there talks to the NPC with the leg's script (which takes
-    /// it on to To), else walks to Dest. Then, while no dialog is open, it walks to the first talk
-    /// point and talks to the NPC there with its script; with no talks it walks on to Dest's point.
-    /// Nothing is sent while the character moves, once a tip holds one of Rules.Done, or for what
-    /// the bridge does not support. The talk action carries the NPC's object id and the script.
+    /// the character is in the scene of Dest, or with no Dest of the last leg's To. With Hold it stays
+    /// where it is; with Follow it only turns the team follow on while the team does not follow.
+    /// Otherwise, until arrived it walks to the leg of its scene and there talks to the NPC with the
+    /// leg's script and action (which takes it on to To), else walks to Dest. Then, while no dialog
+    /// is open, it walks to the first talk point and talks to the NPC there with its script and
+    /// action; with no talks it walks on to Dest's point and there casts Skill on itself. Nothing is
+    /// sent while the character moves, once a tip holds one of Rules.Done, or for what the bridge
+    /// does not support. The talk action carries the NPC's object id, the script and the action
+    /// (none, -1, goes as 0).
     /// </summary>
     public BridgeAction[] Step(MissionDirective directive, GameSnapshot snapshot)
     {
@@ -48,21 +49,23 @@ public sealed class ClientMissionExecutor
         NpcReady = bridge?.Dialog != null;
         var goal = directive.Dest?.Scene ?? directive.Legs?.LastOrDefault()?.To;
         Arrived = goal == snapshot.Scene;
-        if (bridge is null || bridge.Logic == 2 || directive.Rules?.Done?.Any(done => tips.Any(tip => tip.Contains(done, StringComparison.Ordinal))) == true)
+        if (bridge is null || directive.Hold || bridge.Logic == 2 || directive.Rules?.Done?.Any(done => tips.Any(tip => tip.Contains(done, StringComparison.Ordinal))) == true)
             return [];
-        // Walks to (x, z); there, talks to the NPC nearest to it with the script, if any.
-        BridgeAction[] Go(double x, double z, int scene, int script)
+        // Walks to (x, z); there, talks to the NPC nearest to it with the script and action, if any.
+        BridgeAction[] Go(double x, double z, int scene, int script, int action)
         {
             if (Distance(snapshot.X, snapshot.Z, x, z) > Reach) return [BridgeAction.Move(x, z, scene)];
             var npc = (bridge.Objects ?? []).Where(item => item.Kind != 2 && item.Id != bridge.Self).MinBy(item => Distance(item.X, item.Z, x, z));
-            return script > 0 && npc != null && Distance(npc.X, npc.Z, x, z) <= Reach ? [new BridgeAction(BridgeOperation.NpcTalk, npc.Id, script)] : [];
+            return script > 0 && npc != null && Distance(npc.X, npc.Z, x, z) <= Reach ? [new BridgeAction(BridgeOperation.NpcTalk, npc.Id, script, Math.Max(action, 0))] : [];
         }
         BridgeAction[] actions;
-        if (!Arrived && goal != null)
-            actions = directive.Legs?.FirstOrDefault(leg => leg.Scene == snapshot.Scene) is { } leg ? Go(leg.X, leg.Z, leg.Scene, leg.Script)
+        if (directive.Follow) actions = bridge.Team is { Follow: false } ? [new BridgeAction(BridgeOperation.TeamFollow)] : [];
+        else if (!Arrived && goal != null)
+            actions = directive.Legs?.FirstOrDefault(leg => leg.Scene == snapshot.Scene) is { } leg ? Go(leg.X, leg.Z, leg.Scene, leg.Script, leg.Action)
                 : directive.Dest is { } far ? [BridgeAction.Move(far.X, far.Z, far.Scene)] : [];
-        else if (directive.Talks is [var talk, ..]) actions = NpcReady ? [] : Go(talk.X, talk.Z, snapshot.Scene, talk.Script);
-        else actions = directive.Dest is { } dest ? Go(dest.X, dest.Z, dest.Scene, 0) : [];
+        else if (directive.Talks is [var talk, ..]) actions = NpcReady ? [] : Go(talk.X, talk.Z, snapshot.Scene, talk.Script, talk.Action);
+        else actions = directive.Dest is { } dest && Distance(snapshot.X, snapshot.Z, dest.X, dest.Z) > Reach ? [BridgeAction.Move(dest.X, dest.Z, dest.Scene)]
+            : directive.Skill > 0 ? [new BridgeAction(BridgeOperation.Cast, directive.Skill, bridge.Self)] : [];
         return [.. actions.Where(action => bridge.Supports(action.Capability))];
     }
 

@@ -17,12 +17,12 @@ public sealed class MissionsTests(BackendServer server) : IClassFixture<BackendS
 public sealed class MissionExecutorTests
 {
     [Fact]
-    public void StepTakesTheLegThenTalksAndReportsArrivalAndTheDialog()
+    public void StepTakesTheLegThenTalksOrCastsAndReportsArrivalAndTheDialog()
     {
-        // Leg: in scene 3 talk at (10, 10) with script 5, which leads to scene 4; there talk at (60, 60) with script 7.
+        // Leg: in scene 3 talk at (10, 10) with script 5, which leads to scene 4; there talk at (60, 60) with script 7, action 2.
         var directive = new MissionDirective("go", Legs: [new MissionLeg(3, 10, 10, 5, -1, 4)], Dest: new MissionPoint(4, 50, 50),
-            Talks: [new MissionTalk(60, 60, 7, 0)], Rules: new MissionRules(Done: ["Quest complete"]));
-        var bridge = ModelJobsTests.Bridge("Move", "NpcTalk") with { Self = 1, Objects = [new BridgeObject(1, 2, "", 100, 10, 10), new BridgeObject(40, 1, "", 100, 11, 10)] };
+            Talks: [new MissionTalk(60, 60, 7, 2)], Rules: new MissionRules(Done: ["Quest complete"]));
+        var bridge = ModelJobsTests.Bridge("Move", "NpcTalk", "Cast", "TeamFollow") with { Self = 1, Objects = [new BridgeObject(1, 2, "", 100, 10, 10), new BridgeObject(40, 1, "", 100, 11, 10)] };
         var executor = new ClientMissionExecutor();
 
         Assert.Equal([BridgeAction.Move(10, 10, 3)], executor.Step(directive, ModelJobsTests.Snapshot(bridge, 30, 30)));
@@ -33,12 +33,16 @@ public sealed class MissionExecutorTests
         var arrived = ModelJobsTests.Snapshot(bridge with { Objects = [new BridgeObject(41, 1, "", 100, 60, 61)] }, 50, 50) with { Scene = 4 };
         Assert.Equal([BridgeAction.Move(60, 60, 4)], executor.Step(directive, arrived));
         Assert.True(executor.Arrived);
-        Assert.Equal([new BridgeAction(BridgeOperation.NpcTalk, 41, 7)], executor.Step(directive, arrived with { X = 59, Z = 60 }));
+        Assert.Equal([new BridgeAction(BridgeOperation.NpcTalk, 41, 7, 2)], executor.Step(directive, arrived with { X = 59, Z = 60 }));
         Assert.False(executor.NpcReady);
 
         var talking = arrived with { Bridge = arrived.Bridge! with { Dialog = new BridgeDialog(1, 41, 0, false, []) } };
         Assert.Empty(executor.Step(directive, talking));
         Assert.True(executor.NpcReady);
+        Assert.Equal([new BridgeAction(BridgeOperation.Cast, 9, 1)], executor.Step(directive with { Talks = null, Skill = 9 }, arrived));
+        Assert.Empty(executor.Step(directive with { Hold = true }, arrived with { X = 10, Z = 10 }));
+        var team = arrived with { Bridge = arrived.Bridge! with { Team = new BridgeTeam(false, false) } };
+        Assert.Equal([new BridgeAction(BridgeOperation.TeamFollow)], executor.Step(directive with { Follow = true }, team));
         executor.NoteTip("Quest complete: the letter");
         Assert.Empty(executor.Step(directive, arrived));
     }
