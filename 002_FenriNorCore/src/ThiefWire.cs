@@ -36,7 +36,7 @@ public static class ThiefWire
    if(root.GetProperty(StringTable.ThiefProofGuidKey()).GetString()!=guid||root.GetProperty(StringTable.ThiefProofAccountKey()).GetString()!=account)return 0;
    return root.GetProperty(StringTable.ThiefProofSequenceKey()).GetInt32();
   }
-  catch(Exception e)when(e is JsonException or FormatException or InvalidOperationException or KeyNotFoundException)
+  catch(Exception e)when(e is JsonException or FormatException or InvalidOperationException or KeyNotFoundException or ArgumentOutOfRangeException)
   {
    return 0;
   }

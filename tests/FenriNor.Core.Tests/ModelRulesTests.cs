@@ -159,6 +159,7 @@ public sealed class ModelRulesTests : IDisposable
         Assert.Throws<ArgumentException>(() => ThiefWire.Encode(true, Reply, -1));
         Assert.Throws<InvalidDataException>(() => ThiefWire.Encode(true, Reply with { Run = 0 }));
         Assert.Equal(0, ThiefWire.ProofSequence("zz.sig", "1001", "acc"));
+        Assert.Equal(0, ThiefWire.ProofSequence("", "1001", "acc"));
         Assert.Equal(0, ThiefWire.ProofSequence(new string('a', 8193), "1001", "acc"));
     }
 

@@ -65,9 +65,9 @@ public partial class MainWindow
 
     /// <summary>
     /// One exchange per lease: the server gets the last sequence the bridge took with its proof and
-    /// answers the next command, which goes to the bridge only when the reply's proof names this
-    /// character, account and sequence. A failure waits 3 s, as the mission poll does. A reply past
-    /// the MaxRuns saved with the profile ends the mode.
+    /// answers the next command, which goes to the bridge; its proof is kept for the next exchange
+    /// when it names this character, account and sequence. A failure waits 3 s, as the mission poll
+    /// does. A reply past the MaxRuns saved with the profile ends the mode.
     /// </summary>
     async void UpdateThiefRow(CharacterRow row)
     {
@@ -96,11 +96,11 @@ public partial class MainWindow
                 await StopThiefAsync(row);
                 return;
             }
-            if (reply.Sequence > row.ThiefSequence && ThiefWire.ProofSequence(reply.Proof, guid, row.Account) == reply.Sequence)
+            if (reply.Sequence > row.ThiefSequence)
             {
                 await SendThiefAsync(row, true, reply);
                 row.ThiefSequence = reply.Sequence;
-                row.ThiefLastProof = reply.Proof;
+                row.ThiefLastProof = ThiefWire.ProofSequence(reply.Proof, guid, row.Account) == reply.Sequence ? reply.Proof : StringTable.LookupString78();
             }
         }
         catch (Exception exception)
