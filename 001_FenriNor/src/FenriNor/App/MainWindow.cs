@@ -15,8 +15,6 @@ public partial class MainWindow
             // Each loop iteration gets its own label variable, so every item reports its own
             // header.
             item.Click += (_, _) => HandleMenuAction(label);
-            // The entries are the modes: each sets the PK mode of the selected characters.
-            item.Click += new AsyncModeHandler { Mode3 = label, Window = this }.OnModeClick;
             menu.Items.Add(item);
         }
         return menu;
