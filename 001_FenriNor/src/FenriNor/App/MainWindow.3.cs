@@ -43,7 +43,7 @@ public partial class MainWindow : Window
             // the bundle and with a notice.
             try
             {
-                // Read on the UI thread, since the text box cannot be touched inside Task.Run.
+                // Read on the UI thread, since the window's log list cannot be touched inside Task.Run.
                 string logText = string.Join(Environment.NewLine, Logs.Items.Cast<object>());
                 SupportExport export = await Task.Run(() =>
                 {

@@ -155,7 +155,7 @@ public partial class MainWindow
         }
     }
 
-    /// <summary>Row menu of the character grid; every command goes to OnMenuCommand under its header; Run restarts and Stop stops the selected characters.</summary>
+    /// <summary>Row menu of the character grid; every command goes to OnMenuCommand under its header; Run restarts and Stop stops the selected characters, and the labels toggle as the top menu's quick actions do.</summary>
     private sealed class ContextMenuState
     {
         public MainWindow Window;
@@ -169,6 +169,7 @@ public partial class MainWindow
         internal void OnExpandClick(object sender, RoutedEventArgs e)
         {
             foreach (var item in ExpandMenuItem.Items.OfType<MenuItem>()) item.IsEnabled = Window.selectedRow is not null;
+            Window.RefreshMenuCheckState(ExpandMenuItem);
         }
         /// <summary>Run: the selected clients are restarted (preview only logs the command).</summary>
         internal async void OnRunSelectedClick(object sender, RoutedEventArgs e)
@@ -200,7 +201,12 @@ public partial class MainWindow
         public LabelItem Item;
         public MenuItem CheckMenuItem;
 
-        internal void OnLabelClick(object sender, RoutedEventArgs e) => RowMenu.Window.OnMenuCommand(Item.Label);
+        /// <summary>A label toggles its quick action for the selected characters (ToggleQuickAction; preview only logs the command).</summary>
+        internal void OnLabelClick(object sender, RoutedEventArgs e)
+        {
+            RowMenu.Window.OnMenuCommand(Item.Label);
+            if (!RowMenu.Window.isPremium) RowMenu.Window.ToggleQuickAction(CheckMenuItem, Item.Label);
+        }
     }
 
     /// <summary>Shows the hint text while the combo has no selection.</summary>
