@@ -40,9 +40,9 @@ public partial class MainWindow : Window
     }
 
     /// <summary>
-    /// Inverse of ApplyDraftSettings, using the same prefix split; the stored values of keys without
-    /// a control (the skill rows') are kept. With isPremium set, nothing is written. draftStore is
-    /// assumed to be non-null here.
+    /// Inverse of ApplyDraftSettings, using the same prefix split; a slider keeps its number
+    /// (ReadControlValue) and the stored values of keys without a control (the skill rows') are
+    /// kept. With isPremium set, nothing is written. draftStore is assumed to be non-null here.
     /// </summary>
     void SaveSettingsFromControls()
     {
@@ -57,7 +57,7 @@ public partial class MainWindow : Window
                 CheckBox check => check.IsChecked == true ? StringTable.DraftTrue() : StringTable.DraftFalse(),
                 TextBox text => text.Text,
                 ComboBox combo => combo.SelectedItem as string ?? StringTable.None(),
-                _ => StringTable.None(),
+                _ => ReadControlValue(control),
             };
             (id.StartsWith(StringTable.GlobalFeaturePrefix()) ? worldDrafts : accountDrafts)[id] = value;
         }
