@@ -20,8 +20,8 @@ public sealed class DesktopPlayController
 
     /// <summary>
     /// The skill panel's saved choices for the character: only the school skills its Skills list
-    /// names are cast, each no sooner than its DelayMs after the last cast. Null (none given yet)
-    /// casts every usable one.
+    /// names for monsters (Modes bit 1) are cast, each no sooner than its DelayMs after the last
+    /// cast. Null (none given yet) casts every usable one.
     /// </summary>
     public PlayOptions? Choices { get; set; }
 
@@ -67,7 +67,7 @@ public sealed class DesktopPlayController
         _engagement.Observe(snapshot, target, 0, tick);
         var distance = Distance(target.X, target.Z, snapshot.X, snapshot.Z);
         var chosen = Choices?.Skills;
-        foreach (var choice in SkillPresentation.Usable(snapshot.Skills, bridge).Where(choice => choice.CanAuto && !SkillPresentation.IsCommon(choice) && (chosen is null || chosen.Any(item => item.Id == choice.Id))))
+        foreach (var choice in SkillPresentation.Usable(snapshot.Skills, bridge).Where(choice => choice.CanAuto && !SkillPresentation.IsCommon(choice) && (chosen is null || chosen.Any(item => item.Id == choice.Id && (item.Modes & 1) != 0))))
         {
             if (bridge.Skills?.FirstOrDefault(item => item.Id == choice.Id && !item.Pet) is not { } skill
                 || !_skills.Ready(skill, chosen?.FirstOrDefault(item => item.Id == skill.Id)?.DelayMs ?? 0, tick) || !SkillReadinessTracker.InRange(skill, distance)) continue;

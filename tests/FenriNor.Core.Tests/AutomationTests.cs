@@ -104,7 +104,7 @@ public sealed class AutomationTests
         {
             Skills = [new SkillChoice(0, "Strike", 849, false, true, true, "", 0), new SkillChoice(1, "Slash", 850, false, true, true, "", 0)],
         };
-        var controller = new DesktopPlayController { Choices = new PlayOptions { Skills = [new Protocol.PlaySkill(850, 1, 0)] } };
+        var controller = new DesktopPlayController { Choices = new PlayOptions { Skills = [new Protocol.PlaySkill(849, 2, 0), new Protocol.PlaySkill(850, 1, 0)] } };
 
         Assert.Equal(new PlayDecision("Casting", new BridgeAction(BridgeOperation.Cast, 850, 5)), controller.Step(state, new AutoProfile(), 0));
     }
