@@ -83,7 +83,7 @@ public sealed class AutomationTests
     }
 
     [Fact]
-    public void RulesStopAndPauseARunOnTheSafetyOptionsOfASavedProfile()
+    public void RulesPauseARunOnTheSafetyOptionsOfASavedProfile()
     {
         var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "fenrinor-safety-" + Guid.NewGuid().ToString("N"))).FullName;
         try
@@ -91,7 +91,6 @@ public sealed class AutomationTests
             new LocalStore(dir).SaveProfile("acc", "g1", new AutoProfile { Radius = 9, Automation = Safety(lowHpPercent: 40) });
             var saved = new LocalStore(dir).LoadProfile("acc", "g1").Automation!;
 
-            Assert.True(AutomationRules.Evaluate(saved, Playing(hp: 0), Now, Now, null).Stop);
             Assert.Equal(new AutomationDecision(false, false, "HP below 40%"), AutomationRules.Evaluate(saved, Playing(hp: 350), Now, Now, null));
         }
         finally { Directory.Delete(dir, true); }

@@ -115,10 +115,11 @@ public sealed class ServicesRulesTests : IDisposable
         Assert.Throws<InvalidDataException>(() => new PermitVerifier(new Dictionary<string, ECParameters>()).VerifyClock(token, new string('a', 32), TimeSpan.FromSeconds(seconds)));
     }
 
+    /// <summary>Without the refusal, the empty header "e30" would fail on its missing algorithm with another exception.</summary>
     [Fact]
     public void PermitsOverTheSizeLimitAreRefusedBeforeParsing()
     {
-        Assert.Throws<InvalidDataException>(() => new PermitVerifier().Verify(new string('a', 8193), "", "", new Dictionary<string, string>()));
+        Assert.Throws<InvalidDataException>(() => new PermitVerifier().Verify("e30.e30." + new string('a', 8185), "", "", new Dictionary<string, string>()));
     }
 
     [Fact]

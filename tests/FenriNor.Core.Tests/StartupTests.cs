@@ -54,4 +54,19 @@ public sealed class StartupTests : IDisposable
         Assert.Throws<InvalidDataException>(() => new ClientCompatibility(broken).Select(_dir, Bundled));
         Assert.Equal(1, calls);
     }
+
+    /// <summary>Find goes on to the running clients past a launcher setting it cannot read.</summary>
+    [Fact]
+    public void ClientLocatorSkipsAMissingOrMalformedLauncherSetting()
+    {
+        var malformed = Path.Combine(_dir, "launcher.json");
+        File.WriteAllText(malformed, "{");
+
+        Assert.Null(ClientLocator.FromLauncher(Path.Combine(_dir, "missing.json")));
+        Assert.Null(ClientLocator.FromLauncher(malformed));
+    }
+
+    [Fact]
+    public void SkillIconCatalogLoadRefusesABlankClientRoot() =>
+        Assert.Throws<ArgumentException>(() => SkillIconCatalog.Load(" "));
 }
