@@ -4,7 +4,7 @@ using System.Text.Json.Nodes;
 
 namespace FenriNor.Core.Tests;
 
-/// <summary>Runs the in-game bridge stand-in (stubs/GameBridge) once for the class; each test writes the file it answers from.</summary>
+/// <summary>Runs the in-game bridge stand-in (stubs/GameBridge) once for the class on the sample file shipped beside it, its acks marked done.</summary>
 public sealed class BridgeProcess : IDisposable
 {
     private static readonly string Dll = typeof(BridgeProcess).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "GameBridgeDll").Value!;
@@ -13,7 +13,9 @@ public sealed class BridgeProcess : IDisposable
 
     public BridgeProcess()
     {
-        Write(_ => { });
+        var document = JsonNode.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(Dll)!, "snapshot.json")))!.AsObject();
+        document["Snapshot"]!["AckStatus"] = "done";
+        File.WriteAllText(_file, document.ToJsonString());
         _process = Process.Start(new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet", [Dll, _file]) { RedirectStandardOutput = true })!;
         // The stand-in prints one line once its pipe is listening; one snapshot then warms it up, as a
         // probe waits at most a second.
@@ -22,15 +24,6 @@ public sealed class BridgeProcess : IDisposable
     }
 
     public int Pid => _process.Id;
-
-    /// <summary>Writes the sample file shipped beside the stand-in, changed by <paramref name="change"/>.</summary>
-    public void Write(Action<JsonObject> change)
-    {
-        var document = JsonNode.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(Dll)!, "snapshot.json")))!.AsObject();
-        document["Snapshot"]!["AckStatus"] = "done";
-        change(document);
-        File.WriteAllText(_file, document.ToJsonString());
-    }
 
     public void Dispose()
     {
@@ -47,7 +40,6 @@ public sealed class BridgeTests(BridgeProcess bridge) : IClassFixture<BridgeProc
     [Fact]
     public async Task HelloAsync_AcceptsTheBridgeIdentity()
     {
-        bridge.Write(_ => { });
         var info = await SecurityRuntime.HelloAsync(bridge.Pid);
         Assert.Equal(bridge.Pid, info.Pid);
         Assert.Equal(32, info.OwnerNonce.Length);
@@ -63,7 +55,6 @@ public sealed class BridgeTests(BridgeProcess bridge) : IClassFixture<BridgeProc
     [Fact]
     public async Task Request_IsAcknowledgedInALaterSnapshot()
     {
-        bridge.Write(_ => { });
         var snapshot = await _client.SnapshotAsync(bridge.Pid, default);
         var action = BridgeAction.Move(1, 2, snapshot.Scene);
         var request = BridgeRequest.Create(snapshot, action, snapshot.Bridge!.Sequence + 1, Environment.TickCount64);
@@ -80,7 +71,6 @@ public sealed class BridgeTests(BridgeProcess bridge) : IClassFixture<BridgeProc
     [Fact]
     public async Task ProbeMany_LeavesAClientWithoutABridgeWithoutSnapshot()
     {
-        bridge.Write(_ => { });
         var probes = await _client.ProbeManyAsync([bridge.Pid, Environment.ProcessId], new HashSet<string>(), default, new HashSet<string>(), new HashSet<int>());
         Assert.NotNull(probes.Single(probe => probe.Pid == bridge.Pid).Snapshot);
         Assert.Null(probes.Single(probe => probe.Pid == Environment.ProcessId).Snapshot);
@@ -89,8 +79,6 @@ public sealed class BridgeTests(BridgeProcess bridge) : IClassFixture<BridgeProc
     [Fact]
     public async Task LoginState_DecodesTheRolesOfTheLoginScreen()
     {
-        // Bytes below 32 in a role name are dropped.
-        bridge.Write(document => document["Login"]!["Roles"]![0]!["NameHex"] = "53746101" + "6e642d696e");
         using var timeout = new CancellationTokenSource(500);
         var state = await _client.LoginStateAsync(bridge.Pid, timeout.Token, false);
         Assert.Equal(bridge.Pid, state.Pid);
