@@ -126,7 +126,8 @@ public sealed class ServicesJobsTests : IDisposable
         using var key = ECDsa.Create(ECCurve.NamedCurves.nistP256);
         var keys = new Dictionary<string, ECParameters> { [""] = key.ExportParameters(false) };
         var now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-        var signed = Jws(key, """{"":""}""", "{\"\":" + now + ",\"schema\":2,\"release\":\"r\",\"sequence\":1,\"files\":{\"a\":{\"bytes\":1,\"sha256\":\"" + new string('a', 64) + "\"}}}");
+        var header = JsonSerializer.Serialize(new Dictionary<string, string> { [App.Text.StringTable.Lv()] = App.Text.StringTable.Il(), [App.Text.StringTable.LW()] = App.Text.StringTable.me(), [App.Text.StringTable.Lw()] = "" });
+        var signed = Jws(key, header, "{\"\":" + now + ",\"schema\":2,\"release\":\"r\",\"sequence\":1,\"files\":{\"a\":{\"bytes\":1,\"sha256\":\"" + new string('a', 64) + "\"}}}");
         var parts = signed.Split('.');
         var tampered = parts[0] + "." + Base64Url.Encode("""{"":1,"sequence":99}"""u8) + "." + parts[2];
 

@@ -78,7 +78,8 @@ public sealed class ServicesRulesTests : IDisposable
         trust.UseCache(cache);
         await Assert.ThrowsAsync<InvalidDataException>(() => trust.RefreshAsync(api));
 
-        Assert.Equal((0, 0), (trust.Sequence, trust.ReleaseKeys.Count));
+        Assert.Equal(0, trust.Sequence);
+        Assert.Same(TrustStore.Current.ReleaseKeys, trust.ReleaseKeys);
         Assert.Equal(token, File.ReadAllText(cache));
     }
 
