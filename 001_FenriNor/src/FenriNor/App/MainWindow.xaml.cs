@@ -256,6 +256,15 @@ public partial class MainWindow
             }
         }
         state.ContextMenu.Items.Add(state.ExpandMenuItem);
+        // The PK mode of the selected characters: Dl() is mode 1, DL() mode 2, the peace entry 0.
+        var pkMenu = new MenuItem { Header = MenuText.PkMenuLabel() };
+        foreach (var mode in new[] { MenuText.PkPeaceLabel(), MenuText.Dl(), MenuText.DL() })
+        {
+            var pkItem = new MenuItem { Header = mode };
+            pkItem.Click += new AsyncModeHandler { Mode3 = mode, Window = this }.OnModeClick;
+            pkMenu.Items.Add(pkItem);
+        }
+        state.ContextMenu.Items.Add(pkMenu);
         state.HeaderMenuItem = new MenuItem { Header = MenuText.RunSelectedLabel() };
         state.HeaderMenuItem.Click += state.OnRunSelectedClick;
         // Inserted at index 0 after the rest are built, so it appears as the first menu entry.

@@ -9,7 +9,7 @@ internal partial class MenuText
     /// <summary>
     /// One slot per entry; null means the entry is not loaded yet.
     /// </summary>
-    private static readonly string?[] cache = new string?[889];
+    private static readonly string?[] cache = new string?[891];
 
     /// <summary>
     /// The packed string store these entries are read from is not part of this source, so every
@@ -2685,6 +2685,12 @@ internal partial class MenuText
     }
     public static string ThiefPath() {
       return cache[888] ?? LoadString(888, 0, 0);
+    }
+    public static string PkMenuLabel() {
+      return cache[889] ?? LoadString(889, 0, 0);
+    }
+    public static string PkPeaceLabel() {
+      return cache[890] ?? LoadString(890, 0, 0);
     }
 }
 }
