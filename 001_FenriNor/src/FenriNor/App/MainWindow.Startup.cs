@@ -219,7 +219,8 @@ public partial class MainWindow
 
     /// <summary>
     /// The custom title bar on top of rootPanel: the title, then the factory's minimize and close
-    /// buttons. The caption height matches the bar, and WndProc answers its hit test.
+    /// buttons. The chrome's caption (its height below the top resize border) ends with the bar, so
+    /// the menu under it stays client; WndProc answers the bar's hit test.
     /// </summary>
     void BuildTitleBar()
     {
@@ -235,7 +236,7 @@ public partial class MainWindow
         factory.CreateTitleButton("\u2715", 2, factory.OnCloseClick).Width = 40;
         DockPanel.SetDock(titleBar, Dock.Top);
         rootPanel.Children.Insert(0, titleBar);
-        System.Windows.Shell.WindowChrome.SetWindowChrome(this, new System.Windows.Shell.WindowChrome { CaptionHeight = titleBar.Height, GlassFrameThickness = new Thickness(0), UseAeroCaptionButtons = false });
+        System.Windows.Shell.WindowChrome.SetWindowChrome(this, new System.Windows.Shell.WindowChrome { CaptionHeight = titleBar.Height - SystemParameters.WindowResizeBorderThickness.Top, GlassFrameThickness = new Thickness(0), UseAeroCaptionButtons = false });
     }
 
     /// <summary>The values the title and the update item compare against start as the table's "none" entries; the window owns its dialogs, and the chat tab lists the trade chat.</summary>
