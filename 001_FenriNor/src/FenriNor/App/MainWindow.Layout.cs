@@ -50,7 +50,8 @@ public partial class MainWindow
         modeSelector.SelectionChanged += (_, e) => { if (ReferenceEquals(e.Source, modeSelector)) ApplyModeSettings(); };
         _jobsToggle.Click += (_, _) => SyncPanelLayout();
         ait.Click += async (_, _) => await SubmitSupportReportAsync();
-        RebuildThumbnails();
+        // The add button's template is a table entry; one that does not parse leaves the image panel empty.
+        try { RebuildThumbnails(); } catch (System.Windows.Markup.XamlParseException) { }
     }
 
     // Grid placement. Rows and columns missing for a cell are added as Auto, so a card grows with its content.
