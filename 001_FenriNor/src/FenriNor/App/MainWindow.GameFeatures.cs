@@ -100,7 +100,7 @@ public partial class MainWindow
             {
                 await SendThiefAsync(row, true, reply);
                 row.ThiefSequence = reply.Sequence;
-                row.ThiefLastProof = ThiefWire.ProofSequence(reply.Proof, guid, row.Account) == reply.Sequence ? reply.Proof : StringTable.LookupString78();
+                row.ThiefLastProof = ThiefWire.ProofSequence(reply.Proof, guid, row.Account) == reply.Sequence ? reply.Proof : StringTable.EmptyText();
             }
         }
         catch (Exception exception)
