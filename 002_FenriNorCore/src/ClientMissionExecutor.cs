@@ -12,6 +12,9 @@ public sealed class ClientMissionExecutor
     const double Reach = 3;
 
     private readonly List<string> tips = [];
+    // The talk points carried out since Reset, by their index in Talks, and whether Exit has fired.
+    private readonly HashSet<int> talked = [];
+    private bool exited;
 
     public bool NpcReady { get; set; }
     public bool Arrived { get; set; }
@@ -27,8 +30,9 @@ public sealed class ClientMissionExecutor
     /// <summary>A new directive starts with nothing seen.</summary>
     public void Reset()
     {
-        NpcReady = Arrived = false;
+        NpcReady = Arrived = exited = false;
         tips.Clear();
+        talked.Clear();
     }
 
     /// <summary>
@@ -37,8 +41,10 @@ public sealed class ClientMissionExecutor
     /// where it is; with Follow it only turns the team follow on while the team does not follow.
     /// Otherwise, until arrived it walks to the leg of its scene and there talks to the NPC with the
     /// leg's script and action (which takes it on to To), else walks to Dest. Then, while no dialog
-    /// is open, it walks to the first talk point and talks to the NPC there with its script and
-    /// action; with no talks it walks on to Dest's point and there casts Skill on itself. Nothing is
+    /// is open, it walks to the first talk point not yet carried out (one with All is never done)
+    /// and talks to the NPC there with its script and action; after the talks it walks to Exit's
+    /// point and there fires its script and action the same way, once; then it walks on to Dest's
+    /// point and there casts Skill on itself. Nothing is
     /// sent while the character moves, once a tip holds one of Rules.Done, or for what the bridge
     /// does not support. The talk action carries the NPC's object id, the script and the action
     /// (none, -1, goes as 0).
@@ -63,7 +69,18 @@ public sealed class ClientMissionExecutor
         else if (!Arrived && goal != null)
             actions = directive.Legs?.FirstOrDefault(leg => leg.Scene == snapshot.Scene) is { } leg ? Go(leg.X, leg.Z, leg.Scene, leg.Script, leg.Action)
                 : directive.Dest is { } far ? [BridgeAction.Move(far.X, far.Z, far.Scene)] : [];
-        else if (directive.Talks is [var talk, ..]) actions = NpcReady ? [] : Go(talk.X, talk.Z, snapshot.Scene, talk.Script, talk.Action);
+        else if (Enumerable.Range(0, directive.Talks?.Length ?? 0).FirstOrDefault(index => directive.Talks![index].All || !talked.Contains(index), -1) is var next and >= 0)
+        {
+            var talk = directive.Talks![next];
+            actions = NpcReady ? [] : Go(talk.X, talk.Z, snapshot.Scene, talk.Script, talk.Action);
+            if (actions is [{ Operation: BridgeOperation.NpcTalk }]) talked.Add(next);
+        }
+        else if (directive.Exit is { } exit && !exited)
+        {
+            actions = Go(exit.X, exit.Z, snapshot.Scene, exit.Script, exit.Action);
+            // At its point the exit has fired, whether or not there was a script to send.
+            exited = actions is not [{ Operation: BridgeOperation.Move }];
+        }
         else actions = directive.Dest is { } dest && Distance(snapshot.X, snapshot.Z, dest.X, dest.Z) > Reach ? [BridgeAction.Move(dest.X, dest.Z, dest.Scene)]
             : directive.Skill > 0 ? [new BridgeAction(BridgeOperation.Cast, directive.Skill, bridge.Self)] : [];
         return [.. actions.Where(action => bridge.Supports(action.Capability))];

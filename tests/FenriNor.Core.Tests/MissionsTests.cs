@@ -46,4 +46,27 @@ public sealed class MissionExecutorTests
         executor.NoteTip("Quest complete: the letter");
         Assert.Empty(executor.Step(directive, arrived));
     }
+
+    [Fact]
+    public void StepCarriesOutEachTalkPointOnceUnlessAllAndFiresTheExitOnceUntilReset()
+    {
+        var first = new MissionTalk(60, 60, 7, 2);
+        var directive = new MissionDirective("go", Dest: new MissionPoint(4, 50, 50),
+            Talks: [first, new MissionTalk(70, 70, 8, -1)], Exit: new MissionExit(80, 80, 9, 1, 10));
+        var bridge = ModelJobsTests.Bridge("Move", "NpcTalk") with { Self = 1, Objects = [new BridgeObject(41, 1, "", 100, 60, 60), new BridgeObject(42, 1, "", 100, 70, 70), new BridgeObject(43, 1, "", 100, 80, 80)] };
+        GameSnapshot At(double x, double z) => ModelJobsTests.Snapshot(bridge, x, z) with { Scene = 4 };
+        var executor = new ClientMissionExecutor();
+
+        Assert.Equal([new BridgeAction(BridgeOperation.NpcTalk, 41, 7, 2)], executor.Step(directive, At(60, 60)));
+        Assert.Equal([BridgeAction.Move(70, 70, 4)], executor.Step(directive, At(60, 60)));
+        Assert.Equal([new BridgeAction(BridgeOperation.NpcTalk, 42, 8)], executor.Step(directive, At(70, 70)));
+        Assert.Equal([BridgeAction.Move(80, 80, 4)], executor.Step(directive, At(70, 70)));
+        Assert.Equal([new BridgeAction(BridgeOperation.NpcTalk, 43, 9, 1)], executor.Step(directive, At(80, 80)));
+        Assert.Equal([BridgeAction.Move(50, 50, 4)], executor.Step(directive, At(80, 80)));
+
+        executor.Reset();
+        Assert.Equal([new BridgeAction(BridgeOperation.NpcTalk, 41, 7, 2)], executor.Step(directive, At(60, 60)));
+        var again = directive with { Talks = [first with { All = true }, .. directive.Talks![1..]] };
+        Assert.Equal([new BridgeAction(BridgeOperation.NpcTalk, 41, 7, 2)], executor.Step(again, At(60, 60)));
+    }
 }

@@ -147,7 +147,9 @@ public partial class MainWindow : Window
             reply.Directive.Validate();
             if (!state.IsRunning)
             {
+                // A new run's stop report is not yet acknowledged.
                 state.IsRunning = true;
+                state.IsReady = false;
                 state.DeviceId = reply.MissionId;
                 state.SessionId = missionCatalog.FirstOrDefault(
                     entry => entry.Value.Item1 == reply.MissionId).Key

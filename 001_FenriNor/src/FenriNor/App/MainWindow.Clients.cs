@@ -229,8 +229,9 @@ public partial class MainWindow
 
     /// <summary>
     /// The draft store follows the selected character: a pending edit is saved to the previous one,
-    /// then the new one's drafts become the current values and fill the controls; its skill rows are
-    /// rebuilt from them (RefreshCharacter), not adopted from the previous character's rows.
+    /// then the new one's drafts become the current values and fill the controls, and its stored
+    /// profile the safety boxes; its skill rows are rebuilt from them (RefreshCharacter), not adopted
+    /// from the previous character's rows.
     /// </summary>
     void UpdateStore(CharacterRow? row)
     {
@@ -246,6 +247,9 @@ public partial class MainWindow
             foreach (var (key, value) in DraftStore.LoadDraftSettings(folder, row.Guid)) currentDraftValues[key] = value;
         }
         RefreshSettings();
+        // The class group's boxes 0 and 1 show the stored profile's alerts, which ReadProfileFromForm saves back.
+        var safety = (profileStore.LoadProfile(row.Account, row.Guid).Automation ?? new AutomationOptions()).Safety;
+        foreach (var box in settingChecks) if (box.Tag is 0 or 1) box.IsChecked = box.Tag is 0 ? safety.AlertDeath : safety.Sound;
     }
 
     /// <summary>The settings page's heading names the selected character, its info line what it is doing.</summary>

@@ -23,7 +23,8 @@ public partial class MainWindow
     /// drafts and the skill panel follows the selection. The settings tab gets the team boxes the
     /// schedules read and the classic options (BuildSettingsContent later moves that tab's content
     /// into its Expander); the schedule card goes into the jobs rail, the profile list into the
-    /// preview host, and the classic search panel takes the sign-in inputs' place in the account tab.
+    /// preview host, and the classic search panel takes the sign-in inputs' place in the account tab;
+    /// the first tab's panel list names what stays in that tab.
     /// </summary>
     void BuildSettingsPages()
     {
@@ -37,12 +38,16 @@ public partial class MainWindow
         var at = LoginPanel.Children.IndexOf(AccountIdentity);
         foreach (var element in new FrameworkElement[] { list, accountInput, classicPasswordInput, loginButton }) Detach(element);
         LoginPanel.Children.Insert(at, BuildSearchPanel());
+        // The first tab's panel list names the panels that tab holds (PreviewClassicPanel selects one).
+        tabPanelList.ItemsSource = ((Panel)_experimentTab.Content).Children.OfType<FrameworkElement>().Where(panel => panel != tabPanelList).Select(panel => panel.Name).ToArray();
         // The classic list shows the accounts (RefreshAccountLists refills it); its cells are not edited.
         list.IsReadOnly = true;
         if (!isPremium)
             foreach (var (key, value) in DraftStore.LoadDraftSettings(draftFolder, draftFile)) currentDraftValues.TryAdd(key, value);
         // The skill panel: the selected character's skill rows and its pet and party boxes (RefreshCharacter).
         foreach (var (key, combo) in new[] { (StringTable.LookupString196(), petCombo), (StringTable.LookupString247(), partyCombo), (StringTable.LookupString248(), kinCombo) }) RegisterControl(key, combo);
+        // The chosen pet is kept under the key RefreshCharacter restores it from too.
+        petCombo.SelectionChanged += (_, _) => { if (!isApplyingDraft && petCombo.SelectedItem is string pet) currentDraftValues[StringTable.LookupString422()] = pet; };
         skillGrid.ItemsSource = _skill_rows;
         // Edits save 350 ms after the last one and then reach the selected characters' runs.
         saveTimer.Tick += (_, _) => SaveOptions(true, false);
@@ -440,7 +445,8 @@ public partial class MainWindow
 
     /// <summary>
     /// The selected characters' (all characters' with all) saved profiles go to their run sessions,
-    /// after any pending option change is saved; log names the characters.
+    /// the form's profile (ReadProfileFromForm) to the character it shows, after any pending option
+    /// change is saved; log names the characters.
     /// </summary>
     async Task ApplyOptionsAsync(bool all, bool log)
     {
@@ -452,7 +458,7 @@ public partial class MainWindow
             try
             {
                 if (!_runSessions.TryGetValue(row.Pid, out var session)) continue;
-                session.Profile = BridgeSessionFor(row, _storage.LoadProfile(row.Account, row.Guid));
+                session.Profile = BridgeSessionFor(row, ReferenceEquals(row, CharacterGrid.SelectedItem) ? ReadProfileFromForm() : _storage.LoadProfile(row.Account, row.Guid));
                 session.Controller.Choices = SavedChoices(row);
             }
             finally { row.OperationGate.Release(); }

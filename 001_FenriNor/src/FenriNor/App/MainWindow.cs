@@ -321,7 +321,15 @@ public partial class MainWindow
         listEditor.Height = 92;
         classOptionPanel.Children.Add(listEditor);
         rootPanel.Children.Add(classOptionGroup);
-        rootPanel.Children.Add(CheckBoxGroupSection(StringTable.LookupString479(), StringTable.LookupString549(), new[] { (3, StringTable.LookupString550(), false), (4, StringTable.LookupString551(), false), (5, StringTable.LookupString552(), false), (6, StringTable.LookupString553(), false) }));
+        var quickGroup = CheckBoxGroupSection(StringTable.LookupString479(), StringTable.LookupString549(), new[] { (3, StringTable.LookupString550(), false), (4, StringTable.LookupString551(), false), (5, StringTable.LookupString552(), false), (6, StringTable.LookupString553(), false) });
+        // The quick actions' lists (each key once), toggle and name pairs, which the menus set
+        // (ApplySelectionToggle, HandleMenuAction) and ApplyComboSelection resolves from.
+        var quickPanel = (StackPanel)quickGroup.Content;
+        foreach (var key in new[] { StringTable.PrimaryListKey(), StringTable.SecondaryListKey(), StringTable.AlternateSelectionKey(), StringTable.DefaultSelectionKey() }.Distinct())
+            quickPanel.Children.Add(CreateComboBox(key, [StringTable.None(), StringTable.LookupString423()]));
+        quickPanel.Children.Add(CreateCheckBox(StringTable.ToggleSettingKey(), StringTable.LookupString496()));
+        quickPanel.Children.Add(CreateListEditor(StringTable.BlankText(), StringTable.BlankText(), StringTable.PairListKey()));
+        rootPanel.Children.Add(quickGroup);
         Add(divided, CreateScrollViewer(rootPanel), 0, 2, 1, 1);
         return grid;
     }

@@ -276,6 +276,9 @@ public partial class MainWindow
                         var backup = new MenuItem { Header = item.Label == StringTable.LookupString431() ? StringTable.LookupString484() : StringTable.LookupString483() };
                         backup.Click += (_, _) => RandomBackupGame(item.Label); leaf.Items.Add(backup); AttachSubmenuTimers(leaf);
                     }
+                    else if (name == StringTable.LookupString436()
+                        && (item.Label == StringTable.LookupString441() || item.Label == StringTable.LookupString442() || item.Label == StringTable.LookupString443()))
+                        leaf.Click += (_, _) => ResetMenuEntry(name, item.Label);
                     else
                     {
                         leaf.Click += (_, _) => HandleMenuAction(item.Label);
