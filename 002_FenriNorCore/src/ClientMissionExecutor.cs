@@ -44,10 +44,9 @@ public sealed class ClientMissionExecutor
     /// is open, it walks to the first talk point not yet carried out (one with All is never done)
     /// and talks to the NPC there with its script and action; after the talks it walks to Exit's
     /// point and there fires its script and action the same way, once; then it walks on to Dest's
-    /// point and there casts Skill on itself. Nothing is
-    /// sent while the character moves, once a tip holds one of Rules.Done, or for what the bridge
-    /// does not support. The talk action carries the NPC's object id, the script and the action
-    /// (none, -1, goes as 0).
+    /// point and there casts Skill on itself. Nothing is sent while the character moves, once a tip
+    /// holds one of Rules.Done, or for what the bridge does not support. The talk action carries the
+    /// NPC's object id, the script and the action (none, -1, goes as 0).
     /// </summary>
     public BridgeAction[] Step(MissionDirective directive, GameSnapshot snapshot)
     {
