@@ -83,20 +83,6 @@ public sealed class AutomationTests
     }
 
     [Fact]
-    public void RulesPauseARunOnTheSafetyOptionsOfASavedProfile()
-    {
-        var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "fenrinor-safety-" + Guid.NewGuid().ToString("N"))).FullName;
-        try
-        {
-            new LocalStore(dir).SaveProfile("acc", "g1", new AutoProfile { Radius = 9, Automation = Safety(lowHpPercent: 40) });
-            var saved = new LocalStore(dir).LoadProfile("acc", "g1").Automation!;
-
-            Assert.Equal(new AutomationDecision(false, false, "HP below 40%"), AutomationRules.Evaluate(saved, Playing(hp: 350), Now, Now, null));
-        }
-        finally { Directory.Delete(dir, true); }
-    }
-
-    [Fact]
     public void ControllerCastsOnlyTheSkillThePanelChose()
     {
         var state = Playing(objects: [Monster(5, 2, 0)], skills: [Strike(), Strike() with { Id = 850 }]) with

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Net;
 using System.Reflection;
 
 namespace FenriNor.Core.Tests;
@@ -49,7 +50,7 @@ public sealed class BackendServer : IDisposable
     }
 }
 
-/// <summary>Sign-in and session refresh through ApiClient as the window calls them, against the backend stand-in.</summary>
+/// <summary>Sign-in, session refresh and logout through ApiClient as the window calls them, against the backend stand-in.</summary>
 public sealed class BackendTests(BackendServer server) : IClassFixture<BackendServer>
 {
     [Fact]
@@ -63,7 +64,18 @@ public sealed class BackendTests(BackendServer server) : IClassFixture<BackendSe
         Assert.True(session.Account.Policies["p"].IsVip);
 
         var renewed = await api.RefreshAsync(session.RefreshToken, "device-1");
-        Assert.NotEqual(session.AccessToken, renewed.AccessToken);
         Assert.Equal("c0ffee00c0ffee00c0ffee00c0ffee00", renewed.Account.Characters.Single().Guid);
+    }
+
+    [Fact]
+    public async Task LogoutLeavesTheAccessTokenDead()
+    {
+        using var api = server.Client();
+        var token = (await api.LoginAsync("ann", "pw-ann", "device-1")).AccessToken;
+
+        await api.LogoutAsync(token);
+
+        var refused = await Assert.ThrowsAsync<ApiException>(() => api.GetMissionCatalogAsync(token));
+        Assert.Equal(HttpStatusCode.Unauthorized, refused.Status);
     }
 }

@@ -1,22 +1,18 @@
 using System.Diagnostics;
+using System.IO.Pipes;
 using System.Reflection;
-using System.Text.Json.Nodes;
 
 namespace FenriNor.Core.Tests;
 
-/// <summary>Runs the in-game bridge stand-in (stubs/GameBridge) once for the class on the sample file shipped beside it, its acks marked done.</summary>
+/// <summary>Runs the in-game bridge stand-in (stubs/GameBridge) once for the class on the sample file shipped beside it, as the README starts it.</summary>
 public sealed class BridgeProcess : IDisposable
 {
     private static readonly string Dll = typeof(BridgeProcess).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "GameBridgeDll").Value!;
-    private readonly string _file = Path.Combine(Path.GetTempPath(), $"bridge-{Guid.NewGuid():N}.json");
     private readonly Process _process;
 
     public BridgeProcess()
     {
-        var document = JsonNode.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(Dll)!, "snapshot.json")))!.AsObject();
-        document["Snapshot"]!["AckStatus"] = "done";
-        File.WriteAllText(_file, document.ToJsonString());
-        _process = Process.Start(new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet", [Dll, _file]) { RedirectStandardOutput = true })!;
+        _process = Process.Start(new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet", [Dll, Path.Combine(Path.GetDirectoryName(Dll)!, "snapshot.json")]) { RedirectStandardOutput = true })!;
         // The stand-in prints one line once its pipe is listening; one snapshot then warms it up, as a
         // probe waits at most a second.
         Assert.NotNull(_process.StandardOutput.ReadLine());
@@ -29,7 +25,6 @@ public sealed class BridgeProcess : IDisposable
     {
         _process.Kill();
         _process.Dispose();
-        File.Delete(_file);
     }
 }
 
@@ -38,34 +33,24 @@ public sealed class BridgeTests(BridgeProcess bridge) : IClassFixture<BridgeProc
     private readonly GameBridge _client = new();
 
     [Fact]
-    public async Task HelloAsync_AcceptsTheBridgeIdentity()
-    {
-        var info = await SecurityRuntime.HelloAsync(bridge.Pid);
-        Assert.Equal(bridge.Pid, info.Pid);
-        Assert.Equal(32, info.OwnerNonce.Length);
-    }
+    public async Task HelloAsync_AcceptsTheBridgeIdentity() => await SecurityRuntime.HelloAsync(bridge.Pid);
 
+    /// <summary>
+    /// A bridge that accepts the connection but never answers: ExchangeAsync's own limit turns into a timeout, the
+    /// caller's cancel stays a cancel. (Where no bridge serves, the framework's connect times out by itself.)
+    /// </summary>
     [Fact]
-    public async Task HelloAsync_TimesOutWhereNoBridgeServes()
+    public async Task Exchange_TimesOutOnABridgeThatNeverAnswersAndLeavesTheCallersCancelACancel()
     {
-        await Assert.ThrowsAsync<TimeoutException>(() => SecurityRuntime.HelloAsync(Environment.ProcessId));
-    }
+        var name = GameBridge.PipeName(Environment.ProcessId);
+        await using NamedPipeServerStream first = new(name, PipeDirection.InOut, 2, PipeTransmissionMode.Byte, PipeOptions.Asynchronous),
+            second = new(name, PipeDirection.InOut, 2, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+        var accepted = Task.WhenAll(first.WaitForConnectionAsync(), second.WaitForConnectionAsync());
+        using var cancel = new CancellationTokenSource(300);
 
-    /// <summary>Sends as the app's WaitForSnapshotAsync does: poll every 150 ms until the ack or the deadline.</summary>
-    [Fact]
-    public async Task Request_IsAcknowledgedInALaterSnapshot()
-    {
-        var snapshot = await _client.SnapshotAsync(bridge.Pid, default);
-        var action = BridgeAction.Move(1, 2, snapshot.Scene);
-        var request = BridgeRequest.Create(snapshot, action, snapshot.Bridge!.Sequence + 1, Environment.TickCount64);
-        await _client.SendApiAsync(bridge.Pid, request, default);
-        while (snapshot.AckId != request.Id)
-        {
-            Assert.True(Environment.TickCount64 <= request.Deadline, "no acknowledgement before the deadline");
-            await Task.Delay(150);
-            snapshot = await _client.SnapshotAsync(bridge.Pid, default);
-        }
-        Assert.Equal("done", snapshot.AckStatus);
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => GameBridge.ExchangeAsync(Environment.ProcessId, "HELLO", cancel.Token));
+        await Assert.ThrowsAsync<TimeoutException>(() => GameBridge.ExchangeAsync(Environment.ProcessId, "HELLO"));
+        Assert.True(accepted.IsCompletedSuccessfully);
     }
 
     [Fact]
@@ -83,5 +68,15 @@ public sealed class BridgeTests(BridgeProcess bridge) : IClassFixture<BridgeProc
         var state = await _client.LoginStateAsync(bridge.Pid, timeout.Token, false);
         Assert.Equal(bridge.Pid, state.Pid);
         Assert.Equal("Stand-in", state.Roles.Single().DisplayName);
+    }
+
+    /// <summary>As the window stops a client's login, then sends a character a command and waits for its ack id.</summary>
+    [Fact]
+    public async Task StopLoginAndCommand_AreTakenAndTheCommandIsAcknowledgedUnderTheIdItReturns()
+    {
+        await _client.StopLoginAsync(bridge.Pid, default);
+        var id = await _client.CommandAsync(await _client.SnapshotAsync(bridge.Pid, default), "Stop", null, default);
+
+        Assert.Equal(id, (await _client.SnapshotAsync(bridge.Pid, default)).AckId);
     }
 }

@@ -6,14 +6,6 @@ namespace FenriNor.Core.Tests;
 [Collection("Model")]
 public sealed class GameFeaturesTests
 {
-    [Fact]
-    public void GraphicsSwitchSendsTheProfile()
-    {
-        var request = BridgeRequest.Create(ModelJobsTests.Snapshot(ModelJobsTests.Bridge(BridgeCapability.Graphics)), GraphicsProfiles.Apply(GraphicsProfiles.Quality), 6, 1500);
-
-        Assert.EndsWith($",{(int)BridgeOperation.Graphics},{GraphicsProfiles.Quality},0,0,0,0", request.Payload);
-    }
-
     [Theory]
     [InlineData(new[] { 0, 0, 0 }, GraphicsProfiles.Performance)]
     [InlineData(new[] { 1, 3, 2 }, GraphicsProfiles.Quality)]
@@ -49,11 +41,12 @@ public sealed class GameFeaturesTests
     }
 
     [Fact]
-    public void DarkGoldInlayAndCarveArgumentsDifferPerHole()
+    public void DarkGoldInlayPacksTheHoleAboveTheCharmSlotAndCarvingTakesTheCharmOfTheGemsLevel()
     {
-        Assert.Equal(GemRules.AmkimInlay(3, 5), GemRules.AmkimInlayFourth(5));
-        Assert.Equal(4, new[] { 0, 1, 2, 3 }.Select(hole => GemRules.AmkimInlay(hole, 5)).Distinct().Count());
-        Assert.NotEqual(GemRules.AmkimCarveCharm(3), GemRules.AmkimCarveCharm(4));
+        Assert.Equal(0x205, GemRules.AmkimInlay(2, 5));
+        Assert.Equal(0x305, GemRules.AmkimInlayFourth(5));
+        Assert.Equal(30900023, GemRules.AmkimCarveCharm(3));
+        Assert.Equal(30900029, GemRules.AmkimCarveCharm(12));
     }
 
     [Fact]

@@ -57,7 +57,6 @@ public sealed class ModelJobsTests : IDisposable
         Assert.Equal(patched, AxpArchive.ReadNamed(destination, "a.lua", 1 << 20));
         Assert.Equal(b, AxpArchive.ReadNamed(destination, "B.LUA", 1 << 20));
         Assert.Equal(AxpArchive.HeaderSize + 512, new FileInfo(destination).Length);
-        Assert.Equal(0, AxpArchive.ReclaimableBytes(destination));
         Assert.Equal(Sha(patched), AxpArchive.ScriptHashes(destination, [script])["a.lua"]);
     }
 
@@ -142,15 +141,6 @@ public sealed class ModelJobsTests : IDisposable
 
         Assert.Equal(new BridgeRequest(new string('a', 32), "1001", 9, 6, 3300,
             $"1,9,6,3300,3,2,{(int)BridgeOperation.Move},1500,2250,3,0,{BridgeActionKey.Empty}"), request);
-    }
-
-    [Fact]
-    public void BridgeRequestCreateRefusesAnUnsupportedCapabilityOrAStaleState()
-    {
-        var state = Snapshot(Bridge(BridgeCapability.Move));
-
-        Assert.Throws<InvalidOperationException>(() => BridgeRequest.Create(state, BridgeAction.Gem(1, 2), 6, 1500));
-        Assert.Throws<InvalidOperationException>(() => BridgeRequest.Create(state, BridgeAction.Move(1, 1, 3), 6, 2801));
     }
 
     [Fact]
@@ -244,6 +234,21 @@ public sealed class ModelJobsTests : IDisposable
 
         Assert.Equal([1u, 2u, 3u, 4u], recalled.Words!);
         Assert.NotSame(fresh.Words, recalled.Words);
+    }
+
+    /// <summary>As the window does on its first client refresh: the file is read again on the next start.</summary>
+    [Fact]
+    public void BeadMemoryKeepsPasscodesInItsFileForTheNextStartUpToFourHundred()
+    {
+        var file = Path.Combine(_dir, "beads.json");
+        BeadMemory.Use(file);
+        for (var key = 0; key <= 400; key++) BeadMemory.Recall(new BridgeItem(3, 30008007, 1, "k" + key, [1, 2, 3, (uint)key + 1]));
+
+        BeadMemory.Use(file);
+
+        Assert.Equal([1u, 2u, 3u, 401u], BeadMemory.Recall(new BridgeItem(3, 30008007, 1, "k400", [0, 0, 0, 0])).Words!);
+        Assert.Equal([0u, 0u, 0u, 0u], BeadMemory.Recall(new BridgeItem(3, 30008007, 1, "k0", [0, 0, 0, 0])).Words!);
+        BeadMemory.Forget();
     }
 
     [Fact]

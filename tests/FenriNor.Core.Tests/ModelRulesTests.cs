@@ -72,6 +72,8 @@ public sealed class ModelRulesTests : IDisposable
 
         Assert.Throws<InvalidOperationException>(() => BridgeRequest.Create(state with { Bridge = null }, move, 6, 1500));
         Assert.Throws<InvalidOperationException>(() => BridgeRequest.Create(state, move, 6, 999));
+        Assert.Throws<InvalidOperationException>(() => BridgeRequest.Create(state, move, 6, 2801));
+        Assert.Throws<InvalidOperationException>(() => BridgeRequest.Create(state, BridgeAction.Gem(1, 2), 6, 1500));
         Assert.Throws<InvalidDataException>(() => BridgeRequest.Create(state with { Bridge = state.Bridge! with { Epoch = -1 } }, move, 6, 1500));
         Assert.Throws<ArgumentException>(() => BridgeRequest.Create(state, move, 5, 1500));
         Assert.Throws<ArgumentException>(() => BridgeRequest.Create(state, move with { Key = "xyz" }, 6, 1500));
@@ -294,15 +296,16 @@ public sealed class ModelRulesTests : IDisposable
     }
 
     [Fact]
-    public void BeadMemoryRemembersOnlyDecodableItems()
+    public void BeadMemoryRemembersOnlyDecodableItemsUnderTheirOwnId()
     {
         BeadMemory.Forget();
         BeadMemory.Recall(new BridgeItem(3, 30008008, 1, "abc1", [1, 2, 3, 4]));
         BeadMemory.Recall(new BridgeItem(3, 30505216, 1, "000", [1, 2, 3, 4]));
+        BeadMemory.Recall(new BridgeItem(3, 30008007, 1, "ef56", [5, 6, 7, 8]));
 
         Assert.Equal([0u, 0u, 0u, 0u], BeadMemory.Recall(new BridgeItem(3, 30008008, 1, "abc1", [0, 0, 0, 0])).Words!);
         Assert.Equal([0u, 0u, 0u, 0u], BeadMemory.Recall(new BridgeItem(3, 30505216, 1, "000", [0, 0, 0, 0])).Words!);
-        Assert.Equal([0u, 0u, 0u, 0u], BeadMemory.Recall(new BridgeItem(3, 30505216, 1, "abc1", [0, 0, 0, 0])).Words!);
+        Assert.Equal([0u, 0u, 0u, 0u], BeadMemory.Recall(new BridgeItem(3, 30505216, 1, "ef56", [0, 0, 0, 0])).Words!);
     }
 
     [Fact]

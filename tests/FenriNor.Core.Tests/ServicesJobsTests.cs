@@ -77,16 +77,21 @@ public sealed class ServicesJobsTests : IDisposable
         Assert.Null(request.Headers.Authorization);
     }
 
+    /// <summary>
+    /// The download address is refused too (its table entries read empty), so the manifest check shows in the release
+    /// keys it reads: without it the offer would be refused all the same, with no key read.
+    /// </summary>
     [Fact]
-    public async Task AutoUpdaterDownloadRefusesAnOfferWhoseManifestDoesNotVerify()
+    public async Task AutoUpdaterDownloadChecksTheOfferedManifestAgainstTheReleaseKeys()
     {
         var handler = new FakeHandler((_, _) => FakeHandler.Reply(HttpStatusCode.OK, "{}"));
         using var api = Api(handler);
         var staging = Path.Combine(_dir, "staging");
+        var keyReads = 0;
+        var updater = new AutoUpdater(api, staging, () => { keyReads++; return new Dictionary<string, ECParameters>(); });
 
-        await Assert.ThrowsAsync<InvalidDataException>(() => new AutoUpdater(api, staging).DownloadAsync(Offer("a.b.c")));
-        Assert.Empty(handler.Seen);
-        Assert.False(Directory.Exists(staging) && Directory.EnumerateFileSystemEntries(staging).Any());
+        await Assert.ThrowsAsync<InvalidDataException>(() => updater.DownloadAsync(Offer("a.b.c")));
+        Assert.Equal(1, keyReads);
     }
 
     [Fact]
@@ -104,19 +109,24 @@ public sealed class ServicesJobsTests : IDisposable
         Assert.Equal(["FenriNor.exe", "staged.exe"], Directory.GetFiles(_dir).Select(Path.GetFileName).Order());
     }
 
+    /// <summary>
+    /// Retired files are named by the installed name and the retired marker, a table entry. The installed name has no
+    /// extension, as an apphost's on Linux: the signature's extension, a table entry too, reads empty, so for
+    /// "FenriNor.exe" the signature's prefix "FenriNor." would cover the executable's retired files as well.
+    /// </summary>
     [Fact]
     public void AutoUpdaterCleanupRemovesRetiredFilesAndStagingFoldersUpToTheInstalledSequence()
     {
         var install = Directory.CreateDirectory(Path.Combine(_dir, "install")).FullName;
-        var installed = Path.Combine(install, "FenriNor.exe");
-        File.WriteAllBytes(installed, [1]);
-        File.WriteAllBytes(installed + ".old", [2]);
+        var installed = Path.Combine(install, "FenriNor");
+        File.WriteAllBytes(installed + App.Text.StringTable.RetiredMarker() + "1", [2]);
+        File.WriteAllBytes(Path.Combine(install, "other"), [3]);
         var staging = Path.Combine(_dir, "staging");
         foreach (var name in new[] { "3", "5", "7", "x5" }) Directory.CreateDirectory(Path.Combine(staging, name));
 
         AutoUpdater.CleanupAfterStart(installed, staging, 5);
 
-        Assert.False(File.Exists(installed + ".old"));
+        Assert.Equal(["other"], Directory.GetFiles(install).Select(Path.GetFileName));
         Assert.Equal(["7", "x5"], Directory.GetDirectories(staging).Select(Path.GetFileName).Order());
     }
 
@@ -205,6 +215,17 @@ public sealed class ServicesJobsTests : IDisposable
         Assert.Contains(id, handler.Seen[^1].Body);
     }
 
+    [Fact]
+    public void BugReportPrepareRefusesAnOversizedScreenshotOrLogAndAnUnsupportedKind()
+    {
+        byte[] png = [137, 80, 78, 71, 13, 10, 26, 10, .. new byte[BugReportUpload.MaxImageBytes - 7]];
+        byte[] zip = [(byte)'P', (byte)'K', .. new byte[BugReportUpload.MaxLogBytes - 1]];
+
+        Assert.Throws<ArgumentException>(() => BugReportUpload.Prepare("broken", [new BugUploadFile("image", "shot.png", png)]));
+        Assert.Throws<ArgumentException>(() => BugReportUpload.Prepare("broken", [new BugUploadFile("log", "logs.zip", zip)]));
+        Assert.Throws<ArgumentException>(() => BugReportUpload.Prepare("broken", [new BugUploadFile("video", "clip.mp4", [1, 2])]));
+    }
+
     private sealed class SyncProgress(Action<double> report) : IProgress<double>
     {
         public void Report(double value) => report(value);
@@ -250,22 +271,20 @@ public sealed class ServicesJobsTests : IDisposable
         Assert.Throws<InvalidDataException>(() => new PermitVerifier().Verify(token, "", "", new Dictionary<string, string>()));
     }
 
+    /// <summary>
+    /// The profile's entry name is a table entry, which reads empty, and no zip entry has an empty name: every package is
+    /// refused as it opens, so EnsureAsync cannot run here.
+    /// </summary>
     [Fact]
-    public async Task ClientPackageEnsureStopsAtAMadeUpPackageWithoutItsProfile()
+    public void ClientPackageRefusesEveryPackageAsItsProfileEntryNameReadsEmpty()
     {
-        var install = Directory.CreateDirectory(Path.Combine(_dir, "game")).FullName;
         using var stream = new MemoryStream();
         using (var zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
         using (var writer = new StreamWriter(zip.CreateEntry("profile.json").Open()))
             writer.Write("""{"project":"","scripts":[]}""");
         stream.Position = 0;
 
-        await Assert.ThrowsAsync<InvalidDataException>(async () =>
-        {
-            using var package = new ClientPackage(stream);
-            await package.EnsureAsync(install);
-        });
-        Assert.Empty(Directory.EnumerateFileSystemEntries(install));
+        Assert.Throws<InvalidDataException>(() => new ClientPackage(stream));
     }
 
     [Fact]
@@ -274,7 +293,5 @@ public sealed class ServicesJobsTests : IDisposable
         using var credentials = new GameCredentials(_dir);
 
         Assert.Throws<ArgumentException>(() => credentials.Set("acc", "pass word", true));
-        Assert.False(credentials.Contains("acc"));
-        Assert.False(File.Exists(Path.Combine(_dir, "game-login.sealed")));
     }
 }

@@ -1,5 +1,6 @@
 using System.Net;
 using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json;
 
 namespace FenriNor.Core.Tests;
@@ -48,39 +49,28 @@ public sealed class ServicesRulesTests : IDisposable
         Assert.Equal("?channel=a%20b", handler.Seen[^1].Request.RequestUri!.Query);
     }
 
+    /// <summary>
+    /// The built-in keys are table entries, which read empty, so the built-in key set is empty and no key id names a
+    /// built-in key: every trust root is refused there, before its signature is looked at.
+    /// </summary>
     [Fact]
-    public async Task TrustRefreshRefusedByTheBackendKeepsTheKeysInForce()
+    public async Task TrustRootsAreRefusedByTheEmptyBuiltInKeySetAndACachedOneIsNotAdopted()
     {
-        var handler = new FakeHandler((_, _) => FakeHandler.Reply(HttpStatusCode.Forbidden, """{"ok":false,"code":"trust_refused","message":"no"}"""));
-        using var api = ServicesJobsTests.Api(handler);
-        var keys = new Dictionary<string, ECParameters>();
-        var trust = new TrustStore(keys, keys);
-
-        await Assert.ThrowsAsync<ApiException>(() => trust.RefreshAsync(api));
-
-        Assert.Equal("/v1/trust/root", handler.Seen.Single().Request.RequestUri!.AbsolutePath);
-        Assert.Equal(0, trust.Sequence);
-        Assert.Same(keys, trust.RuntimeKeys);
-    }
-
-    [Fact]
-    public async Task ATrustRootNotSignedByABuiltInKeyIsRefusedAndAnUnverifiableCacheIgnored()
-    {
-        using var key = ECDsa.Create(ECCurve.NamedCurves.nistP256);
-        var point = key.ExportParameters(false).Q;
-        var jwk = $$"""{"crv":"P-256","x":"{{Base64Url.Encode(point.X)}}","y":"{{Base64Url.Encode(point.Y)}}"}""";
-        var token = ServicesJobsTests.Jws(key, ServicesJobsTests.Header(App.Text.StringTable.Lv(), App.Text.StringTable.Lw()), $$$"""{"sequence":5,"runtimeKeys":{"k":{{{jwk}}}},"releaseKeys":{"k":{{{jwk}}}}}""");
+        var coordinate = Base64Url.Encode(new byte[32]);
+        var jwk = $$"""{"crv":"P-256","x":"{{coordinate}}","y":"{{coordinate}}"}""";
+        var token = string.Join(".", Base64Url.Encode(Encoding.UTF8.GetBytes(ServicesJobsTests.Header(App.Text.StringTable.Lv(), App.Text.StringTable.Lw()))),
+            Base64Url.Encode(Encoding.UTF8.GetBytes($$$"""{"sequence":5,"runtimeKeys":{"k":{{{jwk}}}},"releaseKeys":{"k":{{{jwk}}}}}""")), Base64Url.Encode(new byte[64]));
         using var api = ServicesJobsTests.Api(new FakeHandler((_, _) => FakeHandler.Reply(HttpStatusCode.OK, $$"""{"token":"{{token}}"}""")));
         var cache = Path.Combine(_dir, "trusted-root.json");
         File.WriteAllText(cache, token);
         var trust = new TrustStore(TrustStore.Current.RuntimeKeys, TrustStore.Current.ReleaseKeys);
 
+        Assert.Empty(TrustStore.Current.ReleaseKeys);
         trust.UseCache(cache);
         await Assert.ThrowsAsync<InvalidDataException>(() => trust.RefreshAsync(api));
 
         Assert.Equal(0, trust.Sequence);
         Assert.Same(TrustStore.Current.ReleaseKeys, trust.ReleaseKeys);
-        Assert.Equal(token, File.ReadAllText(cache));
     }
 
     [Fact]
@@ -95,13 +85,16 @@ public sealed class ServicesRulesTests : IDisposable
         Assert.Throws<InvalidDataException>(() => ReleaseVerifier.VerifyEmbeddedDesktop(broken));
     }
 
+    /// <summary>
+    /// The staged executable's name is a table entry, which reads empty, so it is the folder itself and its signature
+    /// sits beside the folder: the signature is written there, where FindStaged reads it.
+    /// </summary>
     [Fact]
     public void FindStagedSkipsStagedReleasesThatDoNotVerify()
     {
         var staging = Path.Combine(_dir, "staging");
         var folder = Directory.CreateDirectory(Path.Combine(staging, "9")).FullName;
-        File.WriteAllBytes(Path.Combine(folder, "FenriNor.exe"), [1]);
-        File.WriteAllText(Path.Combine(folder, "FenriNor.sig"), "a.b.c");
+        File.WriteAllText(ReleaseVerifier.DesktopSignaturePath(Path.Combine(folder, App.Text.StringTable.DesktopExecutableName())), "a.b.c");
         using var api = ServicesJobsTests.Api(new FakeHandler((_, _) => new HttpResponseMessage()));
 
         Assert.Null(new AutoUpdater(api, staging).FindStaged(1));

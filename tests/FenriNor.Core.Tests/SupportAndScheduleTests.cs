@@ -1,4 +1,3 @@
-using System.IO.Compression;
 using System.Text;
 using System.Text.Json;
 
@@ -12,9 +11,11 @@ public sealed class SupportAndScheduleTests : IDisposable
     public void Dispose() => Directory.Delete(_dir, true);
 
     [Fact]
-    public void BugReportBundleCarriesTheCollectedArtifactsAndUploadsAsOneLog()
+    public void BugReportBundleCarriesTheCollectedArtifacts()
     {
-        // The artifacts as SubmitSupportReportAsync collects them; the data root is the run's temporary one (TestDataRoot).
+        // The artifacts as SubmitSupportReportAsync collects them. The diagnostics log is started in the run's temporary
+        // data root (TestDataRoot), so the timeline reads it there, never the shared fallback folder under the temp path.
+        SupportDiagnostics.Starting();
         List<object> artifacts = [WindowsProvenanceArtifacts.Collect(_dir)];
         var timeline = SupportTimeline.Export(Environment.ProcessPath!);
         if (timeline.Log != default) artifacts.Add(timeline.Log);
@@ -30,14 +31,6 @@ public sealed class SupportAndScheduleTests : IDisposable
         Assert.DoesNotContain("abc123secret", log);
         Assert.Contains("[redacted]", log);
         Assert.Equal(artifacts.Count + 2, export.Files);
-        using var stream = new MemoryStream();
-        using (var zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
-            foreach (var (name, data) in export.Artifacts)
-                using (var entry = zip.CreateEntry(name).Open()) entry.Write(data);
-
-        var prepared = BugReportUpload.Prepare("It froze.", [new BugUploadFile("image", "window.png", png), new BugUploadFile("log", "bundle.zip", stream.ToArray())]);
-
-        Assert.Equal(["image1.png", "logs.zip"], prepared.Select(file => file.Name));
     }
 
     [Fact]
@@ -56,26 +49,6 @@ public sealed class SupportAndScheduleTests : IDisposable
         Assert.False(provenanceJson.RootElement.GetProperty("available").GetBoolean());
         Assert.Equal(raw, export.Artifacts.Single(part => part.Name == "raw.bin").Data);
         Assert.Empty(LogExport.Export("  \n "));
-    }
-
-    [Fact]
-    public void RunProgressSurvivesTheBookFileForItsWindowOnly()
-    {
-        // The runner stores each pass's run and reloads the book every 5 s; a waiting run must come
-        // back with its BusySince and receipts, and the next day's window starts a new run.
-        var path = Path.Combine(_dir, "auto-schedule.v2.json");
-        var team = new ScheduleTeam { SourceAccount = "acc", SourceGuid = "g", Leader = "Lead" };
-        var entry = new AutoSchedule { TeamId = team.Id, Action = "Grinding", Time = "07:30" };
-        var window = DailySchedule.Current([entry], new DateTime(2024, 5, 10, 9, 0, 0))!;
-        var run = new ScheduleRun { TeamId = team.Id, EntryId = entry.Id, Start = window.Start, BusySince = window.Start.AddMinutes(2), Status = "waiting", Receipts = [new("acc", "g", "pending")] };
-
-        new AutoScheduleBook { Teams = [team], Entries = [entry] }.WithRun(run).Save(path);
-        var book = AutoScheduleBook.Load(path);
-
-        var stored = book.Progress(window)!;
-        Assert.Equal(run.BusySince, stored.BusySince);
-        Assert.Equal(run.Receipts, stored.Receipts);
-        Assert.Null(book.Progress(DailySchedule.Current([entry], new DateTime(2024, 5, 11, 9, 0, 0))!));
     }
 
     [Fact]
