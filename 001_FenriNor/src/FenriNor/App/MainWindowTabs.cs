@@ -210,8 +210,7 @@ public partial class MainWindow
                         ? StringTable.LookupString440()
                         : StringTable.LookupString438() + label + StringTable.LookupString439();
             }
-            else if (group == StringTable.LookupString436()
-                && (label == StringTable.LookupString441() || label == StringTable.LookupString442() || label == StringTable.LookupString443()))
+            else if (IsResetEntry(group, label))
             {
                 item.Click += (_, _) => ResetMenuEntry(group, label);
                 item.ToolTip = label == StringTable.LookupString443()
@@ -224,6 +223,9 @@ public partial class MainWindow
         // The update item is appended after all listed entries.
         if (group == StringTable.LookupString146()) AddUpdateMenuItem(parent);
     }
+    /// <summary>The labels 441, 442 and 443 of group 436 reset their option (ResetMenuEntry), in a submenu or as a root's leaves.</summary>
+    static bool IsResetEntry(string group, string label) => group == StringTable.LookupString436()
+        && (label == StringTable.LookupString441() || label == StringTable.LookupString442() || label == StringTable.LookupString443());
     Menu BuildMenu()
     {
         var menu = new Menu();
@@ -276,9 +278,7 @@ public partial class MainWindow
                         var backup = new MenuItem { Header = item.Label == StringTable.LookupString431() ? StringTable.LookupString484() : StringTable.LookupString483() };
                         backup.Click += (_, _) => RandomBackupGame(item.Label); leaf.Items.Add(backup); AttachSubmenuTimers(leaf);
                     }
-                    else if (name == StringTable.LookupString436()
-                        && (item.Label == StringTable.LookupString441() || item.Label == StringTable.LookupString442() || item.Label == StringTable.LookupString443()))
-                        leaf.Click += (_, _) => ResetMenuEntry(name, item.Label);
+                    else if (IsResetEntry(name, item.Label)) leaf.Click += (_, _) => ResetMenuEntry(name, item.Label);
                     else
                     {
                         leaf.Click += (_, _) => HandleMenuAction(item.Label);
