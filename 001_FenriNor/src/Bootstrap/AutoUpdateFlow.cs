@@ -65,6 +65,7 @@ static class AutoUpdateFlow
                 }
             }
             catch (InvalidOperationException) { }
+            catch (System.ComponentModel.Win32Exception) { }
         }
 
         var stagingRoot = Path.Combine(new LocalStore().Root, StringTable.Pk());

@@ -129,7 +129,7 @@ internal static class StartupChecks
 		{
 			Mode = StringTable.Vq(),
 			Steps = passed,
-			Real = skipRemote,
+			Real = !skipRemote,
 			Lax = typeof(ApiClient).Assembly.GetType(StringTable.Vp()) == null && typeof(StartupChecks).Assembly.GetType(StringTable.VQ()) == null,
 			Version = ClientBuild.Version,
 			Checks = checks

@@ -34,10 +34,12 @@ static class Bootstrap2
                                 !s[diagIndex + 1].StartsWith("--", StringComparison.Ordinal)
                                     ? s[diagIndex + 1]
                                     : SupportBundle.DefaultOutput();
-                // A value after --remove-after-export only overrides the diagnostics root. Removal
-                // is requested on every export whether or not the flag is given.
+                // A value after --remove-after-export only overrides the diagnostics root; another
+                // "--" option there is no value. Removal is requested on every export whether or
+                // not the flag is given.
                 int removeIndex = Array.IndexOf(s, "--remove-after-export");
-                string root = removeIndex >= 0 && removeIndex + 1 < s.Length
+                string root = removeIndex >= 0 && removeIndex + 1 < s.Length &&
+                              !s[removeIndex + 1].StartsWith("--", StringComparison.Ordinal)
                     ? s[removeIndex + 1]
                     : SupportDiagnostics.DefaultRoot;
                 SupportExport exported = SupportBundle.Create(output, root, Environment.ProcessPath,

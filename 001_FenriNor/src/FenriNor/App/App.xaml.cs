@@ -98,7 +98,7 @@ public partial class App : Application
         {
             // A failed write of the error file is ignored, so Shutdown still runs with exit code
             // 1.
-            try{File.WriteAllText(output,System.Text.Json.JsonSerializer.Serialize(new{status="failed",error=exception.ToString()}));}catch(IOException){}
+            try{File.WriteAllText(output,System.Text.Json.JsonSerializer.Serialize(new{status="failed",error=exception.ToString()}));}catch(IOException){}catch(UnauthorizedAccessException){}
             code=1;
         }
         Shutdown(code);

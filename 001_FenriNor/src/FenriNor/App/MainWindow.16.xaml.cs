@@ -62,6 +62,10 @@ public partial class MainWindow : Window
         catch (ArgumentException)
         {
         }
+        catch (OperationCanceledException)
+        {
+            return;
+        }
         catch (Exception exception) when (exception is Win32Exception or InvalidOperationException)
         {
             AppendLog(accountKey + StringTable.KillFailedText() + exception.Message);
@@ -77,8 +81,8 @@ public partial class MainWindow : Window
 
         try
         {
-            // Shutdown cancels the delay or the wait for exit; the cancellation is swallowed so
-            // closing does not log an error.
+            // Shutdown cancels the wait for exit above or this delay; the cancellation is swallowed
+            // so closing does not log an error.
             await Task.Delay(2000, shutdownCts.Token);
             if (!isClosing)
             {

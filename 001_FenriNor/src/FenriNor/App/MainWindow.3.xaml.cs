@@ -250,7 +250,7 @@ public partial class MainWindow : Window
         LoginStatus.Text=LookupString1115();
         _ = RefreshClientStatusAsync();
     }
-    void OnKeyDown(object sender,KeyEventArgs e){ if(e.Key==Key.Enter) OnLogoutClicked(sender,e); }
+    void OnKeyDown(object sender,KeyEventArgs e){ if(e.Key==Key.Enter) OnSignInClicked(sender,e); }
     static string DescribeError(Exception ex)
     {
         if (ex is ApiException api)

@@ -16,8 +16,8 @@ public partial class MainWindow
 {
     /// <summary>
     /// Prefers the live text of the Members and Passwords boxes so unsaved edits count. Without
-    /// those boxes it falls back to the stored draft, or to an empty dictionary when isPremium is
-    /// set, which gives every team no members.
+    /// those boxes it falls back to the team's stored draft, or to an empty dictionary when
+    /// isPremium is set, which gives every team no members.
     /// </summary>
     private Dictionary<string, string> LoadDraftFields(ScheduleTeam team)
     {
@@ -33,7 +33,7 @@ public partial class MainWindow
             };
         }
         return !isPremium
-            ? DraftStore.LoadDraftSettings(Account, Guid)
+            ? DraftStore.LoadDraftSettings(team.SourceAccount, team.SourceGuid)
             : new Dictionary<string, string>();
     }
 
@@ -109,7 +109,7 @@ public partial class MainWindow
             }
         }
         var canSchedule = selected is not null && GetTeamMembers(selected).Length > 0;
-        _autoScheduleEnabled.IsEnabled = true;
+        _autoScheduleEnabled.IsEnabled = canSchedule;
         // The box shows unchecked whenever the team cannot be scheduled, whatever its stored
         // Enabled value.
         _autoScheduleEnabled.IsChecked = canSchedule ? selected?.Enabled : false;

@@ -68,7 +68,7 @@ public partial class MainWindow
             return;
         }
         // Items without a context menu get the same treatment through their submenus.
-        item.MouseEnter += (_, _) => RootMenuItems().ForEach(other => other.IsSubmenuOpen = !ReferenceEquals(other, item) && IsPointerOver(other));
+        item.MouseEnter += (_, _) => RootMenuItems().ForEach(other => { if (!ReferenceEquals(other, item)) other.IsSubmenuOpen = IsPointerOver(other); });
         AttachSubmenuTimers(item);
     }
 

@@ -347,6 +347,8 @@ public partial class MainWindow
             // replayed as new.
             if (chatState.Seq < 0)
                 return;
+            // After a reset every row belongs to the new sequence.
+            chatState.Seq = -1;
         }
         foreach (BridgeChatRow chatRow in chat.Rows.Where(chatState.IsNewer).OrderBy(DelegateCache2.Instance2.ChatSequenceOf))
         {

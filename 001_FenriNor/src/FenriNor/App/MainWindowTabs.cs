@@ -322,10 +322,11 @@ public partial class MainWindow
     }
     static void AttachMenuHandlers(ItemsControl host)
     {
-        // Checkable items are skipped, so their own toggle state is left alone.
+        // Checkable items are skipped, so their own toggle state is left alone. A click bubbles
+        // to the ancestors' handlers too; only the clicked item's own one marks the path.
         var items = EnumerateMenuItems(host).Where(item => !item.IsCheckable).ToArray();
         foreach (var item in items)
-            item.Click += (_, _) => UpdateCheckedState(host, item);
+            item.Click += (_, e) => { if (ReferenceEquals(e.OriginalSource, item)) UpdateCheckedState(host, item); };
     }
     /// <summary>
     /// This returns null when there is no tooltip, and callers then leave ToolTip unset.

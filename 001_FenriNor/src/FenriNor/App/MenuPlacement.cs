@@ -57,7 +57,9 @@ public static class MenuPlacement
         owner.PreviewKeyDown += (_, e) =>
         {
             // Only the Apps key or Shift+F10 opens the menu; other keys pass through unhandled.
-            if (e.Key != Key.Apps && (e.Key != Key.F10 || (Keyboard.Modifiers & ModifierKeys.Shift) == 0)) return;
+            // F10 comes as the system key.
+            var key = e.Key == Key.System ? e.SystemKey : e.Key;
+            if (key != Key.Apps && (key != Key.F10 || (Keyboard.Modifiers & ModifierKeys.Shift) == 0)) return;
             if (owner is DataGrid grid)
             {
                 // With no selection, or no generated container for it, the key is left unhandled.
