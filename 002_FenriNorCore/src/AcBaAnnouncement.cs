@@ -29,8 +29,13 @@ public static class AcBaAnnouncement
 		if (!(text.Contains("MLG", StringComparison.OrdinalIgnoreCase) && text.Contains("Autocheque", StringComparison.OrdinalIgnoreCase))
 		    && text.IndexOf("MLS", StringComparison.OrdinalIgnoreCase) < 0)
 			return Unknown;
-		// A category counts once, however many of its words appear.
-		var matches = Sects.Where(x => x.Words.Any(b => text.Contains(b, StringComparison.OrdinalIgnoreCase))).Select(x => x.Sect).ToArray();
+		// A category counts once, however many of its words appear. A word counts only outside the
+		// longer words of other categories that contain it, so "Birmənalılar" is not found inside
+		// "Birmənalıların Ləğvi".
+		var matches = Sects.Where(x => x.Words.Any(b => Sects.Where(o => o.Sect != x.Sect).SelectMany(o => o.Words)
+			.Where(o => o.Contains(b, StringComparison.OrdinalIgnoreCase))
+			.Aggregate(text, (t, o) => t.Replace(o, " ", StringComparison.OrdinalIgnoreCase))
+			.Contains(b, StringComparison.OrdinalIgnoreCase))).Select(x => x.Sect).ToArray();
 		// No match and several matches both give the unknown marker, so the order of Sects never
 		// changes the result.
 		return matches.Length == 1 ? matches[0] : Unknown;

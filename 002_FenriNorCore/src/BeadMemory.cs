@@ -37,7 +37,7 @@ public static class BeadMemory
                 {
                     var old = JsonSerializer.Deserialize<Dictionary<string, uint[]>>(System.IO.File.ReadAllText(file));
                     if (old is not null)
-                        foreach (var p in old.Where(p => p.Key.Length is > 0 and <= 40 && p.Value?.Length == 4).Take(400))
+                        foreach (var p in old.Where(p => p.Key[(p.Key.IndexOf('\u0009') + 1)..].Length is > 0 and <= 40 && p.Value?.Length == 4).Take(400))
                             Codes[p.Key] = p.Value!;
                 }
             }
@@ -76,8 +76,8 @@ public static class BeadMemory
             {
                 if (!Codes.TryGetValue(wire, out var old) || !old.SequenceEqual(item.Words))
                 {
-                    // One entry is evicted when the map is full, so it never exceeds 400.
-                    if (Codes.Count >= 400) Codes.Remove(Codes.Keys.First());
+                    // One entry is evicted when the map is full and the key is new, so it never exceeds 400.
+                    if (Codes.Count >= 400 && old is null) Codes.Remove(Codes.Keys.First());
                     Codes[wire] = item.Words.ToArray();
                     if (File is not null)
                         try { LocalStore.Atomic(File, JsonSerializer.SerializeToUtf8Bytes(Codes)); }

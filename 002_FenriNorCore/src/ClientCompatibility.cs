@@ -41,7 +41,7 @@ public sealed class ClientCompatibility
                 Adopt(JsonSerializer.Deserialize<ClientCatalogDocument>(File.ReadAllBytes(cachePath), ApiClient.Json), false);
             }
         }
-        catch (Exception ex) when (ex is IOException or JsonException or System.Security.Cryptography.CryptographicException or ArgumentException)
+        catch (Exception ex) when (ex is IOException or InvalidDataException or JsonException or System.Security.Cryptography.CryptographicException or ArgumentException)
         {
             // An unreadable or unverifiable cache blocks the bundled fallback in Select until a
             // later refresh is adopted.

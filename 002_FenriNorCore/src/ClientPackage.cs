@@ -244,8 +244,6 @@ public sealed class ClientPackage : IDisposable
     var drive = new DriveInfo(Path.GetPathRoot(root)!); if (drive.AvailableFreeSpace < new FileInfo(native).Length * 3L + 512L * 1024 * 1024) throw new IOException(StringTable.gx());
     var candidate = Path.Combine(control, StringTable.gY()); DeleteTree(control, candidate); Directory.CreateDirectory(candidate);
     progress?.Report(StringTable.gy());
-    // The shipped client is tested once before any live file is touched.
-    ProbeNative(root, client, candidate);
     var outTransaction = Path.Combine(control, StringTable.gK());
     progress?.Report(StringTable.gZ());
     var stage = Path.Combine(control, StringTable.gl()); Directory.CreateDirectory(stage); var backupA = Path.Combine(stage, StringTable.gM()); var stageA = Path.Combine(stage, StringTable.gY()); DeleteTree(control, stageA); Directory.CreateDirectory(stageA);
@@ -264,6 +262,8 @@ public sealed class ClientPackage : IDisposable
     progress?.Report(StringTable.HB());
     var newNative = Path.Combine(candidate, StringTable.Hb()); AxpArchive.Rebuild(native, newNative, scripts, ReadEntry);
     var newClient = Path.Combine(candidate, StringTable.Es()); File.WriteAllBytes(newClient, ReadEntry(Profile.NativePayload!)); if (Hash(newClient) != Profile.NativeAfterSha256) throw new IOException(StringTable.HC());
+    // The shipped client is tested once before any live file is touched.
+    ProbeNative(root, newClient, candidate);
     var endFiles = new Dictionary<string, string>{{ StringTable.gE(), Hash(newNative) }, { StringTable.gd(), Profile.NativeAfterSha256 }};
     var replacements = new Dictionary<string, string>{{ StringTable.gE(), newNative }, { StringTable.gd(), newClient }};
     if (Profile.GamePayload != null) { var newGame = Path.Combine(candidate, StringTable.ES()); File.WriteAllBytes(newGame, ReadEntry(Profile.GamePayload)); if (Hash(newGame) != Profile.GameSha256) throw new IOException(StringTable.Hc()); endFiles[StringTable.gc()] = Profile.GameSha256; replacements[StringTable.gc()] = newGame; }

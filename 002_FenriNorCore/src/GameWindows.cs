@@ -184,14 +184,17 @@ public sealed class GameWindows
             placement.Flags |= wpfAsyncWindowPlacement;
             // ShowCmd is forced to maximized or normal, so a placement captured while minimized
             // still reopens visibly. The restore-to-maximized flag keeps a window that was
-            // maximized before being minimized.
+            // maximized before being minimized. Without activation the placement uses the no-activate
+            // commands: a minimized window is restored, to maximized if it was maximized before.
             placement.ShowCmd = (uint)(placement.ShowCmd == swShowMaximized ||
                 (placement.Flags & wpfRestoreToMaximized) != 0
                 ? swShowMaximized : swShowNormal);
+            var maximized = placement.ShowCmd == swShowMaximized;
+            if (!activate) placement.ShowCmd = (uint)(maximized && !IsIconic(window) ? swShowNa : swShowNoActivate);
             VerifyWindow(process, window);
             if (!SetWindowPlacement(window, ref placement))
                 throw new Win32Exception(Marshal.GetLastWin32Error());
-            Signal(process, window, placement.ShowCmd == swShowMaximized
+            Signal(process, window, maximized
                 ? activate ? swShowMaximized : swShowNa
                 : activate ? swShowNormal : swShowNoActivate);
             await WaitAsync(

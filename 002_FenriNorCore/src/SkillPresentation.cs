@@ -35,6 +35,7 @@ public static class SkillPresentation
     /// mapped to the current mount, else any learned mapped skill, else 0.</summary>
     public static int Ride(BridgeObservation? b)
     {
+        if (b?.Skills is null) return 0;
         if (PlayerLearns(RideSkill, ref b)) return RideSkill;
         if (b!.Mount >= 0 && LookupTables.CodeMap.TryGetValue(b.Mount, out var book)
             && PlayerLearns(book, ref b)) return book;

@@ -220,7 +220,7 @@ public static class SupportBundle
                         // snapshot, so the manifest never lists itself, but the returned file
                         // count does include it.
                         PutJson("manifest.json", new { format = 1, entries = entries.ToArray(), missing = missing.ToArray(),
-                            complete = false }, entries, zip);
+                            complete = true }, entries, zip);
                     }
                 }
                 // The ZipArchive was opened with leaveOpen true, so disposing it writes the

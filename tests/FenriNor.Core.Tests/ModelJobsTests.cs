@@ -252,6 +252,20 @@ public sealed class ModelJobsTests : IDisposable
     }
 
     [Fact]
+    public void BeadMemoryKeepsAPasscodeUnderALongKeyForTheNextStart()
+    {
+        var file = Path.Combine(_dir, "beads.json");
+        var key = new string('k', 40);
+        BeadMemory.Use(file);
+        BeadMemory.Recall(new BridgeItem(3, 30008007, 1, key, [1, 2, 3, 4]));
+
+        BeadMemory.Use(file);
+
+        Assert.Equal([1u, 2u, 3u, 4u], BeadMemory.Recall(new BridgeItem(3, 30008007, 1, key, [0, 0, 0, 0])).Words!);
+        BeadMemory.Forget();
+    }
+
+    [Fact]
     public void GameTextRoundTripsVietnameseNames()
     {
         var hex = GameText.EncodeHex("Đạt ơi");

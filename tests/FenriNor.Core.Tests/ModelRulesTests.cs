@@ -281,6 +281,7 @@ public sealed class ModelRulesTests : IDisposable
     [InlineData("MLG Autocheque Xosor", "Xosor")]
     [InlineData("MLG Xosor", "UNKNOWN_INCOMPATIBLE")]
     [InlineData("MLS Xosor Actos", "UNKNOWN_INCOMPATIBLE")]
+    [InlineData("MLS Birmənalıların Ləğvi", "Birmənalıların Ləğvi")]
     public void AcBaAnnouncementNeedsMarkersAndExactlyOneSect(string text, string sect) =>
         Assert.Equal(sect, AcBaAnnouncement.Sect(text));
 
@@ -315,5 +316,7 @@ public sealed class ModelRulesTests : IDisposable
 
         Assert.Equal(SkillPresentation.RideSkill, SkillPresentation.Ride(Learned(true)));
         Assert.Equal(0, SkillPresentation.Ride(Learned(false)));
+        Assert.Equal(0, SkillPresentation.Ride(null));
+        Assert.Equal(0, SkillPresentation.Ride(new BridgeObservation { Mount = -1 }));
     }
 }

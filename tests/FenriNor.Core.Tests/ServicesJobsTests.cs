@@ -168,6 +168,7 @@ public sealed class ServicesJobsTests : IDisposable
         Assert.False(environment.RootElement.GetProperty("integrity").GetProperty("verified").GetBoolean());
         using var manifest = JsonDocument.Parse(Text("manifest.json"));
         Assert.Equal(names.Count - 1, manifest.RootElement.GetProperty("entries").GetArrayLength());
+        Assert.True(manifest.RootElement.GetProperty("complete").GetBoolean());
         Assert.Empty(Directory.GetFiles(Path.GetDirectoryName(output)!, "*.tmp"));
     }
 

@@ -48,10 +48,14 @@ public sealed class StartupTests : IDisposable
         ClientPackage Bundled() { calls++; return null!; }
         var fresh = Path.Combine(_dir, "fresh");
         var broken = Path.Combine(_dir, "broken");
+        var empty = Path.Combine(_dir, "empty");
         WriteAt(broken, "{", StringTable.EK());
+        WriteAt(empty, "null", StringTable.EK());
 
         Assert.Null(new ClientCompatibility(fresh).Select(_dir, Bundled));
         Assert.Throws<InvalidDataException>(() => new ClientCompatibility(broken).Select(_dir, Bundled));
+        var unverified = new ClientCompatibility(empty);
+        Assert.Throws<InvalidDataException>(() => unverified.Select(_dir, Bundled));
         Assert.Equal(1, calls);
     }
 
