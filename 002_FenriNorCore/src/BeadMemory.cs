@@ -76,7 +76,8 @@ public static class BeadMemory
             {
                 if (!Codes.TryGetValue(wire, out var old) || !old.SequenceEqual(item.Words))
                 {
-                    // One entry is evicted when the map is full and the key is new, so it never exceeds 400.
+                    // One entry is evicted when the map is full and the key is new, so it never
+                    // exceeds 400.
                     if (Codes.Count >= 400 && old is null) Codes.Remove(Codes.Keys.First());
                     Codes[wire] = item.Words.ToArray();
                     if (File is not null)

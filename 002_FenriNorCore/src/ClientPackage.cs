@@ -167,8 +167,8 @@ public sealed class ClientPackage : IDisposable
   }
   private static void ProbeNative(string root, string client, string folder)
   {
-    // The library is loaded from a uniquely named copy, so the live client file is never held open
-    // by this process.
+    // The library is loaded from a uniquely named copy, so the client file itself is never held
+    // open by this process.
     var probe = Path.Combine(folder, StringTable.gO() + Guid.NewGuid().ToString(StringTable.BH()) + StringTable.go()); File.Copy(client, probe);
     var m = IntPtr.Zero;
     try

@@ -90,10 +90,9 @@ public sealed partial class SecurityRuntime : IDisposable{
    var renew=!existing.Grant.Verified.IsCurrent;
    // Passing the existing slot id as the request id asks the server to renew the same slot instead
    // of taking a new one.
-   if(renew){existing.Grant=await PrepareLaunchAsync(existing.Grant.Account,session,existing.Grant.Realm,existing.Grant.Release,sponsor,existing.Grant.Reply.SlotId,ct).ConfigureAwait(false);existing.Handshaken=false;}
+   if(renew)existing.Grant=await PrepareLaunchAsync(existing.Grant.Account,session,existing.Grant.Realm,existing.Grant.Release,sponsor,existing.Grant.Reply.SlotId,ct).ConfigureAwait(false);
    // A renewed permit must be pushed to the bridge again, so the hello and bind run again after
-   // any renewal; the slot stays unhandshaken until a bind succeeds, so a failed exchange is
-   // retried with the renewed permit.
+   // any renewal.
    if(renew||!existing.Handshaken){var hello=await HelloAsync(pid,ct).ConfigureAwait(false);await BindBridgeAsync(pid,existing,hello,session.AccessToken,ct).ConfigureAwait(false);}
   }finally{existing.Gate.Release();}
  }
