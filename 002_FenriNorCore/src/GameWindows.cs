@@ -184,9 +184,8 @@ public sealed class GameWindows
             placement.Flags |= wpfAsyncWindowPlacement;
             // ShowCmd is forced to maximized or normal, so a placement captured while minimized
             // still reopens visibly. The restore-to-maximized flag keeps a window that was
-            // maximized before being minimized. Without activation the placement uses the
-            // no-activate commands: a minimized window is restored, to maximized if it was
-            // maximized before.
+            // maximized before being minimized. Without activation the placement takes the
+            // matching no-activate command instead.
             placement.ShowCmd = (uint)(placement.ShowCmd == swShowMaximized ||
                 (placement.Flags & wpfRestoreToMaximized) != 0
                 ? swShowMaximized : swShowNormal);
