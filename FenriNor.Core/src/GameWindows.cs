@@ -24,7 +24,7 @@ public sealed class GameWindows
     /// InputTargets do not take this gate.
     /// </summary>
     private readonly SemaphoreSlim _gate = new(1, 1);
-    private readonly TrimPlanner _memoryBaseline;
+    private readonly TrimPlanner _trimPlanner;
     private readonly Func<double> _availableMemory;
     private readonly nint _desktop;
 
@@ -36,7 +36,7 @@ public sealed class GameWindows
     internal GameWindows(nint desktop, TimeProvider? clock = null, Func<double>? availableMemory = null)
     {
         _desktop = desktop;
-        _memoryBaseline = new TrimPlanner(clock ?? TimeProvider.System);
+        _trimPlanner = new TrimPlanner(clock ?? TimeProvider.System);
         _availableMemory = availableMemory ?? AvailableMemoryPercent;
     }
 
@@ -419,12 +419,12 @@ public sealed class GameWindows
                         process?.Dispose();
                     }
                 }
-                _memoryBaseline.A(
+                _trimPlanner.SetLive(
                     owned.Keys);
                 var availablePercent =
                     _availableMemory();
                 var decision =
-                    _memoryBaseline.A(
+                    _trimPlanner.Candidate(
                         availablePercent,
                         enabled);
                 if (decision is null)
@@ -435,7 +435,7 @@ public sealed class GameWindows
                         availablePercent);
                 }
                 ct.ThrowIfCancellationRequested();
-                _memoryBaseline.A(
+                _trimPlanner.RecordTrim(
                     decision.Value);
                 var owner =
                     owned[decision.Value];
@@ -543,7 +543,7 @@ public sealed class GameWindows
         // This polls every 25 ms and throws TimeoutException once 2 seconds have passed. The
         // window is re-verified on each pass, so an exited client fails with
         // InvalidOperationException instead.
-        var timer = System.Diagnostics.Stopwatch.StartNew();
+        var timer = Stopwatch.StartNew();
         while (true)
         {
             VerifyWindow(process, window);

@@ -6,5 +6,5 @@ namespace App.Codes;
 /// </summary>
 internal static class SkillEffectTable
 {
-    public static readonly HashSet<int> ann = [];
+    public static readonly HashSet<int> CommonSkillIds = [];
 }

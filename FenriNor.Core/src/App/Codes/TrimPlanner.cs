@@ -16,7 +16,7 @@ internal sealed class TrimPlanner(TimeProvider clock)
     private DateTimeOffset? _last;
 
     /// <summary>Replaces the live set; clients that are gone are forgotten.</summary>
-    public void A(IEnumerable<ProcessKey> live)
+    public void SetLive(IEnumerable<ProcessKey> live)
     {
         _live = live.ToHashSet();
         foreach (var key in _trimmed.Keys.Where(key => !_live.Contains(key)).ToArray()) _trimmed.Remove(key);
@@ -26,7 +26,7 @@ internal sealed class TrimPlanner(TimeProvider clock)
     /// The candidate, or null when disabled, when no client is live, when enough memory is free (NaN,
     /// an unknown reading, counts as enough) or within the interval after the last trim.
     /// </summary>
-    public ProcessKey? A(double availablePercent, bool enabled)
+    public ProcessKey? Candidate(double availablePercent, bool enabled)
     {
         if (!enabled || _live.Count == 0 || !(availablePercent < LowMemoryPercent)) return null;
         if (_last is { } last && clock.GetUtcNow() - last < Interval) return null;
@@ -34,5 +34,5 @@ internal sealed class TrimPlanner(TimeProvider clock)
     }
 
     /// <summary>Records a trim of this client, which starts the interval.</summary>
-    public void A(ProcessKey trimmed) => _trimmed[trimmed] = (_last = clock.GetUtcNow()).Value;
+    public void RecordTrim(ProcessKey trimmed) => _trimmed[trimmed] = (_last = clock.GetUtcNow()).Value;
 }

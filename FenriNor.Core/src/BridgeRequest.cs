@@ -1,5 +1,3 @@
-using System.Runtime.CompilerServices;
-
 namespace FenriNor.Core;
 
 public sealed record BridgeRequest(string Id, string Guid, long Epoch, long Sequence, long Deadline, string Payload)
