@@ -105,9 +105,9 @@ public sealed record MissionDirective
         if (Roam is { } roaming && Array.Exists(roaming, item => item is not { Length: 2 } || !IsCoordinate(item[0])
             || !IsCoordinate(item[1]))) Bad();
         // Quiet is bounded inclusively, so 10 and 600 both pass.
-        if (Exit is { } advance && (!IsCoordinate(advance.X) || !IsCoordinate(advance.Z) || advance.Script < 0
-            || advance.Action < -int.MaxValue
-            || advance.Quiet is < 10 or > 600)) Bad();
+        if (Exit is { } exit && (!IsCoordinate(exit.X) || !IsCoordinate(exit.Z) || exit.Script < 0
+            || exit.Action < -int.MaxValue
+            || exit.Quiet is < 10 or > 600)) Bad();
         // A talk's Script must be at least 1, stricter than Exit's Script, where 0 passes; each
         // path point holds four coordinates.
         if (Talks is { Length: > 16 } || Talks is { } chats && Array.Exists(chats, chat =>
@@ -120,9 +120,9 @@ public sealed record MissionDirective
         // past the range pattern because every comparison with NaN is false, and the IsFinite
         // check rejects it.
         if (Rules is { First.Length: > 48 } || Rules is { Even: { Length: not 2 } }
-            || Rules is { Even: { } support } && Array.Exists(support, wave => wave is not { Length: > 0 and <= 16 })
-            || Rules is { Done.Length: > 8 } || Rules is { Done: { } switches } && Array.Exists(
-                switches, text => text is not { Length: > 0 and <= 120 })
+            || Rules is { Even: { } waves } && Array.Exists(waves, wave => wave is not { Length: > 0 and <= 16 })
+            || Rules is { Done.Length: > 8 } || Rules is { Done: { } done } && Array.Exists(
+                done, text => text is not { Length: > 0 and <= 120 })
             || Rules is { Avoid.Length: > 12 } || Rules is { Avoid: { } blocked } && Array.Exists(blocked, point =>
                 point is not { Length: 3 } || !IsCoordinate(point[0]) || !IsCoordinate(point[1])
                 || point[2] is < 1 or > 30)
@@ -138,9 +138,9 @@ public sealed record MissionDirective
                 || Array.Exists(point, item => !IsCoordinate(item)))
             || Leash is < 0 or > 200
             || !double.IsFinite(Leash) || Plan is { Kind: not { Length: > 0 and <= 16 } } || Plan is { }
-            atlas && (atlas.Post is not { Length: 2 } || atlas.Boss is not { Length: 2 }
-                || !IsCoordinate(atlas.Post[0]) || !IsCoordinate(atlas.Post[1])
-                || !IsCoordinate(atlas.Boss[0]) || !IsCoordinate(atlas.Boss[1]))
+            plan && (plan.Post is not { Length: 2 } || plan.Boss is not { Length: 2 }
+                || !IsCoordinate(plan.Post[0]) || !IsCoordinate(plan.Post[1])
+                || !IsCoordinate(plan.Boss[0]) || !IsCoordinate(plan.Boss[1]))
             || Beads is { Length: > 8 } || Beads is { } beads && Array.Exists(beads, bead =>
             bead is not { Length: 3 } || bead[0] < 1 || bead[0] > int.MaxValue || bead[0] != Math.Floor(bead[0])
             || !IsCoordinate(bead[1]) || !IsCoordinate(bead[2])))
