@@ -1,7 +1,6 @@
 using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Runtime.InteropServices;
-using App.Codes;
 
 namespace FenriNor.Core;
 
@@ -63,7 +62,7 @@ public static class SupportBundle
         return SupportDiagnostics.Sanitize(text);
     }
 
-    static string? Json(string root)
+    static string? SessionGuid(string root)
     {
         try
         {
@@ -95,7 +94,7 @@ public static class SupportBundle
             throw new IOException("Выберите новый ZIP-файл");
         images ??= Array.Empty<SupportImage>();
         // Image count and size are validated before any file is created.
-        if (images.Count > 3 || images.Any(image => image.Bytes.Length > 10 * 1024 * 1024))
+        if (images.Count > BugReportUpload.MaxImages || images.Any(image => image.Bytes.Length > BugReportUpload.MaxImageBytes))
             throw new IOException("Можно приложить не более трёх изображений до 10 МиБ каждое");
         // The directory is checked again because it may have just been created.
         var directory = Path.GetDirectoryName(output)!; Directory.CreateDirectory(directory); CheckPath(directory);
@@ -106,7 +105,7 @@ public static class SupportBundle
         var entries = new List<object>();
         var missing = new List<object>();
         var exportedLogs = new List<string>();
-        client ??= Json(root);
+        client ??= SessionGuid(root);
         try
         {
             using (var file = new FileStream(temp, FileMode.CreateNew, FileAccess.Write, FileShare.None))
@@ -118,7 +117,7 @@ public static class SupportBundle
                         using var stream = zip.CreateEntry(name, CompressionLevel.Optimal).Open();
                         stream.Write(bytes);
                         entries.Add(new { name, size = bytes.Length,
-                            sha256 = Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(bytes)).ToLowerInvariant() });
+                            sha256 = Convert.ToHexString(SHA256.HashData(bytes)).ToLowerInvariant() });
                     }
                     static void PutText(string name, string text, List<object> entries, ZipArchive zip) =>
                         Put(name, System.Text.Encoding.UTF8.GetBytes(SupportDiagnostics.Sanitize(text)), entries, zip);
@@ -130,7 +129,7 @@ public static class SupportBundle
                     {
                         // A failed integrity check is recorded in environment.json rather than
                         // aborting the export. Only OutOfMemoryException propagates.
-                        object desktopIntegrity = (object?)null!;
+                        object desktopIntegrity;
                         try { var integrity = ReleaseVerifier.VerifyDesktop(executable); desktopIntegrity = new { verified = true,
                             release = integrity.Release, sequence = integrity.Sequence,
                             embedded = ReleaseVerifier.VerifyEmbeddedDesktop(executable) is not null }; }
@@ -199,7 +198,7 @@ public static class SupportBundle
 
                         if (windowsEvents) PutJson("windows/application-events.json", Diagnostics.ApplicationEvents(client), entries, zip);
                         if (!string.IsNullOrWhiteSpace(description))
-                            PutText("user-description.txt", description.Length <= 5000 ? description : description[..5000], entries, zip);
+                            PutText("user-description.txt", description.Length <= BugReportUpload.MaxDescription ? description : description[..BugReportUpload.MaxDescription], entries, zip);
                         for (var i = 0; i < images.Count; i++)
                         {
                             var bytes = images[i].Bytes;
@@ -292,7 +291,7 @@ public static class SupportBundle
                 ? new { name = info.Name, present = true, bytes = info.Length,
                     modifiedUtc = info.LastWriteTimeUtc,
                     sha256 = info.Length <= 160L * 1024 * 1024 ? ClientPackage.Hash(path) : "не вычислен: слишком большой файл" }
-                : (object)new { name = Path.GetFileName(path), present = false };
+                : new { name = Path.GetFileName(path), present = false };
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
