@@ -37,7 +37,7 @@ public static class BeadMemory
                 {
                     var old = JsonSerializer.Deserialize<Dictionary<string, uint[]>>(System.IO.File.ReadAllText(file));
                     if (old is not null)
-                        foreach (var p in old.Where(p => p.Key[(p.Key.IndexOf('\u0009') + 1)..].Length is > 0 and <= 40 && p.Value?.Length == 4).Take(400))
+                        foreach (var p in old.Where(p => p.Key[(p.Key.IndexOf('\t') + 1)..].Length is > 0 and <= 40 && p.Value?.Length == 4).Take(400))
                             Codes[p.Key] = p.Value!;
                 }
             }
@@ -63,11 +63,11 @@ public static class BeadMemory
     {
         // Only decodable ids with a four-word code and a short key that is not
         // all zero digits are remembered.
-        if (!Decodable(item.Id) || item.Words is not { Length: 4 } || item.Key is not { Length: > 0 and <= 40 } key ||
+        if (!Decodable(item.Id) || item.Words is not { Length: 4 } || item.Key is not { Length: > 0 and <= 40 } ||
             item.Key.All(static c => c == '0'))
             return item;
         // A tab joins id and key, so the same key under another id is a separate entry.
-        var wire = item.Id + "\u0009" + item.Key;
+        var wire = item.Id + "\t" + item.Key;
         lock (Gate)
         {
             // Any nonzero word marks a fresh decode, which is stored while the item passes through

@@ -51,7 +51,7 @@ public static class BugReportUpload
             return ".jpg";
         }
 
-        return bytes.Length >= 2 && bytes[0] == (byte)'B' && bytes[1] == (byte)'M' ? ".bmp" : null;
+        return bytes.Length >= 2 && bytes[0] == 'B' && bytes[1] == 'M' ? ".bmp" : null;
     }
 
     /// <summary>

@@ -28,10 +28,8 @@ public sealed class CharacterRow : INotifyPropertyChanged
         get => _gameHidden;
         set
         {
-            bool? old = _gameHidden;
-            bool? vv = value;
             // Compare first so an unchanged value raises no notifications.
-            if (old == vv) return;
+            if (_gameHidden == value) return;
             _gameHidden = value;
             // One change raises two notifications, for the toggle and for text derived from it.
             OnPropertyChanged(StringTable.jm());
