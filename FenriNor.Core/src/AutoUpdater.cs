@@ -105,9 +105,8 @@ public sealed partial class AutoUpdater
             !string.Equals(file.Sha256, info.Sha256, StringComparison.Ordinal) || file.Bytes < 1)
             throw new InvalidDataException(StringTable.PatchHashMismatch());
 
-        var versionLength = info.Version.Length;
         // Letters, digits, '-' and '.' only, 1 to 32 characters, e.g. "2.4.1-rc.2".
-        if (versionLength is < 1 or > 32 || info.Version.Any(c => !char.IsAsciiLetterOrDigit(c)
+        if (info.Version.Length is < 1 or > 32 || info.Version.Any(c => !char.IsAsciiLetterOrDigit(c)
                                                                   && c is not ('-' or '.')))
             throw new InvalidDataException(StringTable.PatchInvalidVersion());
 
@@ -118,7 +117,7 @@ public sealed partial class AutoUpdater
     // The download URL must be absolute, on the API endpoint itself (scheme/host/port), HTTPS unless
     // loopback, without userinfo/query/fragment, without '//' or '%' in the path, and a zip under the
     // download path.
-    System.Uri ValidateUrl(DesktopReleaseInfo info)
+    Uri ValidateUrl(DesktopReleaseInfo info)
     {
         var endpoint = api.SecureEndpoint;
         // && binds tighter than ||, so a non-HTTPS scheme passes only on loopback, and it must
@@ -216,7 +215,7 @@ public sealed partial class AutoUpdater
                     best = new StagedUpdate { Sequence = sequence, Version = release.Release,
                         Executable = executable, Signature = signature };
             }
-            catch (Exception ex) when (ex is InvalidDataException or IOException or System.Text.Json.JsonException
+            catch (Exception ex) when (ex is InvalidDataException or IOException or JsonException
                                        or KeyNotFoundException or UnauthorizedAccessException) { }
         }
         return best;
@@ -319,7 +318,7 @@ public sealed partial class AutoUpdater
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
     }
 
-    static void RevealSignature(string file)
+    static void Unhide(string file)
     {
         try
         {
@@ -337,25 +336,25 @@ public sealed partial class AutoUpdater
     // in. If the second fails, put the first back.
     static void SwapIn(string candidate, string installedExecutable, string retired)
     {
-        Publish(installedExecutable, retired);
+        Retire(installedExecutable, retired);
         try
         {
             File.Move(candidate, installedExecutable);
             // File.Copy carried over the staged file's attributes, so the hidden flag is
             // cleared on the live executable.
-            RevealSignature(installedExecutable);
+            Unhide(installedExecutable);
         }
         catch
         {
-            // Publish hid the retired file, so it has to be unhidden once it is back under the
+            // Retire hid the retired file, so it has to be unhidden once it is back under the
             // installed name.
             File.Move(retired, installedExecutable);
-            RevealSignature(installedExecutable);
+            Unhide(installedExecutable);
             throw;
         }
     }
 
-    static void Publish(string source, string destination)
+    static void Retire(string source, string destination)
     {
         // A destination that cannot be deleted is moved aside under a unique name and hidden.
         if (File.Exists(destination))
@@ -405,7 +404,6 @@ public sealed partial class AutoUpdater
 
         File.Copy(staged.Executable, candidate, true);
         File.Copy(staged.Signature, candidateSignature, true);
-        SignedRelease applied;
         try
         {
             // The copies are re-verified immediately before the hand-off.
@@ -428,7 +426,7 @@ public sealed partial class AutoUpdater
                 // name, where the finally block deletes it, and the retired executable returns.
                 File.Move(installedExecutable, candidate, true);
                 File.Move(retired, installedExecutable);
-                RevealSignature(installedExecutable);
+                Unhide(installedExecutable);
                 throw;
             }
         }
@@ -442,7 +440,7 @@ public sealed partial class AutoUpdater
         }
         // This runs after the temporary copies are removed. A failure here propagates with the new
         // pair already in place.
-        applied = ReleaseVerifier.VerifyDesktopPair(installedExecutable, signature, keys, null);
+        var applied = ReleaseVerifier.VerifyDesktopPair(installedExecutable, signature, keys, null);
 
         // Record the hashes of the installed pair in a hidden descriptor next to it.
         try
@@ -453,7 +451,7 @@ public sealed partial class AutoUpdater
             // Writing over a hidden file is refused on Windows, so the flag is cleared first and
             // set again afterwards. The descriptor holds one "hash, separator, file name" line for
             // the executable and one for the signature.
-            RevealSignature(descriptor);
+            Unhide(descriptor);
             File.WriteAllText(descriptor, attestation, new UTF8Encoding(false));
             Hide(descriptor);
         }
@@ -485,7 +483,7 @@ public sealed partial class AutoUpdater
         {
             try
             {
-                RevealSignature(candidate);
+                Unhide(candidate);
                 if (File.Exists(candidate)) File.Delete(candidate);
             }
             catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
@@ -503,7 +501,7 @@ public sealed partial class AutoUpdater
     {
         if (File.Exists(destination))
         {
-            RevealSignature(destination);
+            Unhide(destination);
             File.Delete(destination);
         }
         // The file is created empty and hidden before any bytes are written, so its content is
@@ -554,9 +552,9 @@ public sealed partial class AutoUpdater
                 var destination = Path.Combine(archive, leftover);
                 try
                 {
-                    RevealSignature(destination);
+                    Unhide(destination);
                     File.Move(source, destination, true);
-                    RevealSignature(destination);
+                    Unhide(destination);
                 }
                 catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
                 {
