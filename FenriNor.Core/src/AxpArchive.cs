@@ -46,14 +46,14 @@ public static class AxpArchive
         if (!h.AsSpan(0, 4).SequenceEqual("AXPK"u8))
             throw new InvalidDataException("FenriNor-operation: script archive is not AXPK");
         // Offset 28 holds the payload start and offset 20 the number of directory entries in use.
-        var size = U32(h, 28);
+        var payloadStart = U32(h, 28);
         var count = U32(h, 20);
         // The payload must start after the header, fit inside the file, span whole 256-byte units
         // and match the stored payload size at offset 32. A file that fails any of these is
         // refused before its blocks are read.
-        if (size < HeaderSize || size > f.Length || count > Blocks ||
-            (f.Length - size) % 256 != 0 ||
-            U32(h, 32) != f.Length - size) throw new InvalidDataException("FenriNor-operation: AXPK self-checks failed");
+        if (payloadStart < HeaderSize || payloadStart > f.Length || count > Blocks ||
+            (f.Length - payloadStart) % 256 != 0 ||
+            U32(h, 32) != f.Length - payloadStart) throw new InvalidDataException("FenriNor-operation: AXPK self-checks failed");
         return h;
     }
 
@@ -136,7 +136,7 @@ public static class AxpArchive
         // Edits go to a copy so the original name index is still at hand for the comparison after
         // writing.
         var next = (byte[])h.Clone();
-        var headerSize = U32(h, 28);
+        var payloadStart = U32(h, 28);
         var replaced = new Dictionary<int, byte[]>();
         // Decode and digest run for the whole batch before the destination is opened,
         // so a bad job leaves no file at all. TryAdd rather than the indexer so a
@@ -170,8 +170,8 @@ public static class AxpArchive
         {
             // The header region is reserved first and written last, once every new offset is
             // known.
-            o.SetLength(headerSize);
-            long cursor = headerSize;
+            o.SetLength(payloadStart);
+            long cursor = payloadStart;
             var copy = new byte[65536];
             foreach (var entry in blocks)
             {
@@ -208,12 +208,12 @@ public static class AxpArchive
                 cursor += length;
                 // Padding counts from the payload start, not from zero. With payload start P, a
                 // 300-byte block ending at P+300 is padded by 212 to P+512.
-                cursor += (256 - (cursor - headerSize) % 256) % 256;
+                cursor += (256 - (cursor - payloadStart) % 256) % 256;
             }
             o.SetLength(cursor);
             // Offset 32 receives the new payload size, which the self-check compares with file
             // length minus payload start.
-            U32(next, 32, (uint)(cursor - headerSize));
+            U32(next, 32, (uint)(cursor - payloadStart));
             o.Position = 0;
             o.Write(next);
             // This flushes to disk so the reopened check stream reads the written bytes.
@@ -326,12 +326,12 @@ public static class AxpArchive
         // padding Rebuild uses. For payload start P and blocks of 300 and 10 bytes, the packed end
         // is P+768, so a file of length P+1024 reports 256.
         var live = (long)U32(h, 28);
-        var liveEnd = live;
+        var payloadStart = live;
         for (var i = 0; i < (int)U32(h, 20); i++)
         {
             if ((U32(h, BlockStart + i * 12 + 8) & MappedBit) == 0) continue;
             live += Block(h, i, f.Length).Size;
-            live += (256 - (live - liveEnd) % 256) % 256;
+            live += (256 - (live - payloadStart) % 256) % 256;
         }
         return f.Length - live;
     }

@@ -175,9 +175,9 @@ public sealed class ClientPackage : IDisposable
     {
       m = NativeLibrary.Load(probe);
       var validate = Marshal.GetDelegateForFunctionPointer<NativeVerifyDelegate>(NativeLibrary.GetExport(m, StringTable.gP()));
-      var self = Marshal.GetDelegateForFunctionPointer<NativeFinishDelegate>(NativeLibrary.GetExport(m, StringTable.gp()));
+      var finish = Marshal.GetDelegateForFunctionPointer<NativeFinishDelegate>(NativeLibrary.GetExport(m, StringTable.gp()));
       // The check passes only when validate returns 1 and the finish call returns 0.
-      if (validate(root, 0) != 1 || self() != 0) throw new IOException(StringTable.gQ());
+      if (validate(root, 0) != 1 || finish() != 0) throw new IOException(StringTable.gQ());
     }
     finally { if (m != IntPtr.Zero) NativeLibrary.Free(m); if (File.Exists(probe)) File.Delete(probe); }
   }
@@ -227,24 +227,24 @@ public sealed class ClientPackage : IDisposable
   {
     Directory.CreateDirectory(control);
     // The control file is held with FileShare.None for the whole install.
-    using var flusher = new FileStream(Path.Combine(control, StringTable.gV()), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+    using var controlLock = new FileStream(Path.Combine(control, StringTable.gV()), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
     RollBack(root, control);
     if (IsReady(root)) return new ClientInstallResult(Profile.Release, Profile.LoginSha256, false, StringTable.gU());
-    EnsureClientClosed(root); ct.ThrowIfCancellationRequested(); var native = Path.Combine(root, StringTable.gE()); var client = Path.Combine(root, StringTable.gd()); var clientBefore = Hash(client);
+    EnsureClientClosed(root); ct.ThrowIfCancellationRequested(); var scriptArchive = Path.Combine(root, StringTable.gE()); var client = Path.Combine(root, StringTable.gd()); var clientBefore = Hash(client);
     // If the current client matches an earlier release, that release's script hashes replace the
     // profile's expected before-hashes.
     var predecessor = Profile.Predecessors?.FirstOrDefault(p => p.NativeSha256 == clientBefore);
     if (clientBefore != Profile.NativeBeforeSha256 && predecessor == null) throw new IOException(StringTable.gv());
     var scripts = Profile.Scripts.Select(s => s with { BeforeSha256 = predecessor?.ScriptHashes.GetValueOrDefault(s.Name) ?? s.BeforeSha256 }).ToList();
-    var liveBefore = AxpArchive.ScriptHashes(native, Profile.Scripts); foreach (var s in scripts) { if (liveBefore[s.Name] != s.BeforeSha256) throw new IOException(StringTable.Cb() + s.Name + StringTable.gW()); }
-    var liveFiles = new Dictionary<string, string>{{ StringTable.gd(), Hash(client) }, { StringTable.gE(), Hash(native) }}; if (Profile.GamePayload != null) liveFiles[StringTable.gc()] = Hash(Path.Combine(root, StringTable.gc()));
+    var liveBefore = AxpArchive.ScriptHashes(scriptArchive, Profile.Scripts); foreach (var s in scripts) { if (liveBefore[s.Name] != s.BeforeSha256) throw new IOException(StringTable.Cb() + s.Name + StringTable.gW()); }
+    var liveFiles = new Dictionary<string, string>{{ StringTable.gd(), Hash(client) }, { StringTable.gE(), Hash(scriptArchive) }}; if (Profile.GamePayload != null) liveFiles[StringTable.gc()] = Hash(Path.Combine(root, StringTable.gc()));
     foreach (var s in scripts) { var r = StringTable.gw() + s.Name; var p = Path.Combine(root, r); EnsureInside(root, p); if (File.Exists(p)) { if (Hash(p) != s.BeforeSha256) throw new IOException(StringTable.gX()); liveFiles[r] = Hash(p); } }
     // Free space must be at least three times the script archive plus 512 MiB. For example, a 1
     // GiB archive needs 3.5 GiB free.
-    var drive = new DriveInfo(Path.GetPathRoot(root)!); if (drive.AvailableFreeSpace < new FileInfo(native).Length * 3L + 512L * 1024 * 1024) throw new IOException(StringTable.gx());
+    var drive = new DriveInfo(Path.GetPathRoot(root)!); if (drive.AvailableFreeSpace < new FileInfo(scriptArchive).Length * 3L + 512L * 1024 * 1024) throw new IOException(StringTable.gx());
     var candidate = Path.Combine(control, StringTable.gY()); DeleteTree(control, candidate); Directory.CreateDirectory(candidate);
     progress?.Report(StringTable.gy());
-    var outTransaction = Path.Combine(control, StringTable.gK());
+    var transaction = Path.Combine(control, StringTable.gK());
     progress?.Report(StringTable.gZ());
     var stage = Path.Combine(control, StringTable.gl()); Directory.CreateDirectory(stage); var backupA = Path.Combine(stage, StringTable.gM()); var stageA = Path.Combine(stage, StringTable.gY()); DeleteTree(control, stageA); Directory.CreateDirectory(stageA);
     foreach (var pair in liveFiles)
@@ -260,12 +260,12 @@ public sealed class ClientPackage : IDisposable
     // complete backup therefore exists at every step. The old copy is deleted only after success.
     var backupB = Path.Combine(stage, StringTable.Ha()); DeleteTree(control, backupB); if (Directory.Exists(backupA)) Directory.Move(backupA, backupB); Directory.Move(stageA, backupA);
     progress?.Report(StringTable.HB());
-    var newNative = Path.Combine(candidate, StringTable.Hb()); AxpArchive.Rebuild(native, newNative, scripts, ReadEntry);
+    var newScriptArchive = Path.Combine(candidate, StringTable.Hb()); AxpArchive.Rebuild(scriptArchive, newScriptArchive, scripts, ReadEntry);
     var newClient = Path.Combine(candidate, StringTable.Es()); File.WriteAllBytes(newClient, ReadEntry(Profile.NativePayload!)); if (Hash(newClient) != Profile.NativeAfterSha256) throw new IOException(StringTable.HC());
     // The shipped client is tested once before any live file is touched.
     ProbeNative(root, newClient, candidate);
-    var endFiles = new Dictionary<string, string>{{ StringTable.gE(), Hash(newNative) }, { StringTable.gd(), Profile.NativeAfterSha256 }};
-    var replacements = new Dictionary<string, string>{{ StringTable.gE(), newNative }, { StringTable.gd(), newClient }};
+    var endFiles = new Dictionary<string, string>{{ StringTable.gE(), Hash(newScriptArchive) }, { StringTable.gd(), Profile.NativeAfterSha256 }};
+    var replacements = new Dictionary<string, string>{{ StringTable.gE(), newScriptArchive }, { StringTable.gd(), newClient }};
     if (Profile.GamePayload != null) { var newGame = Path.Combine(candidate, StringTable.ES()); File.WriteAllBytes(newGame, ReadEntry(Profile.GamePayload)); if (Hash(newGame) != Profile.GameSha256) throw new IOException(StringTable.Hc()); endFiles[StringTable.gc()] = Profile.GameSha256; replacements[StringTable.gc()] = newGame; }
     foreach (var s in Profile.Scripts)
     {
@@ -280,14 +280,14 @@ public sealed class ClientPackage : IDisposable
     ct.ThrowIfCancellationRequested();
     // The journal is written before the first replacement, so a failure at any later point can be
     // rolled back.
-    LocalStore.Atomic(outTransaction, JsonSerializer.SerializeToUtf8Bytes(new InstallJournal(StringTable.EV(), liveFiles, endFiles), ApiClient.Json));
+    LocalStore.Atomic(transaction, JsonSerializer.SerializeToUtf8Bytes(new InstallJournal(StringTable.EV(), liveFiles, endFiles), ApiClient.Json));
     try
     {
       foreach (var pair in replacements) { var p = Path.Combine(root, pair.Key); var tmp = p + StringTable.Hd(); EnsureInside(root, tmp); File.Copy(pair.Value, tmp, true); if (Hash(tmp) != endFiles[pair.Key]) throw new IOException(StringTable.HE()); File.Move(tmp, p, true); }
       // The script archive must also report zero reclaimable bytes after the rebuild.
-      progress?.Report(StringTable.He()); ProbeNative(root, client, candidate); if (!IsReady(root) || AxpArchive.ReclaimableBytes(native) != 0) throw new IOException(StringTable.HF());
+      progress?.Report(StringTable.He()); ProbeNative(root, client, candidate); if (!IsReady(root) || AxpArchive.ReclaimableBytes(scriptArchive) != 0) throw new IOException(StringTable.HF());
       LocalStore.Atomic(Path.Combine(control, StringTable.Hf()), JsonSerializer.SerializeToUtf8Bytes(new { project = StringTable.EV(), release = Profile.Release, version = 2, current = endFiles, previous = backupA, at = DateTimeOffset.UtcNow }, ApiClient.Json));
-      File.Delete(outTransaction); DeleteTree(control, backupB); DeleteTree(control, candidate);
+      File.Delete(transaction); DeleteTree(control, backupB); DeleteTree(control, candidate);
     }
     catch { RollBack(root, control); throw; }
     RecordReleaseState(root);
