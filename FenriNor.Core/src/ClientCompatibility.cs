@@ -41,7 +41,7 @@ public sealed class ClientCompatibility
                 Adopt(JsonSerializer.Deserialize<ClientCatalogDocument>(File.ReadAllBytes(cachePath), ApiClient.Json), false);
             }
         }
-        catch (Exception ex) when (ex is IOException or InvalidDataException or JsonException or System.Security.Cryptography.CryptographicException or ArgumentException)
+        catch (Exception ex) when (ex is IOException or InvalidDataException or JsonException or CryptographicException or ArgumentException)
         {
             // An unreadable or unverifiable cache blocks the bundled fallback in Select until a
             // later refresh is adopted.
@@ -128,7 +128,7 @@ public sealed class ClientCompatibility
     {
         // Unforced calls inside the throttle window return at once. WaitAsync(0) makes an
         // overlapping call return instead of queueing.
-        if (!force && System.Environment.TickCount64 < nextRefresh || !await refreshGate.WaitAsync(0, ct).ConfigureAwait(false))
+        if (!force && Environment.TickCount64 < nextRefresh || !await refreshGate.WaitAsync(0, ct).ConfigureAwait(false))
         {
             return;
         }
@@ -137,13 +137,13 @@ public sealed class ClientCompatibility
         {
             // This is set before any network work, so a failed refresh is retried no sooner than
             // 60 seconds later. Success pushes it to 10 minutes.
-            nextRefresh = System.Environment.TickCount64 + 60_000;
+            nextRefresh = Environment.TickCount64 + 60_000;
             await TrustStore.Current.RefreshAsync(api, ct).ConfigureAwait(false);
             var body = await api.GetPublicAsync(StringTable.EL(), null, ct, 262144).ConfigureAwait(false);
             var incoming = body.Deserialize<ClientCatalogDocument>(ApiClient.Json)
                 ?? throw new InvalidDataException(StringTable.Pr());
             Adopt(incoming, true);
-            nextRefresh = System.Environment.TickCount64 + 600_000;
+            nextRefresh = Environment.TickCount64 + 600_000;
         }
         finally
         {

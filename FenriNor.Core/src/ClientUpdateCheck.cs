@@ -70,7 +70,6 @@ public static partial class ClientUpdateCheck
     /// <summary>Fetches the launcher's OS channel and returns its live version, or null when the
     /// channel content is not a valid live release. Network and HTTP errors propagate to the caller.
     /// The body is size-capped against a runaway host.</summary>
-    // LOCALIZATION: ok — wire identifiers (channel URL/json keys), jargon in comments
     public static async Task<string?> FetchLiveReleaseAsync(HttpClient http, CancellationToken ct = default)
     {
         const int cap = 64 * 1024;
