@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Bootstrap;
 
-// Records of the row export (MainWindow.xaml.cs) and the window self-test report (MainWindow.9.xaml.cs);
+// Records of the row export (MainWindow.xaml.cs) and the window self-test report (MainWindow.WindowEvents.cs);
 // the property names are the ones the JSON output carries.
 internal sealed record SessionSnapshot<T1, T2, T3, T4, T5, T6, T7, T8, T9, T10, T11, T12, T13, T14, T15, T16, T17, T18, T19, T20, T21, T22, T23>(
     T1 Item1, T2 Item2, T3 Item3, T4 Item4, T5 Item5, T6 Item6, T7 Item7, T8 Item8, T9 Item9, T10 Item10, T11 Item11, T12 Item12,

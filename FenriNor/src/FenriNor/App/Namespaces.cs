@@ -1,4 +1,4 @@
-// Namespaces that MainWindow.cs and MainWindow.8.xaml.cs import; each holds one empty class.
+// Namespaces that MainWindow.cs and MainWindow.GemPlans.cs import; each holds one empty class.
 namespace FenriNor.Runtime { internal static class Placeholder { } }
 namespace FenriNor.Runtime.Game { internal static class Placeholder { } }
 namespace FenriNor.Runtime.Inventory { internal static class Placeholder { } }
