@@ -397,7 +397,7 @@ public partial class MainWindow
     }
 
     /// <summary>The saved pet key: the pet's id, a middot and its name.</summary>
-    static string Pet(PetChoice pet) => pet.Id + VI.Middot + pet.Name;
+    static string Pet(PetChoice pet) => pet.Id + OptionKeySeparators.Middot + pet.Name;
 
     /// <summary>
     /// A control's change: its value becomes the current draft value (not while a draft is being

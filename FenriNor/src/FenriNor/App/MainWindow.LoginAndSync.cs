@@ -28,8 +28,8 @@ public partial class MainWindow
         try
         {
             // Inputs are captured first so the background work reads no window state. The token
-            // only stops Task.Run from starting; Sm does not receive it.
-            var memory = await Task.Run(() => new hy(windows, clientRoot, trimGameMemory).Sm(selectedIds), aof.Token);
+            // only stops Task.Run from starting; Trim does not receive it.
+            var memory = await Task.Run(() => new RosterMemoryTrim(windows, clientRoot, trimGameMemory).Trim(selectedIds), aof.Token);
             // aou is checked again because it may have changed during the await.
             if (memory.Trimmed && !aou)
             {

@@ -87,7 +87,7 @@ public partial class MainWindow
                     var petKey = _options.GetValueOrDefault(StringTable.LookupString422(), StringTable.LookupString78());
                     // The stored pet key is matched by its prefix, the pet id plus a middot, using
                     // ordinal comparison.
-                    var selectedPet = (ch.Snapshot.Pets ?? new List<PetChoice>()).FirstOrDefault(item => petKey.StartsWith(item.Id + VI.Middot, StringComparison.Ordinal));
+                    var selectedPet = (ch.Snapshot.Pets ?? new List<PetChoice>()).FirstOrDefault(item => petKey.StartsWith(item.Id + OptionKeySeparators.Middot, StringComparison.Ordinal));
                     if (selectedPet is not null) current = Pet(selectedPet);
                 }
                 // Party lists start with two fixed entries, then the members, then the saved

@@ -7,9 +7,8 @@ namespace FenriNor.App;
 /// (one hidden background client among the pids, only while trimming is on), so it calls that on the
 /// window's GameWindows, which holds the gate, the hidden windows and the trim planner across passes.
 /// </summary>
-#pragma warning disable CS8981 // the lower-case name is the one MainWindow.LoginAndSync.cs calls
-internal sealed class hy(GameWindows windows, string clientRoot, bool trimGameMemory)
+internal sealed class RosterMemoryTrim(GameWindows windows, string clientRoot, bool trimGameMemory)
 {
-    public GameMemoryResult Sm(IEnumerable<int> pids) =>
+    public GameMemoryResult Trim(IEnumerable<int> pids) =>
         windows.MaintainMemoryAsync(clientRoot, pids, trimGameMemory).GetAwaiter().GetResult();
 }
