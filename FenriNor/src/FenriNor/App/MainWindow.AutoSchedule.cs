@@ -285,7 +285,7 @@ public partial class MainWindow
     private bool IsDetachedHelperAction(string action) => ActionUsesMode(action);
 
     /// <summary>"All" is the placeholder mode that is never offered (ScheduleRow.Modes).</summary>
-    private bool IsNotPlaceholder(string mode) => DelegateCache2.Instance2.IsNotPlaceholderText(mode);
+    private bool IsNotPlaceholder(string mode) => DelegateCache.Instance.IsNotPlaceholderText(mode);
 
     private bool IsNotNoneMarker(string mode) => IsNotPlaceholder(mode) && mode.Length > 0 && mode != StringTable.None();
 

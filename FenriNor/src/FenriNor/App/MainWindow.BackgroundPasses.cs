@@ -106,7 +106,7 @@ public partial class MainWindow : Window
 
         try
         {
-            var teams = scheduleStore.Teams.Where(DelegateCache2.Instance2.IsTeamEnabled).ToArray();
+            var teams = scheduleStore.Teams.Where(DelegateCache.Instance.IsTeamEnabled).ToArray();
 
             for (var teamIndex = 0; teamIndex < teams.Length; teamIndex++)
             {
@@ -254,7 +254,7 @@ public partial class MainWindow : Window
                 // The cooldown is set before any member is started, so a pass within the next ten
                 // seconds skips this team even if the starts below fail.
                 scheduleCooldowns[candidates.KeyPrefix] = DateTime.Now.AddSeconds(10);
-                var slots = candidates.Characters.Select(DelegateCache2.Instance2.MakeRowTuple).ToArray();
+                var slots = candidates.Characters.Select(DelegateCache.Instance.MakeRowTuple).ToArray();
 
                 for (var slotIndex = 0; slotIndex < slots.Length; slotIndex++)
                 {

@@ -34,7 +34,7 @@ public partial class MainWindow
             DataGridRow target = ck.OriginalSource is DependencyObject source ? ItemsControl.ContainerFromElement(Grid3, source) as DataGridRow : null;
             string targetName = target != null
                 ? KeySelector(target.Item)
-                : Grid3.Items.Cast<object>().Select(KeySelector).LastOrDefault(DelegateCache2.CachedIsNotBlankValue ?? (DelegateCache2.CachedIsNotBlankValue = new(DelegateCache2.Instance2.IsNotDefaultText))) ?? Localization.MenuText.aN();
+                : Grid3.Items.Cast<object>().Select(KeySelector).LastOrDefault(DelegateCache.CachedIsNotBlankValue ?? (DelegateCache.CachedIsNotBlankValue = new(DelegateCache.Instance.IsNotDefaultText))) ?? Localization.MenuText.aN();
             // A drop that resolves to the fallback text (an empty grid, or no usable key) moves
             // nothing, but the event is still marked handled.
             if (targetName != Localization.MenuText.aN())
@@ -243,7 +243,7 @@ public partial class MainWindow
                 // JSON text "null" deserializes to null, which becomes an empty list rather than a
                 // failure.
                 Entries = JsonSerializer.Deserialize<List<CharacterSummary>>(JsonEditor.Text) ?? new List<CharacterSummary>();
-                if (Entries.Any(DelegateCache2.CachedIsValidEntry ?? (DelegateCache2.CachedIsValidEntry = new(DelegateCache2.Instance2.IsBlankEntry))))
+                if (Entries.Any(DelegateCache.CachedIsValidEntry ?? (DelegateCache.CachedIsValidEntry = new(DelegateCache.Instance.IsBlankEntry))))
                 {
                     // One entry flagged by the blank check rejects the whole text, the same way
                     // malformed JSON is rejected.
@@ -251,7 +251,7 @@ public partial class MainWindow
                 }
 
                 // DistinctBy keeps the first entry for each id and drops later duplicates.
-                Entries = Entries.DistinctBy(DelegateCache2.CachedEntryIdOf ?? (DelegateCache2.CachedEntryIdOf = new(DelegateCache2.Instance2.EntryIdOf))).ToList();
+                Entries = Entries.DistinctBy(DelegateCache.CachedEntryIdOf ?? (DelegateCache.CachedEntryIdOf = new(DelegateCache.Instance.EntryIdOf))).ToList();
                 LoadFailed = false;
                 StatusText.Text = Owner.isPremium ? Localization.MenuText.bk() : Localization.MenuText.bK();
             }
@@ -302,7 +302,7 @@ public partial class MainWindow
         internal void RemoveSelected()
         {
             var filter = new IdSetFilter();
-            filter.SelectedIds = EntryGrid.SelectedItems.OfType<CharacterSummary>().Select(DelegateCache2.CachedEntryLabelOf ?? (DelegateCache2.CachedEntryLabelOf = new(DelegateCache2.Instance2.EntryKeyOf))).ToHashSet();
+            filter.SelectedIds = EntryGrid.SelectedItems.OfType<CharacterSummary>().Select(DelegateCache.CachedEntryLabelOf ?? (DelegateCache.CachedEntryLabelOf = new(DelegateCache.Instance.EntryKeyOf))).ToHashSet();
             if (filter.SelectedIds.Count == 0)
             {
                 return;

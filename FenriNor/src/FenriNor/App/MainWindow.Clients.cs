@@ -400,7 +400,7 @@ public partial class MainWindow
     /// <summary>Classic list: launches the selected accounts one after another, the set delay (seconds) apart.</summary>
     async void ExecuteSelectedAsync(object sender, RoutedEventArgs e)
     {
-        var accounts = list.SelectedItems.OfType<AccountRow>().Select(DelegateCache2.Instance2.GetAccountName).Distinct().ToArray();
+        var accounts = list.SelectedItems.OfType<AccountRow>().Select(DelegateCache.Instance.GetAccountName).Distinct().ToArray();
         var delay = int.TryParse(staggerBox?.Text, out var seconds) ? Math.Max(0, seconds) : 0;
         try
         {
@@ -416,14 +416,14 @@ public partial class MainWindow
     /// <summary>Classic list: starts the characters of the selected accounts.</summary>
     async void OnStartClickAsync(object sender, RoutedEventArgs e)
     {
-        var accounts = list.SelectedItems.OfType<AccountRow>().Select(DelegateCache2.Instance2.AccountNameOf).ToHashSet();
+        var accounts = list.SelectedItems.OfType<AccountRow>().Select(DelegateCache.Instance.AccountNameOf).ToHashSet();
         await RunCharacterCommandAsync(Rows.Where(row => accounts.Contains(row.Account)).ToArray(), true, MenuText.LookupString521());
     }
 
     /// <summary>Classic list: stops the characters of the selected accounts.</summary>
     async void OnStopClickAsync(object sender, RoutedEventArgs e)
     {
-        var accounts = list.SelectedItems.OfType<AccountRow>().Select(DelegateCache2.Instance2.GetAccountNameAlt).ToHashSet();
+        var accounts = list.SelectedItems.OfType<AccountRow>().Select(DelegateCache.Instance.GetAccountNameAlt).ToHashSet();
         await RunCharacterCommandAsync(Rows.Where(row => accounts.Contains(row.Account)).ToArray(), false, MenuText.LookupString523());
     }
 

@@ -165,7 +165,7 @@ namespace FenriNor.App
                 }
                 else
                 {
-                    mode = modes.FirstOrDefault(DelegateCache2.Instance2.IsNotPlaceholderText) ?? Messages.StringTable.DefaultText();
+                    mode = modes.FirstOrDefault(DelegateCache.Instance.IsNotPlaceholderText) ?? Messages.StringTable.DefaultText();
                 }
                 return new AutoSchedule
                 {

@@ -12,7 +12,7 @@ namespace FenriNor.App;
 
 public partial class MainWindow : Window
 {
-    private sealed partial class DelegateCache2
+    private sealed partial class DelegateCache
     {
         internal string GetHeaderText(MenuItem cj)
         {
@@ -70,7 +70,7 @@ public partial class MainWindow : Window
             {
                 // The delegate is created on the first call and reused from the cached field
                 // afterwards.
-                return ck.Children.OfType<TextBlock>().Any(BlockTextPredicate ?? (BlockTextPredicate = new Func<TextBlock, bool>(Instance2.TextMatchesEf)));
+                return ck.Children.OfType<TextBlock>().Any(BlockTextPredicate ?? (BlockTextPredicate = new Func<TextBlock, bool>(Instance.TextMatchesEf)));
             }
             return false;
         }
@@ -82,7 +82,7 @@ public partial class MainWindow : Window
 
         internal bool HasEdColumn(DataGrid cj)
         {
-            return cj.Columns.Any(CachedIsColumnVisible ?? (CachedIsColumnVisible = new Func<DataGridColumn, bool>(Instance2.IsEdColumn)));
+            return cj.Columns.Any(CachedIsColumnVisible ?? (CachedIsColumnVisible = new Func<DataGridColumn, bool>(Instance.IsEdColumn)));
         }
 
         internal bool IsEdColumn(DataGridColumn cj)
@@ -92,7 +92,7 @@ public partial class MainWindow : Window
 
         internal bool HasFxColumn(DataGrid cj)
         {
-            return cj.Columns.Any(CachedIsColumnHidden ?? (CachedIsColumnHidden = new Func<DataGridColumn, bool>(Instance2.IsFxColumn)));
+            return cj.Columns.Any(CachedIsColumnHidden ?? (CachedIsColumnHidden = new Func<DataGridColumn, bool>(Instance.IsFxColumn)));
         }
 
         internal bool IsFxColumn(DataGridColumn cj)
@@ -582,7 +582,7 @@ public partial class MainWindow : Window
             }
             // The status text embeds the action count. For example, three names give qS() + "3" +
             // qs().
-            return (cm.Select(CachedMakeBridgeAction ?? (CachedMakeBridgeAction = new Func<string, BridgeAction>(Instance2.CreateActionOne))).ToArray(), Localization.MenuText.qS() + cm.Length.ToString() + Localization.MenuText.qs());
+            return (cm.Select(CachedMakeBridgeAction ?? (CachedMakeBridgeAction = new Func<string, BridgeAction>(Instance.CreateActionOne))).ToArray(), Localization.MenuText.qS() + cm.Length.ToString() + Localization.MenuText.qs());
         }
 
         internal BridgeAction CreateActionOne(string cj)
@@ -598,7 +598,7 @@ public partial class MainWindow : Window
             {
                 return MainWindow.R(Localization.MenuText.qT());
             }
-            return (cm.Select(CachedMakeBridgeActionFromName ?? (CachedMakeBridgeActionFromName = new Func<string, BridgeAction>(Instance2.CreateActionTwo))).ToArray(), Localization.MenuText.qt() + cm.Length.ToString() + Localization.MenuText.qs());
+            return (cm.Select(CachedMakeBridgeActionFromName ?? (CachedMakeBridgeActionFromName = new Func<string, BridgeAction>(Instance.CreateActionTwo))).ToArray(), Localization.MenuText.qt() + cm.Length.ToString() + Localization.MenuText.qs());
         }
 
         internal BridgeAction CreateActionTwo(string cj)

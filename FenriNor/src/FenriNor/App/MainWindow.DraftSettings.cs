@@ -244,7 +244,7 @@ public partial class MainWindow : Window
             // Clearing a list writes None into each eligible selected row's draft. It resets
             // NextAttemptAt so the row is retried at once.
             currentDraftValues[key] = StringTable.None();
-            var rows = characterGrid.SelectedItems.OfType<CharacterRow>().Where(DelegateCache2.Instance2.IsSlottedRow).ToArray();
+            var rows = characterGrid.SelectedItems.OfType<CharacterRow>().Where(DelegateCache.Instance.IsSlottedRow).ToArray();
             if (!isPremium)
             {
                 foreach (var row in rows)
@@ -261,7 +261,7 @@ public partial class MainWindow : Window
         }
         if (header == StringTable.LookupString496())
         {
-            var rows = characterGrid.SelectedItems.OfType<CharacterRow>().Where(DelegateCache2.Instance2.IsHeldRow).ToArray();
+            var rows = characterGrid.SelectedItems.OfType<CharacterRow>().Where(DelegateCache.Instance.IsHeldRow).ToArray();
             string value = enable ? StringTable.DraftTrue() : StringTable.DraftFalse();
             ((CheckBox)controlsByKey[StringTable.ToggleSettingKey()]).IsChecked = enable;
             currentDraftValues[StringTable.ToggleSettingKey()] = value;
@@ -280,14 +280,14 @@ public partial class MainWindow : Window
             // Unlike EnableSelectedRows, an empty selection here changes the controls but writes
             // no log line.
             if (rows.Length != 0)
-                AppendLog(string.Join(StringTable.ListSeparator(), rows.Select(DelegateCache2.Instance2.GetRowName))
+                AppendLog(string.Join(StringTable.ListSeparator(), rows.Select(DelegateCache.Instance.GetRowName))
                     + (enable ? StringTable.EnabledSuffix() : StringTable.DisabledSuffix()));
         }
     }
 
     void EnableSelectedRows()
     {
-        var rows = characterGrid.SelectedItems.OfType<CharacterRow>().Where(DelegateCache2.Instance2.IsKnownRow).ToArray();
+        var rows = characterGrid.SelectedItems.OfType<CharacterRow>().Where(DelegateCache.Instance.IsKnownRow).ToArray();
         // Nothing changes when no selected row qualifies.
         if (rows.Length == 0)
         {
@@ -308,7 +308,7 @@ public partial class MainWindow : Window
         }
         RemoveEntriesForLeaders(rows);
         RefreshRowStates(false, false);
-        AppendLog(string.Join(StringTable.ListSeparator(), rows.Select(DelegateCache2.Instance2.GetRowNameAlt)) + StringTable.EnabledSuffix());
+        AppendLog(string.Join(StringTable.ListSeparator(), rows.Select(DelegateCache.Instance.GetRowNameAlt)) + StringTable.EnabledSuffix());
     }
 
     void ApplyComboSelection(string key)
@@ -317,7 +317,7 @@ public partial class MainWindow : Window
         // pair matrix.
         var holder = default(RowMatrixHolder);
         holder.Window = this;
-        var rows = characterGrid.SelectedItems.OfType<CharacterRow>().Where(DelegateCache2.Instance2.IsIndexedRow).ToArray();
+        var rows = characterGrid.SelectedItems.OfType<CharacterRow>().Where(DelegateCache.Instance.IsIndexedRow).ToArray();
         if (rows.Length == 0)
         {
             AppendLog(StringTable.NoSelectedRows());
@@ -327,8 +327,8 @@ public partial class MainWindow : Window
         // line is split on tabs, and only lines with two fields are kept.
         holder.Matrix = ReadSettingText(StringTable.PairListKey(), ref holder)
             .Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
-            .Select(DelegateCache2.Instance2.SplitTabFields)
-            .Where(DelegateCache2.Instance2.HasTwoFields)
+            .Select(DelegateCache.Instance.SplitTabFields)
+            .Where(DelegateCache.Instance.HasTwoFields)
             .ToArray();
         // The combo shows the value for the focused row, or for the first eligible row. Each row
         // still gets its own resolved value below.
@@ -355,7 +355,7 @@ public partial class MainWindow : Window
         }
         RemoveEntriesForLeaders(rows);
         RefreshRowStates(false, false);
-        AppendLog(string.Join(StringTable.ListSeparator(), rows.Select(DelegateCache2.Instance2.GetRowNameCopy))
+        AppendLog(string.Join(StringTable.ListSeparator(), rows.Select(DelegateCache.Instance.GetRowNameCopy))
             + StringTable.Separator()
             + (key == StringTable.PrimaryListKey() ? StringTable.LookupString406() : StringTable.LookupString403())
             + StringTable.AppliedSuffix());

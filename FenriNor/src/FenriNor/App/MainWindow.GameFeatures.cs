@@ -369,7 +369,7 @@ public partial class MainWindow
             OnMenuCommand(label);
             return;
         }
-        var actions = DelegateCache2.Instance2;
+        var actions = DelegateCache.Instance;
         Func<CharacterRow, GameSnapshot, CharacterRow[], (BridgeAction[], string)>? build =
             label == StringTable.LookupString877() ? actions.BuildDefaultActions
             : label == StringTable.LookupString878() ? actions.BuildRideActions
@@ -430,5 +430,5 @@ public partial class MainWindow
     /// <summary>The lower-case hex names of the other characters, for the party requests.</summary>
     static string[] A(CharacterRow row, CharacterRow[] rows) =>
         rows.Where(other => other.HasCharacter && other.Guid != row.Guid && !string.IsNullOrEmpty(other.Snapshot.RawNameHex))
-            .Select(DelegateCache2.Instance2.GetRawNameHex).Distinct().ToArray();
+            .Select(DelegateCache.Instance.GetRawNameHex).Distinct().ToArray();
 }

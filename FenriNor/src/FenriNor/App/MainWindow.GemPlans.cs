@@ -15,28 +15,28 @@ public partial class MainWindow : Window
     {
         internal void RefreshCombos()
         {
-            ComboBox1.ItemsSource = GetBagGems(DelegateCache2.Instance2.HasFewHoles);
+            ComboBox1.ItemsSource = GetBagGems(DelegateCache.Instance.HasFewHoles);
             // With no sheet loaded, each list is bound to an empty array instead of null.
             ComboBox2.ItemsSource = Sheet is null
                 ? Array.Empty<BagGemItem>()
                 : Sheet.Bridge.Items.Where(IsFillableItem)
-                    .GroupBy(DelegateCache2.Instance2.GetItemId)
-                    .Select(DelegateCache2.Instance2.CountGroupRows)
+                    .GroupBy(DelegateCache.Instance.GetItemId)
+                    .Select(DelegateCache.Instance.CountGroupRows)
                     .Select(ToGemOption)
-                    .OrderBy(DelegateCache2.Instance2.GetTextValue, StringComparer.CurrentCultureIgnoreCase)
+                    .OrderBy(DelegateCache.Instance.GetTextValue, StringComparer.CurrentCultureIgnoreCase)
                     .ToArray();
-            CarveGemCombo.ItemsSource = GetBagGems(DelegateCache2.Instance2.HasOpenHoles);
+            CarveGemCombo.ItemsSource = GetBagGems(DelegateCache.Instance.HasOpenHoles);
             CarveSourceCombo.ItemsSource = Sheet is null
                 ? Array.Empty<BagGemItem>()
-                : Sheet.Details.Where(DelegateCache2.Instance2.IsGem).Select(ToCarveOption).ToArray();
-            ComboBox5.ItemsSource = GetBagGems(DelegateCache2.Instance2.HasSocketedGems);
+                : Sheet.Details.Where(DelegateCache.Instance.IsGem).Select(ToCarveOption).ToArray();
+            ComboBox5.ItemsSource = GetBagGems(DelegateCache.Instance.HasSocketedGems);
             CarveTargetCombo.ItemsSource = Sheet is null
                 ? Array.Empty<BagGemItem>()
-                : Sheet.Details.Where(DelegateCache2.Instance2.HasValidCarve).Select(ToAmkimOption).ToArray();
+                : Sheet.Details.Where(DelegateCache.Instance.HasValidCarve).Select(ToAmkimOption).ToArray();
             CombineGemCombo.ItemsSource = Sheet is null
                 ? Array.Empty<BagGemItem>()
-                : Sheet.Details.Where(DelegateCache2.Instance2.IsGemAlt)
-                    .GroupBy(DelegateCache2.Instance2.GetGemId)
+                : Sheet.Details.Where(DelegateCache.Instance.IsGemAlt)
+                    .GroupBy(DelegateCache.Instance.GetGemId)
                     .Where(HasThreeCopies)
                     .Select(ToGroupOption)
                     .ToArray();
@@ -78,7 +78,7 @@ public partial class MainWindow : Window
             builder.gem = (ComboBox5.SelectedItem as BagGemItem)?.Detail;
             var items = builder.gem is not null && Sheet is not null
                 ? new[] { none }.Concat(builder.gem.GemIds
-                    .Select(DelegateCache2.Instance2.MakePair)
+                    .Select(DelegateCache.Instance.MakePair)
                     .Where(builder.IsOpenHole)
                     .Select(builder.CreateHoleEntry)).ToArray()
                 : new[] { none };
@@ -117,8 +117,8 @@ public partial class MainWindow : Window
             // Holes 0 to 2 take the special charm stack. Hole 3 takes the first FourthHoleCharms
             // entry present in the bag, tried in that list's order.
             var charm = free < 3
-                ? vocab.Bridge.Items.FirstOrDefault(DelegateCache2.Instance2.IsSpecialCharmStack)
-                : GemRules.FourthHoleCharms.Select(context.FindBagItem).FirstOrDefault(DelegateCache2.Instance2.IsNonNullItem);
+                ? vocab.Bridge.Items.FirstOrDefault(DelegateCache.Instance.IsSpecialCharmStack)
+                : GemRules.FourthHoleCharms.Select(context.FindBagItem).FirstOrDefault(DelegateCache.Instance.IsNonNullItem);
             if (charm is null) { Owner.AppendLog(Localization.MenuText.Rg() + (free < 3 ? vocab.GetName(30900010) : string.Join(Localization.MenuText.Re(), GemRules.FourthHoleCharms.Select(vocab.GetName))) + Localization.MenuText.RH()); return null!; }
             // An Amkim source goes into a non-Longvan target through action 8, which needs bridge
             // support. Every other pairing uses the plain inlay actions 3 and 4.
@@ -171,7 +171,7 @@ public partial class MainWindow : Window
             // The level cap of 7 is read from the gem's own Level for Amkim gems and from
             // GemRules.Level of the id for all others.
             if ((amkim ? gem.Detail!.Level : GemRules.Level(gem.Id)) >= 7) { Owner.AppendLog(Localization.MenuText.Rl()); return null!; }
-            var charm = vocab.Bridge.Items.FirstOrDefault(DelegateCache2.Instance2.IsCombinableCharm);
+            var charm = vocab.Bridge.Items.FirstOrDefault(DelegateCache.Instance.IsCombinableCharm);
             if (charm is null) { Owner.AppendLog(Localization.MenuText.RM() + string.Join(Localization.MenuText.Rm(), GemRules.CombineCharms.Select(vocab.GetName)) + Localization.MenuText.RN()); return null!; }
             if (amkim && !vocab.Bridge.Supports(Localization.MenuText.Rh())) { Owner.AppendLog(Localization.MenuText.RI()); return null!; }
             return [amkim ? BridgeAction.Gem(8, [6, gem.Id, charm.Slot, chance])

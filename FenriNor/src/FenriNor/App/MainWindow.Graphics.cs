@@ -110,7 +110,7 @@ public partial class MainWindow : Window
         // This flag rejects a second run while one is in progress. Rows are then handled one at a
         // time, not in parallel.
         if (_applyingGraph) return;
-        var r = CharacterGrid.SelectedItems.OfType<CharacterRow>().Where(DelegateCache2.Instance2.IsAssignedRow).ToArray();
+        var r = CharacterGrid.SelectedItems.OfType<CharacterRow>().Where(DelegateCache.Instance.IsAssignedRow).ToArray();
         if (isPremium) { AppendLog(StringTable.DesktopStatusOnly()); UpdateGraphicsOptions(CharacterGrid.SelectedItem as CharacterRow); return; }
         _applyingGraph = true;
         try

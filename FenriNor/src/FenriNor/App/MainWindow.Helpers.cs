@@ -22,9 +22,9 @@ public partial class MainWindow
         public string? Name5;
     }
 
-    private sealed partial class DelegateCache2
+    private sealed partial class DelegateCache
     {
-        public static readonly DelegateCache2 Instance2 = new();
+        public static readonly DelegateCache Instance = new();
         public static Func<TextBlock, bool>? BlockTextPredicate;
         public static Func<DataGridColumn, bool>? CachedIsColumnVisible, CachedIsColumnHidden;
         public static Func<string, BridgeAction>? CachedMakeBridgeAction, CachedMakeBridgeActionFromName;

@@ -484,7 +484,7 @@ public partial class MainWindow
 
     /// <summary>The first field of the first pair whose second field is the row's character name, else none.</summary>
     static string ResolveRowSetting(CharacterRow row, ref RowMatrixHolder holder) =>
-        holder.Matrix.FirstOrDefault(new CharacterNameRowFilter { Character9 = row }.MatchesCharacterName) is { } pair ? DelegateCache2.Instance2.GetFirstField(pair) : StringTable.None();
+        holder.Matrix.FirstOrDefault(new CharacterNameRowFilter { Character9 = row }.MatchesCharacterName) is { } pair ? DelegateCache.Instance.GetFirstField(pair) : StringTable.None();
 
     /// <summary>The names of the last characters remembered for the selected row's account, else for the last account.</summary>
     void UpdateLastCharacterText()

@@ -98,7 +98,7 @@ public partial class MainWindow : Window
                         .Select(member => member.Guid).ToArray(),
                     rawNameHex = snapshot.RawNameHex ?? StringTable.LookupString78(),
                     quests=(bridge?.Quests??[]).Take(20)
-                        .Select(DelegateCache2.Instance2.GetQuestValues).ToArray()
+                        .Select(DelegateCache.Instance.GetQuestValues).ToArray()
                 }
             }, authSessions[character.Account].AccessToken,
                 requestCts.Token);

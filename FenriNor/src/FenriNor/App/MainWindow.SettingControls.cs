@@ -174,7 +174,7 @@ partial class MainWindow
                     new CharacterSummary(StringTable.LookupString162(), StringTable.LookupString163()),
                     new CharacterSummary(StringTable.LookupString179(), StringTable.LookupString180()),
                     new CharacterSummary(StringTable.LookupString181(), StringTable.LookupString182())
-                }.Concat(Enumerable.Range(1, 66).Select(DelegateCache2.Instance2.MakeSlotEntry)));
+                }.Concat(Enumerable.Range(1, 66).Select(DelegateCache.Instance.MakeSlotEntry)));
             }
         }
     }

@@ -226,7 +226,7 @@ public partial class MainWindow : System.Windows.Window
         if (armToggle is null) { return; }
         var arm = armToggle.IsChecked.GetValueOrDefault();
         // Copied to an array so selection changes during the awaits do not alter the loop.
-        var rows = characterGrid.SelectedItems.OfType<CharacterRow>().Where(DelegateCache2.Instance2.HasCharacterRow).ToArray();
+        var rows = characterGrid.SelectedItems.OfType<CharacterRow>().Where(DelegateCache.Instance.HasCharacterRow).ToArray();
         armToggle.IsEnabled = false;
         try
         {

@@ -462,7 +462,7 @@ public partial class MainWindow
             }
             DragStart = e.GetPosition(Grid3);
             // Keys equal to the default string are dropped and duplicates removed.
-            DraggedKeys = Grid3.SelectedItems.Cast<object>().Select(KeySelector).Where(DelegateCache2.Instance2.IsNotDefaultString).Distinct().ToArray();
+            DraggedKeys = Grid3.SelectedItems.Cast<object>().Select(KeySelector).Where(DelegateCache.Instance.IsNotDefaultString).Distinct().ToArray();
             // Marked handled so the grid does not collapse a multi-row selection on press.
             e.Handled = true;
         }

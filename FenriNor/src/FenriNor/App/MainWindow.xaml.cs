@@ -350,7 +350,7 @@ public partial class MainWindow
             // After a reset every row belongs to the new sequence.
             chatState.Seq = -1;
         }
-        foreach (BridgeChatRow chatRow in chat.Rows.Where(chatState.IsNewer).OrderBy(DelegateCache2.Instance2.ChatSequenceOf))
+        foreach (BridgeChatRow chatRow in chat.Rows.Where(chatState.IsNewer).OrderBy(DelegateCache.Instance.ChatSequenceOf))
         {
             var decoder = new ChatArgDecoder();
             decoder.Row9 = chatRow;
@@ -431,8 +431,8 @@ public partial class MainWindow
             // A JSON null gives an empty list. Ids are kept only if positive, and are
             // de-duplicated in first-seen order.
             return (JsonSerializer.Deserialize<List<CharacterSummary>>(json) ?? new List<CharacterSummary>())
-                .Select(DelegateCache2.Instance2.ParseSlotIdOf)
-                .Where(DelegateCache2.Instance2.IsPositiveNumber2)
+                .Select(DelegateCache.Instance.ParseSlotIdOf)
+                .Where(DelegateCache.Instance.IsPositiveNumber2)
                 .Distinct()
                 .ToArray();
         }
