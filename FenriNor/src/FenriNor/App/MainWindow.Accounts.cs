@@ -55,7 +55,7 @@ public partial class MainWindow
     /// </summary>
     async Task RefreshSessionsAsync()
     {
-        if (isPremium || isClosing) return;
+        if (isPreview || isClosing) return;
         try
         {
             if (device == null) InitializeDevice();

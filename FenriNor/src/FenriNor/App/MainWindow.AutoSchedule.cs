@@ -17,7 +17,7 @@ public partial class MainWindow
     /// <summary>
     /// Prefers the live text of the Members and Passwords boxes so unsaved edits count. Without
     /// those boxes it falls back to the team's stored draft, or to an empty dictionary when
-    /// isPremium is set, which gives every team no members.
+    /// isPreview is set, which gives every team no members.
     /// </summary>
     private Dictionary<string, string> LoadDraftFields(ScheduleTeam team)
     {
@@ -32,7 +32,7 @@ public partial class MainWindow
                 [MainControlKind.Passwords] = pairs.Text
             };
         }
-        return !isPremium
+        return !isPreview
             ? DraftStore.LoadDraftSettings(team.SourceAccount, team.SourceGuid)
             : new Dictionary<string, string>();
     }
@@ -266,7 +266,7 @@ public partial class MainWindow
     /// </summary>
     private void RefreshAutoSchedule()
     {
-        if (!isPremium && !_autoScheduleStorageUnavailable)
+        if (!isPreview && !_autoScheduleStorageUnavailable)
         {
             try { _autoSchedule = AutoScheduleBook.Load(SchedulePath); }
             catch (Exception error) when (error is IOException or UnauthorizedAccessException or JsonException or ArgumentException)
@@ -299,7 +299,7 @@ public partial class MainWindow
         try
         {
             if (_autoScheduleStorageUnavailable) throw new IOException(Texts.ScheduleUnavailable);
-            if (isPremium) book.Validate(); else book.Save(SchedulePath);
+            if (isPreview) book.Validate(); else book.Save(SchedulePath);
             _autoSchedule = book;
             if (show) RefreshScheduleView();
             return true;

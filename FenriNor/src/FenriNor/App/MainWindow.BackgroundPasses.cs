@@ -98,7 +98,7 @@ public partial class MainWindow : Window
     {
         // isRunningSchedules blocks overlapping passes while awaits are pending; the finally
         // clears it even after an error.
-        if (isPremium || schedulesPaused || isClosing || isRunningSchedules || isScheduleBlocked)
+        if (isPreview || schedulesPaused || isClosing || isRunningSchedules || isScheduleBlocked)
         {
             return;
         }

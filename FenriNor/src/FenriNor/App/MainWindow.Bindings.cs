@@ -189,9 +189,9 @@ public partial class MainWindow
         {
             ProfileSelector.SelectedItem = null;
             ProfileSelector.ItemsSource = Profiles.Where(HasNewId).ToArray();
-            // The selector stays disabled after a parse failure. In premium mode it is also
+            // The selector stays disabled after a parse failure. In preview mode it is also
             // disabled while no profiles are loaded.
-            ProfileSelector.IsEnabled = !LoadFailed && (Profiles.Length != 0 || !Owner.isPremium);
+            ProfileSelector.IsEnabled = !LoadFailed && (Profiles.Length != 0 || !Owner.isPreview);
             AddButton.IsEnabled = false;
         }
 
@@ -206,7 +206,7 @@ public partial class MainWindow
         {
             // IsLoading stops a second Loaded event from starting an overlapping load, since this
             // async void handler returns at its first await.
-            if (Owner.isPremium || IsLoading)
+            if (Owner.isPreview || IsLoading)
             {
                 return;
             }
@@ -253,7 +253,7 @@ public partial class MainWindow
                 // DistinctBy keeps the first entry for each id and drops later duplicates.
                 Entries = Entries.DistinctBy(DelegateCache.CachedEntryIdOf ?? (DelegateCache.CachedEntryIdOf = new(DelegateCache.Instance.EntryIdOf))).ToList();
                 LoadFailed = false;
-                StatusText.Text = Owner.isPremium ? Localization.MenuText.bk() : Localization.MenuText.bK();
+                StatusText.Text = Owner.isPreview ? Localization.MenuText.bk() : Localization.MenuText.bK();
             }
             catch (JsonException)
             {

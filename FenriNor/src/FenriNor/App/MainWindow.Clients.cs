@@ -79,7 +79,7 @@ public partial class MainWindow
     void RememberCharacter(GameSnapshot snapshot, string account)
     {
         var remembered = JsonSerializer.Serialize(new RememberedCharacter(snapshot.RawNameHex ?? string.Empty, snapshot.Name, snapshot.Guid));
-        if (isPremium || settings.LastCharacters.GetValueOrDefault(account) == remembered) return;
+        if (isPreview || settings.LastCharacters.GetValueOrDefault(account) == remembered) return;
         settings.LastCharacters[account] = remembered;
         Db.SaveSettings(settings);
     }
@@ -103,7 +103,7 @@ public partial class MainWindow
     /// <summary>Reads the window state of characters whose game window state is unknown, then auto-hides.</summary>
     void RefreshGameTargets()
     {
-        if (isPremium) return;
+        if (isPreview) return;
         foreach (var row in Rows.Where(row => row.HasCharacter && row.GameHidden is null))
             try { row.GameHidden = windowController.Read(settings.ClientRoot, row.Pid)?.Hidden; }
             catch (Exception error) when (error is ArgumentException or InvalidOperationException or Win32Exception or IOException) { }
@@ -125,7 +125,7 @@ public partial class MainWindow
     /// </summary>
     async Task PollGameStateAsync()
     {
-        if (isPremium || isPollingGameState) return;
+        if (isPreview || isPollingGameState) return;
         isPollingGameState = true;
         try
         {
@@ -156,7 +156,7 @@ public partial class MainWindow
     /// </summary>
     async void UpdateAutoRow(CharacterRow row)
     {
-        if (isPremium || isClosing || !row.HasCharacter || restartingPids.Contains(row.Pid) || restartSources.ContainsKey(row.Pid)) return;
+        if (isPreview || isClosing || !row.HasCharacter || restartingPids.Contains(row.Pid) || restartSources.ContainsKey(row.Pid)) return;
         try
         {
             if (!bridgeSessions.TryGetValue(row.Pid, out var session) || session.Guid != row.Guid || session.Profile is null)
@@ -241,7 +241,7 @@ public partial class MainWindow
         SaveOptions(false, false);
         (draftFolder, draftFile) = (folder, row.Guid);
         _skill_rows.Clear();
-        if (!isPremium)
+        if (!isPreview)
         {
             currentDraftValues.Clear();
             foreach (var (key, value) in DraftStore.LoadDraftSettings(folder, row.Guid)) currentDraftValues[key] = value;
@@ -280,7 +280,7 @@ public partial class MainWindow
     /// </summary>
     async Task LaunchAccountAsync(string account)
     {
-        if (isPremium || isClosing) return;
+        if (isPreview || isClosing) return;
         if (!IsSessionReady(account) || !authSessions.TryGetValue(account, out var session)) throw new InvalidOperationException(MenuText.LoginFirst());
         if (!credentialStore.Contains(account))
         {
@@ -487,7 +487,7 @@ public partial class MainWindow
     /// </summary>
     async Task StartAutoAsync(CharacterRow row, bool manual)
     {
-        if (isPremium)
+        if (isPreview)
         {
             row.AutoEnabled = true;
             row.Snapshot = row.Snapshot with { Running = true };
@@ -521,7 +521,7 @@ public partial class MainWindow
         row.RunStartedAt = null;
         autoPids.Remove(row.Pid);
         if (row.ThiefEnabled) await StopThiefAsync(row);
-        if (isPremium)
+        if (isPreview)
         {
             row.Snapshot = row.Snapshot with { Running = false };
             row.OperationNote = MenuText.StoppedNote();
@@ -574,7 +574,7 @@ public partial class MainWindow
         foreach (var row in Rows.Where(row => armedTargets.ContainsKey(row) != armedInSession.Contains(row)).ToArray())
         {
             if (!armedInSession.Add(row)) armedInSession.Remove(row);
-            if (!isPremium && bridgeSessions.TryGetValue(row.Pid, out var session) && session.Guid == row.Guid)
+            if (!isPreview && bridgeSessions.TryGetValue(row.Pid, out var session) && session.Guid == row.Guid)
                 session.Profile = BridgeSessionFor(row, Db.LoadProfile(row.Account, row.Guid));
         }
     }

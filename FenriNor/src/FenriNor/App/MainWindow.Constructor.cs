@@ -131,7 +131,7 @@ public partial class MainWindow : Window
         RowsView = CollectionViewSource.GetDefaultView(Rows);
         RowsView.Filter = FilterRow;
         DataContext = this;
-        isPremium = preview;
+        isPreview = preview;
         Deactivated += workflows.OnWindowLoaded;
         Rows.CollectionChanged += OnRowsChanged;
         // Keeps the window within the work area. Example: an 860 px work area gives Height 836 and
@@ -186,13 +186,13 @@ public partial class MainWindow : Window
         // Guards calls that arrive before the named elements exist.
         if (SummaryAccounts == null) return;
         // Checked in order: preview, then no sessions at all, then whether any session is ready.
-        DashboardNote.Text=isPremium?LookupString1108():authSessions.Count==0?LookupString1107():authSessions.Keys.Any(IsSessionReady)?LookupString1106():LookupString1105();
+        DashboardNote.Text=isPreview?LookupString1108():authSessions.Count==0?LookupString1107():authSessions.Keys.Any(IsSessionReady)?LookupString1106():LookupString1105();
         SummaryAccounts.Text=$"{Rows.Count}{LookupString1109()}{Rows.Count(r=>r.Status=="ONLINE")}{LookupString1110()}";
         SummaryBuy.Text=$"{Rows.Count(r=>r.BuyRecommended)}{LookupString1111()}";
         RefreshAccounts.Content=$"{LookupString1112()}{Rows.Count}{LookupString138()}";
         RefreshAccounts.IsEnabled=Rows.Count>0;
         // Preview has no sessions, so it counts distinct accounts among the rows instead.
-        SummaryRefreshed.Text=$"{(isPremium?Rows.Select(r=>r.Account).Distinct().Count():authSessions.Count)}{LookupString1113()}";
+        SummaryRefreshed.Text=$"{(isPreview?Rows.Select(r=>r.Account).Distinct().Count():authSessions.Count)}{LookupString1113()}";
         // Draft mode refreshes headers only and skips the grid resize.
         if (isDraftEnabled) { RefreshHeaders(); return; }
         // Example: 3 rows give 70 + 3*32 = 166 px, which stays inside [140, 276] when the window
@@ -206,14 +206,14 @@ public partial class MainWindow : Window
     /// The newest entry goes on top, and the list is capped at 150 by trimming the oldest. The
     /// diagnostic file is not written in preview.
     /// </summary>
-    void AppendLog(string message) { if (!isPremium) _store.AppendDiagnostic(message); Logs.Items.Insert(0, $"{DateTime.Now.ToString(LookupString154())}{LookupString1114()}{message}"); while (Logs.Items.Count>150) Logs.Items.RemoveAt(Logs.Items.Count-1); }
+    void AppendLog(string message) { if (!isPreview) _store.AppendDiagnostic(message); Logs.Items.Insert(0, $"{DateTime.Now.ToString(LookupString154())}{LookupString1114()}{message}"); while (Logs.Items.Count>150) Logs.Items.RemoveAt(Logs.Items.Count-1); }
     /// <summary>
     /// Preview never writes anything, and a secondary instance saves settings but not sessions.
     /// Pending sessions come before authenticated ones in the concat, so First() keeps the pending
     /// entry when both exist for an account name (ordinal, case-sensitive). With no sessions left,
     /// the stored session is forgotten rather than saved empty.
     /// </summary>
-    void PersistState() { if (isPremium) return; _store.SaveSettings(_settings); if (_secondary_store) return; var sessions=_pending.Values.Concat(authSessions.Values).GroupBy(s=>s.Account.Name,StringComparer.Ordinal).Select(g=>g.First()).ToList(); if (sessions.Count>0) _store.SaveSessions(sessions); else _store.ForgetSession(); }
+    void PersistState() { if (isPreview) return; _store.SaveSettings(_settings); if (_secondary_store) return; var sessions=_pending.Values.Concat(authSessions.Values).GroupBy(s=>s.Account.Name,StringComparer.Ordinal).Select(g=>g.First()).ToList(); if (sessions.Count>0) _store.SaveSessions(sessions); else _store.ForgetSession(); }
     bool HasLoginInput=>!string.IsNullOrWhiteSpace(AccountIdentity.Text) && !string.IsNullOrWhiteSpace(Password.Password);
     /// <summary>
     /// Disabled while a login, identity refresh or session load is in flight, so a second submit

@@ -42,11 +42,11 @@ public partial class MainWindow : Window
     /// <summary>
     /// Inverse of ApplyDraftSettings, using the same prefix split; a slider keeps its number
     /// (ReadControlValue) and the stored values of keys without a control (the skill rows') are
-    /// kept. With isPremium set, nothing is written. draftStore is assumed to be non-null here.
+    /// kept. With isPreview set, nothing is written. draftStore is assumed to be non-null here.
     /// </summary>
     void SaveSettingsFromControls()
     {
-        if (isPremium) return;
+        if (isPreview) return;
         var (folder, fileName) = GetSelectedAccount();
         var accountDrafts = draftStore!.LoadDraftSettings(folder, fileName);
         var worldDrafts = draftStore.LoadDraftSettings(StringTable.BridgeAccountName(), StringTable.AllBots());
@@ -245,7 +245,7 @@ public partial class MainWindow : Window
             // NextAttemptAt so the row is retried at once.
             currentDraftValues[key] = StringTable.None();
             var rows = characterGrid.SelectedItems.OfType<CharacterRow>().Where(DelegateCache.Instance.IsSlottedRow).ToArray();
-            if (!isPremium)
+            if (!isPreview)
             {
                 foreach (var row in rows)
                 {
@@ -265,7 +265,7 @@ public partial class MainWindow : Window
             string value = enable ? StringTable.DraftTrue() : StringTable.DraftFalse();
             ((CheckBox)controlsByKey[StringTable.ToggleSettingKey()]).IsChecked = enable;
             currentDraftValues[StringTable.ToggleSettingKey()] = value;
-            if (!isPremium)
+            if (!isPreview)
             {
                 foreach (var row in rows)
                 {
@@ -296,7 +296,7 @@ public partial class MainWindow : Window
         }
         ((CheckBox)controlsByKey[StringTable.ToggleSettingKey()]).IsChecked = true;
         currentDraftValues[StringTable.ToggleSettingKey()] = StringTable.DraftTrue();
-        if (!isPremium)
+        if (!isPreview)
         {
             foreach (var row in rows)
             {
@@ -343,7 +343,7 @@ public partial class MainWindow : Window
             .Distinct()
             .ToArray();
         combo.SelectedItem = value;
-        if (!isPremium)
+        if (!isPreview)
         {
             foreach (var row in rows)
             {

@@ -71,7 +71,7 @@ public partial class MainWindow
     /// </summary>
     async void UpdateThiefRow(CharacterRow row)
     {
-        if (isPremium || isClosing || row.ThiefBusy || DateTimeOffset.UtcNow < row.ThiefNextAt
+        if (isPreview || isClosing || row.ThiefBusy || DateTimeOffset.UtcNow < row.ThiefNextAt
             || !IsSessionReady(row.Account) || !CanControlRow(row) || missionLeases?.LeaseId(row.Snapshot) is not { } lease)
             return;
         row.ThiefBusy = true;
@@ -142,7 +142,7 @@ public partial class MainWindow
     async Task RunDirectiveAsync(CharacterRow row)
     {
         AutoRunState state = GetAutoRunState(row);
-        if (isPremium || isClosing || state.Directive is not { } directive) return;
+        if (isPreview || isClosing || state.Directive is not { } directive) return;
         BridgeAction[] actions = state.Executor.Step(directive, row.Snapshot);
         if (actions.Length > 0 && row.OperationGate.CurrentCount > 0) await SendActionsAsync(row, state.SessionId, actions);
     }
@@ -257,7 +257,7 @@ public partial class MainWindow
             AppendLog(StringTable.ri());
             return;
         }
-        if (isPremium || !IsSessionReady(row.Account) || !CanControlRow(row) || !OwnsRow(row))
+        if (isPreview || !IsSessionReady(row.Account) || !CanControlRow(row) || !OwnsRow(row))
         {
             AppendLog(row.Name + StringTable.rd());
             return;
@@ -321,7 +321,7 @@ public partial class MainWindow
     void OnTrimGameMemoryClick(object sender, RoutedEventArgs e)
     {
         settings.TrimGameMemory = ((MenuItem)sender).IsChecked;
-        if (!isPremium) appStorage.SaveSettings(settings);
+        if (!isPreview) appStorage.SaveSettings(settings);
     }
 
     /// <summary>Action names other than the built-in ones may be taken off their list.</summary>
@@ -364,7 +364,7 @@ public partial class MainWindow
     /// <summary>The quick character actions of their menu, in its order; preview only logs the command.</summary>
     void RunMenuCommand(string label)
     {
-        if (isPremium)
+        if (isPreview)
         {
             OnMenuCommand(label);
             return;

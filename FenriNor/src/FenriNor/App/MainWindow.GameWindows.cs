@@ -162,7 +162,7 @@ public partial class MainWindow : Window
                 if (!hide)
                     shownPids.Add(row.Pid);
                 // This only sets the flag. It makes no window manager call and writes no log.
-                if (isPremium)
+                if (isPreview)
                 {
                     row.GameHidden = hide;
                     continue;
@@ -216,7 +216,7 @@ public partial class MainWindow : Window
         // The click is marked handled only once a row with a character is found. It stays handled
         // even when the guard below ignores it.
         e.Handled = true;
-        if (isPremium)
+        if (isPreview)
         {
             row.GameHidden = false;
             return;

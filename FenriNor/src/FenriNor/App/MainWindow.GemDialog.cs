@@ -14,7 +14,7 @@ public partial class MainWindow
    {
       private async void OnCarveCharmClick(object sender, RoutedEventArgs e)
       {
-         if (Owner.isPremium)
+         if (Owner.isPreview)
          {
             Owner.AppendLog(StringTable.Vv());
             return;
@@ -133,7 +133,7 @@ public partial class MainWindow
       private async Task ApplyAsync()
       {
          // The IsUpdating flag drops a reload requested while another is still running.
-         if (Owner.isPremium || IsUpdating)
+         if (Owner.isPreview || IsUpdating)
             return;
          IsUpdating = true;
          try
@@ -153,7 +153,7 @@ public partial class MainWindow
 
       private async Task ApplyPlanAsync(string message, Func<BagGemSource, BridgeAction[]> action)
       {
-         if (Owner.isPremium)
+         if (Owner.isPreview)
          {
             Owner.AppendLog(StringTable.SF() + message + StringTable.Sf());
             return;

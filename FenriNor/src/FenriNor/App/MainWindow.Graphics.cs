@@ -23,7 +23,7 @@ public partial class MainWindow : Window
     /// </summary>
     private async Task ApplyProfileAsync(string mode)
     {
-        if (isPremium)
+        if (isPreview)
         {
             AppendLog(StringTable.ProfileLocked());
             return;
@@ -111,7 +111,7 @@ public partial class MainWindow : Window
         // time, not in parallel.
         if (_applyingGraph) return;
         var r = CharacterGrid.SelectedItems.OfType<CharacterRow>().Where(DelegateCache.Instance.IsAssignedRow).ToArray();
-        if (isPremium) { AppendLog(StringTable.DesktopStatusOnly()); UpdateGraphicsOptions(CharacterGrid.SelectedItem as CharacterRow); return; }
+        if (isPreview) { AppendLog(StringTable.DesktopStatusOnly()); UpdateGraphicsOptions(CharacterGrid.SelectedItem as CharacterRow); return; }
         _applyingGraph = true;
         try
         {
@@ -199,9 +199,9 @@ public partial class MainWindow : Window
     private async void OnToggleThief(object? sender, RoutedEventArgs? e)
     {
         if (sender is not CheckBox box || box.DataContext is not CharacterRow row) return;
-        // With premium, the toggle only mirrors the checkbox into the displayed snapshot and sends
+        // In preview, the toggle only mirrors the checkbox into the displayed snapshot and sends
         // nothing to the bridge.
-        if (isPremium) row.Snapshot = row.Snapshot with { Running = row.AutoEnabled };
+        if (isPreview) row.Snapshot = row.Snapshot with { Running = row.AutoEnabled };
         else if (row.AutoEnabled) await ToggleThief(row, false); else await Toggle(row);
     }
 }

@@ -181,7 +181,7 @@ public partial class MainWindow
         internal async void OnCheckAccountsClick(object sender, RoutedEventArgs e)
         {
             Window.OnMenuCommand(MenuText.StopLabel());
-            if (!Window.isPremium) await Window.RunCharacterCommandAsync(Window.RowsGrid.SelectedItems.OfType<CharacterRow>().ToArray(), false, MenuText.StopLabel());
+            if (!Window.isPreview) await Window.RunCharacterCommandAsync(Window.RowsGrid.SelectedItems.OfType<CharacterRow>().ToArray(), false, MenuText.StopLabel());
         }
         internal void OnSelectServerClick(object sender, RoutedEventArgs e) => Window.OnMenuCommand(MenuText.RemoveLabel());
         internal void OnSelectionChanged(object sender, RoutedEventArgs e) => HeaderMenuItem.IsEnabled = Window.selectedRow is not null;
@@ -205,7 +205,7 @@ public partial class MainWindow
         internal void OnLabelClick(object sender, RoutedEventArgs e)
         {
             RowMenu.Window.OnMenuCommand(Item.Label);
-            if (!RowMenu.Window.isPremium) RowMenu.Window.ToggleQuickAction(CheckMenuItem, Item.Label);
+            if (!RowMenu.Window.isPreview) RowMenu.Window.ToggleQuickAction(CheckMenuItem, Item.Label);
         }
     }
 

@@ -42,7 +42,7 @@ public partial class MainWindow
         tabPanelList.ItemsSource = ((Panel)_experimentTab.Content).Children.OfType<FrameworkElement>().Where(panel => panel != tabPanelList).Select(panel => panel.Name).ToArray();
         // The classic list shows the accounts (RefreshAccountLists refills it); its cells are not edited.
         list.IsReadOnly = true;
-        if (!isPremium)
+        if (!isPreview)
             foreach (var (key, value) in DraftStore.LoadDraftSettings(draftFolder, draftFile)) currentDraftValues.TryAdd(key, value);
         // The skill panel: the selected character's skill rows and its pet and party boxes (RefreshCharacter).
         foreach (var (key, combo) in new[] { (StringTable.LookupString196(), petCombo), (StringTable.LookupString247(), partyCombo), (StringTable.LookupString248(), kinCombo) }) RegisterControl(key, combo);
@@ -432,7 +432,7 @@ public partial class MainWindow
     /// </summary>
     void SaveOptions(bool apply, bool now)
     {
-        if (isPremium || !now && !hasChanges) return;
+        if (isPreview || !now && !hasChanges) return;
         saveTimer.Stop();
         hasChanges = false;
         SaveSettingsFromControls();
@@ -496,7 +496,7 @@ public partial class MainWindow
     /// <summary>The check box adds this program to, or removes it from, the user's Windows start-up programs.</summary>
     void ToggleAutoStartupUpdater(object sender, RoutedEventArgs e)
     {
-        if (isPremium || !OperatingSystem.IsWindows() || Environment.ProcessPath is not { } program) return;
+        if (isPreview || !OperatingSystem.IsWindows() || Environment.ProcessPath is not { } program) return;
         using var run = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run");
         var name = Path.GetFileNameWithoutExtension(program);
         if (autoStartupCheck.IsChecked == true) run.SetValue(name, "\"" + program + "\"");

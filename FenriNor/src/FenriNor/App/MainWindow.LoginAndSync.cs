@@ -16,7 +16,7 @@ public partial class MainWindow
 {
     private async Task UpdateIdsAsync(IReadOnlyList<int> ids)
     {
-        if (isPremium || aou)
+        if (isPreview || aou)
         {
             return;
         }

@@ -21,9 +21,9 @@ public partial class MainWindow
     {
         try
         {
-            // When isPremium is set, nothing is read from SchedulePath and the field keeps its
+            // When isPreview is set, nothing is read from SchedulePath and the field keeps its
             // current book.
-            if (!isPremium)
+            if (!isPreview)
             {
                 _autoSchedule = AutoScheduleBook.Load(SchedulePath);
             }
@@ -210,7 +210,7 @@ public partial class MainWindow
         {
             _autoScheduleAttention.Text = Texts.ScheduleUnavailable;
         }
-        else if (!isPremium
+        else if (!isPreview
             && !File.Exists(SchedulePath)
             && File.Exists(Path.Combine(DraftStore.Root, "auto-schedule.json")))
         {

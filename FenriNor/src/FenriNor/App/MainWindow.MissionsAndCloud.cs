@@ -15,7 +15,7 @@ public partial class MainWindow : Window
 {
     private async Task PollMissionAsync(CharacterRow character)
     {
-        if (isPremium || isClosing || !character.HasCharacter)
+        if (isPreview || isClosing || !character.HasCharacter)
         {
             return;
         }
@@ -199,7 +199,7 @@ public partial class MainWindow : Window
     private async Task SyncCloudProfileAsync(CharacterRow character, AutoProfile profile)
     {
         string syncKey = ProfileSyncKey(character);
-        if (isPremium || isClosing || !pendingProfileSyncs.TryGetValue(syncKey, out long generation) ||
+        if (isPreview || isClosing || !pendingProfileSyncs.TryGetValue(syncKey, out long generation) ||
             profileSyncsInFlight.Contains(syncKey) ||
             DateTimeOffset.UtcNow < profileSyncRetryAt.GetValueOrDefault(syncKey) ||
             !IsSessionReady(character.Account) || !CanControlRow(character) ||
@@ -279,8 +279,8 @@ public partial class MainWindow : Window
         bool isChecked = thiefCheckBox.IsChecked.GetValueOrDefault();
         try
         {
-            // In premium mode the flag is only set locally, with no session or cloud calls.
-            if (isPremium)
+            // In preview mode the flag is only set locally, with no session or cloud calls.
+            if (isPreview)
             {
                 character.ThiefEnabled = isChecked;
                 UpdateThiefControls(character, false);

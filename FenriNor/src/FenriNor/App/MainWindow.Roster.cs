@@ -32,7 +32,7 @@ public partial class MainWindow : Window
     private async Task RefreshClientsAsync()
     {
         // Guards against overlapping refreshes; the flag is always cleared in finally.
-        if (isPremium || isRefreshingClients || isClosing)
+        if (isPreview || isRefreshingClients || isClosing)
             return;
         isRefreshingClients = true;
         try
@@ -213,7 +213,7 @@ public partial class MainWindow : Window
             RefreshAccountLists();
             // Saves the snapshot at most once every 10 seconds, and the timestamp is updated
             // before the save.
-            if (!isPremium && DateTimeOffset.UtcNow - lastClientsSavedAt > TimeSpan.FromSeconds(10))
+            if (!isPreview && DateTimeOffset.UtcNow - lastClientsSavedAt > TimeSpan.FromSeconds(10))
             {
                 lastClientsSavedAt = DateTimeOffset.UtcNow;
                 SupportDiagnostics.SaveClients(appStorage.Root, Rows.Select(ToSupportClientState));

@@ -45,8 +45,8 @@ partial class MainWindow
 
         panel.LoadFailed = false;
 
-        // Non-premium sessions get an empty profile list.
-        panel.Profiles = isPremium ? new[]
+        // Non-preview sessions get an empty profile list.
+        panel.Profiles = isPreview ? new[]
         {
             new CharacterSummary(StringTable.LookupString160(), StringTable.LookupString161()),
             new CharacterSummary(StringTable.LookupString162(), StringTable.LookupString163()),
@@ -116,7 +116,7 @@ partial class MainWindow
 
         panel.StatusText = new TextBlock
         {
-            Text = isPremium ? StringTable.LookupString177() : StringTable.LookupString176(),
+            Text = isPreview ? StringTable.LookupString177() : StringTable.LookupString176(),
             FontSize = 10.5,
             FontStyle = FontStyles.Italic,
             Foreground = Brushes.Gray,
@@ -158,7 +158,7 @@ partial class MainWindow
         if (previewHost is not null)
             previewHost.Content = contentGrid;
 
-        if (seedDefaults && isPremium)
+        if (seedDefaults && isPreview)
         {
             // Seeding happens only while the editor still holds the default text registered for
             // it, so a user's saved list is never overwritten. isSerialized is set before Text
@@ -200,12 +200,12 @@ partial class MainWindow
     }
 
     /// <summary>
-    /// For premium this is a copy of draftSettings, so merging below never changes the field
+    /// In preview this is a copy of draftSettings, so merging below never changes the field
     /// itself.
     /// </summary>
     private Dictionary<string, string> LoadSettings(Dictionary<string, string>? legacy = null)
     {
-        Dictionary<string, string> current = isPremium
+        Dictionary<string, string> current = isPreview
             ? new Dictionary<string, string>(draftSettings)
             : DraftStore.LoadDraftSettings(StringTable.LookupString188(), StringTable.LookupString189());
 
@@ -381,9 +381,9 @@ partial class MainWindow
 
     private void RestartSaveTimer()
     {
-        // Premium sessions never start the timer. The flags must all allow it, so edits made while
+        // Preview sessions never start the timer. The flags must all allow it, so edits made while
         // a draft is being applied are not saved back.
-        if (!isDraftEnabled || !hasChanges || isApplyingDraft || isPremium) return;
+        if (!isDraftEnabled || !hasChanges || isApplyingDraft || isPreview) return;
         // Stopping before starting resets the countdown, so a burst of changes leads to a single
         // save after the last one.
         saveTimer.Stop(); saveTimer.Start();

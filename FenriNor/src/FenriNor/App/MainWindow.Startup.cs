@@ -64,7 +64,7 @@ public partial class MainWindow
         /// <summary>Every 20 seconds after sign-in: the sessions are refreshed within their 60-second window.</summary>
         internal async void OnPeriodicRefreshAsync(object? sender, EventArgs e)
         {
-            if (Window.isPremium || Window.isClosing || Window.isRefreshingSessions) return;
+            if (Window.isPreview || Window.isClosing || Window.isRefreshingSessions) return;
             try { await Window.RefreshSessionsAsync(); }
             catch (OperationCanceledException) { }
         }
@@ -158,7 +158,7 @@ public partial class MainWindow
     public void SetPreviewTab(int index) => MainTabs.SelectedIndex = Math.Clamp(index, 0, MainTabs.Items.Count - 1);
 
     /// <summary>Preview: the tutorial tab of the classic layout, where the video is, or back to the first tab.</summary>
-    public void ShowPreviewClassicVideo(bool show) { if (isPremium) PreviewClassicTab(show ? 2 : 0); }
+    public void ShowPreviewClassicVideo(bool show) { if (isPreview) PreviewClassicTab(show ? 2 : 0); }
 
     /// <summary>
     /// Preview has no sessions or clients, so the dashboard shows three sample characters; their
@@ -166,7 +166,7 @@ public partial class MainWindow
     /// </summary>
     public void ShowPreviewDashboard()
     {
-        if (!isPremium) return;
+        if (!isPreview) return;
         for (var i = Rows.Count; i < 3; i++)
         {
             var row = CharacterRow.Pending(1000 + i, "preview");
@@ -182,7 +182,7 @@ public partial class MainWindow
     /// <summary>Preview: the state while stored sessions are being restored.</summary>
     public void ShowPreviewLoading()
     {
-        if (!isPremium) return;
+        if (!isPreview) return;
         isRefreshingSessions = true;
         UpdateLoginButton();
         LoginStatus.Text = statusText.Text = StringTable.RestoringSessions();
@@ -257,7 +257,7 @@ public partial class MainWindow
     /// </summary>
     void InitializeServices()
     {
-        if (isPremium) return;
+        if (isPreview) return;
         agent = _client;
         try { bridgeHost = loginQueue = new SecurityRuntime(_client, _release_api_key, null, diagnostics.AppendDiagnostic); }
         catch (Exception error) { AppendLog(error.Message); }
@@ -344,7 +344,7 @@ public partial class MainWindow
     }
 
     /// <summary>The first usage sample only primes the CPU counter, so it is taken as soon as the window exists.</summary>
-    void OnWindowReady() { if (!isPremium) RefreshUsage(); }
+    void OnWindowReady() { if (!isPreview) RefreshUsage(); }
 
     void TraceEvent(string text) => Trace.WriteLine(text);
 

@@ -78,7 +78,7 @@ public partial class MainWindow
     SemaphoreSlim _refresh_lock, _save_lock;
     Dictionary<int, int> _pid_levels;
     Dictionary<string, MissionCatalog> _mission_catalogs;
-    bool _secondary_store, isPremium, _persist;
+    bool _secondary_store, isPreview, _persist;
     LocalStore _store;
     LocalSettings _settings;
     GameCredentials _game_credentials;

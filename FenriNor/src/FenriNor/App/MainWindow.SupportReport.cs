@@ -19,7 +19,7 @@ public partial class MainWindow : Window
     {
         // aiu blocks a second submission while one is running; it is cleared in the finally block.
         if (aiu) return;
-        if (isPremium) { aiv.Visibility = Visibility.Visible; aiv.Text = global::Resources.StringTable.tS(); return; }
+        if (isPreview) { aiv.Visibility = Visibility.Visible; aiv.Text = global::Resources.StringTable.tS(); return; }
         CharacterRow? selected = asd.SelectedItem as CharacterRow;
         // The selected row's account is used only if its session is ready; otherwise the first
         // ready session signs the upload.
@@ -54,7 +54,7 @@ public partial class MainWindow : Window
                     artifacts.AddRange(LogExport.Export(logText));
                     return SupportBundle.Export(selected?.Snapshot, AccountSummary(selected),
                         selected?.CurrentTodo, dde, apt is null ? null : [new("Window screenshot", "window.png", apt)],
-                        artifacts, isPremium ? global::Resources.StringTable.aN() : ani);
+                        artifacts, isPreview ? global::Resources.StringTable.aN() : ani);
                 });
                 await Task.Run(() =>
                 {

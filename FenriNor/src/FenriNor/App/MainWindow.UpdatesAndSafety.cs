@@ -11,12 +11,12 @@ namespace FenriNor.App;
 public partial class MainWindow : System.Windows.Window
 {
     /// <summary>
-    /// Does nothing when isPremium is set or no updater exists. Interactive calls log every
+    /// Does nothing when isPreview is set or no updater exists. Interactive calls log every
     /// outcome; background calls log only a finished download and send failures to diagnostics.
     /// </summary>
     async Task CheckClientUpdate(bool interactive)
     {
-        if (isPremium)
+        if (isPreview)
         {
             if (interactive)
             {
@@ -91,11 +91,11 @@ public partial class MainWindow : System.Windows.Window
     }
 
     /// <summary>
-    /// Returns false only for Blocked. Premium, or an empty ClientRoot, passes without any check.
+    /// Returns false only for Blocked. Preview, or an empty ClientRoot, passes without any check.
     /// </summary>
     async Task<bool> CheckClientDelivery(bool interactive)
     {
-        if (isPremium || settings.ClientRoot == string.Empty) { return true; }
+        if (isPreview || settings.ClientRoot == string.Empty) { return true; }
         var now = Environment.TickCount64;
         // TickCount64 counts milliseconds, so 300000 means at most one fetch per 5 minutes unless
         // interactive or nothing is cached yet.
@@ -242,7 +242,7 @@ public partial class MainWindow : System.Windows.Window
                     AppendLog(row.Name + " is disabled.");
                     continue;
                 }
-                if (isPremium)
+                if (isPreview)
                 {
                     armedTargets[row] = new PositionSnapshot(row.Snapshot.Scene, row.Snapshot.X, row.Snapshot.Z, 20, -1);
                     continue;

@@ -19,7 +19,7 @@ public partial class MainWindow
     /// </summary>
     private async Task RestartSelectedClientsAsync()
     {
-        if (isPremium)
+        if (isPreview)
         {
             AppendLog(MenuText.RestartUnavailable());
             return;
@@ -143,7 +143,7 @@ public partial class MainWindow
             return;
         }
 
-        if (isPremium)
+        if (isPreview)
         {
             ShowPreviewDashboard();
             return;
@@ -284,7 +284,7 @@ public partial class MainWindow
     private async void LoadSelectedAccount()
     {
         var account = accountSelector.SelectedItem as string;
-        if (account == null || isPremium)
+        if (account == null || isPreview)
         {
             return;
         }
@@ -342,7 +342,7 @@ public partial class MainWindow
     /// </summary>
     private async void HideGameWindows()
     {
-        if (isPremium || isClosing || isHidingWindows || keepWindowsVisible)
+        if (isPreview || isClosing || isHidingWindows || keepWindowsVisible)
         {
             return;
         }

@@ -18,7 +18,7 @@ public partial class MainWindow
     {
         internal async void OnLoaded(object sender, RoutedEventArgs e)
         {
-            if (Window.isPremium)
+            if (Window.isPreview)
             {
                 return;
             }
@@ -42,7 +42,7 @@ public partial class MainWindow
 
         internal async void OnClosing(object sender, CancelEventArgs e)
         {
-            if (Window.isClosing || Window.isPremium)
+            if (Window.isClosing || Window.isPreview)
             {
                 return;
             }

@@ -90,8 +90,8 @@ public partial class MainWindow
 
     public void PreviewClassicMenu(string name)
     {
-        // Does nothing unless the user is premium and the menu name is known.
-        if (!isPremium || !classicMenus.TryGetValue(name, out var items)) return;
+        // Does nothing unless in preview and the menu name is known.
+        if (!isPreview || !classicMenus.TryGetValue(name, out var items)) return;
         tabControl.SelectedIndex = 0;
         var left = 0d;
         // The tray's left offset is the sum of the widths of the top-level items before the one
@@ -146,9 +146,9 @@ public partial class MainWindow
     /// <summary>
     /// Math.Clamp throws when the control has no items, since the upper bound would be -1.
     /// </summary>
-    public void PreviewClassicTab(int index) { if (isPremium) tabControl.SelectedIndex = Math.Clamp(index, 0, tabControl.Items.Count - 1); }
+    public void PreviewClassicTab(int index) { if (isPreview) tabControl.SelectedIndex = Math.Clamp(index, 0, tabControl.Items.Count - 1); }
     public void PreviewClassicPanel(int index)
-    { if (isPremium) { tabControl.SelectedIndex = 0; tabPanelList.SelectedIndex = Math.Clamp(index, 0, tabPanelList.Items.Count - 1); } }
+    { if (isPreview) { tabControl.SelectedIndex = 0; tabPanelList.SelectedIndex = Math.Clamp(index, 0, tabPanelList.Items.Count - 1); } }
 
     private UIElement BuildSearchPanel()
     {

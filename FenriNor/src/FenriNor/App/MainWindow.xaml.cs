@@ -282,8 +282,8 @@ public partial class MainWindow
 
     private void OnMenuCommand(string command)
     {
-        // Does nothing without premium or a selected row.
-        if (!isPremium || selectedRow is not { } row)
+        // Does nothing outside preview or without a selected row.
+        if (!isPreview || selectedRow is not { } row)
             return;
         StatusTextBlock.Text = MenuText.CommandLogPrefix() + row.Name + MenuText.Colon() + command;
         AppendLog(StatusTextBlock.Text);
