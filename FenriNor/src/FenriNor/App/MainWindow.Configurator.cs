@@ -24,10 +24,10 @@ public partial class MainWindow
         if (!IsSessionReady(row.Account) || !CanControlRow(row) || !OwnsRow(row)) { AppendLog(row.Name + global::Resources.StringTable.rd()); return; }
         // Serializes operations on one row; the gate is released in the finally block, including
         // on the early return below.
-        await row.OperationGate.WaitAsync(aof.Token);
+        await row.OperationGate.WaitAsync(lifetimeCts.Token);
         try
         {
-            GameSnapshot snapshot = await aob.SnapshotAsync(row.Pid, aof.Token);
+            GameSnapshot snapshot = await gameBridge.SnapshotAsync(row.Pid, lifetimeCts.Token);
             if (snapshot.Guid != row.Guid || snapshot.State != global::Resources.StringTable.Ka() || snapshot.Bridge is null)
             {
                 AppendLog(row.Name + global::Resources.StringTable.SG()); return;
@@ -45,8 +45,8 @@ public partial class MainWindow
                 // line.
                 if (actions.Length > 1)
                 {
-                    await Task.Delay(700, aof.Token);
-                    snapshot = await aob.SnapshotAsync(row.Pid, aof.Token);
+                    await Task.Delay(700, lifetimeCts.Token);
+                    snapshot = await gameBridge.SnapshotAsync(row.Pid, lifetimeCts.Token);
                     if (snapshot.Guid != row.Guid || snapshot.Bridge is null) return;
                 }
             }
@@ -54,13 +54,13 @@ public partial class MainWindow
                 + (actions.Length > 1 ? global::Resources.StringTable.BQ() + actions.Length.ToString() + global::Resources.StringTable.UA() : global::Resources.StringTable.aN())
                 + global::Resources.StringTable.Ua());
         }
-        catch (OperationCanceledException) when (aou) { }
+        catch (OperationCanceledException) when (isShuttingDown) { }
         catch (Exception exception) { AppendLog(row.Name + global::Resources.StringTable.aY() + label + global::Resources.StringTable.SI() + DescribeError(exception)); }
         finally { row.OperationGate.Release(); }
     }
     private async Task<GameSnapshot> WaitForSnapshotAsync(CharacterRow row, GameSnapshot snapshot, BridgeAction action, int delayMs)
     {
-        BridgeSession? state = amp.GetValueOrDefault(row.Pid);
+        BridgeSession? state = bridgeSessions.GetValueOrDefault(row.Pid);
         BridgeRequest? inFlight = state?.request;
         // An earlier request still in flight is waited on until it is acknowledged or past its
         // deadline, then cleared, so the new request does not overlap it.
@@ -68,8 +68,8 @@ public partial class MainWindow
         {
             while (Environment.TickCount64 <= inFlight.Deadline && snapshot.AckId != inFlight.Id)
             {
-                await Task.Delay(150, aof.Token);
-                snapshot = await aob.SnapshotAsync(row.Pid, aof.Token);
+                await Task.Delay(150, lifetimeCts.Token);
+                snapshot = await gameBridge.SnapshotAsync(row.Pid, lifetimeCts.Token);
             }
             state!.request = null;
         }
@@ -80,14 +80,14 @@ public partial class MainWindow
         BridgeRequest request = BridgeRequest.Create(snapshot, action, sequence,
             Environment.TickCount64, null);
         if (state is not null) state.startTicks = sequence;
-        await aob.SendApiAsync(row.Pid, request, aof.Token);
+        await gameBridge.SendApiAsync(row.Pid, request, lifetimeCts.Token);
         // Unacknowledged requests are resent every 600 ms until the deadline, starting 600 ms
         // after the first send.
         long lastSend = Environment.TickCount64 + 600;
         while (Environment.TickCount64 <= request.Deadline)
         {
-            await Task.Delay(delayMs, aof.Token);
-            snapshot = await aob.SnapshotAsync(row.Pid, aof.Token);
+            await Task.Delay(delayMs, lifetimeCts.Token);
+            snapshot = await gameBridge.SnapshotAsync(row.Pid, lifetimeCts.Token);
             // A different Guid or bridge Epoch means this acknowledgement can no longer arrive, so
             // waiting stops at once.
             if (snapshot.Guid != row.Guid || snapshot.Bridge?.Epoch != request.Epoch)
@@ -99,7 +99,7 @@ public partial class MainWindow
             }
             if (Environment.TickCount64 >= lastSend)
             {
-                await aob.SendApiAsync(row.Pid, request, aof.Token);
+                await gameBridge.SendApiAsync(row.Pid, request, lifetimeCts.Token);
                 lastSend = Environment.TickCount64 + 600;
             }
         }

@@ -16,22 +16,22 @@ public partial class MainWindow
 {
     private async Task UpdateIdsAsync(IReadOnlyList<int> ids)
     {
-        if (isPreview || aou)
+        if (isPreview || isShuttingDown)
         {
             return;
         }
 
-        var clientRoot = aoc.ClientRoot;
+        var clientRoot = settings.ClientRoot;
         var selectedIds = FilterDistinctIds(Rows, ids);
-        var trimGameMemory = aoc.TrimGameMemory;
+        var trimGameMemory = settings.TrimGameMemory;
         var windows = gameMemory;
         try
         {
             // Inputs are captured first so the background work reads no window state. The token
             // only stops Task.Run from starting; Trim does not receive it.
-            var memory = await Task.Run(() => new RosterMemoryTrim(windows, clientRoot, trimGameMemory).Trim(selectedIds), aof.Token);
-            // aou is checked again because it may have changed during the await.
-            if (memory.Trimmed && !aou)
+            var memory = await Task.Run(() => new RosterMemoryTrim(windows, clientRoot, trimGameMemory).Trim(selectedIds), lifetimeCts.Token);
+            // isShuttingDown is checked again because it may have changed during the await.
+            if (memory.Trimmed && !isShuttingDown)
             {
                 // Falls back to a prefix plus the pid when the row is no longer listed.
                 var name = Rows.FirstOrDefault(row => row.Pid == memory.Pid)?.Name
@@ -39,12 +39,12 @@ public partial class MainWindow
                 AppendLog(string.Concat(name, global::Resources.StringTable.sS()));
             }
         }
-        catch (OperationCanceledException) when (aou)
+        catch (OperationCanceledException) when (isShuttingDown)
         {
         }
         catch (Exception ex)
         {
-            if (!aou)
+            if (!isShuttingDown)
             {
                 AppendLog(string.Concat(global::Resources.StringTable.ss(), DescribeError(ex)));
             }
@@ -112,8 +112,8 @@ public partial class MainWindow
                     // snapshot. A second failure is not caught here.
                     if (retry)
                     {
-                        await Task.Delay(160, aof.Token);
-                        snapshot = await aob.SnapshotAsync(row.Pid, aof.Token);
+                        await Task.Delay(160, lifetimeCts.Token);
+                        snapshot = await gameBridge.SnapshotAsync(row.Pid, lifetimeCts.Token);
                         if (snapshot.Guid != row.Guid || snapshot.Bridge is null)
                         {
                             // Returns without the summary log if the character has switched or the
@@ -126,7 +126,7 @@ public partial class MainWindow
                 }
                 catch (InvalidOperationException ex) when (ex.Message.StartsWith(global::Resources.StringTable.sV(), StringComparison.Ordinal))
                 {
-                    anz.AppendDiagnostic(string.Concat(
+                    diagnostics.AppendDiagnostic(string.Concat(
                         global::Resources.StringTable.sv(),
                         row.Name,
                         global::Resources.StringTable.sW(),
@@ -142,8 +142,8 @@ public partial class MainWindow
                 var found = false;
                 while (Environment.TickCount64 < deadline && !found)
                 {
-                    await Task.Delay(50, aof.Token);
-                    snapshot = await aob.SnapshotAsync(row.Pid, aof.Token);
+                    await Task.Delay(50, lifetimeCts.Token);
+                    snapshot = await gameBridge.SnapshotAsync(row.Pid, lifetimeCts.Token);
                     if (snapshot.Guid != row.Guid || snapshot.Bridge is null)
                     {
                         AppendLog(string.Concat(row.Name, global::Resources.StringTable.sw()));
@@ -208,8 +208,8 @@ public partial class MainWindow
 
             if (retry)
             {
-                await Task.Delay(160, aof.Token);
-                snapshot = await aob.SnapshotAsync(row.Pid, aof.Token);
+                await Task.Delay(160, lifetimeCts.Token);
+                snapshot = await gameBridge.SnapshotAsync(row.Pid, lifetimeCts.Token);
                 if (snapshot.Guid != row.Guid || snapshot.Bridge is null)
                 {
                     return;
@@ -225,8 +225,8 @@ public partial class MainWindow
             var lastReceipt = -1L;
             while (Environment.TickCount64 < deadline && !found)
             {
-                await Task.Delay(50, aof.Token);
-                snapshot = await aob.SnapshotAsync(row.Pid, aof.Token);
+                await Task.Delay(50, lifetimeCts.Token);
+                snapshot = await gameBridge.SnapshotAsync(row.Pid, lifetimeCts.Token);
                 if (snapshot.Guid != row.Guid || snapshot.Bridge is null)
                 {
                     AppendLog(string.Concat(row.Name, global::Resources.StringTable.sw()));

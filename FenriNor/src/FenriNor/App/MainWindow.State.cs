@@ -29,7 +29,6 @@ public partial class MainWindow
     DataGrid RowsGrid => CharacterGrid;
     DataGrid characterGrid => CharacterGrid;
     DataGrid charactersGrid => CharacterGrid;
-    DataGrid asd => CharacterGrid;
     DataGrid _table => CharacterGrid;
     DataGrid dataGridTaiKhoan => list;
     TextBlock StatusTextBlock => statusText;
@@ -84,18 +83,14 @@ public partial class MainWindow
     GameCredentials _game_credentials;
 
     // The same objects under other names.
-    GameBridge aob => _bridge;
     GameBridge bridgeClient => _bridge;
     GameBridge gameBridge => _bridge;
     GameBridge bridge => _bridge;
-    GameBridge MacAutomation => _bridge;
     ApiClient _cloud => _client;
-    ApiClient aoa => _client;
     ApiClient authClient => _client;
     ApiClient api => _client;
     ApiClient apiClient => _client;
     LocalStore _storage => _store;
-    LocalStore anz => _store;
     LocalStore Db => _store;
     LocalStore appStorage => _store;
     LocalStore profileStore => _store;
@@ -103,12 +98,10 @@ public partial class MainWindow
     LocalStore diagnostics => _store;
     LocalStore draftStore => _store;
     LocalStore DraftStore => _store;
-    LocalSettings aoc => _settings;
     LocalSettings clientSettings => _settings;
     LocalSettings settings => _settings;
     LocalSettings _config => _settings;
     LocalSettings CurrentSettings => _settings;
-    CancellationTokenSource aof => _cts;
     CancellationTokenSource _lifecycle => _cts;
     CancellationTokenSource shutdownTokenSource => _cts;
     CancellationTokenSource shutdownSource => _cts;
@@ -122,7 +115,6 @@ public partial class MainWindow
     GameWindows taskbar => _game_windows;
     GameCredentials credentialStore => _game_credentials;
     Dictionary<int, BridgeSession> _runSessions => _bridge_sessions;
-    Dictionary<int, BridgeSession> amp => _bridge_sessions;
     Dictionary<int, BridgeSession> bridgeSessions => _bridge_sessions;
     Dictionary<int, BridgeSession> missionSessions => _bridge_sessions;
     Dictionary<int, ClientSession> clientSessions => _client_sessions;
@@ -133,8 +125,6 @@ public partial class MainWindow
     AutoScheduleBook _autoSchedule { get => _schedule_book; set => _schedule_book = value; }
     AutoScheduleBook scheduleStore => _schedule_book;
     ObservableCollection<ScheduleRow> _autoScheduleRows => _schedule_rows;
-    List<(string Name, byte[] Data, BitmapSource Preview)> aix => _images;
-    List<(string Name, byte[] Data, BitmapSource Preview)> cachedScheduleImages => _images;
     List<(string Name, byte[] Data, BitmapSource Preview)> attachedImages => _images;
     ObservableCollection<ChatMessage> chatMessages => _chat_messages;
     IEnumerable<SkillRow> skillRows => _skill_rows;
@@ -163,8 +153,6 @@ public partial class MainWindow
     DispatcherTimer _autoScheduleRefreshTimer => _schedule_timer;
     Dictionary<string, int> cloudRevisions => _cloudRevisions;
     IEnumerable<Button> titleBarButtons => titleButtons;
-    ClientUpdateState ame => clientState;
-    string? amc => liveRelease;
     SecurityRuntime? missionLeases => loginQueue;
     DeviceIdentity? device => deviceInfo;
     DeviceIdentity? licenseInfo => deviceInfo;
@@ -202,15 +190,15 @@ public partial class MainWindow
     readonly List<Button> titleButtons = new();
     readonly SemaphoreSlim loginGate = new(1, 1);
     AutoProfile? _lastSavedProfile;
-    bool _loadingCharacter, _applyingGraph, _shutdown, aou, aiu, _autoScheduleGridUpdating, _autoScheduleStorageUnavailable, _autoScheduleSynchronizing, _squadExperimentMissing,
+    bool _loadingCharacter, _applyingGraph, _shutdown, isShuttingDown, isSubmittingReport, _autoScheduleGridUpdating, _autoScheduleStorageUnavailable, _autoScheduleSynchronizing, _squadExperimentMissing,
         sensorPrimed, titleLocked, isSerialized, hasChanges, isApplyingDraft, isDraftEnabled, isWindowActionRunning, isClosing, isRefreshingClients, beadMemoryLoaded, closing,
         updateBusy, startupUpdateChecked, autoEnableNewClients, allowUnauthorizedClients, isLoggingIn, isRefreshingSessions, isSessionLocked, sessionsLoaded, isBusy, isDebugSession,
         isHidingWindows, keepWindowsVisible, schedulesPaused, isRunningSchedules, isScheduleBlocked, isSampling, usageStopped, isClosed, isDragging, isExiting,
         _refreshing_identity;
     bool _logging_in => isLoggingIn;
     bool _loading_sessions { get => isRefreshingSessions; set => isRefreshingSessions = value; }
-    byte[]? apt;
-    string? dde, ani, liveRelease, _skillSignature, announcedSect, sessionTag, titleNotice, titleHeader, desktopVersion, memoryUsageText, cpuFreeText, skillIconPath;
+    byte[]? reportScreenshot;
+    string? reportDetail, reportNotice, liveRelease, _skillSignature, announcedSect, sessionTag, titleNotice, titleHeader, desktopVersion, memoryUsageText, cpuFreeText, skillIconPath;
     ClientUpdateState clientState;
     ComboBox _autoScheduleAction, _autoScheduleMode, _autoScheduleTeam;
     TextBlock _autoScheduleAttention, _autoScheduleEntryStatus, _autoScheduleRunStatus, engineHeading, selectionInfo;

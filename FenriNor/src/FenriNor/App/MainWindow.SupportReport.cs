@@ -17,27 +17,27 @@ public partial class MainWindow : Window
     [SuppressMessage("Reliability", "CA2016:ForwardCancellationToken", Justification = "Support operations use a linked token with an explicit timeout boundary.")]
     private async Task SubmitSupportReportAsync()
     {
-        // aiu blocks a second submission while one is running; it is cleared in the finally block.
-        if (aiu) return;
+        // isSubmittingReport blocks a second submission while one is running; it is cleared in the finally block.
+        if (isSubmittingReport) return;
         if (isPreview) { aiv.Visibility = Visibility.Visible; aiv.Text = global::Resources.StringTable.tS(); return; }
-        CharacterRow? selected = asd.SelectedItem as CharacterRow;
+        CharacterRow? selected = characterGrid.SelectedItem as CharacterRow;
         // The selected row's account is used only if its session is ready; otherwise the first
         // ready session signs the upload.
         string? account = selected is not null && IsSessionReady(selected.Account)
             ? selected.Account
             : authSessions.Keys.FirstOrDefault(IsSessionReady);
         if (account is null) { aiv.Visibility = Visibility.Visible; aiv.Text = global::Resources.StringTable.ts(); return; }
-        aiu = true; ait.IsEnabled = false;
+        isSubmittingReport = true; ait.IsEnabled = false;
         aiv.Visibility = Visibility.Visible; aiv.Text = global::Resources.StringTable.So();
         string archivePath = Path.Combine(Path.GetTempPath(), $"{(global::Resources.StringTable.tT())}{System.Guid.NewGuid().ToString(global::Resources.StringTable.LookupString677())}{(global::Resources.StringTable.SO())}");
         try
         {
             string description = ais.Text;
-            List<BugUploadFile> files = [.. aix.Select(static entry => new BugUploadFile("image", entry.Name, entry.Data))];
+            List<BugUploadFile> files = [.. attachedImages.Select(static entry => new BugUploadFile("image", entry.Name, entry.Data))];
             // A report needs either a non-blank description or at least one attached file.
             if (description.Trim().Length == 0 && files.Count == 0) throw new ArgumentException(global::Resources.StringTable.tt());
             string processPath = Environment.ProcessPath ?? throw new IOException(global::Resources.StringTable.SP());
-            string clientRoot = aoc.ClientRoot;
+            string clientRoot = settings.ClientRoot;
             string notice = global::Resources.StringTable.aN();
             // Diagnostics failures of these three kinds do not stop the report; it is sent without
             // the bundle and with a notice.
@@ -53,8 +53,8 @@ public partial class MainWindow : Window
                     artifacts.AddRange(LocalSupportArtifacts.Collect());
                     artifacts.AddRange(LogExport.Export(logText));
                     return SupportBundle.Export(selected?.Snapshot, AccountSummary(selected),
-                        selected?.CurrentTodo, dde, apt is null ? null : [new("Window screenshot", "window.png", apt)],
-                        artifacts, isPreview ? global::Resources.StringTable.aN() : ani);
+                        selected?.CurrentTodo, reportDetail, reportScreenshot is null ? null : [new("Window screenshot", "window.png", reportScreenshot)],
+                        artifacts, isPreview ? global::Resources.StringTable.aN() : reportNotice);
                 });
                 await Task.Run(() =>
                 {
@@ -84,7 +84,7 @@ public partial class MainWindow : Window
                             throw new InvalidDataException(global::Resources.StringTable.SJ());
                     }
                 });
-                byte[] archive = await File.ReadAllBytesAsync(archivePath, aof.Token);
+                byte[] archive = await File.ReadAllBytesAsync(archivePath, lifetimeCts.Token);
                 // Bundles up to 25 MiB (26,214,400 bytes) are attached; larger ones are left out
                 // with a notice and the report still goes out.
                 if (archive.Length <= 25 * 1024 * 1024)
@@ -103,16 +103,16 @@ public partial class MainWindow : Window
             CharacterRow? character = selected is not null && selected.Account == account
                 ? selected : Rows.FirstOrDefault(row => row.Account == account);
             var progress = new Progress<double>(OnUploadProgress);
-            using CancellationTokenSource timeout = CancellationTokenSource.CreateLinkedTokenSource(aof.Token);
+            using CancellationTokenSource timeout = CancellationTokenSource.CreateLinkedTokenSource(lifetimeCts.Token);
             timeout.CancelAfter(TimeSpan.FromMinutes(10));
             string uploadId = await BugReportUpload.SendAsync(
-                aoa, authSessions[account].AccessToken, description, prepared,
+                apiClient, authSessions[account].AccessToken, description, prepared,
                 character?.HasCharacter == true ? character.Guid : global::Resources.StringTable.aN(), character?.HasCharacter == true ? character.Name : global::Resources.StringTable.aN(),
-                ame == ClientUpdateState.UpToDate ? amc ?? global::Resources.StringTable.aN() : global::Resources.StringTable.aN(),
+                clientState == ClientUpdateState.UpToDate ? liveRelease ?? global::Resources.StringTable.aN() : global::Resources.StringTable.aN(),
                 progress, timeout.Token);
             // Inputs are cleared only after a successful send, so a failed upload keeps them for
             // another try.
-            ais.Clear(); aix.Clear();
+            ais.Clear(); attachedImages.Clear();
             RebuildThumbnails();
             aiv.Text = global::Resources.StringTable.tX() + uploadId.Substring(0, 8) + global::Resources.StringTable.BX() + notice;
             AppendLog(global::Resources.StringTable.tx() + uploadId.Substring(0, 8) + global::Resources.StringTable.BX());
@@ -125,7 +125,7 @@ public partial class MainWindow : Window
             // cannot replace the real result.
             try { if (File.Exists(archivePath)) File.Delete(archivePath); }
             catch (Exception exception) when (exception is IOException or UnauthorizedAccessException) { }
-            aiu = false; ait.IsEnabled = true;
+            isSubmittingReport = false; ait.IsEnabled = true;
         }
     }
 }

@@ -191,7 +191,7 @@ public partial class MainWindow : System.Windows.Window
             {
                 try
                 {
-                    var reply = await MacAutomation.CommandAsync(row.Snapshot, "Stop", null, default);
+                    var reply = await gameBridge.CommandAsync(row.Snapshot, "Stop", null, default);
                     await Act(row, reply);
                     AppendLog(row.Name + " stopped.");
                 }
@@ -251,7 +251,7 @@ public partial class MainWindow : System.Windows.Window
                 {
                     continue;
                 }
-                var before = await MacAutomation.SnapshotAsync(row.Pid, cancellation.Token);
+                var before = await gameBridge.SnapshotAsync(row.Pid, cancellation.Token);
                 // Arms only if the fresh snapshot has the same Guid, is ready and has a bridge
                 // with Major 1; otherwise the row is skipped without a log.
                 if (before.Guid == row.Guid && before.Ready)

@@ -35,7 +35,7 @@ public partial class MainWindow
         {
             // The limit is checked before each file. With 1 image cached and 5 selected, 2 are
             // added, then one warning is shown and the rest are skipped.
-            if (cachedScheduleImages.Count >= 3)
+            if (attachedImages.Count >= BugReportUpload.MaxImages)
             {
                 errors.Add(MenuText.ScheduleLimitWarning());
                 break;
@@ -43,14 +43,14 @@ public partial class MainWindow
             try
             {
                 var file = new FileInfo(path);
-                // 10 * 1024 * 1024 = 10,485,760 bytes. Checking the length first avoids reading an
+                // MaxImageBytes is 10,485,760 bytes. Checking the length first avoids reading an
                 // oversized file into memory.
-                if (file.Length > 10 * 1024 * 1024)
+                if (file.Length > BugReportUpload.MaxImageBytes)
                     throw new IOException(MenuText.ImageTooLarge());
                 var bytes = File.ReadAllBytes(path);
                 // Checked again on the bytes actually read, since the file can change after the
                 // first check.
-                if (bytes.Length > 10 * 1024 * 1024)
+                if (bytes.Length > BugReportUpload.MaxImageBytes)
                     throw new IOException(MenuText.ImageTooLarge());
                 using var stream = new MemoryStream(bytes);
                 var image = new BitmapImage();
@@ -65,7 +65,7 @@ public partial class MainWindow
                 image.EndInit();
                 // Frozen so the bitmap is immutable and usable from any thread.
                 image.Freeze();
-                cachedScheduleImages.Add((Path.GetFileName(path), bytes, image));
+                attachedImages.Add((Path.GetFileName(path), bytes, image));
             }
             catch (Exception exc)
             {
@@ -88,7 +88,7 @@ public partial class MainWindow
             Width = 72,
             Height = 72,
             Margin = new Thickness(0, 8, 8, 4),
-            IsEnabled = cachedScheduleImages.Count < 3,
+            IsEnabled = attachedImages.Count < BugReportUpload.MaxImages,
             ToolTip = MenuText.AppendImage()
         };
         add.Template = (ControlTemplate)XamlReader.Parse(MenuText.AddImageTemplate());
@@ -96,7 +96,7 @@ public partial class MainWindow
         add.Click += OnAddImageClick;
         ScheduleImagesPanel.Children.Add(add);
         // Iterates a copy, so a remove handler changing the list cannot disturb this loop.
-        var images = cachedScheduleImages.ToArray();
+        var images = attachedImages.ToArray();
         for (var i = 0; i < images.Length; i++)
         {
             // Each tile gets its own remover holding that tile's entry.
