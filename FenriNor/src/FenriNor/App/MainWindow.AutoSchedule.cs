@@ -372,7 +372,7 @@ public partial class MainWindow
     /// <summary>The team is still enabled in the book and its entries still give this window now.</summary>
     private bool IsTeamScheduleCurrent(ScheduleTeam team, ScheduleWindow window)
     {
-        var closure = new ScheduleTeamClosure { Team4 = team };
+        var closure = new ScheduleTeamClosure { Team = team };
         return scheduleStore.Teams.Any(closure.MatchesEnabledTeam)
             && DailySchedule.Same(DailySchedule.Current(scheduleStore.Entries.Where(closure.BelongsToTeam), DateTime.Now)!, window);
     }
@@ -397,9 +397,9 @@ public partial class MainWindow
     /// </summary>
     private async Task<(bool Done, string Status)> TryStartTeamAsync(ScheduleTeam team, ScheduleWindow window)
     {
-        var members = new CharacterFilter { Team2 = team, Names3 = GetTeamMembers(team), Owner = this };
-        if (members.Names3.Length == 0) return (false, StringTable.NoTeamMembersText());
-        if (!Rows.Any(members.IsLeader) || Rows.Count(members.IsReadyMember) < members.Names3.Length) return (false, StringTable.WaitingForMembersText());
+        var members = new CharacterFilter { Team = team, Members = GetTeamMembers(team), Owner = this };
+        if (members.Members.Length == 0) return (false, StringTable.NoTeamMembersText());
+        if (!Rows.Any(members.IsLeader) || Rows.Count(members.IsReadyMember) < members.Members.Length) return (false, StringTable.WaitingForMembersText());
         if (Rows.Where(members.IsReadyMember).Any(IsBlockedRow)) return (false, StringTable.MemberBusyText());
         foreach (var row in Rows.Where(members.IsReadyAutoMember).ToArray())
         {

@@ -19,7 +19,7 @@ public partial class MainWindow : Window
     {
         var attempt = new AttemptRecord();
         attempt.Pid = processId;
-        var accountKey = session.Account6;
+        var accountKey = session.Account;
         attempt.Since = DateTimeOffset.UtcNow;
 
         if (!restartAttempts.TryGetValue(accountKey, out var attempts))
@@ -112,31 +112,31 @@ public partial class MainWindow : Window
             {
                 var teamFilter = new TeamScheduleFilter();
                 teamFilter.Owner = this;
-                teamFilter.Team3 = teams[teamIndex];
+                teamFilter.Team = teams[teamIndex];
                 var candidates = new ScheduleCandidateFilter();
                 candidates.Context = teamFilter;
                 candidates.Window = DailySchedule.Current(scheduleStore.Entries.Where(candidates.Context.BelongsToTeamSchedule), DateTime.Now);
-                if (candidates.Window is null || !IsTeamScheduleCurrent(candidates.Context.Team3, candidates.Window))
+                if (candidates.Window is null || !IsTeamScheduleCurrent(candidates.Context.Team, candidates.Window))
                 {
                     continue;
                 }
 
                 var run = scheduleStore.Progress(candidates.Window) ?? new ScheduleRun
                 {
-                    TeamId = candidates.Context.Team3.Id,
+                    TeamId = candidates.Context.Team.Id,
                     EntryId = candidates.Window.Entry.Id,
                     Start = candidates.Window.Start
                 };
 
                 if (scheduleStore.Runs.Any(candidates.IsInWindow))
                 {
-                    StoreTeamStatus(candidates.Context.Team3, StringTable.ScheduleAlreadyRunText());
+                    StoreTeamStatus(candidates.Context.Team, StringTable.ScheduleAlreadyRunText());
                     continue;
                 }
 
                 if (run.Skipped)
                 {
-                    StoreTeamStatus(candidates.Context.Team3, run.Status);
+                    StoreTeamStatus(candidates.Context.Team, run.Status);
                     continue;
                 }
 
@@ -144,11 +144,11 @@ public partial class MainWindow : Window
                 {
                     if (run.Completed)
                     {
-                        StoreTeamStatus(candidates.Context.Team3, run.Status);
+                        StoreTeamStatus(candidates.Context.Team, run.Status);
                         continue;
                     }
 
-                    var (done, status) = await TryStartTeamAsync(candidates.Context.Team3, candidates.Window);
+                    var (done, status) = await TryStartTeamAsync(candidates.Context.Team, candidates.Window);
                     if (done)
                     {
                         run = run with
@@ -165,39 +165,39 @@ public partial class MainWindow : Window
                         }
                     }
 
-                    StoreTeamStatus(candidates.Context.Team3, status);
+                    StoreTeamStatus(candidates.Context.Team, status);
                     continue;
                 }
 
                 if (!candidates.Window.Entry.Supported)
                 {
-                    StoreTeamStatus(candidates.Context.Team3, run.Completed ? StringTable.ScheduleDoneText() : candidates.Window.Entry.Activity + StringTable.ScheduleUnsupportedSuffix());
+                    StoreTeamStatus(candidates.Context.Team, run.Completed ? StringTable.ScheduleDoneText() : candidates.Window.Entry.Activity + StringTable.ScheduleUnsupportedSuffix());
                     continue;
                 }
 
-                candidates.Names4 = GetTeamMembers(candidates.Context.Team3);
-                if (candidates.Names4.Length is 0)
+                candidates.Members = GetTeamMembers(candidates.Context.Team);
+                if (candidates.Members.Length is 0)
                 {
-                    StoreTeamStatus(candidates.Context.Team3, StringTable.NoTeamMembersText());
+                    StoreTeamStatus(candidates.Context.Team, StringTable.NoTeamMembersText());
                     continue;
                 }
 
                 candidates.Characters = Rows.Where(candidates.IsNamed).ToArray();
-                if (candidates.Names4.Any(candidates.IsUniqueName))
+                if (candidates.Members.Any(candidates.IsUniqueName))
                 {
-                    StoreTeamStatus(candidates.Context.Team3, StringTable.DuplicateMemberText());
+                    StoreTeamStatus(candidates.Context.Team, StringTable.DuplicateMemberText());
                     continue;
                 }
                 if (scheduleStore.Teams.Any(candidates.IsEligibleTeam))
                 {
-                    StoreTeamStatus(candidates.Context.Team3, StringTable.TeamConflictText());
+                    StoreTeamStatus(candidates.Context.Team, StringTable.TeamConflictText());
                     continue;
                 }
 
                 candidates.KeyPrefix = BuildScheduleKey(candidates.Window);
                 if (candidates.Characters.All(candidates.IsKeyStored))
                 {
-                    StoreTeamStatus(candidates.Context.Team3, run.Status);
+                    StoreTeamStatus(candidates.Context.Team, run.Status);
                     continue;
                 }
 
@@ -208,7 +208,7 @@ public partial class MainWindow : Window
 
                 if (candidates.Characters.Any(IsBlockedRow))
                 {
-                    StoreTeamStatus(candidates.Context.Team3, StringTable.MemberBusyText());
+                    StoreTeamStatus(candidates.Context.Team, StringTable.MemberBusyText());
                     continue;
                 }
 
@@ -239,7 +239,7 @@ public partial class MainWindow : Window
                         return;
                     }
 
-                    StoreTeamStatus(candidates.Context.Team3, run.Status);
+                    StoreTeamStatus(candidates.Context.Team, run.Status);
                     continue;
                 }
 
@@ -259,25 +259,25 @@ public partial class MainWindow : Window
                 for (var slotIndex = 0; slotIndex < slots.Length; slotIndex++)
                 {
                     var keyFilter = new ReceiptKeyFilter();
-                    keyFilter.Key3 = slots[slotIndex];
+                    keyFilter.Key = slots[slotIndex];
                     var updater = new ReceiptStateUpdater();
                     updater.KeyFilter = keyFilter;
-                    if (!IsTeamScheduleCurrent(candidates.Context.Team3, candidates.Window))
+                    if (!IsTeamScheduleCurrent(candidates.Context.Team, candidates.Window))
                     {
                         break;
                     }
 
-                    var row = updater.KeyFilter.Key3.Item1;
+                    var row = updater.KeyFilter.Key.Item1;
                     var key = candidates.BuildKey(row);
                     // Each slot is checked again because the awaits of earlier slots can change
                     // rows, accounts or team members. A row unseen for over ten seconds, or
                     // already done under this key, is left alone.
-                    if (completedScheduleKeys.Contains(key) || !Rows.Contains(row) || row.Account != updater.KeyFilter.Key3.Item2 || row.Guid != updater.KeyFilter.Key3.Item3 || !GetTeamMembers(candidates.Context.Team3).Contains(updater.KeyFilter.Key3.Item4) || !row.Snapshot.Ready || DateTimeOffset.UtcNow - row.LastSeenAt > TimeSpan.FromSeconds(10) || !OwnsRow(row) || !CanControlRow(row) || !IsSessionReady(row.Account))
+                    if (completedScheduleKeys.Contains(key) || !Rows.Contains(row) || row.Account != updater.KeyFilter.Key.Item2 || row.Guid != updater.KeyFilter.Key.Item3 || !GetTeamMembers(candidates.Context.Team).Contains(updater.KeyFilter.Key.Item4) || !row.Snapshot.Ready || DateTimeOffset.UtcNow - row.LastSeenAt > TimeSpan.FromSeconds(10) || !OwnsRow(row) || !CanControlRow(row) || !IsSessionReady(row.Account))
                     {
                         continue;
                     }
 
-                    var receipt = new ScheduleReceipt(updater.KeyFilter.Key3.Item2, updater.KeyFilter.Key3.Item3, StringTable.ReceiptPendingText());
+                    var receipt = new ScheduleReceipt(updater.KeyFilter.Key.Item2, updater.KeyFilter.Key.Item3, StringTable.ReceiptPendingText());
                     run = run with
                     {
                         Completed = false,
@@ -303,8 +303,8 @@ public partial class MainWindow : Window
 
                     // Success is judged by the row's state afterwards, not by the call. A stop
                     // needs auto, running and thief all off; a start needs auto on and running.
-                    updater.UseFirstState = row.Account == updater.KeyFilter.Key3.Item2 && row.Guid == updater.KeyFilter.Key3.Item3 && (candidates.Window.Entry.Action == StringTable.StopAction() ? !row.AutoEnabled && !row.Snapshot.Running && !row.ThiefEnabled : row.AutoEnabled && row.Snapshot.Running);
-                    if (updater.UseFirstState)
+                    updater.Succeeded = row.Account == updater.KeyFilter.Key.Item2 && row.Guid == updater.KeyFilter.Key.Item3 && (candidates.Window.Entry.Action == StringTable.StopAction() ? !row.AutoEnabled && !row.Snapshot.Running && !row.ThiefEnabled : row.AutoEnabled && row.Snapshot.Running);
+                    if (updater.Succeeded)
                     {
                         completedScheduleKeys.Add(key);
                     }
@@ -312,7 +312,7 @@ public partial class MainWindow : Window
                     run = run with
                     {
                         Receipts = run.Receipts.Select(updater.ApplyState).ToList(),
-                        Status = updater.UseFirstState ? StringTable.StartedPrefix() + updater.KeyFilter.Key3.Item4 : StringTable.StartFailedPrefix() + updater.KeyFilter.Key3.Item4 + StringTable.StartFailedSuffix()
+                        Status = updater.Succeeded ? StringTable.StartedPrefix() + updater.KeyFilter.Key.Item4 : StringTable.StartFailedPrefix() + updater.KeyFilter.Key.Item4 + StringTable.StartFailedSuffix()
                     };
 
                     if (!ShouldStartRun(run))
@@ -335,7 +335,7 @@ public partial class MainWindow : Window
                     return;
                 }
 
-                StoreTeamStatus(candidates.Context.Team3, run.Status);
+                StoreTeamStatus(candidates.Context.Team, run.Status);
             }
         }
         catch (Exception exception)

@@ -24,17 +24,17 @@ public partial class MainWindow
             }
 
             var keys = ck.Data.GetData(typeof(DragPayload)) as DragPayload;
-            if (keys == null || keys.Grid != Grid3)
+            if (keys == null || keys.Grid != Grid)
             {
                 return;
             }
 
             // Walks up from the element under the pointer to its row, so a drop on a cell or its
             // text still finds the row.
-            DataGridRow target = ck.OriginalSource is DependencyObject source ? ItemsControl.ContainerFromElement(Grid3, source) as DataGridRow : null;
+            DataGridRow target = ck.OriginalSource is DependencyObject source ? ItemsControl.ContainerFromElement(Grid, source) as DataGridRow : null;
             string targetName = target != null
                 ? KeySelector(target.Item)
-                : Grid3.Items.Cast<object>().Select(KeySelector).LastOrDefault(DelegateCache.CachedIsNotBlankValue ?? (DelegateCache.CachedIsNotBlankValue = new(DelegateCache.Instance.IsNotDefaultText))) ?? Localization.MenuText.aN();
+                : Grid.Items.Cast<object>().Select(KeySelector).LastOrDefault(DelegateCache.CachedIsNotBlankValue ?? (DelegateCache.CachedIsNotBlankValue = new(DelegateCache.Instance.IsNotDefaultText))) ?? Localization.MenuText.aN();
             // A drop that resolves to the fallback text (an empty grid, or no usable key) moves
             // nothing, but the event is still marked handled.
             if (targetName != Localization.MenuText.aN())
@@ -51,30 +51,30 @@ public partial class MainWindow
 
     private sealed class NameFilter
     {
-        public string Name6;
-        internal bool Matches(CharacterRow cj) => GetRowKey(cj) == Name6;
+        public string Key;
+        internal bool Matches(CharacterRow cj) => GetRowKey(cj) == Key;
     }
 
     private sealed class ScheduleTeamClosure
     {
-        public ScheduleTeam Team4;
-        internal bool MatchesEnabledTeam(ScheduleTeam cj) => cj.Id == Team4.Id && cj.Enabled;
-        internal bool BelongsToTeam(AutoSchedule cj) => cj.TeamId == Team4.Id;
+        public ScheduleTeam Team;
+        internal bool MatchesEnabledTeam(ScheduleTeam cj) => cj.Id == Team.Id && cj.Enabled;
+        internal bool BelongsToTeam(AutoSchedule cj) => cj.TeamId == Team.Id;
     }
 
     private sealed class CharacterFilter
     {
-        public ScheduleTeam Team2;
-        public string[] Names3;
+        public ScheduleTeam Team;
+        public string[] Members;
         public MainWindow Owner;
         public Func<CharacterRow, bool> Predicate;
-        internal bool IsLeader(CharacterRow cj) => cj.HasCharacter && cj.Name == Team2.Leader;
+        internal bool IsLeader(CharacterRow cj) => cj.HasCharacter && cj.Name == Team.Leader;
         /// <summary>
         /// Unlike IsReadyMember, this also requires auto mode to be off for the character and its
         /// account session to be ready.
         /// </summary>
-        internal bool IsReadyAutoMember(CharacterRow cj) => cj.HasCharacter && Names3.Contains(cj.Name) && !cj.AutoEnabled && cj.Snapshot.Ready && Owner.IsSessionReady(cj.Account);
-        internal bool IsReadyMember(CharacterRow cj) => cj.HasCharacter && Names3.Contains(cj.Name) && cj.Snapshot.Ready;
+        internal bool IsReadyAutoMember(CharacterRow cj) => cj.HasCharacter && Members.Contains(cj.Name) && !cj.AutoEnabled && cj.Snapshot.Ready && Owner.IsSessionReady(cj.Account);
+        internal bool IsReadyMember(CharacterRow cj) => cj.HasCharacter && Members.Contains(cj.Name) && cj.Snapshot.Ready;
     }
 
     private sealed class TeamGroupClosure
@@ -88,23 +88,23 @@ public partial class MainWindow
 
     private sealed class TeamScheduleFilter
     {
-        public ScheduleTeam Team3;
+        public ScheduleTeam Team;
         public MainWindow Owner;
-        internal bool BelongsToTeamSchedule(AutoSchedule cj) => cj.TeamId == Team3.Id;
+        internal bool BelongsToTeamSchedule(AutoSchedule cj) => cj.TeamId == Team.Id;
     }
 
     private sealed class ScheduleCandidateFilter
     {
         public ScheduleWindow Window;
-        public string[] Names4;
+        public string[] Members;
         public CharacterRow[] Characters;
         public string KeyPrefix;
         public TeamScheduleFilter Context;
         /// <summary>
         /// Strictly later than the window start, so a run starting exactly at it is excluded.
         /// </summary>
-        internal bool IsInWindow(ScheduleRun cj) => cj.TeamId == Context.Team3.Id && cj.Start > Window.Start;
-        internal bool IsNamed(CharacterRow cj) => cj.HasCharacter && Names4.Contains(cj.Name);
+        internal bool IsInWindow(ScheduleRun cj) => cj.TeamId == Context.Team.Id && cj.Start > Window.Start;
+        internal bool IsNamed(CharacterRow cj) => cj.HasCharacter && Members.Contains(cj.Name);
         internal bool IsUniqueName(string cj)
         {
             var matcher = new NameMatcher();
@@ -117,10 +117,10 @@ public partial class MainWindow
         internal bool IsEligibleTeam(ScheduleTeam cj)
         {
             var filter = new TeamIdFilter();
-            filter.Team5 = cj;
+            filter.Team = cj;
             // Eligible means: another team, enabled, with at least one schedule entry, and sharing
-            // at least one member name with Names4.
-            return filter.Team5.Id != Context.Team3.Id && filter.Team5.Enabled && Context.Owner.scheduleStore.Entries.Any(filter.BelongsToSelectedTeam) && Context.Owner.GetTeamMembers(filter.Team5).Intersect(Names4).Any();
+            // at least one member name with Members.
+            return filter.Team.Id != Context.Team.Id && filter.Team.Enabled && Context.Owner.scheduleStore.Entries.Any(filter.BelongsToSelectedTeam) && Context.Owner.GetTeamMembers(filter.Team).Intersect(Members).Any();
         }
 
         /// <summary>
@@ -145,27 +145,27 @@ public partial class MainWindow
 
     private sealed class TeamIdFilter
     {
-        public ScheduleTeam Team5;
-        internal bool BelongsToSelectedTeam(AutoSchedule cj) => cj.TeamId == Team5.Id;
+        public ScheduleTeam Team;
+        internal bool BelongsToSelectedTeam(AutoSchedule cj) => cj.TeamId == Team.Id;
     }
 
     private sealed class ReceiptKeyFilter
     {
-        public (CharacterRow character, string account, string guid, string name) Key3;
-        internal bool DiffersFromKey(ScheduleReceipt cj) => cj.Account != Key3.account || cj.Guid != Key3.guid;
+        public (CharacterRow character, string account, string guid, string name) Key;
+        internal bool DiffersFromKey(ScheduleReceipt cj) => cj.Account != Key.account || cj.Guid != Key.guid;
     }
 
     private sealed class ReceiptStateUpdater
     {
-        public bool UseFirstState;
+        public bool Succeeded;
         public ReceiptKeyFilter KeyFilter;
         internal ScheduleReceipt ApplyState(ScheduleReceipt cj)
         {
             // Only the receipt for this account and guid gets a new state; the with-expression
             // leaves every other field as it was.
-            return cj.Account != KeyFilter.Key3.account || cj.Guid != KeyFilter.Key3.guid
+            return cj.Account != KeyFilter.Key.account || cj.Guid != KeyFilter.Key.guid
                 ? cj
-                : cj with { State = UseFirstState ? Localization.MenuText.RU() : Localization.MenuText.Rt() };
+                : cj with { State = Succeeded ? Localization.MenuText.RU() : Localization.MenuText.Rt() };
         }
     }
 
@@ -289,13 +289,13 @@ public partial class MainWindow
         {
             var filter = new EntryIdRemovalFilter();
             object selectedItem = ProfileSelector.SelectedItem;
-            filter.Entry2 = selectedItem as CharacterSummary;
+            filter.Entry = selectedItem as CharacterSummary;
             // Skips an entry whose id is already in the list.
-            if (filter.Entry2 != null && Entries.All(filter.IsNotSelectedEntry))
+            if (filter.Entry != null && Entries.All(filter.IsNotSelectedEntry))
             {
-                Entries.Add(filter.Entry2);
+                Entries.Add(filter.Entry);
                 SaveToJson();
-                EntryGrid.ScrollIntoView(filter.Entry2);
+                EntryGrid.ScrollIntoView(filter.Entry);
             }
         }
 
@@ -362,8 +362,8 @@ public partial class MainWindow
 
     private sealed class EntryIdRemovalFilter
     {
-        public CharacterSummary Entry2;
-        internal bool IsNotSelectedEntry(CharacterSummary cj) => cj.Id != Entry2.Id;
+        public CharacterSummary Entry;
+        internal bool IsNotSelectedEntry(CharacterSummary cj) => cj.Id != Entry.Id;
     }
 
     private sealed class IdSetFilter
@@ -381,11 +381,11 @@ public partial class MainWindow
 
     private sealed class CharacterNameRowFilter
     {
-        public CharacterRow Character9;
+        public CharacterRow Character;
         /// <summary>
         /// Requires each array to have at least two elements; a shorter one throws.
         /// </summary>
-        internal bool MatchesCharacterName(string[] cj) => cj[1] == Character9.Name;
+        internal bool MatchesCharacterName(string[] cj) => cj[1] == Character.Name;
     }
 
     private sealed class HwndHookInstaller

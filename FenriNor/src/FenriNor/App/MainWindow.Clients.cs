@@ -44,7 +44,7 @@ public partial class MainWindow
     {
         var row = Rows.FirstOrDefault(candidate => candidate.Pid == pid);
         if (row is null || row.HasCharacter) return;
-        var name = !string.IsNullOrEmpty(state.Account) ? state.Account : clientSessions.TryGetValue(pid, out var session) ? session.Account6 : account;
+        var name = !string.IsNullOrEmpty(state.Account) ? state.Account : clientSessions.TryGetValue(pid, out var session) ? session.Account : account;
         row.SetProgress(state.Stage ?? string.Empty, name, state.Error ?? string.Empty);
         if (string.IsNullOrEmpty(state.Error) || pidStates.GetValueOrDefault(pid) == state.Error) return;
         pidStates[pid] = state.Error;
@@ -142,7 +142,7 @@ public partial class MainWindow
                 if (isClosing || DateTimeOffset.UtcNow - hungSince[pid] < TimeSpan.FromSeconds(30)) continue;
                 hungSince.Remove(pid);
                 try { await RecoverCrashedClientAsync(pid, session); }
-                catch (Exception error) when (error is not OperationCanceledException) { AppendLog(session.Account6 + MenuText.ErrorSeparator() + DescribeError(error)); }
+                catch (Exception error) when (error is not OperationCanceledException) { AppendLog(session.Account + MenuText.ErrorSeparator() + DescribeError(error)); }
             }
         }
         catch (OperationCanceledException) { }
@@ -175,7 +175,7 @@ public partial class MainWindow
                 return;
             }
             if (row.Snapshot.Skills.Count > 0) bridgeSessions[row.Pid].Controller.Choices ??= SavedChoices(row);
-            var step = new PlayStepFilter { Row14 = row, Context = bridgeSessions[row.Pid], Guid = row.Guid, Snapshot = row.Snapshot, Tick = Environment.TickCount64 };
+            var step = new PlayStepFilter { Row = row, Context = bridgeSessions[row.Pid], Guid = row.Guid, Snapshot = row.Snapshot, Tick = Environment.TickCount64 };
             if (Rows.Any(step.IsSameGuidOtherPid) || !await row.OperationGate.WaitAsync(0)) return;
             try
             {
@@ -384,7 +384,7 @@ public partial class MainWindow
     }
 
     Task RunCharacterCommandAsync(IEnumerable<CharacterRow> rows, bool start, string name) =>
-        Task.WhenAll(rows.Where(row => row.HasCharacter).ToArray().Select(new CharacterTaskStarter { Owner = this, Flag = start, Name10 = name }.StartCharacterTask));
+        Task.WhenAll(rows.Where(row => row.HasCharacter).ToArray().Select(new CharacterTaskStarter { Owner = this, Flag = start, CommandName = name }.StartCharacterTask));
 
     async Task LaunchLoggedAsync(string account)
     {
@@ -470,7 +470,7 @@ public partial class MainWindow
             }
         }
         catch (ArgumentException) { }
-        catch (Exception error) when (error is Win32Exception or InvalidOperationException) { AppendLog(session.Account6 + MenuText.KillFailedText() + error.Message); }
+        catch (Exception error) when (error is Win32Exception or InvalidOperationException) { AppendLog(session.Account + MenuText.KillFailedText() + error.Message); }
     }
 
     /// <summary>Cancels a restart still running for this process (RestartCharacterAsync).</summary>

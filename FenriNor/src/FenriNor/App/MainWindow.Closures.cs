@@ -66,17 +66,17 @@ namespace FenriNor.App
 
         private sealed class TeamFilter
         {
-            public ScheduleTeam Team7;
+            public ScheduleTeam Team;
             public ScheduleTeam Replacement;
 
             internal bool IsSameTeam(ScheduleTeam team)
             {
-                return team.Id == Team7.Id;
+                return team.Id == Team.Id;
             }
 
             internal ScheduleTeam ReplaceTeam(ScheduleTeam team)
             {
-                if (team.Id != Team7.Id)
+                if (team.Id != Team.Id)
                 {
                     return team;
                 }
@@ -90,7 +90,7 @@ namespace FenriNor.App
             /// </summary>
             internal bool StartsWithTeamId(string key)
             {
-                return key.StartsWith(Team7.Id + Messages.StringTable.TeamKeySeparator(), StringComparison.Ordinal);
+                return key.StartsWith(Team.Id + Messages.StringTable.TeamKeySeparator(), StringComparison.Ordinal);
             }
         }
 
@@ -113,16 +113,16 @@ namespace FenriNor.App
 
         private sealed class TeamScheduleFilter3
         {
-            public ScheduleTeam Team8;
+            public ScheduleTeam Team;
 
             internal bool HasTeamId(AutoSchedule schedule)
             {
-                return schedule.TeamId == Team8.Id;
+                return schedule.TeamId == Team.Id;
             }
 
             internal bool BelongsToTeam(AutoSchedule schedule)
             {
-                return schedule.TeamId == Team8.Id;
+                return schedule.TeamId == Team.Id;
             }
         }
 
@@ -134,7 +134,7 @@ namespace FenriNor.App
             {
                 ScheduleSlotFactory factory = new ScheduleSlotFactory();
                 factory.Owner = this;
-                factory.Team9 = team;
+                factory.Team = team;
                 // The sequence is lazy. Each enumeration builds new AutoSchedule objects and reads
                 // Slots at that moment, so materialize it once if the instances must stay the
                 // same.
@@ -144,7 +144,7 @@ namespace FenriNor.App
 
         private sealed class ScheduleSlotFactory
         {
-            public ScheduleTeam Team9;
+            public ScheduleTeam Team;
             public TeamScheduleBuilder Owner;
 
             /// <summary>
@@ -169,7 +169,7 @@ namespace FenriNor.App
                 }
                 return new AutoSchedule
                 {
-                    TeamId = Team9.Id,
+                    TeamId = Team.Id,
                     Time = (index / 2).ToString(Messages.StringTable.TwoDigitFormat())
                         + Messages.StringTable.LookupString418()
                         + (index % 2 * 30).ToString(Messages.StringTable.TwoDigitFormat()),
@@ -220,13 +220,13 @@ namespace FenriNor.App
 
         private sealed class RunContext
         {
-            public int Index14;
-            public string Name9;
+            public int PassedChecks;
+            public string IsolatedStore;
             public int Count;
             public List<MainWindow> Windows;
 
             /// <summary>
-            /// Only checks that pass are counted. A failed check throws before Index14 is
+            /// Only checks that pass are counted. A failed check throws before PassedChecks is
             /// incremented.
             /// </summary>
             internal void EnsureCondition(bool condition, string message)
@@ -235,12 +235,12 @@ namespace FenriNor.App
                 {
                     throw new InvalidOperationException(message);
                 }
-                Index14++;
+                PassedChecks++;
             }
 
             internal MainWindow OpenWindow(bool hidden = false)
             {
-                MainWindow window = new MainWindow(hidden, Name9, false);
+                MainWindow window = new MainWindow(hidden, IsolatedStore, false);
                 window.Closed += OnWindowClosed;
                 Windows.Add(window);
                 return window;
@@ -260,7 +260,7 @@ namespace FenriNor.App
         private sealed class ScenarioState
         {
             public MainWindow Window;
-            public DispatcherFrame StopFrame2;
+            public DispatcherFrame FirstStopFrame;
             public MainWindow Owner;
             public FrameworkElement Element;
             public MainWindow Host;
@@ -280,7 +280,7 @@ namespace FenriNor.App
             internal void StopFrame()
             {
                 // Clearing Continue ends the nested PushFrame loop that waits on this frame.
-                StopFrame2.Continue = false;
+                FirstStopFrame.Continue = false;
             }
 
             internal bool IsSelectedSlot(AutoSchedule schedule)
@@ -302,7 +302,7 @@ namespace FenriNor.App
             internal MenuItem FindMenuItem(string tag)
             {
                 MenuItemTagMatcher matcher = new MenuItemTagMatcher();
-                matcher.Tag2 = tag;
+                matcher.Tag = tag;
                 // Single throws unless exactly one item has the tag, and Cast throws if any menu
                 // item is not a MenuItem. A duplicate or missing tag fails loudly.
                 return Host.mainMenu.Items.Cast<MenuItem>().Single(matcher.HasTag);
@@ -329,11 +329,11 @@ namespace FenriNor.App
 
         private sealed class MenuItemTagMatcher
         {
-            public string Tag2;
+            public string Tag;
 
             internal bool HasTag(MenuItem item)
             {
-                return item.Tag as string == Tag2;
+                return item.Tag as string == Tag;
             }
         }
 
@@ -359,13 +359,13 @@ namespace FenriNor.App
 
         private sealed class ClientUpdateQuery
         {
-            public string Account9;
+            public string ClientRoot;
             public string Version;
             public Func<ClientUpdateState> Query;
 
             internal ClientUpdateState CompareVersions()
             {
-                return ClientUpdateCheck.Compare(Account9, Version);
+                return ClientUpdateCheck.Compare(ClientRoot, Version);
             }
         }
 
@@ -381,12 +381,12 @@ namespace FenriNor.App
 
         private sealed class ClientUpdateChecker
         {
-            public string Account10;
+            public string ClientRoot;
             public string Version;
 
             internal ClientUpdateState CompareClientVersion()
             {
-                return ClientUpdateCheck.Compare(Account10, Version);
+                return ClientUpdateCheck.Compare(ClientRoot, Version);
             }
         }
 
@@ -430,7 +430,7 @@ namespace FenriNor.App
 
         private sealed class TitleBarButtonFactory
         {
-            public Grid Grid4;
+            public Grid TitleBar;
             public MainWindow Owner;
 
             internal Button CreateTitleButton(string text, int column, RoutedEventHandler handler)
@@ -449,7 +449,7 @@ namespace FenriNor.App
                 // Without this, the window chrome takes the mouse input and a button in the
                 // caption area never gets a click.
                 WindowChrome.SetIsHitTestVisibleInChrome(button, true);
-                AddToGrid(Grid4, button, 0, column, 1, 1);
+                AddToGrid(TitleBar, button, 0, column, 1, 1);
                 Owner.titleButtons.Add(button);
                 return button;
             }
@@ -529,12 +529,12 @@ namespace FenriNor.App
 
         private sealed class PlayStepFilter
         {
-            public CharacterRow Row14;
+            public CharacterRow Row;
             public BridgeSession Context;
             public string Guid;
             public GameSnapshot Snapshot;
             public long Tick;
-            public BridgeAction Action4;
+            public BridgeAction Action;
 
             /// <summary>
             /// Finds the same character, by Guid, running in another process. The row being handled
@@ -542,7 +542,7 @@ namespace FenriNor.App
             /// </summary>
             internal bool IsSameGuidOtherPid(CharacterRow row)
             {
-                return row.Guid == Guid && row.Pid != Row14.Pid;
+                return row.Guid == Guid && row.Pid != Row.Pid;
             }
 
             internal PlayDecision ComputeNextStep()
@@ -552,7 +552,7 @@ namespace FenriNor.App
 
             internal bool MatchesActionId(BridgeObject item)
             {
-                return item.Id == (int)Action4.Primary;
+                return item.Id == (int)Action.Primary;
             }
         }
 
@@ -590,14 +590,14 @@ namespace FenriNor.App
 
         private sealed class ImageEntryRemover
         {
-            public (string, byte[], BitmapSource) Entry3;
+            public (string, byte[], BitmapSource) Entry;
             public MainWindow Owner;
 
             internal void OnRemoveClick(object sender, RoutedEventArgs e)
             {
                 // Tuple equality compares the byte array and the bitmap by reference, so only the
                 // same stored entry is removed. The thumbnails are then rebuilt to match the list.
-                Owner.attachedImages.Remove(Entry3);
+                Owner.attachedImages.Remove(Entry);
                 Owner.RebuildThumbnails();
             }
         }
@@ -605,13 +605,13 @@ namespace FenriNor.App
         private sealed class CharacterGuidMatcher
         {
             public CharacterContext2 Context;
-            public CharacterRow Row15;
+            public CharacterRow Row;
 
             internal bool IsMatchingCharacter(CharacterRow row)
             {
                 // Only rows with a loaded character count. The row's own process is excluded, so a
                 // character is never matched against itself.
-                return row.HasCharacter && row.Guid == Context.Guid && row.Pid != Row15.Pid;
+                return row.HasCharacter && row.Guid == Context.Guid && row.Pid != Row.Pid;
             }
         }
 
@@ -634,11 +634,11 @@ namespace FenriNor.App
         {
             public MainWindow Owner;
             public bool Flag;
-            public string Name10;
+            public string CommandName;
 
             internal Task StartCharacterTask(CharacterRow row)
             {
-                return Owner.HandleCharacterAsync(row, Flag, Name10);
+                return Owner.HandleCharacterAsync(row, Flag, CommandName);
             }
         }
 
@@ -646,11 +646,11 @@ namespace FenriNor.App
         {
             public string Path;
             public MainWindow Owner;
-            public string Account11;
+            public string Account;
 
             internal bool IsAccountCharacter(CharacterRow row)
             {
-                return row.Account == Account11 && row.HasCharacter;
+                return row.Account == Account && row.HasCharacter;
             }
 
             /// <summary>
@@ -711,30 +711,30 @@ namespace FenriNor.App
 
         private sealed class BeadMarkExcluder
         {
-            public int Index2;
-            public double X2;
-            public double Z2;
+            public int Instance;
+            public double X;
+            public double Z;
             public Func<BridgeItem, bool> Predicate;
 
             internal bool IsNotMarkedBead(BridgeItem item)
             {
-                return !EarthBeads.MarkedAt(item, Index2, X2, Z2);
+                return !EarthBeads.MarkedAt(item, Instance, X, Z);
             }
         }
 
         private sealed class BridgeItemContext
         {
-            public int Slot2;
+            public int Slot;
             public Func<BridgeItem, bool> Predicate;
 
             internal bool IsEarthBeadInSlot(BridgeItem item)
             {
-                return item.Slot == Slot2 && EarthBeads.Is(item);
+                return item.Slot == Slot && EarthBeads.Is(item);
             }
 
             internal bool IsInSlot(BridgeItem item)
             {
-                return item.Slot == Slot2;
+                return item.Slot == Slot;
             }
         }
 
@@ -776,7 +776,7 @@ namespace FenriNor.App
 
         private sealed class SquaredDistanceCalculator
         {
-            public CharacterRow Character2;
+            public CharacterRow Character;
 
             /// <summary>
             /// The squared distance in the X/Z plane is used without a square root, and Y is
@@ -785,14 +785,14 @@ namespace FenriNor.App
             /// </summary>
             internal double SquaredDistanceFromCharacter(BridgeObject item)
             {
-                return (item.X - Character2.Snapshot.X) * (item.X - Character2.Snapshot.X) + (item.Z - Character2.Snapshot.Z) * (item.Z - Character2.Snapshot.Z);
+                return (item.X - Character.Snapshot.X) * (item.X - Character.Snapshot.X) + (item.Z - Character.Snapshot.Z) * (item.Z - Character.Snapshot.Z);
             }
         }
 
         private sealed class MemoryMaintainTask
         {
             public MainWindow Owner;
-            public string Name4;
+            public string ClientRoot;
             public int[] Ids;
             public bool Flag;
 
@@ -800,7 +800,7 @@ namespace FenriNor.App
             {
                 // Uses the window's shutdown token, so maintenance that is still running is
                 // cancelled when the application shuts down.
-                return Owner.gameMemory.MaintainMemoryAsync(Name4, Ids, Flag, Owner.shutdownCts.Token);
+                return Owner.gameMemory.MaintainMemoryAsync(ClientRoot, Ids, Flag, Owner.shutdownCts.Token);
             }
         }
 
@@ -841,7 +841,7 @@ namespace FenriNor.App
 
         private sealed partial class ComboRowBuilder
         {
-            public Grid Grid2;
+            public Grid DialogGrid;
             public BagGemSource Sheet;
             public ComboBox ComboBox1;
             public ComboBox ComboBox2;
@@ -886,7 +886,7 @@ namespace FenriNor.App
                 pair.hintText = hintText;
                 cell.Children.Add(pair.hintText);
                 pair.selector.SelectionChanged += pair.OnSelectionChanged;
-                AddToGrid(Grid2, cell, row, column, columnSpan, 1).Margin = new Thickness(0d, 1d, 2d, 1d);
+                AddToGrid(DialogGrid, cell, row, column, columnSpan, 1).Margin = new Thickness(0d, 1d, 2d, 1d);
                 hintBlock = pair.hintText;
                 return pair.selector;
             }

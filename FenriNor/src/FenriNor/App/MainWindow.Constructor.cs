@@ -123,7 +123,7 @@ public partial class MainWindow : Window
         _update_message = LookupString78();
         _mission_catalogs = new Dictionary<string, MissionCatalog>();
         var workflows = new AppWorkflows();
-        workflows.Name5 = isolatedStore;
+        workflows.IsolatedStore = isolatedStore;
         workflows.Window = this;
         _secondary_store = secondaryInstance;
         InitializeComponent();
@@ -140,7 +140,7 @@ public partial class MainWindow : Window
         UpdateStatusText();
         // Store root, in order: the isolated store if given, else a temp folder in preview, else
         // null.
-        _store = new LocalStore(workflows.Name5 ?? (preview ? Path.Combine(Path.GetTempPath(), LookupString1104()) : null));
+        _store = new LocalStore(workflows.IsolatedStore ?? (preview ? Path.Combine(Path.GetTempPath(), LookupString1104()) : null));
         _settings = _store.LoadSettings();
         _game_credentials = new GameCredentials(_store.Root, true);
         // Forced on whatever the loaded settings say.
@@ -148,7 +148,7 @@ public partial class MainWindow : Window
         Modes.IsChecked = true; AutoInstall.IsChecked = true;
         AccountIdentity.Text = _settings.LastAccount; GamePath.Text = _settings.ClientRoot;
         // Data is persisted only when neither an isolated store nor preview is in use.
-        _persist = workflows.Name5 is null && !preview;
+        _persist = workflows.IsolatedStore is null && !preview;
         // The package is disposed at once, and only these two values are kept. A package that is
         // missing or does not verify leaves them empty; the client status then reports it.
         try

@@ -279,7 +279,7 @@ public partial class MainWindow : Window
             return cj.Pid;
         }
 
-        internal bool IsPositiveNumber2(int cj)
+        internal bool IsPositiveNumber(int cj)
         {
             return cj > 0;
         }
@@ -778,7 +778,7 @@ public partial class MainWindow : Window
             return choice.Id;
         }
 
-        internal bool IsCheckBoxChecked2(CheckBox cj)
+        internal bool IsCheckBoxChecked(CheckBox cj)
         {
             return cj.IsChecked.GetValueOrDefault();
         }
@@ -808,14 +808,14 @@ public partial class MainWindow : Window
 
     private sealed class AsyncModeHandler
     {
-        public string Mode3;
+        public string Mode;
 
         public MainWindow Window;
 
         internal async void OnModeClick(object cj, RoutedEventArgs ck)
         {
             // DL() maps to 2 and Dl() to 1; any other mode, including null, maps to 0.
-            await Window.RefreshRowAsync(Mode3 == Localization.MenuText.DL() ? 2 : (Mode3 == Localization.MenuText.Dl() ? 1 : 0));
+            await Window.RefreshRowAsync(Mode == Localization.MenuText.DL() ? 2 : (Mode == Localization.MenuText.Dl() ? 1 : 0));
         }
     }
 
@@ -840,7 +840,7 @@ public partial class MainWindow : Window
         }
     }
 
-    private sealed class NameFilter2
+    private sealed class SkillNameFilter
     {
         public string Filter;
 
@@ -853,7 +853,7 @@ public partial class MainWindow : Window
 
     private sealed class PartyMemberFilter
     {
-        public CharacterRow Row13;
+        public CharacterRow Row;
 
         public Func<BridgePartyMember, bool> OtherMemberPredicate;
 
@@ -861,12 +861,12 @@ public partial class MainWindow : Window
 
         internal bool IsOtherMember(BridgePartyMember cj)
         {
-            return cj.Guid != Row13.Guid;
+            return cj.Guid != Row.Guid;
         }
 
         internal bool IsOtherMemberAlt(BridgePartyMember cj)
         {
-            return cj.Guid != Row13.Guid;
+            return cj.Guid != Row.Guid;
         }
     }
 
@@ -907,7 +907,7 @@ public partial class MainWindow : Window
 
     private sealed class PendingEntry
     {
-        public string Account7;
+        public string Account;
 
         public string Guid;
 
@@ -916,7 +916,7 @@ public partial class MainWindow : Window
         internal bool MatchesReadyCharacter(CharacterRow cj)
         {
             // All three must hold: same account, same guid, and a ready snapshot.
-            return cj.Account == Account7 && cj.Guid == Guid && cj.Snapshot.Ready;
+            return cj.Account == Account && cj.Guid == Guid && cj.Snapshot.Ready;
         }
     }
 
@@ -960,7 +960,7 @@ public partial class MainWindow : Window
     {
         public int Pid;
 
-        public string Account8;
+        public string Account;
 
         public string Guid;
 
@@ -982,13 +982,13 @@ public partial class MainWindow : Window
         {
             // Same rule as PendingEntry.MatchesReadyCharacter: account, guid and readiness must
             // all match.
-            return cj.Account == Account8 && cj.Guid == Guid && cj.Snapshot.Ready;
+            return cj.Account == Account && cj.Guid == Guid && cj.Snapshot.Ready;
         }
     }
 
     private sealed class ContextMenuOpener
     {
-        public string Text2;
+        public string Text;
 
         public MenuItem Item;
 

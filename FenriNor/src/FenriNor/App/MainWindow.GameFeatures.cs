@@ -220,9 +220,9 @@ public partial class MainWindow
         /// <summary>One row per plan: its combos, then the button that sends it. The bag loads when the window opens.</summary>
         internal void Show()
         {
-            Grid2 = new Grid { Margin = new Thickness(8) };
-            Grid2.ColumnDefinitions.Add(new() { Width = new GridLength(230) });
-            Grid2.ColumnDefinitions.Add(new() { Width = new GridLength(230) });
+            DialogGrid = new Grid { Margin = new Thickness(8) };
+            DialogGrid.ColumnDefinitions.Add(new() { Width = new GridLength(230) });
+            DialogGrid.ColumnDefinitions.Add(new() { Width = new GridLength(230) });
             ComboBox1 = CreateComboBoxRow(StringTable.KK(), 0, 0, 1, out _);
             ComboBox2 = CreateComboBoxRow(StringTable.KK(), 0, 1, 1, out _);
             CarveGemCombo = CreateComboBoxRow(StringTable.vb(), 1, 0, 1, out _);
@@ -235,10 +235,10 @@ public partial class MainWindow
             RoutedEventHandler[] clicks = [OnApplyClick, OnAddClick, OnCarveClick, OnCombineClick, OnCarveCharmClick];
             string[] labels = [StringTable.KK(), StringTable.vb(), StringTable.va(), StringTable.vB(), StringTable.VY()];
             for (var row = 0; row < clicks.Length; row++)
-                Cell(Grid2, Owner.Button(labels[row], clicks[row]), row, 2);
+                Cell(DialogGrid, Owner.Button(labels[row], clicks[row]), row, 2);
             var window = new Window
             {
-                Owner = Owner, Content = Grid2, SizeToContent = SizeToContent.WidthAndHeight, ResizeMode = ResizeMode.NoResize,
+                Owner = Owner, Content = DialogGrid, SizeToContent = SizeToContent.WidthAndHeight, ResizeMode = ResizeMode.NoResize,
                 Title = (Owner.characterGrid.SelectedItem as CharacterRow)?.Name ?? StringTable.LookupString78(),
                 WindowStartupLocation = WindowStartupLocation.CenterOwner,
             };

@@ -104,7 +104,7 @@ public partial class MainWindow : Window
 
         internal BridgeAction[] BuildInlayPlan(BagGemSource vocab)
         {
-            var context = new CarveContext { bag2 = vocab };
+            var context = new CarveContext { bag = vocab };
             context.gem = (CarveGemCombo.SelectedItem as BagGemItem)?.Detail;
             BagGemItem? gem = CarveSourceCombo.SelectedItem as BagGemItem;
             if (context.gem is null || gem is null) { Owner.AppendLog(Localization.MenuText.Rf()); return null!; }

@@ -19,7 +19,7 @@ public partial class MainWindow
     {
         public MainWindow Window;
         /// <summary>The isolated store root, or null for the normal store.</summary>
-        public string? Name5;
+        public string? IsolatedStore;
     }
 
     private sealed partial class DelegateCache
@@ -227,11 +227,11 @@ public partial class MainWindow
 
     private sealed class CarveContext
     {
-        public BagGemSource bag2;
+        public BagGemSource bag;
         public BridgeBagGem? gem;
         /// <summary>A hole counts as empty when it holds no gem id.</summary>
         internal bool IsEmptySlot(int hole) => gem!.GemIds.ElementAtOrDefault(hole) <= 0;
-        internal BridgeItem? FindBagItem(int itemId) => bag2.Bridge.Items.FirstOrDefault(item => item.Id == itemId && item.Count > 0);
+        internal BridgeItem? FindBagItem(int itemId) => bag.Bridge.Items.FirstOrDefault(item => item.Id == itemId && item.Count > 0);
     }
 
     private sealed class AmkimCarveContext
@@ -262,8 +262,8 @@ public partial class MainWindow
     }
 
     private struct RowMatrixHolder { public MainWindow Window; public string[][] Matrix; }
-    private struct LineBuffer { public List<string> Names2; }
-    private struct PendingItems { public int Index13; public bool IsDirty; public List<object> Items; }
+    private struct LineBuffer { public List<string> Names; }
+    private struct PendingItems { public int CheckCount; public bool IsDirty; public List<object> Items; }
     private struct ElementHandle { public IntPtr Handle; public FrameworkElement Element; }
 
     /// <summary>PDH_FMT_COUNTERVALUE: the status, then the value at offset 8.</summary>

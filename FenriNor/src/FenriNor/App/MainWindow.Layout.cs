@@ -265,7 +265,7 @@ public partial class MainWindow
     /// <summary>Drag reorder for a grid: rows picked by their drag handle move as one block onto the row they are dropped on.</summary>
     void AttachRowSearch(DataGrid grid, Func<object, string?> key, Action<string[], string, bool> drop)
     {
-        var handler = new DataGridDragHandler { Grid3 = grid, KeySelector = item => key(item) ?? StringTable.aN(), Owner = this, DropCallback = drop };
+        var handler = new DataGridDragHandler { Grid = grid, KeySelector = item => key(item) ?? StringTable.aN(), Owner = this, DropCallback = drop };
         grid.AllowDrop = true;
         grid.PreviewMouseLeftButtonDown += handler.OnPreviewMouseDown;
         grid.PreviewMouseLeftButtonUp += handler.ResetDragOnMouseUp;
@@ -484,7 +484,7 @@ public partial class MainWindow
 
     /// <summary>The first field of the first pair whose second field is the row's character name, else none.</summary>
     static string ResolveRowSetting(CharacterRow row, ref RowMatrixHolder holder) =>
-        holder.Matrix.FirstOrDefault(new CharacterNameRowFilter { Character9 = row }.MatchesCharacterName) is { } pair ? DelegateCache.Instance.GetFirstField(pair) : StringTable.None();
+        holder.Matrix.FirstOrDefault(new CharacterNameRowFilter { Character = row }.MatchesCharacterName) is { } pair ? DelegateCache.Instance.GetFirstField(pair) : StringTable.None();
 
     /// <summary>The names of the last characters remembered for the selected row's account, else for the last account.</summary>
     void UpdateLastCharacterText()
@@ -538,8 +538,8 @@ public partial class MainWindow
     /// </summary>
     static void CheckHitPoint(Point point, int expected, string name, ref PendingItems report, ref ElementHandle layout, ref LineBuffer errors)
     {
-        report.Index13++;
+        report.CheckCount++;
         var screen = layout.Element.PointToScreen(point);
-        if ((int)SendMessage(layout.Handle, 0x84, 0, ((int)screen.Y << 16) | ((int)screen.X & 0xFFFF)) != expected) errors.Names2.Add(name);
+        if ((int)SendMessage(layout.Handle, 0x84, 0, ((int)screen.Y << 16) | ((int)screen.X & 0xFFFF)) != expected) errors.Names.Add(name);
     }
 }

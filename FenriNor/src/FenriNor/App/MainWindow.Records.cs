@@ -19,20 +19,20 @@ public partial class MainWindow
 
     sealed class CharacterContext2
     {
-        public string Token; public bool IsActive; public string Guid, Name7;
-        public int[] Scenes; public int Action2, Via; public double X3, Z3;
+        public string Token; public bool IsActive; public string Guid, Name;
+        public int[] Scenes; public int Action, Via; public double X, Z;
         public long StartTick, EndTick;
         public readonly ClientMissionExecutor Executor;
         public CharacterContext2(string guid, string name, int[] scenes, double x, double z, int action, int via)
         {
             Token = global::Resources.StringTable.LookupInitialString();
             Guid = guid;
-            Name7 = name;
+            Name = name;
             Scenes = scenes;
-            Action2 = action;
+            Action = action;
             Via = via;
-            X3 = x;
-            Z3 = z;
+            X = x;
+            Z = z;
             // TickCount64 is milliseconds since boot and does not wrap like TickCount; EndTick
             // stays 0 until set.
             StartTick = Environment.TickCount64;
@@ -73,7 +73,7 @@ public partial class MainWindow
 
     sealed class ClientSession
     {
-        public string Account6, Realm;
+        public string Account, Realm;
         public string SessionToken, RefreshToken;
         public DateTimeOffset LockedUntil;
         public LoginRetry Retry;
@@ -81,7 +81,7 @@ public partial class MainWindow
         public bool IsLocked;
         public ClientSession(string account, string realm)
         {
-            Account6 = account;
+            Account = account;
             Realm = realm;
             SessionToken = global::Resources.StringTable.LookupInitialString();
             RefreshToken = global::Resources.StringTable.LookupInitialString();

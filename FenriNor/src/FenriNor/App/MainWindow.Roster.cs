@@ -64,7 +64,7 @@ public partial class MainWindow : Window
             }
 
             foreach (var pid in pids)
-                GetOrAddRow(pid, clientSessions.TryGetValue(pid, out var clientSession) ? clientSession.Account6 : MenuText.Unknown());
+                GetOrAddRow(pid, clientSessions.TryGetValue(pid, out var clientSession) ? clientSession.Account : MenuText.Unknown());
 
             var characterGuids = authSessions.Values.Where(IsSessionUsable).SelectMany(session => session.Account.Characters).Select(info => info.Guid).ToHashSet();
             var readyAccounts = authSessions.Keys.Where(IsSessionReady).ToHashSet();

@@ -94,7 +94,7 @@ public partial class MainWindow
     /// </summary>
     public static object RunPreviewScenario()
     {
-        var context = new RunContext { Name9 = Path.Combine(Path.GetTempPath(), "FenriNor-scenario-" + System.Guid.NewGuid().ToString("N")), Windows = new List<MainWindow>() };
+        var context = new RunContext { IsolatedStore = Path.Combine(Path.GetTempPath(), "FenriNor-scenario-" + System.Guid.NewGuid().ToString("N")), Windows = new List<MainWindow>() };
         try
         {
             var state = new ScenarioState { Window = context.OpenWindow(true) };
@@ -127,7 +127,7 @@ public partial class MainWindow
             state.Owner.SaveSchedule();
             context.EnsureCondition(state.Owner._autoSchedule.Entries.Any(state.IsSelectedSlot), "schedule slot");
             // A second instance on the same store hosts the menu; every root is found by its tag.
-            state.Host = new MainWindow(true, context.Name9, true);
+            state.Host = new MainWindow(true, context.IsolatedStore, true);
             state.Host.Closed += context.TrackWindowClosed;
             context.Windows.Add(state.Host);
             state.Host.OnMainMenuLoaded(state.Host.mainMenu, new RoutedEventArgs());
@@ -137,20 +137,20 @@ public partial class MainWindow
             state.MeasureAndArrange();
             context.EnsureCondition(state.Element.ActualHeight > 0, "report layout");
             // Queued work (bindings, layout) runs in a nested frame before the windows close.
-            state.StopFrame2 = new DispatcherFrame();
+            state.FirstStopFrame = new DispatcherFrame();
             state.Window.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(state.StopFrame));
-            Dispatcher.PushFrame(state.StopFrame2);
+            Dispatcher.PushFrame(state.FirstStopFrame);
             foreach (var window in context.Windows) window.Close();
             // The Closed handlers run before the count is compared.
             state.SecondStopFrame = new DispatcherFrame();
             state.Window.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(state.StopSecondFrame));
             Dispatcher.PushFrame(state.SecondStopFrame);
             context.EnsureCondition(context.Count == context.Windows.Count, "windows closed");
-            return new { status = "passed", checks = context.Index14 };
+            return new { status = "passed", checks = context.PassedChecks };
         }
         finally
         {
-            try { if (Directory.Exists(context.Name9)) Directory.Delete(context.Name9, true); }
+            try { if (Directory.Exists(context.IsolatedStore)) Directory.Delete(context.IsolatedStore, true); }
             catch (Exception error) when (error is IOException or UnauthorizedAccessException) { }
         }
     }
@@ -226,7 +226,7 @@ public partial class MainWindow
     {
         titleBar = new Grid { Height = 30, Background = Brushes.White };
         titleBar.ColumnDefinitions.Add(new() { Width = new GridLength(1, GridUnitType.Star) });
-        var factory = new TitleBarButtonFactory { Grid4 = titleBar, Owner = this };
+        var factory = new TitleBarButtonFactory { TitleBar = titleBar, Owner = this };
         var title = new TextBlock { Margin = new Thickness(8, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
         title.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding(nameof(Title)) { Source = this });
         titleBar.Children.Add(title);

@@ -236,7 +236,7 @@ public partial class MainWindow
             Rows.Remove(row);
         }
 
-        var clients = clientSessions.Where(entry => entry.Value.Account6 == account).ToArray();
+        var clients = clientSessions.Where(entry => entry.Value.Account == account).ToArray();
         foreach (var client in clients)
         {
             await CloseClientAsync(client.Key, client.Value);

@@ -22,7 +22,7 @@ public partial class MainWindow
             {
                 return;
             }
-            if (Name5 == null)
+            if (IsolatedStore == null)
             {
                 Window.InitializeDevice();
                 Window.LoadAccounts();
@@ -142,7 +142,7 @@ public partial class MainWindow
 
         internal bool MatchesAccountAllowed(KeyValuePair<int, ClientSession> entry)
         {
-            return entry.Value.Account6 == AccountName && AllowedPids.Contains(entry.Key);
+            return entry.Value.Account == AccountName && AllowedPids.Contains(entry.Key);
         }
     }
 
@@ -190,7 +190,7 @@ public partial class MainWindow
 
         internal bool MatchesClientKey(KeyValuePair<int, ClientSession> entry)
         {
-            return entry.Value.Account6 == ClientKey;
+            return entry.Value.Account == ClientKey;
         }
     }
 
@@ -211,11 +211,11 @@ public partial class MainWindow
 
     private sealed class PetKeyFilter
     {
-        public string Key2;
+        public string Key;
 
         internal bool MatchesKey(PetChoice choice)
         {
-            return choice.Key == Key2;
+            return choice.Key == Key;
         }
     }
 
@@ -232,13 +232,13 @@ public partial class MainWindow
 
     private sealed class ChatArgDecoder
     {
-        public BridgeChatRow Row9;
+        public BridgeChatRow Row;
 
         internal string DecodeArg(int index)
         {
             try
             {
-                string[] args = Row9.Args;
+                string[] args = Row.Args;
                 // Missing args, an index past the end, or a FormatException or ArgumentException
                 // from decoding all give StringTable.aN(). Other exceptions propagate.
                 return args != null && args.Length > 0 && index < args.Length ? GameText.DecodeHex(args[index]) : StringTable.aN();
@@ -270,7 +270,7 @@ public partial class MainWindow
             // PendingItems and LineBuffer are passed by ref so that items and the dirty flag added
             // in each BuildReport call are kept here.
             PendingItems report = default;
-            report.Index13 = 0;
+            report.CheckCount = 0;
             report.IsDirty = false;
             report.Items = new List<object>();
             ElementHandle layout = default;
@@ -299,7 +299,7 @@ public partial class MainWindow
                 Window.Top += 30;
                 await Task.Delay(300);
                 BuildReport(StringTable.vG(), ref report, ref layout);
-                File.WriteAllText(OutputPath, JsonSerializer.Serialize(new StatusReport<string, int, List<object>, bool>(report.IsDirty ? StringTable.vH() : StringTable.vg(), report.Index13, report.Items, false)));
+                File.WriteAllText(OutputPath, JsonSerializer.Serialize(new StatusReport<string, int, List<object>, bool>(report.IsDirty ? StringTable.vH() : StringTable.vg(), report.CheckCount, report.Items, false)));
                 Window.Close();
                 // The exit code is 1 if any stage recorded failing points, otherwise 0.
                 Application.Current.Shutdown(report.IsDirty ? 1 : 0);
@@ -308,7 +308,7 @@ public partial class MainWindow
             {
                 // The error report keeps the stages gathered before the exception. A null
                 // rootPanel also ends up here.
-                File.WriteAllText(OutputPath, JsonSerializer.Serialize(new StatusErrorReport<string, string, int, List<object>>(StringTable.vH(), ex.ToString(), report.Index13, report.Items)));
+                File.WriteAllText(OutputPath, JsonSerializer.Serialize(new StatusErrorReport<string, string, int, List<object>>(StringTable.vH(), ex.ToString(), report.CheckCount, report.Items)));
                 Window.Close();
                 Application.Current.Shutdown(1);
             }
@@ -318,7 +318,7 @@ public partial class MainWindow
         {
             Window.UpdateLayout();
             LineBuffer errors;
-            errors.Names2 = new List<string>();
+            errors.Names = new List<string>();
             CheckHitPoint(new Point(15, 15), 2, StringTable.RO(), ref report, ref layout, ref errors);
             CheckHitPoint(new Point(100, 15), 2, StringTable.Ro(), ref report, ref layout, ref errors);
             // Probe points are in rootPanel coordinates. This one follows the right edge: at width
@@ -332,11 +332,11 @@ public partial class MainWindow
                 CheckHitPoint(button.TranslatePoint(new Point(button.ActualWidth / 2, button.ActualHeight / 2), layout.Element), 1, StringTable.RQ(), ref report, ref layout, ref errors);
             }
             CheckHitPoint(new Point(100, 45), 1, StringTable.Rq(), ref report, ref layout, ref errors);
-            if (errors.Names2.Count > 0)
+            if (errors.Names.Count > 0)
             {
                 report.IsDirty = true;
             }
-            report.Items.Add(new StageError<string, List<string>>(stage, errors.Names2));
+            report.Items.Add(new StageError<string, List<string>>(stage, errors.Names));
         }
     }
 
@@ -379,11 +379,11 @@ public partial class MainWindow
 
     private sealed class AccountItem
     {
-        public CharacterRow Row10;
+        public CharacterRow Row;
 
         internal bool MatchesGuid((string, string, string, bool) entry)
         {
-            return entry.Item2 == Row10.Guid;
+            return entry.Item2 == Row.Guid;
         }
     }
 
@@ -401,11 +401,11 @@ public partial class MainWindow
 
     private sealed class LearnedSkillFilter
     {
-        public int SkillId2;
+        public int SkillId;
 
         internal bool IsLearnedPlayerSkill(BridgeSkill skill)
         {
-            return skill.Id == SkillId2 && !skill.Pet && skill.Learned;
+            return skill.Id == SkillId && !skill.Pet && skill.Learned;
         }
     }
 
@@ -430,7 +430,7 @@ public partial class MainWindow
     {
         public Point? DragStart;
         public string[] DraggedKeys;
-        public DataGrid Grid3;
+        public DataGrid Grid;
         public Func<object, string> KeySelector;
         public MainWindow Owner;
         public Action<string[], string, bool> DropCallback;
@@ -449,7 +449,7 @@ public partial class MainWindow
             {
                 return;
             }
-            if (ItemsControl.ContainerFromElement(Grid3, source) is not DataGridRow row || KeySelector(row.Item) == StringTable.aN())
+            if (ItemsControl.ContainerFromElement(Grid, source) is not DataGridRow row || KeySelector(row.Item) == StringTable.aN())
             {
                 return;
             }
@@ -457,12 +457,12 @@ public partial class MainWindow
             // row. Pressing a selected row keeps a multi-row selection intact.
             if (!row.IsSelected)
             {
-                Grid3.UnselectAll();
-                Grid3.SelectedItem = row.Item;
+                Grid.UnselectAll();
+                Grid.SelectedItem = row.Item;
             }
-            DragStart = e.GetPosition(Grid3);
+            DragStart = e.GetPosition(Grid);
             // Keys equal to the default string are dropped and duplicates removed.
-            DraggedKeys = Grid3.SelectedItems.Cast<object>().Select(KeySelector).Where(DelegateCache.Instance.IsNotDefaultString).Distinct().ToArray();
+            DraggedKeys = Grid.SelectedItems.Cast<object>().Select(KeySelector).Where(DelegateCache.Instance.IsNotDefaultString).Distinct().ToArray();
             // Marked handled so the grid does not collapse a multi-row selection on press.
             e.Handled = true;
         }
@@ -507,19 +507,19 @@ public partial class MainWindow
             {
                 return;
             }
-            Point position = e.GetPosition(Grid3);
+            Point position = e.GetPosition(Grid);
             // The drag starts only once the pointer has moved past the system drag threshold on
             // either axis.
             if (Math.Abs(position.X - start.X) < SystemParameters.MinimumHorizontalDragDistance && Math.Abs(position.Y - start.Y) < SystemParameters.MinimumVerticalDragDistance)
             {
                 return;
             }
-            DragPayload payload = new DragPayload(Grid3, DraggedKeys);
+            DragPayload payload = new DragPayload(Grid, DraggedKeys);
             // State is cleared before DoDragDrop, which blocks until the drop. Mouse moves during
             // it must not start a second drag.
             DragStart = null;
             DraggedKeys = null;
-            DragDrop.DoDragDrop(Grid3, new DataObject(typeof(DragPayload), payload), DragDropEffects.Move);
+            DragDrop.DoDragDrop(Grid, new DataObject(typeof(DragPayload), payload), DragDropEffects.Move);
             e.Handled = true;
         }
 
@@ -527,7 +527,7 @@ public partial class MainWindow
         {
             // Only payloads that came from this same grid are accepted. Anything else keeps the
             // default effects.
-            if (e.Data.GetDataPresent(typeof(DragPayload)) && e.Data.GetData(typeof(DragPayload)) is DragPayload payload && ReferenceEquals(payload.Grid, Grid3))
+            if (e.Data.GetDataPresent(typeof(DragPayload)) && e.Data.GetData(typeof(DragPayload)) is DragPayload payload && ReferenceEquals(payload.Grid, Grid))
             {
                 e.Effects = DragDropEffects.Move;
                 e.Handled = true;

@@ -102,8 +102,8 @@ public partial class MainWindow
             // Each tile gets its own remover holding that tile's entry.
             var remover = new ImageEntryRemover();
             remover.Owner = this;
-            remover.Entry3 = images[i];
-            var tile = new Grid { Width = 80, Height = 84, ToolTip = remover.Entry3.Item1 };
+            remover.Entry = images[i];
+            var tile = new Grid { Width = 80, Height = 84, ToolTip = remover.Entry.Item1 };
             tile.Children.Add(new Border
             {
                 Width = 72,
@@ -113,7 +113,7 @@ public partial class MainWindow
                 BorderBrush = Brushes.Silver,
                 BorderThickness = new Thickness(1),
                 CornerRadius = new CornerRadius(6),
-                Child = new System.Windows.Controls.Image { Source = remover.Entry3.Item3, Stretch = Stretch.Uniform, Margin = new Thickness(2) }
+                Child = new System.Windows.Controls.Image { Source = remover.Entry.Item3, Stretch = Stretch.Uniform, Margin = new Thickness(2) }
             });
             var remove = new Button
             {
@@ -261,7 +261,7 @@ public partial class MainWindow
         foreach (var mode in new[] { MenuText.PkPeaceLabel(), MenuText.Dl(), MenuText.DL() })
         {
             var pkItem = new MenuItem { Header = mode };
-            pkItem.Click += new AsyncModeHandler { Mode3 = mode, Window = this }.OnModeClick;
+            pkItem.Click += new AsyncModeHandler { Mode = mode, Window = this }.OnModeClick;
             pkMenu.Items.Add(pkItem);
         }
         state.ContextMenu.Items.Add(pkMenu);
@@ -353,7 +353,7 @@ public partial class MainWindow
         foreach (BridgeChatRow chatRow in chat.Rows.Where(chatState.IsNewer).OrderBy(DelegateCache.Instance.ChatSequenceOf))
         {
             var decoder = new ChatArgDecoder();
-            decoder.Row9 = chatRow;
+            decoder.Row = chatRow;
             // Diagnostic counters are never reset here, so at most 40 raw chat lines and 80 tip
             // lines are logged per window lifetime.
             if (chatDiagnosticCount < 40)
@@ -432,7 +432,7 @@ public partial class MainWindow
             // de-duplicated in first-seen order.
             return (JsonSerializer.Deserialize<List<CharacterSummary>>(json) ?? new List<CharacterSummary>())
                 .Select(DelegateCache.Instance.ParseSlotIdOf)
-                .Where(DelegateCache.Instance.IsPositiveNumber2)
+                .Where(DelegateCache.Instance.IsPositiveNumber)
                 .Distinct()
                 .ToArray();
         }
