@@ -202,9 +202,9 @@ public partial class MainWindow
             return Entries.All(filter.HasDifferentId);
         }
 
-        internal async void OnLoaded(object cj, EventArgs ck)
+        internal async void OnDropDownOpened(object cj, EventArgs ck)
         {
-            // IsLoading stops a second Loaded event from starting an overlapping load, since this
+            // IsLoading stops a second DropDownOpened from starting an overlapping load, since this
             // async void handler returns at its first await.
             if (Owner.isPreview || IsLoading)
             {
@@ -313,7 +313,7 @@ public partial class MainWindow
         }
 
         internal void OnRemoveClicked(object cj, RoutedEventArgs ck) => RemoveSelected();
-        internal void OnSelectionCountChanged(object cj, RoutedEventArgs ck) => RemoveMenuItem.IsEnabled = EntryGrid.SelectedItems.Count > 0;
+        internal void OnMenuOpened(object cj, RoutedEventArgs ck) => RemoveMenuItem.IsEnabled = EntryGrid.SelectedItems.Count > 0;
         internal void OnPreviewMouseDown(object cj, System.Windows.Input.MouseButtonEventArgs ck)
         {
             // Clicks outside any row, such as on headers or empty space, fall through to the
@@ -456,7 +456,7 @@ public partial class MainWindow
 
         internal void OnRefreshClicked(object cj, RoutedEventArgs ck) => Owner.RefreshSettings();
 
-        internal void OnFilterClicked(object cj, RoutedEventArgs ck) => Owner.MarkSettingChanged(SettingKey);
+        internal void OnCheckBoxClicked(object cj, RoutedEventArgs ck) => Owner.MarkSettingChanged(SettingKey);
 
         internal void OnTextChanged(object cj, TextChangedEventArgs ck) => Owner.MarkSettingChanged(SettingKey);
 

@@ -394,7 +394,7 @@ public partial class MainWindow
     }
 
     /// <summary>Row menu, Load: starts the selected characters.</summary>
-    async void OnLoadedAsync(object sender, RoutedEventArgs e) =>
+    async void OnLoadClickedAsync(object sender, RoutedEventArgs e) =>
         await RunCharacterCommandAsync(RowsGrid.SelectedItems.OfType<CharacterRow>().ToArray(), true, MenuText.LoadLabel());
 
     /// <summary>Classic list: launches the selected accounts one after another, the set delay (seconds) apart.</summary>

@@ -454,7 +454,7 @@ namespace FenriNor.App
                 return button;
             }
 
-            internal void OnMaximizeClick(object sender, RoutedEventArgs e)
+            internal void OnMinimizeClick(object sender, RoutedEventArgs e)
             {
                 Owner.WindowState = WindowState.Minimized;
             }

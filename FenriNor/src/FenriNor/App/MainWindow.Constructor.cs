@@ -132,7 +132,7 @@ public partial class MainWindow : Window
         RowsView.Filter = FilterRow;
         DataContext = this;
         isPreview = preview;
-        Deactivated += workflows.OnWindowLoaded;
+        Deactivated += workflows.OnWindowDeactivated;
         Rows.CollectionChanged += OnRowsChanged;
         // Keeps the window within the work area. Example: an 860 px work area gives Height 836 and
         // MinHeight 700.

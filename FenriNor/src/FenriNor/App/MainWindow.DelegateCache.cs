@@ -815,7 +815,7 @@ public partial class MainWindow : Window
         internal async void OnModeClick(object cj, RoutedEventArgs ck)
         {
             // DL() maps to 2 and Dl() to 1; any other mode, including null, maps to 0.
-            await Window.RefreshRowAsync(Mode == Localization.MenuText.DL() ? 2 : (Mode == Localization.MenuText.Dl() ? 1 : 0));
+            await Window.SetPkModeAsync(Mode == Localization.MenuText.DL() ? 2 : (Mode == Localization.MenuText.Dl() ? 1 : 0));
         }
     }
 

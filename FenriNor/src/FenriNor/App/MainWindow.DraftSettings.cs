@@ -374,7 +374,7 @@ public partial class MainWindow : Window
 
         var launchControls = new StackPanel { Orientation = Orientation.Horizontal };
         autoStartupCheck = new() { Content = StringTable.AutoStartupLabel(), Margin = new(0, 5, 24, 5) };
-        autoStartupCheck.Click += ToggleAutoStartupUpdater;
+        autoStartupCheck.Click += ToggleAutoStartup;
         launchControls.Children.Add(autoStartupCheck);
         launchControls.Children.Add(new TextBlock { Text = StringTable.DelayLabel(), VerticalAlignment = VerticalAlignment.Center, Margin = new(0, 0, 8, 0) });
         // MaxLength limits the delay to two characters.

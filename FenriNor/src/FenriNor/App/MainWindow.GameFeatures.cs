@@ -316,7 +316,7 @@ public partial class MainWindow
 
     void RefreshQuickActions(MenuItem root) => RefreshMenuCheckState(root);
 
-    void DetachBackupGame(object sender, RoutedEventArgs e) => OpenSettingsWindow();
+    void OnOpenSettingsClick(object sender, RoutedEventArgs e) => OpenSettingsWindow();
 
     void OnTrimGameMemoryClick(object sender, RoutedEventArgs e)
     {
@@ -351,15 +351,15 @@ public partial class MainWindow
     void CopyMenuEntry(string group, string label) => c(label);
 
     /// <summary>The same choice as a label of the classic menu (LabelClickHandler).</summary>
-    void RandomBackupGame(string label)
+    void HandleLabelClick(string label)
     {
         if (label == StringTable.LookupString431()) OpenSettingsWindow(6);
         else c(label);
     }
 
-    async void OnActivatedAsync(object sender, RoutedEventArgs e) => await SetGameWindowsHiddenAsync(true, false);
+    async void OnShowGameWindowsAsync(object sender, RoutedEventArgs e) => await SetGameWindowsHiddenAsync(true, false);
 
-    async void OnStateChangedAsync(object sender, RoutedEventArgs e) => await SetGameWindowsHiddenAsync(true, true);
+    async void OnHideGameWindowsAsync(object sender, RoutedEventArgs e) => await SetGameWindowsHiddenAsync(true, true);
 
     /// <summary>The quick character actions of their menu, in its order; preview only logs the command.</summary>
     void RunMenuCommand(string label)
@@ -381,7 +381,7 @@ public partial class MainWindow
     }
 
     /// <summary>PK mode 0, 1 or 2 for the selected characters; switching back to 0 waits out the cooldown.</summary>
-    Task RefreshRowAsync(int mode) =>
+    Task SetPkModeAsync(int mode) =>
         RunQuickActionAsync((row, snapshot, rows) => new CooldownActionBuilder { SocialPk = mode, Window = this, PlayerName = row.Name }.BuildAction(row, snapshot, rows));
 
     /// <summary>

@@ -107,9 +107,9 @@ public partial class MainWindow
 
         internal void OnInputChanged(object sender, TextChangedEventArgs e) => Window.UpdateLoginButton();
 
-        internal void OnRefreshRequested(object sender, RoutedEventArgs e) => Window.UpdateLoginButton();
+        internal void OnPasswordChanged(object sender, RoutedEventArgs e) => Window.UpdateLoginButton();
 
-        internal void OnSelectionFill(object sender, RoutedEventArgs e) => Window.list.SelectAll();
+        internal void OnSelectAllClick(object sender, RoutedEventArgs e) => Window.list.SelectAll();
 
         /// <summary>A separator shows only between two visible items.</summary>
         internal void UpdateMenuSeparators(object sender, RoutedEventArgs e)
@@ -166,7 +166,7 @@ public partial class MainWindow
         internal void OnRowMenuOpening(object sender, ContextMenuEventArgs e) => Window.selectedRow = Window.RowsGrid.SelectedItem as CharacterRow;
         internal void OnSyncAllClick(object sender, RoutedEventArgs e) => Window.OnMenuCommand(MenuText.SyncAllLabel());
         internal void OnSyncSelectedClick(object sender, RoutedEventArgs e) => Window.OnMenuCommand(MenuText.SyncSelectedLabel());
-        internal void OnExpandClick(object sender, RoutedEventArgs e)
+        internal void OnExpandOpened(object sender, RoutedEventArgs e)
         {
             foreach (var item in ExpandMenuItem.Items.OfType<MenuItem>()) item.IsEnabled = Window.selectedRow is not null;
             Window.RefreshMenuCheckState(ExpandMenuItem);
@@ -178,13 +178,13 @@ public partial class MainWindow
             await Window.RestartSelectedClientsAsync();
         }
         /// <summary>Stop: the selected characters stop as the classic list's Stop does (preview only changes the row).</summary>
-        internal async void OnCheckAccountsClick(object sender, RoutedEventArgs e)
+        internal async void OnStopClick(object sender, RoutedEventArgs e)
         {
             Window.OnMenuCommand(MenuText.StopLabel());
             if (!Window.isPreview) await Window.RunCharacterCommandAsync(Window.RowsGrid.SelectedItems.OfType<CharacterRow>().ToArray(), false, MenuText.StopLabel());
         }
-        internal void OnSelectServerClick(object sender, RoutedEventArgs e) => Window.OnMenuCommand(MenuText.RemoveLabel());
-        internal void OnSelectionChanged(object sender, RoutedEventArgs e) => HeaderMenuItem.IsEnabled = Window.selectedRow is not null;
+        internal void OnRemoveClick(object sender, RoutedEventArgs e) => Window.OnMenuCommand(MenuText.RemoveLabel());
+        internal void OnMenuOpened(object sender, RoutedEventArgs e) => HeaderMenuItem.IsEnabled = Window.selectedRow is not null;
     }
 
     private sealed class MenuCommandState

@@ -263,7 +263,7 @@ public partial class MainWindow
     }
 
     /// <summary>Drag reorder for a grid: rows picked by their drag handle move as one block onto the row they are dropped on.</summary>
-    void AttachRowSearch(DataGrid grid, Func<object, string?> key, Action<string[], string, bool> drop)
+    void AttachRowDrag(DataGrid grid, Func<object, string?> key, Action<string[], string, bool> drop)
     {
         var handler = new DataGridDragHandler { Grid = grid, KeySelector = item => key(item) ?? StringTable.aN(), Owner = this, DropCallback = drop };
         grid.AllowDrop = true;
@@ -271,7 +271,7 @@ public partial class MainWindow
         grid.PreviewMouseLeftButtonUp += handler.ResetDragOnMouseUp;
         grid.MouseMove += handler.OnMouseMoveStartDrag;
         grid.MouseLeave += handler.ResetDragOnMouseLeave;
-        grid.LostMouseCapture += handler.ResetDragOnMouseMove;
+        grid.LostMouseCapture += handler.ResetDragOnLostMouseCapture;
         grid.LostKeyboardFocus += handler.ResetDragOnLostFocus;
         grid.QueryContinueDrag += handler.OnQueryContinueDrag;
         grid.DragOver += handler.OnDragOver;
@@ -494,7 +494,7 @@ public partial class MainWindow
     }
 
     /// <summary>The check box adds this program to, or removes it from, the user's Windows start-up programs.</summary>
-    void ToggleAutoStartupUpdater(object sender, RoutedEventArgs e)
+    void ToggleAutoStartup(object sender, RoutedEventArgs e)
     {
         if (isPreview || !OperatingSystem.IsWindows() || Environment.ProcessPath is not { } program) return;
         using var run = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run");

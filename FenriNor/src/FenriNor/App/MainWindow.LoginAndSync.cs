@@ -14,7 +14,7 @@ namespace FenriNor.App;
 
 public partial class MainWindow
 {
-    private async Task UpdateIdsAsync(IReadOnlyList<int> ids)
+    private async Task TrimGameMemoryAsync(IReadOnlyList<int> ids)
     {
         if (isPreview || isShuttingDown)
         {

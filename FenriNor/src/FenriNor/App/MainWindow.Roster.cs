@@ -183,8 +183,8 @@ public partial class MainWindow : Window
             RefreshGameTargets();
             RefreshRowStates();
             PollGameStateAsync();
-            await UpdateIdsAsync(pids);
-            // Checked again because closing may begin during UpdateIdsAsync.
+            await TrimGameMemoryAsync(pids);
+            // Checked again because closing may begin during TrimGameMemoryAsync.
             if (isClosing)
                 return;
             foreach (var character in Rows.ToArray())

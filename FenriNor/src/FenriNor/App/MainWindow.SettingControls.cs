@@ -127,7 +127,7 @@ partial class MainWindow
         panel.IsLoading = false;
 
         // Profiles load when the drop-down opens, not while the layout is being built.
-        panel.ProfileSelector.DropDownOpened += panel.OnLoaded;
+        panel.ProfileSelector.DropDownOpened += panel.OnDropDownOpened;
 
         panel.ProfileSelector.SelectionChanged += panel.OnSelectionChanged;
         panel.AddButton.Click += panel.OnAddClicked;
@@ -136,7 +136,7 @@ partial class MainWindow
         panel.RemoveMenuItem = new MenuItem { Header = StringTable.LookupString178() };
         panel.RemoveMenuItem.Click += panel.OnRemoveClicked;
         _ = scanMenu.Items.Add(panel.RemoveMenuItem);
-        scanMenu.Opened += panel.OnSelectionCountChanged;
+        scanMenu.Opened += panel.OnMenuOpened;
         panel.EntryGrid.ContextMenu = scanMenu;
         MenuPlacement.Attach(panel.EntryGrid, scanMenu);
         panel.EntryGrid.PreviewMouseRightButtonDown += panel.OnPreviewMouseDown;
@@ -324,7 +324,7 @@ partial class MainWindow
         // to the shared context.
         switch (ctrl)
         {
-            case CheckBox cb:                                 cb.Click += context.OnFilterClicked; break;
+            case CheckBox cb:                                 cb.Click += context.OnCheckBoxClicked; break;
             case TextBox txt:                                 txt.TextChanged += context.OnTextChanged;   break;
             case ComboBox combo:                               binding.Combo = combo; combo.SelectionChanged += binding.OnSettingChanged;  break;
             case Slider slider:                                 slider.ValueChanged += context.OnValueChanged; break;

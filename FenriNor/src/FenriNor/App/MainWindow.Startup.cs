@@ -27,7 +27,7 @@ public partial class MainWindow
         /// Deactivated: the hover timers reopen submenus under the pointer, so the menus are closed
         /// once the window loses the focus.
         /// </summary>
-        internal void OnWindowLoaded(object? sender, EventArgs e)
+        internal void OnWindowDeactivated(object? sender, EventArgs e)
         {
             foreach (var item in Window._menu.Items.OfType<MenuItem>())
             {
@@ -232,7 +232,7 @@ public partial class MainWindow
         titleBar.Children.Add(title);
         titleBar.MouseLeftButtonDown += factory.OnTitleBarMouseDown;
         // Add sizes the button columns as Auto; each button is 40 wide.
-        factory.CreateTitleButton("\u2013", 1, factory.OnMaximizeClick).Width = 40;
+        factory.CreateTitleButton("\u2013", 1, factory.OnMinimizeClick).Width = 40;
         factory.CreateTitleButton("\u2715", 2, factory.OnCloseClick).Width = 40;
         DockPanel.SetDock(titleBar, Dock.Top);
         rootPanel.Children.Insert(0, titleBar);

@@ -473,7 +473,7 @@ public partial class MainWindow
             DraggedKeys = null;
         }
 
-        internal void ResetDragOnMouseMove(object sender, MouseEventArgs e)
+        internal void ResetDragOnLostMouseCapture(object sender, MouseEventArgs e)
         {
             DragStart = null;
             DraggedKeys = null;

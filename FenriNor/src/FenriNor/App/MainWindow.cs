@@ -81,8 +81,8 @@ public partial class MainWindow
         // that matches none falls through to the generic command below.
         if (label.StartsWith(StringTable.LookupString490())) { OnSignInClicked(this, new RoutedEventArgs()); return; }
         if (label.StartsWith(StringTable.LookupString491())) { dataGridTaiKhoan.SelectAll(); return; }
-        if (label.StartsWith(StringTable.LookupString492())) { OnActivatedAsync(this, new RoutedEventArgs()); return; }
-        if (label.StartsWith(StringTable.LookupString493())) { OnStateChangedAsync(this, new RoutedEventArgs()); return; }
+        if (label.StartsWith(StringTable.LookupString492())) { OnShowGameWindowsAsync(this, new RoutedEventArgs()); return; }
+        if (label.StartsWith(StringTable.LookupString493())) { OnHideGameWindowsAsync(this, new RoutedEventArgs()); return; }
         // Tab index 4 is fixed and depends on the order of tabs in tabControl.
         if (label == StringTable.LookupString494()) { tabControl.SelectedIndex = 4; return; }
         RunMenuCommand(label);
@@ -186,7 +186,7 @@ public partial class MainWindow
         // row height with no margin.
         foreach (var control in new Control[] { handlers.SearchBox, accountInput, classicPasswordInput, launcherInput, loginButton }) { control.Height = 21; control.MinHeight = 0; control.Margin = new Thickness(0); control.VerticalAlignment = VerticalAlignment.Center; control.VerticalContentAlignment = VerticalAlignment.Center; }
         accountInput.TextChanged += handlers.OnInputChanged;
-        classicPasswordInput.PasswordChanged += handlers.OnRefreshRequested;
+        classicPasswordInput.PasswordChanged += handlers.OnPasswordChanged;
 
         // Called once the handlers are attached, so the button starts in the state that matches
         // the empty fields.
@@ -234,7 +234,7 @@ public partial class MainWindow
             }
             list.Columns.Add(new DataGridTextColumn { Header = header, Binding = new System.Windows.Data.Binding(binding), Width = width < 0 ? new DataGridLength(1, DataGridLengthUnitType.Star) : new DataGridLength(width), MinWidth = Math.Abs(width), ElementStyle = style, CanUserResize = false });
         }
-        AttachRowSearch(list, item => (item as AccountRow)?.Account, ApplyRowAction);
+        AttachRowDrag(list, item => (item as AccountRow)?.Account, ApplyRowAction);
         loginButton.ToolTip = StringTable.LookupString518();
         list.MouseDoubleClick += OnRowDoubleClickAsync;
 
@@ -242,7 +242,7 @@ public partial class MainWindow
         AddMenuItem(handlers.Menu, StringTable.LookupString519(), ExecuteSelectedAsync);
         AddMenuItem(handlers.Menu, StringTable.LookupString520(), OnBrowseClientClicked);
         AddMenuItem(handlers.Menu, StringTable.LookupString521(), OnStartClickAsync);
-        AddMenuItem(handlers.Menu, StringTable.LookupString522(), handlers.OnSelectionFill);
+        AddMenuItem(handlers.Menu, StringTable.LookupString522(), handlers.OnSelectAllClick);
         handlers.Menu.Items.Add(new Separator());
         AddMenuItem(handlers.Menu, StringTable.LookupString523(), OnStopClickAsync);
         list.ContextMenu = handlers.Menu;

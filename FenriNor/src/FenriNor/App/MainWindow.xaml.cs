@@ -198,7 +198,7 @@ public partial class MainWindow
         state.Window = this;
         state.ContextMenu = new ContextMenu();
         RowsGrid.ContextMenuOpening += state.OnRowMenuOpening;
-        AddMenuItem(state.ContextMenu, MenuText.LoadLabel(), OnLoadedAsync);
+        AddMenuItem(state.ContextMenu, MenuText.LoadLabel(), OnLoadClickedAsync);
         AddMenuItem(state.ContextMenu, MenuText.CloseLabel(), OnClosedAsync);
         state.ContextMenu.Items.Add(CreateSeparator());
         var syncAll = new MenuItem { Header = MenuText.SyncAllLabel(), ToolTip = MenuText.SyncAllTip() };
@@ -233,7 +233,7 @@ public partial class MainWindow
         AttachSubmenuTimers(serverMenu);
         state.ContextMenu.Items.Add(serverMenu);
         state.ExpandMenuItem = new MenuItem { Header = MenuText.LabelMenuKey() };
-        state.ExpandMenuItem.SubmenuOpened += state.OnExpandClick;
+        state.ExpandMenuItem.SubmenuOpened += state.OnExpandOpened;
         LabelItem[] labels = menuLabels[MenuText.LabelMenuKey()];
         for (var i = 0; i < labels.Length; i++)
         {
@@ -271,12 +271,12 @@ public partial class MainWindow
         state.ContextMenu.Items.Insert(0, state.HeaderMenuItem);
         state.ContextMenu.Items.Add(CreateSeparator());
         var stop = new MenuItem { Header = MenuText.StopLabel(), ToolTip = MenuText.StopTip() };
-        stop.Click += state.OnCheckAccountsClick;
+        stop.Click += state.OnStopClick;
         state.ContextMenu.Items.Add(stop);
         var remove = new MenuItem { Header = MenuText.RemoveLabel(), ToolTip = MenuText.RemoveTip() };
-        remove.Click += state.OnSelectServerClick;
+        remove.Click += state.OnRemoveClick;
         state.ContextMenu.Items.Add(remove);
-        state.ContextMenu.Opened += state.OnSelectionChanged;
+        state.ContextMenu.Opened += state.OnMenuOpened;
         return state.ContextMenu;
     }
 

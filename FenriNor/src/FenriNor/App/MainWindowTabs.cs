@@ -257,7 +257,7 @@ public partial class MainWindow
                     if (name == StringTable.LookupString124() && item.Label == StringTable.LookupString125())
                     {
                         leaf.ToolTip = StringTable.LookupString480();
-                        leaf.Click += DetachBackupGame;
+                        leaf.Click += OnOpenSettingsClick;
                     }
                     else if (name == StringTable.LookupString124())
                     {
@@ -276,7 +276,7 @@ public partial class MainWindow
                     else if (item.Children)
                     {
                         var backup = new MenuItem { Header = item.Label == StringTable.LookupString431() ? StringTable.LookupString484() : StringTable.LookupString483() };
-                        backup.Click += (_, _) => RandomBackupGame(item.Label); leaf.Items.Add(backup); AttachSubmenuTimers(leaf);
+                        backup.Click += (_, _) => HandleLabelClick(item.Label); leaf.Items.Add(backup); AttachSubmenuTimers(leaf);
                     }
                     else if (IsResetEntry(name, item.Label)) leaf.Click += (_, _) => ResetMenuEntry(name, item.Label);
                     else
