@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.Generic;
 
 namespace Bootstrap;
@@ -25,12 +24,3 @@ internal sealed record AccountAuthorization<T1, T2>(T1 Account, T2 Item2);
 internal sealed record StatusReport<T1, T2, T3, T4>(T1 Status, T2 Item2, T3 Stages, T4 Item4);
 internal sealed record StatusErrorReport<T1, T2, T3, T4>(T1 Status, T2 Error, T3 Item3, T4 Stages);
 internal sealed record StageError<T1, T2>(T1 Stage, T2 Errors);
-
-/// <summary>A read-only list of exactly one item.</summary>
-internal sealed class SingleItemList<T>(T item) : IReadOnlyList<T>
-{
-    public int Count => 1;
-    public T this[int index] => index == 0 ? item : throw new ArgumentOutOfRangeException(nameof(index));
-    public IEnumerator<T> GetEnumerator() { yield return item; }
-    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-}

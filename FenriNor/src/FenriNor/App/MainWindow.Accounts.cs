@@ -194,7 +194,7 @@ public partial class MainWindow
     AutoProfile GraphAndBuffDraft() => ReadProfileFromForm();
 
     /// <summary>A copy for the row's run session, with the row's targets; the saved profile stays as it is.</summary>
-    AutoProfile BridgeSessionFor(CharacterRow row, AutoProfile profile) => Targets(row, profile.Clone());
+    AutoProfile SessionProfileFor(CharacterRow row, AutoProfile profile) => WithArmedRadius(row, profile.Clone());
 
     /// <summary>Account and character, as the cloud revisions are keyed.</summary>
     string ProfileSyncKey(CharacterRow row) => row.Account + MenuText.LookupString417() + row.Guid;

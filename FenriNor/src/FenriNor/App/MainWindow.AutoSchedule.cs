@@ -143,9 +143,9 @@ public partial class MainWindow
                 Time = ScheduleTimeBox.Normalize(_autoScheduleTime.Text)
             };
             entry = entry with { Action = _autoScheduleAction.SelectedItem as string ?? string.Empty };
-            // Detached helper actions take the mode from the combo. Other actions take their first
+            // Actions that offer a mode take it from the combo. Other actions take their first
             // option that is not a none marker, or empty.
-            entry = entry with { Mode = IsDetachedHelperAction(entry.Action)
+            entry = entry with { Mode = ActionUsesMode(entry.Action)
                 ? _autoScheduleMode.SelectedItem as string ?? string.Empty
                 : _scheduleActionOptions.TryGetValue(entry.Action, out var modes)
                     ? modes.FirstOrDefault(IsNotNoneMarker) ?? string.Empty
@@ -219,23 +219,23 @@ public partial class MainWindow
         }
     }
 
-    private void DeleteLeader(string entryId)
+    private void DeleteEntry(string entryId)
     {
-        RemoveEntriesForLeaders(new Bootstrap.SingleItemList<string>(entryId));
+        RemoveEntries([entryId]);
     }
 
     private void DeleteSelectedRows()
     {
-        RemoveEntriesForLeaders(_autoScheduleGrid.SelectedItems.OfType<ScheduleRow>().Select(row => row.Entry.Id).ToArray());
+        RemoveEntries(_autoScheduleGrid.SelectedItems.OfType<ScheduleRow>().Select(row => row.Entry.Id).ToArray());
     }
 
     // A character whose list or toggle was set by hand stops its schedule: the entries of the teams
     // it leads (the team leader is a character name, as CharacterFilter.IsLeader matches it) go.
     private void RemoveEntriesForLeaders(IEnumerable<CharacterRow> rows) =>
-        RemoveEntriesForLeaders(_autoSchedule.Entries.Where(entry => _autoSchedule.Teams.Any(team => team.Id == entry.TeamId
+        RemoveEntries(_autoSchedule.Entries.Where(entry => _autoSchedule.Teams.Any(team => team.Id == entry.TeamId
             && rows.Any(row => row.HasCharacter && row.Name == team.Leader))).Select(entry => entry.Id).ToArray());
 
-    private void RemoveEntriesForLeaders(IEnumerable<string> entryIds)
+    private void RemoveEntries(IEnumerable<string> entryIds)
     {
         var excluded = entryIds.ToHashSet();
         // Ids are deduplicated. An empty set returns before any edit is cancelled.
@@ -281,8 +281,6 @@ public partial class MainWindow
 
     /// <summary>An action offers the mode box when it has more than one mode to choose from.</summary>
     private static bool ActionUsesMode(string action) => ActionModes.TryGetValue(action, out var modes) && modes.Count(mode => mode != "All") > 1;
-
-    private bool IsDetachedHelperAction(string action) => ActionUsesMode(action);
 
     /// <summary>"All" is the placeholder mode that is never offered (ScheduleRow.Modes).</summary>
     private bool IsNotPlaceholder(string mode) => DelegateCache.Instance.IsNotPlaceholderText(mode);
@@ -336,7 +334,7 @@ public partial class MainWindow
         var action = _autoScheduleAction.SelectedItem as string ?? string.Empty;
         _autoScheduleMode.ItemsSource = ActionModes.TryGetValue(action, out var modes) ? modes.Where(IsNotPlaceholder).ToArray() : [];
         _autoScheduleMode.SelectedIndex = _autoScheduleMode.Items.Count > 0 ? 0 : -1;
-        _autoScheduleMode.Visibility = IsDetachedHelperAction(action) ? Visibility.Visible : Visibility.Collapsed;
+        _autoScheduleMode.Visibility = ActionUsesMode(action) ? Visibility.Visible : Visibility.Collapsed;
     }
 
     private void AutoScheduleGridPreparingCellForEdit(object? sender, DataGridPreparingCellForEditEventArgs e)
@@ -382,7 +380,7 @@ public partial class MainWindow
         string.Join(StringTable.TeamKeySeparator(), window.Entry.TeamId, window.Entry.Id, window.Start.Ticks);
 
     /// <summary>Stores the run's progress in the book; a failed save ends the pass.</summary>
-    private bool ShouldStartRun(ScheduleRun run) => SaveScheduleBook(scheduleStore.WithRun(run), false);
+    private bool SaveRunProgress(ScheduleRun run) => SaveScheduleBook(scheduleStore.WithRun(run), false);
 
     /// <summary>The team's latest status; the card shows it for the selected team.</summary>
     private void StoreTeamStatus(ScheduleTeam team, string status)

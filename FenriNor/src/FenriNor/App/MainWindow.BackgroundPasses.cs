@@ -157,9 +157,9 @@ public partial class MainWindow : Window
                             Status = status
                         };
 
-                        // A false result from ShouldStartRun ends the whole pass, not just this
+                        // A false result from SaveRunProgress ends the whole pass, not just this
                         // team, so teams later in the array wait for the next call.
-                        if (!ShouldStartRun(run))
+                        if (!SaveRunProgress(run))
                         {
                             return;
                         }
@@ -234,7 +234,7 @@ public partial class MainWindow : Window
 
                     // Progress is saved only when the run differs from the stored one, so repeated
                     // waiting passes with no change write nothing.
-                    if (scheduleStore.Progress(candidates.Window) != run && !ShouldStartRun(run))
+                    if (scheduleStore.Progress(candidates.Window) != run && !SaveRunProgress(run))
                     {
                         return;
                     }
@@ -287,7 +287,7 @@ public partial class MainWindow : Window
 
                     // The pending receipt is stored before the start or stop call, so an
                     // interrupted pass still shows which member was being handled.
-                    if (!ShouldStartRun(run))
+                    if (!SaveRunProgress(run))
                     {
                         return;
                     }
@@ -315,7 +315,7 @@ public partial class MainWindow : Window
                         Status = updater.Succeeded ? StringTable.StartedPrefix() + updater.KeyFilter.Key.Item4 : StringTable.StartFailedPrefix() + updater.KeyFilter.Key.Item4 + StringTable.StartFailedSuffix()
                     };
 
-                    if (!ShouldStartRun(run))
+                    if (!SaveRunProgress(run))
                     {
                         return;
                     }
@@ -330,7 +330,7 @@ public partial class MainWindow : Window
                     Status = candidates.Window.Entry.Action + StringTable.ScheduleResultSeparator() + success + StringTable.LookupString417() + slots.Length + StringTable.ClosingParenthesis()
                 };
 
-                if (!ShouldStartRun(run))
+                if (!SaveRunProgress(run))
                 {
                     return;
                 }

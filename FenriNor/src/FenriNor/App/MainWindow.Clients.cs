@@ -115,7 +115,7 @@ public partial class MainWindow
     {
         UpdateStatusText();
         if (charactersGrid.SelectedItem is not CharacterRow { HasCharacter: true } row) return;
-        UpdateGather(row, force);
+        UpdateSelectionHeading(row, force);
         if (details) UpdateDetails(row);
     }
 
@@ -160,7 +160,7 @@ public partial class MainWindow
         try
         {
             if (!bridgeSessions.TryGetValue(row.Pid, out var session) || session.Guid != row.Guid || session.Profile is null)
-                bridgeSessions[row.Pid] = session = new(row.Guid, BridgeSessionFor(row, Db.LoadProfile(row.Account, row.Guid)));
+                bridgeSessions[row.Pid] = session = new(row.Guid, SessionProfileFor(row, Db.LoadProfile(row.Account, row.Guid)));
             if (!await EvaluateProfileAsync(row, session.Profile!))
             {
                 if (!row.AutoEnabled && autoPids.Contains(row.Pid)) await StopAutoAsync(row);
@@ -219,7 +219,7 @@ public partial class MainWindow
             ClearDependentData(row);
             return;
         }
-        UpdateGather(row, true);
+        UpdateSelectionHeading(row, true);
         RefreshCharacter(row, true);
         UpdateCommandStates();
     }
@@ -253,7 +253,7 @@ public partial class MainWindow
     }
 
     /// <summary>The settings page's heading names the selected character, its info line what it is doing.</summary>
-    void UpdateGather(CharacterRow? row, bool force)
+    void UpdateSelectionHeading(CharacterRow? row, bool force)
     {
         if (engineHeading is null || row is not { HasCharacter: true }) return;
         engineHeading.Text = row.Name;
@@ -498,7 +498,7 @@ public partial class MainWindow
             if (manual) AppendLog(row.Name + MenuText.rd());
             return;
         }
-        bridgeSessions[row.Pid] = new BridgeSession(row.Guid, BridgeSessionFor(row, Db.LoadProfile(row.Account, row.Guid)));
+        bridgeSessions[row.Pid] = new BridgeSession(row.Guid, SessionProfileFor(row, Db.LoadProfile(row.Account, row.Guid)));
         row.AutoEnabled = true;
         row.SchedulePaused = false;
         autoPids.Add(row.Pid);
@@ -545,7 +545,7 @@ public partial class MainWindow
     Task Act(CharacterRow row, string reply) => WaitForAckAsync(row, reply);
 
     /// <summary>A graphics change that needs a restart: the character's client is restarted.</summary>
-    async void ProcessRowAsync(CharacterRow row) => await RestartCharacterAsync(row);
+    async void RestartRowAsync(CharacterRow row) => await RestartCharacterAsync(row);
 
     /// <summary>
     /// The roster's security step for a row of a ready account: the launch permit of a client this
@@ -569,13 +569,13 @@ public partial class MainWindow
     }
 
     /// <summary>Carries each row's armed state into its run session once it changed.</summary>
-    void Persist()
+    void SyncArmedSessions()
     {
         foreach (var row in Rows.Where(row => armedTargets.ContainsKey(row) != armedInSession.Contains(row)).ToArray())
         {
             if (!armedInSession.Add(row)) armedInSession.Remove(row);
             if (!isPreview && bridgeSessions.TryGetValue(row.Pid, out var session) && session.Guid == row.Guid)
-                session.Profile = BridgeSessionFor(row, Db.LoadProfile(row.Account, row.Guid));
+                session.Profile = SessionProfileFor(row, Db.LoadProfile(row.Account, row.Guid));
         }
     }
 
@@ -583,7 +583,7 @@ public partial class MainWindow
     /// An armed row plays with the radius in force when it was armed; the copy is a new profile, so
     /// the controller centres the play area on the spot where the character stands.
     /// </summary>
-    AutoProfile Targets(CharacterRow row, AutoProfile profile)
+    AutoProfile WithArmedRadius(CharacterRow row, AutoProfile profile)
     {
         if (!armedTargets.TryGetValue(row, out var target)) return profile;
         var armed = profile.Clone();

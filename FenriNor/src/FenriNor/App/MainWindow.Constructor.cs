@@ -180,7 +180,7 @@ public partial class MainWindow : Window
     /// Only the selected row drives the dependent panels. A row without a character clears them
     /// instead of loading.
     /// </summary>
-    void OnRowPropertyChanged(object? sender, PropertyChangedEventArgs e) { UpdateStatusText(); if (sender is CharacterRow r && CharacterGrid.SelectedItem == r) { if (r.HasCharacter) { UpdateErrands(r); UpdateStore(r); UpdateGather(r, false); RefreshCharacter(r, false); } else ClearDependentData(r); } }
+    void OnRowPropertyChanged(object? sender, PropertyChangedEventArgs e) { UpdateStatusText(); if (sender is CharacterRow r && CharacterGrid.SelectedItem == r) { if (r.HasCharacter) { UpdateErrands(r); UpdateStore(r); UpdateSelectionHeading(r, false); RefreshCharacter(r, false); } else ClearDependentData(r); } }
     void UpdateStatusText()
     {
         // Guards calls that arrive before the named elements exist.

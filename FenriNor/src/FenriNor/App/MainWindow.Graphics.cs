@@ -70,8 +70,8 @@ public partial class MainWindow : Window
                     // Saving in quality mode also turns automatic play on for this row.
                     if (mode == StringTable.QualityMode()) selected.AutoEnabled = true;
                     if (_runSessions.TryGetValue(selected.Pid, out var session))
-                        session.Profile = BridgeSessionFor(selected, profile);
-                    else _runSessions[selected.Pid] = new(selected.Guid, BridgeSessionFor(selected, profile));
+                        session.Profile = SessionProfileFor(selected, profile);
+                    else _runSessions[selected.Pid] = new(selected.Guid, SessionProfileFor(selected, profile));
                 }
                 else AppendLog(selected.Name + StringTable.OfflineSaved());
             }
@@ -165,7 +165,7 @@ public partial class MainWindow : Window
                 }
                 // This runs after the gate is released, so the row processing it starts, which is
                 // not awaited, is not blocked by this loop.
-                if (restartRequired && !_shutdown && ConfirmDialog(item.Name)) ProcessRowAsync(item);
+                if (restartRequired && !_shutdown && ConfirmDialog(item.Name)) RestartRowAsync(item);
             }
         }
         catch (OperationCanceledException) { }

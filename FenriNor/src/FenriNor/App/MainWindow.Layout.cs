@@ -458,7 +458,7 @@ public partial class MainWindow
             try
             {
                 if (!_runSessions.TryGetValue(row.Pid, out var session)) continue;
-                session.Profile = BridgeSessionFor(row, ReferenceEquals(row, CharacterGrid.SelectedItem) ? ReadProfileFromForm() : _storage.LoadProfile(row.Account, row.Guid));
+                session.Profile = SessionProfileFor(row, ReferenceEquals(row, CharacterGrid.SelectedItem) ? ReadProfileFromForm() : _storage.LoadProfile(row.Account, row.Guid));
                 session.Controller.Choices = SavedChoices(row);
             }
             finally { row.OperationGate.Release(); }

@@ -145,7 +145,7 @@ public partial class MainWindow : System.Windows.Window
             if (!row.AutoEnabled || row.Snapshot.Scene != target.Scene || (bridge is not null && bridge.Instance != target.Instance))
             {
                 armedTargets.Remove(row);
-                Persist();
+                SyncArmedSessions();
                 AppendLog(row.Name + " arrived at Earth Archive.");
             }
         }
@@ -263,7 +263,7 @@ public partial class MainWindow : System.Windows.Window
                         armedTargets[row] = new PositionSnapshot(before.Scene, before.X, before.Z, step, bridge.Instance);
                         if (bridgeSessions.TryGetValue(row.Pid, out var line))
                         {
-                            line.Profile = Targets(row, Db.LoadProfile(row.Account, row.Guid));
+                            line.Profile = WithArmedRadius(row, Db.LoadProfile(row.Account, row.Guid));
                         }
                         AppendLog(row.Name + " Auto armed.");
                     }
@@ -277,7 +277,7 @@ public partial class MainWindow : System.Windows.Window
         finally
         {
             armToggle.IsEnabled = true;
-            Persist();
+            SyncArmedSessions();
         }
     }
 }
