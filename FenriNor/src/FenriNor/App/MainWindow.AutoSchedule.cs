@@ -15,7 +15,7 @@ namespace FenriNor.App;
 public partial class MainWindow
 {
     /// <summary>
-    /// Prefers the live text of the Members and Passwords boxes so unsaved edits count. Without
+    /// Prefers the live text of the Members and Pairs boxes so unsaved edits count. Without
     /// those boxes it falls back to the team's stored draft, or to an empty dictionary when
     /// isPreview is set, which gives every team no members.
     /// </summary>
@@ -23,13 +23,13 @@ public partial class MainWindow
     {
         if (controlsByKey.TryGetValue(MainControlKind.Members, out var membersControl)
             && membersControl is TextBox members
-            && controlsByKey.TryGetValue(MainControlKind.Passwords, out var pairsControl)
+            && controlsByKey.TryGetValue(MainControlKind.Pairs, out var pairsControl)
             && pairsControl is TextBox pairs)
         {
             return new Dictionary<string, string>
             {
                 [MainControlKind.Members] = members.Text,
-                [MainControlKind.Passwords] = pairs.Text
+                [MainControlKind.Pairs] = pairs.Text
             };
         }
         return !isPreview
@@ -48,7 +48,7 @@ public partial class MainWindow
         var draftMembers = draft.GetValueOrDefault(MainControlKind.Members, string.Empty)
             .Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
         if (!draftMembers.Contains(team.Leader)) { return []; }
-        var pairs = draft.GetValueOrDefault(MainControlKind.Passwords, string.Empty)
+        var pairs = draft.GetValueOrDefault(MainControlKind.Pairs, string.Empty)
             .Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
         return pairs
             .Select(line => line.Split('\t'))

@@ -369,7 +369,7 @@ public partial class MainWindow : Window
 
             // A ReadCount of zero or less shows as unknown rather than dividing by it; otherwise
             // the ratio is clamped, so 3 of 4 gives 75.
-            memoryUsageText = !QueryMemoryStatus(ref status) || status.ReadCount <= 0 ? StringTable.UnknownValue() : Math.Clamp(100.0 * status.WriteCount / status.ReadCount, 0, 100).ToString(StringTable.PercentFormat()) + StringTable.LookupString621();
+            memoryFreeText = !QueryMemoryStatus(ref status) || status.ReadCount <= 0 ? StringTable.UnknownValue() : Math.Clamp(100.0 * status.WriteCount / status.ReadCount, 0, 100).ToString(StringTable.PercentFormat()) + StringTable.LookupString621();
             var busyPercent = await Task.Run<double?>(ReadSensorValue);
             // Sampling may have been stopped during the await, so the title is not updated then;
             // the finally still releases the handles.

@@ -47,7 +47,7 @@ public partial class MainWindow : Window
         _skill_rows = new ObservableCollection<SkillRow>();
         _all_skill_rows = new List<SkillRow>();
         controlsByKey = new Dictionary<string, FrameworkElement>();
-        tooltipsByKey = new Dictionary<string, string>();
+        defaultsByKey = new Dictionary<string, string>();
         saveTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(350) };
         _option_boxes = new List<CheckBox>();
         _option_elements = new List<FrameworkElement>();
@@ -125,7 +125,7 @@ public partial class MainWindow : Window
         var workflows = new AppWorkflows();
         workflows.IsolatedStore = isolatedStore;
         workflows.Window = this;
-        _secondary_store = secondaryInstance;
+        _secondary_instance = secondaryInstance;
         InitializeComponent();
         SetupWindow();
         RowsView = CollectionViewSource.GetDefaultView(Rows);
@@ -213,7 +213,7 @@ public partial class MainWindow : Window
     /// entry when both exist for an account name (ordinal, case-sensitive). With no sessions left,
     /// the stored session is forgotten rather than saved empty.
     /// </summary>
-    void PersistState() { if (isPreview) return; _store.SaveSettings(_settings); if (_secondary_store) return; var sessions=_pending.Values.Concat(authSessions.Values).GroupBy(s=>s.Account.Name,StringComparer.Ordinal).Select(g=>g.First()).ToList(); if (sessions.Count>0) _store.SaveSessions(sessions); else _store.ForgetSession(); }
+    void PersistState() { if (isPreview) return; _store.SaveSettings(_settings); if (_secondary_instance) return; var sessions=_pending.Values.Concat(authSessions.Values).GroupBy(s=>s.Account.Name,StringComparer.Ordinal).Select(g=>g.First()).ToList(); if (sessions.Count>0) _store.SaveSessions(sessions); else _store.ForgetSession(); }
     bool HasLoginInput=>!string.IsNullOrWhiteSpace(AccountIdentity.Text) && !string.IsNullOrWhiteSpace(Password.Password);
     /// <summary>
     /// Disabled while a login, identity refresh or session load is in flight, so a second submit

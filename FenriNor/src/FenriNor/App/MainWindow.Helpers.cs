@@ -58,7 +58,7 @@ public partial class MainWindow
     private static class MainControlKind
     {
         public const string Members = "team.members";
-        public const string Passwords = "team.pairs";
+        public const string Pairs = "team.pairs";
     }
 
     /// <summary>Hosts a grid, rules its rows and optionally frames it.</summary>

@@ -31,7 +31,7 @@ public partial class MainWindow
         isDraftEnabled = true;
         var settingsPage = (Panel)targetTab.Content;
         settingsPage.Children.Add(CreateListEditor(Texts.ScheduleTeam, Texts.ScheduleTeamTip, MainControlKind.Members));
-        settingsPage.Children.Add(CreateListEditor(Texts.ScheduleTeam, Texts.ScheduleTeamTip, MainControlKind.Passwords));
+        settingsPage.Children.Add(CreateListEditor(Texts.ScheduleTeam, Texts.ScheduleTeamTip, MainControlKind.Pairs));
         settingsPage.Children.Add(BuildOptionsPanel());
         _jobsRail.Child = BuildLayout();
         previewHost.Content = BuildLayout2();
@@ -420,7 +420,7 @@ public partial class MainWindow
         try
         {
             foreach (var (key, control) in controlsByKey)
-                WriteControlValue(control, (IsAdvancedKey(key) ? shared : drafts).GetValueOrDefault(key, tooltipsByKey.GetValueOrDefault(key, string.Empty)));
+                WriteControlValue(control, (IsAdvancedKey(key) ? shared : drafts).GetValueOrDefault(key, defaultsByKey.GetValueOrDefault(key, string.Empty)));
         }
         finally { isApplyingDraft = applying; }
     }

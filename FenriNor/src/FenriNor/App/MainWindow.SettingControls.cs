@@ -229,7 +229,7 @@ partial class MainWindow
         if (key == StringTable.LookupString78()) return;
 
         controlsByKey[key] = ctrl;
-        tooltipsByKey[key] = current;
+        defaultsByKey[key] = current;
 
         // The first matching arm wins, and several keys share one description. Any key not listed
         // gets the fallback text.

@@ -19,7 +19,7 @@ public partial class MainWindow
     Grid? titleBar;
 
     /// <summary>The title's detail: free CPU and free memory, as RefreshUsage last sampled them.</summary>
-    string titleDetail => cpuFreeText + StringTable.TitleSeparator() + memoryUsageText;
+    string titleDetail => cpuFreeText + StringTable.TitleSeparator() + memoryFreeText;
 
     private sealed partial class AppWorkflows
     {
@@ -244,7 +244,7 @@ public partial class MainWindow
     {
         titleNotice = StringTable.None();
         announcedSect = StringTable.NoSect();
-        cpuFreeText = memoryUsageText = StringTable.UnknownValue();
+        cpuFreeText = memoryFreeText = StringTable.UnknownValue();
         sessionId = System.Guid.NewGuid();
         dialogOwner = this;
         chatList.ItemsSource = chatMessages;

@@ -42,7 +42,7 @@ public partial class MainWindow
     List<(string Name, byte[] Data, BitmapSource Preview)> _images;
     CharacterRow[] _visible_rows;
     string _last_status, draftFolder, draftFile, _selected_key, _login_password_sha, _client_status, _release_api_key, _update_text, vipRules, _advanced_rules, _client_version, _latest_version, _update_status, _update_message;
-    Dictionary<string, string> _setting_values, draftSettings, _saved_values, tooltipsByKey, _aliases, _status_by_key;
+    Dictionary<string, string> _setting_values, draftSettings, _saved_values, defaultsByKey, _aliases, _status_by_key;
     ObservableCollection<SkillRow> _skill_rows;
     List<SkillRow> _all_skill_rows;
     Dictionary<string, FrameworkElement> controlsByKey, _panels, _advanced_controls;
@@ -77,7 +77,7 @@ public partial class MainWindow
     SemaphoreSlim _refresh_lock, _save_lock;
     Dictionary<int, int> _pid_levels;
     Dictionary<string, MissionCatalog> _mission_catalogs;
-    bool _secondary_store, isPreview, _persist;
+    bool _secondary_instance, isPreview, _persist;
     LocalStore _store;
     LocalSettings _settings;
     GameCredentials _game_credentials;
@@ -198,7 +198,7 @@ public partial class MainWindow
     bool _logging_in => isLoggingIn;
     bool _loading_sessions { get => isRefreshingSessions; set => isRefreshingSessions = value; }
     byte[]? reportScreenshot;
-    string? reportDetail, reportNotice, liveRelease, _skillSignature, announcedSect, sessionTag, titleNotice, titleHeader, desktopVersion, memoryUsageText, cpuFreeText, skillIconPath;
+    string? reportDetail, reportNotice, liveRelease, _skillSignature, announcedSect, sessionTag, titleNotice, titleHeader, desktopVersion, memoryFreeText, cpuFreeText, skillIconPath;
     ClientUpdateState clientState;
     ComboBox _autoScheduleAction, _autoScheduleMode, _autoScheduleTeam;
     TextBlock _autoScheduleAttention, _autoScheduleEntryStatus, _autoScheduleRunStatus, engineHeading, selectionInfo;
