@@ -362,14 +362,14 @@ public partial class MainWindow : Window
 
         try
         {
-            var status = new CpuTimes
+            var status = new MemoryStatus
             {
-                LowFlags = (uint)Marshal.SizeOf<CpuTimes>()
+                Length = (uint)Marshal.SizeOf<MemoryStatus>()
             };
 
-            // A ReadCount of zero or less shows as unknown rather than dividing by it; otherwise
+            // A TotalPhysical of zero or less shows as unknown rather than dividing by it; otherwise
             // the ratio is clamped, so 3 of 4 gives 75.
-            memoryFreeText = !QueryMemoryStatus(ref status) || status.ReadCount <= 0 ? StringTable.UnknownValue() : Math.Clamp(100.0 * status.WriteCount / status.ReadCount, 0, 100).ToString(StringTable.PercentFormat()) + StringTable.LookupString621();
+            memoryFreeText = !GlobalMemoryStatusEx(ref status) || status.TotalPhysical <= 0 ? StringTable.UnknownValue() : Math.Clamp(100.0 * status.AvailablePhysical / status.TotalPhysical, 0, 100).ToString(StringTable.PercentFormat()) + StringTable.LookupString621();
             var busyPercent = await Task.Run<double?>(ReadSensorValue);
             // Sampling may have been stopped during the await, so the title is not updated then;
             // the finally still releases the handles.

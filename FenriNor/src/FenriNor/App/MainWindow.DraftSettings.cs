@@ -160,11 +160,11 @@ public partial class MainWindow : Window
             sensorPrimed = true;
             return null;
         }
-        // A nonzero return, a Bits value above 1 or a non-finite number all count as no reading.
-        if (PdhGetFormattedCounterValue(sensorCounter, 33280u, out uint _, out NumericUnion value) != 0
-            || value.Bits > 1u || !double.IsFinite(value.Real))
+        // A nonzero return, a CStatus value above 1 or a non-finite number all count as no reading.
+        if (PdhGetFormattedCounterValue(sensorCounter, 33280u, out uint _, out PdhFmtCounterValue value) != 0
+            || value.CStatus > 1u || !double.IsFinite(value.DoubleValue))
             return null;
-        return value.Real;
+        return value.DoubleValue;
     }
 
     void ReleaseHandles()

@@ -268,13 +268,13 @@ public partial class MainWindow
 
     /// <summary>PDH_FMT_COUNTERVALUE: the status, then the value at offset 8.</summary>
     [StructLayout(LayoutKind.Explicit)]
-    private struct NumericUnion { [FieldOffset(0)] public uint Bits; [FieldOffset(8)] public double Real; }
+    private struct PdhFmtCounterValue { [FieldOffset(0)] public uint CStatus; [FieldOffset(8)] public double DoubleValue; }
 
-    /// <summary>MEMORYSTATUSEX: ReadCount is the total and WriteCount the available physical memory.</summary>
+    /// <summary>MEMORYSTATUSEX, as GlobalMemoryStatusEx fills it.</summary>
     [StructLayout(LayoutKind.Sequential)]
-    private struct CpuTimes
+    private struct MemoryStatus
     {
-        public uint LowFlags, MemoryLoad;
-        public ulong ReadCount, WriteCount, TotalPageFile, AvailPageFile, TotalVirtual, AvailVirtual, AvailExtendedVirtual;
+        public uint Length, MemoryLoad;
+        public ulong TotalPhysical, AvailablePhysical, TotalPageFile, AvailPageFile, TotalVirtual, AvailVirtual, AvailExtendedVirtual;
     }
 }

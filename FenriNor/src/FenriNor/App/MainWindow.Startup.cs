@@ -377,8 +377,8 @@ public partial class MainWindow
     [DllImport("pdh.dll", CharSet = CharSet.Unicode)] static extern uint PdhOpenQuery(string? dataSource, nint userData, out nint query);
     [DllImport("pdh.dll", CharSet = CharSet.Unicode)] static extern uint PdhAddEnglishCounter(nint query, string path, nint userData, out nint counter);
     [DllImport("pdh.dll")] static extern uint PdhCollectQueryData(nint query);
-    [DllImport("pdh.dll")] static extern uint PdhGetFormattedCounterValue(nint counter, uint format, out uint type, out NumericUnion value);
+    [DllImport("pdh.dll")] static extern uint PdhGetFormattedCounterValue(nint counter, uint format, out uint type, out PdhFmtCounterValue value);
     [DllImport("pdh.dll")] static extern uint PdhCloseQuery(nint query);
-    /// <summary>kernel32 GlobalMemoryStatusEx; CpuTimes is its MEMORYSTATUSEX.</summary>
-    [DllImport("kernel32.dll", EntryPoint = "GlobalMemoryStatusEx")] static extern bool QueryMemoryStatus(ref CpuTimes status);
+    /// <summary>kernel32 GlobalMemoryStatusEx; MemoryStatus is its MEMORYSTATUSEX.</summary>
+    [DllImport("kernel32.dll")] static extern bool GlobalMemoryStatusEx(ref MemoryStatus status);
 }
