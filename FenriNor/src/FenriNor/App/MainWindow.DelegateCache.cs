@@ -311,9 +311,9 @@ public partial class MainWindow : Window
 
         internal bool HasOpenHoles(BridgeBagGem cj)
         {
-            // True only when Holes is positive and MainWindow.A(cj) is below it; Holes 3 with A 3
-            // gives false.
-            return cj.Holes > 0 && MainWindow.A(cj) < cj.Holes;
+            // True only when Holes is positive and MainWindow.CountFilledHoles(cj) is below it; Holes
+            // 3 with 3 filled gives false.
+            return cj.Holes > 0 && MainWindow.CountFilledHoles(cj) < cj.Holes;
         }
 
         internal bool IsGem(BridgeBagGem cj)
@@ -323,7 +323,7 @@ public partial class MainWindow : Window
 
         internal bool HasSocketedGems(BridgeBagGem cj)
         {
-            return MainWindow.A(cj) > 0;
+            return MainWindow.CountFilledHoles(cj) > 0;
         }
 
         /// <summary>
@@ -517,13 +517,13 @@ public partial class MainWindow : Window
 
         internal (BridgeAction[], string) BuildDefaultActions(CharacterRow cj, GameSnapshot ck, CharacterRow[] cl)
         {
-            return MainWindow.A(ck, 248, Localization.MenuText.BG());
+            return MainWindow.SelfCastActions(ck, SkillPresentation.StealthSkill, Localization.MenuText.BG());
         }
 
         internal (BridgeAction[], string) BuildRideActions(CharacterRow cj, GameSnapshot ck, CharacterRow[] cl)
         {
             // Two actions are returned only when Mount is 0 or more and Ride gives a positive
-            // value; otherwise the single-action fallback built by MainWindow.A is used.
+            // value; otherwise the single-action fallback built by MainWindow.SelfCastActions is used.
             if (ck.Bridge.Mount >= 0)
             {
                 int cm = SkillPresentation.Ride(ck.Bridge);
@@ -531,12 +531,12 @@ public partial class MainWindow : Window
                 {
                     return (new BridgeAction[2]
                     {
-                        MainWindow.A(cm, ck),
-                        MainWindow.A(22, ck)
+                        MainWindow.SelfCast(cm, ck),
+                        MainWindow.SelfCast(22, ck)
                     }, Localization.MenuText.qo());
                 }
             }
-            return MainWindow.A(ck, 22, Localization.MenuText.qO());
+            return MainWindow.SelfCastActions(ck, 22, Localization.MenuText.qO());
         }
 
         internal (BridgeAction[], string) BuildDismountActions(CharacterRow cj, GameSnapshot ck, CharacterRow[] cl)
@@ -548,11 +548,11 @@ public partial class MainWindow : Window
                 int cm = SkillPresentation.Ride(ck.Bridge);
                 if (cm <= 0)
                 {
-                    return MainWindow.R(Localization.MenuText.qP());
+                    return MainWindow.NoActions(Localization.MenuText.qP());
                 }
-                return MainWindow.A(MainWindow.A(cm, ck), Localization.MenuText.qp());
+                return MainWindow.Actions(MainWindow.SelfCast(cm, ck), Localization.MenuText.qp());
             }
-            return MainWindow.R(Localization.MenuText.qQ());
+            return MainWindow.NoActions(Localization.MenuText.qQ());
         }
 
         internal (BridgeAction[], string) BuildMountActions(CharacterRow cj, GameSnapshot ck, CharacterRow[] cl)
@@ -564,21 +564,21 @@ public partial class MainWindow : Window
                 int cm = SkillPresentation.Ride(ck.Bridge);
                 if (cm <= 0)
                 {
-                    return MainWindow.R(Localization.MenuText.qP());
+                    return MainWindow.NoActions(Localization.MenuText.qP());
                 }
-                return MainWindow.A(MainWindow.A(cm, ck), Localization.MenuText.qq());
+                return MainWindow.Actions(MainWindow.SelfCast(cm, ck), Localization.MenuText.qq());
             }
-            return MainWindow.R(Localization.MenuText.qR());
+            return MainWindow.NoActions(Localization.MenuText.qR());
         }
 
         internal (BridgeAction[], string) BuildNamedActions(CharacterRow cj, GameSnapshot ck, CharacterRow[] cl)
         {
-            string[] cm = MainWindow.A(cj, cl);
+            string[] cm = MainWindow.OtherNameHexes(cj, cl);
             // Both null and empty name lists end in the qr() result instead of an empty action
             // array.
             if (cm == null || cm.Length <= 0)
             {
-                return MainWindow.R(Localization.MenuText.qr());
+                return MainWindow.NoActions(Localization.MenuText.qr());
             }
             // The status text embeds the action count. For example, three names give qS() + "3" +
             // qs().
@@ -593,10 +593,10 @@ public partial class MainWindow : Window
 
         internal (BridgeAction[], string) BuildCommandActions(CharacterRow cj, GameSnapshot ck, CharacterRow[] cl)
         {
-            string[] cm = MainWindow.A(cj, cl);
+            string[] cm = MainWindow.OtherNameHexes(cj, cl);
             if (cm == null || cm.Length <= 0)
             {
-                return MainWindow.R(Localization.MenuText.qT());
+                return MainWindow.NoActions(Localization.MenuText.qT());
             }
             return (cm.Select(CachedMakeBridgeActionFromName ?? (CachedMakeBridgeActionFromName = new Func<string, BridgeAction>(Instance.CreateActionTwo))).ToArray(), Localization.MenuText.qt() + cm.Length.ToString() + Localization.MenuText.qs());
         }
@@ -802,7 +802,7 @@ public partial class MainWindow : Window
 
         internal void OnTargetClick(object cj, RoutedEventArgs ck)
         {
-            Window.c(Target);
+            Window.CopyText(Target);
         }
     }
 
@@ -935,24 +935,24 @@ public partial class MainWindow : Window
 
         internal void OnRemoveClick(object cj, RoutedEventArgs ck)
         {
-            Context.Owner.I(Guid);
+            Context.Owner.ForgetCharacters(Guid);
         }
 
         internal void OnSwitchClick(object cj, RoutedEventArgs ck)
         {
-            Context.Owner.C(Context.AccountName, Guid);
+            Context.Owner.SelectCharacter(Context.AccountName, Guid);
         }
 
         internal void OnResetClick(object cj, RoutedEventArgs ck)
         {
-            Context.Owner.C(Guid, Localization.MenuText.aN());
+            Context.Owner.SelectCharacter(Guid, Localization.MenuText.aN());
         }
 
         internal void OnCopyClick(object cj, RoutedEventArgs ck)
         {
             // The copied text is the account name, then the LookupString635() separator, then the
             // guid.
-            Context.Owner.c(string.Concat(Context.AccountName, Localization.MenuText.LookupString635(), Guid));
+            Context.Owner.CopyText(string.Concat(Context.AccountName, Localization.MenuText.LookupString635(), Guid));
         }
     }
 
@@ -1020,13 +1020,13 @@ public partial class MainWindow : Window
         internal void OnLabelClick(object cj, RoutedEventArgs ck)
         {
             // A label equal to LookupString431() opens the settings window with 6 instead of going
-            // to c; the return stops both from running.
+            // to CopyText; the return stops both from running.
             if (Source.Label == Localization.MenuText.LookupString431())
             {
                 Opener.Owner.OpenSettingsWindow(6);
                 return;
             }
-            Opener.Owner.c(Source.Label);
+            Opener.Owner.CopyText(Source.Label);
         }
     }
 }

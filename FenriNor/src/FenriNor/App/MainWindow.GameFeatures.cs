@@ -185,8 +185,6 @@ public partial class MainWindow
     /// <summary>Holes 1 to Holes (at most four) that hold a gem.</summary>
     static int CountFilledHoles(BridgeBagGem gem) => (gem.GemIds ?? []).Take(Math.Clamp(gem.Holes, 0, 4)).Count(id => id > 0);
 
-    static int A(BridgeBagGem gem) => CountFilledHoles(gem);
-
     void OnGemDialogClicked(object sender, RoutedEventArgs e) => new ComboRowBuilder { Owner = this }.Show();
 
     /// <summary>
@@ -348,13 +346,13 @@ public partial class MainWindow
         MarkSettingChanged(label);
     }
 
-    void CopyMenuEntry(string group, string label) => c(label);
+    void CopyMenuEntry(string group, string label) => CopyText(label);
 
     /// <summary>The same choice as a label of the classic menu (LabelClickHandler).</summary>
     void HandleLabelClick(string label)
     {
         if (label == StringTable.LookupString431()) OpenSettingsWindow(6);
-        else c(label);
+        else CopyText(label);
     }
 
     async void OnShowGameWindowsAsync(object sender, RoutedEventArgs e) => await SetGameWindowsHiddenAsync(true, false);
@@ -405,30 +403,30 @@ public partial class MainWindow
     }
 
     /// <summary>Copies a text (a label, a target, an account and guid) to the clipboard.</summary>
-    void c(string value) => Clipboard.SetText(value);
+    void CopyText(string value) => Clipboard.SetText(value);
 
     /// <summary>Selects the row of this account and character; no match clears the selection.</summary>
-    void C(string account, string guid) =>
+    void SelectCharacter(string account, string guid) =>
         characterGrid.SelectedItem = Rows.FirstOrDefault(row => row.Account == account && row.Guid == guid);
 
-    void I(string guid)
+    void ForgetCharacters(string guid)
     {
         foreach (var row in Rows.Where(row => row.Guid == guid).ToArray()) ForgetCharacter(row);
     }
 
     // Action builders of the quick actions.
 
-    static (BridgeAction[], string) A(GameSnapshot snapshot, int skill, string text) => ([A(skill, snapshot)], text);
+    static (BridgeAction[], string) SelfCastActions(GameSnapshot snapshot, int skill, string text) => ([SelfCast(skill, snapshot)], text);
 
     /// <summary>A cast of the skill on the character itself.</summary>
-    static BridgeAction A(int skill, GameSnapshot snapshot) => new(BridgeOperation.Cast, skill, snapshot.Bridge?.Self ?? 0);
+    static BridgeAction SelfCast(int skill, GameSnapshot snapshot) => new(BridgeOperation.Cast, skill, snapshot.Bridge?.Self ?? 0);
 
-    static (BridgeAction[], string) A(BridgeAction action, string text) => ([action], text);
+    static (BridgeAction[], string) Actions(BridgeAction action, string text) => ([action], text);
 
-    static (BridgeAction[], string) R(string text) => ([], text);
+    static (BridgeAction[], string) NoActions(string text) => ([], text);
 
     /// <summary>The lower-case hex names of the other characters, for the party requests.</summary>
-    static string[] A(CharacterRow row, CharacterRow[] rows) =>
+    static string[] OtherNameHexes(CharacterRow row, CharacterRow[] rows) =>
         rows.Where(other => other.HasCharacter && other.Guid != row.Guid && !string.IsNullOrEmpty(other.Snapshot.RawNameHex))
             .Select(DelegateCache.Instance.GetRawNameHex).Distinct().ToArray();
 }

@@ -365,15 +365,15 @@ public partial class MainWindow
                 // The character is already in the requested mode, so its timestamp is dropped and
                 // no action is sent.
                 Window.pkChangedAt.Remove(row.Pid);
-                return R(string.Concat(StringTable.RR(), PlayerName, StringTable.BX()));
+                return NoActions(string.Concat(StringTable.RR(), PlayerName, StringTable.BX()));
             }
             // The cooldown blocks only a switch to mode 0. 660000 ms is 11 minutes. The minutes
             // shown are truncated, so 125000 ms elapsed shows 2.
             if (SocialPk == 0 && Window.pkChangedAt.TryGetValue(row.Pid, out long changedAt) && Environment.TickCount64 - changedAt < 660000L)
             {
-                return R(string.Concat(StringTable.Rr(), ((Environment.TickCount64 - changedAt) / 60000L).ToString(), StringTable.RS()));
+                return NoActions(string.Concat(StringTable.Rr(), ((Environment.TickCount64 - changedAt) / 60000L).ToString(), StringTable.RS()));
             }
-            return A(new BridgeAction(BridgeOperation.SetPkMode, SocialPk, 0L, 0L, 0L, StringTable.Db()), string.Concat(StringTable.Rs(), PlayerName, StringTable.BX()));
+            return Actions(new BridgeAction(BridgeOperation.SetPkMode, SocialPk, 0L, 0L, 0L, StringTable.Db()), string.Concat(StringTable.Rs(), PlayerName, StringTable.BX()));
         }
     }
 
