@@ -843,21 +843,21 @@ namespace FenriNor.App
         {
             public Grid DialogGrid;
             public BagGemSource Sheet;
-            public ComboBox ComboBox1;
-            public ComboBox ComboBox2;
-            public ComboBox CarveGemCombo;
-            public ComboBox CarveSourceCombo;
-            public ComboBox ComboBox5;
+            public ComboBox DrillGemCombo;
+            public ComboBox DrillToolCombo;
+            public ComboBox InlayTargetCombo;
+            public ComboBox InlayGemCombo;
+            public ComboBox RemovalGemCombo;
             public ComboBox CarveTargetCombo;
             public ComboBox CombineGemCombo;
-            public ComboBox ComboBox8;
+            public ComboBox RemovalHoleCombo;
             public MainWindow Owner;
             public bool IsUpdating;
             public EventHandler SelectionChangedHandler;
-            public Func<BagGemSource, BridgeAction[]> ActionsFor1;
-            public Func<BagGemSource, BridgeAction[]> ActionsFor2;
-            public Func<BagGemSource, BridgeAction[]> ActionsFor3;
-            public Func<BagGemSource, BridgeAction[]> ActionsFor4;
+            public Func<BagGemSource, BridgeAction[]> DrillPlan;
+            public Func<BagGemSource, BridgeAction[]> InlayPlan;
+            public Func<BagGemSource, BridgeAction[]> CarvePlan;
+            public Func<BagGemSource, BridgeAction[]> CombinePlan;
 
             internal ComboBox CreateComboBoxRow(string hint, int row, int column, int columnSpan, out TextBlock hintBlock)
             {

@@ -221,15 +221,15 @@ public partial class MainWindow
             DialogGrid = new Grid { Margin = new Thickness(8) };
             DialogGrid.ColumnDefinitions.Add(new() { Width = new GridLength(230) });
             DialogGrid.ColumnDefinitions.Add(new() { Width = new GridLength(230) });
-            ComboBox1 = CreateComboBoxRow(StringTable.KK(), 0, 0, 1, out _);
-            ComboBox2 = CreateComboBoxRow(StringTable.KK(), 0, 1, 1, out _);
-            CarveGemCombo = CreateComboBoxRow(StringTable.vb(), 1, 0, 1, out _);
-            CarveSourceCombo = CreateComboBoxRow(StringTable.vb(), 1, 1, 1, out _);
+            DrillGemCombo = CreateComboBoxRow(StringTable.KK(), 0, 0, 1, out _);
+            DrillToolCombo = CreateComboBoxRow(StringTable.KK(), 0, 1, 1, out _);
+            InlayTargetCombo = CreateComboBoxRow(StringTable.vb(), 1, 0, 1, out _);
+            InlayGemCombo = CreateComboBoxRow(StringTable.vb(), 1, 1, 1, out _);
             CarveTargetCombo = CreateComboBoxRow(StringTable.va(), 2, 0, 2, out _);
             CombineGemCombo = CreateComboBoxRow(StringTable.vB(), 3, 0, 2, out _);
-            ComboBox5 = CreateComboBoxRow(StringTable.VY(), 4, 0, 1, out _);
-            ComboBox8 = CreateComboBoxRow(StringTable.KL(), 4, 1, 1, out _);
-            ComboBox5.SelectionChanged += OnGemSelectionChanged;
+            RemovalGemCombo = CreateComboBoxRow(StringTable.VY(), 4, 0, 1, out _);
+            RemovalHoleCombo = CreateComboBoxRow(StringTable.KL(), 4, 1, 1, out _);
+            RemovalGemCombo.SelectionChanged += OnGemSelectionChanged;
             RoutedEventHandler[] clicks = [OnApplyClick, OnAddClick, OnCarveClick, OnCombineClick, OnCarveCharmClick];
             string[] labels = [StringTable.KK(), StringTable.vb(), StringTable.va(), StringTable.vB(), StringTable.VY()];
             for (var row = 0; row < clicks.Length; row++)

@@ -19,13 +19,13 @@ public partial class MainWindow
             Owner.AppendLog(StringTable.Vv());
             return;
          }
-         if (Sheet == null || ComboBox5.SelectedItem is not BagGemItem selected || selected.Detail is not BridgeBagGem detail)
+         if (Sheet == null || RemovalGemCombo.SelectedItem is not BagGemItem selected || selected.Detail is not BridgeBagGem detail)
          {
             Owner.AppendLog(StringTable.VW());
             return;
          }
 
-         var target = ComboBox8.SelectedItem as BagGemItem;
+         var target = RemovalHoleCombo.SelectedItem as BagGemItem;
          // No target, or a negative index, allows every hole from 0 to 3.
          var allowedHoles = target == null || target.Index < 0
             ? Enumerable.Range(0, 4).ToHashSet()
@@ -101,18 +101,18 @@ public partial class MainWindow
 
          if (removed > 0)
             Owner.AppendLog(Sheet.Row.Name + StringTable.Vz() + removed.ToString() + StringTable.vA());
-         ComboBox5.SelectedItem = null;
+         RemovalGemCombo.SelectedItem = null;
       }
 
       private async void OnCarveClick(object sender, RoutedEventArgs e)
       {
          // ??= stores the builder delegate on first click and reuses it afterwards.
-         await ApplyPlanAsync(StringTable.va(), ActionsFor3 ??= BuildCarvePlan);
+         await ApplyPlanAsync(StringTable.va(), CarvePlan ??= BuildCarvePlan);
       }
 
       private async void OnCombineClick(object sender, RoutedEventArgs e)
       {
-         await ApplyPlanAsync(StringTable.vB(), ActionsFor4 ??= BuildCombinePlan);
+         await ApplyPlanAsync(StringTable.vB(), CombinePlan ??= BuildCombinePlan);
       }
 
       private async void OnLoaded(object sender, EventArgs e)
@@ -122,12 +122,12 @@ public partial class MainWindow
 
       private async void OnApplyClick(object sender, RoutedEventArgs e)
       {
-         await ApplyPlanAsync(StringTable.KK(), ActionsFor1 ??= BuildGemPlan);
+         await ApplyPlanAsync(StringTable.KK(), DrillPlan ??= BuildGemPlan);
       }
 
       private async void OnAddClick(object sender, RoutedEventArgs e)
       {
-         await ApplyPlanAsync(StringTable.vb(), ActionsFor2 ??= BuildInlayPlan);
+         await ApplyPlanAsync(StringTable.vb(), InlayPlan ??= BuildInlayPlan);
       }
 
       private async Task ApplyAsync()
@@ -169,7 +169,7 @@ public partial class MainWindow
             return;
 
          await Owner.SendActionsAsync(Sheet.Row, message, actions);
-         foreach (var combo in new[] { ComboBox1, ComboBox2, CarveGemCombo, CarveSourceCombo, ComboBox5, CarveTargetCombo, CombineGemCombo })
+         foreach (var combo in new[] { DrillGemCombo, DrillToolCombo, InlayTargetCombo, InlayGemCombo, RemovalGemCombo, CarveTargetCombo, CombineGemCombo })
             combo.SelectedItem = null;
          await Task.Delay(900);
          await ApplyAsync();

@@ -15,9 +15,9 @@ public partial class MainWindow : Window
     {
         internal void RefreshCombos()
         {
-            ComboBox1.ItemsSource = GetBagGems(DelegateCache.Instance.HasFewHoles);
+            DrillGemCombo.ItemsSource = GetBagGems(DelegateCache.Instance.HasFewHoles);
             // With no sheet loaded, each list is bound to an empty array instead of null.
-            ComboBox2.ItemsSource = Sheet is null
+            DrillToolCombo.ItemsSource = Sheet is null
                 ? Array.Empty<BagGemItem>()
                 : Sheet.Bridge.Items.Where(IsFillableItem)
                     .GroupBy(DelegateCache.Instance.GetItemId)
@@ -25,11 +25,11 @@ public partial class MainWindow : Window
                     .Select(ToGemOption)
                     .OrderBy(DelegateCache.Instance.GetTextValue, StringComparer.CurrentCultureIgnoreCase)
                     .ToArray();
-            CarveGemCombo.ItemsSource = GetBagGems(DelegateCache.Instance.HasOpenHoles);
-            CarveSourceCombo.ItemsSource = Sheet is null
+            InlayTargetCombo.ItemsSource = GetBagGems(DelegateCache.Instance.HasOpenHoles);
+            InlayGemCombo.ItemsSource = Sheet is null
                 ? Array.Empty<BagGemItem>()
                 : Sheet.Details.Where(DelegateCache.Instance.IsGem).Select(ToCarveOption).ToArray();
-            ComboBox5.ItemsSource = GetBagGems(DelegateCache.Instance.HasSocketedGems);
+            RemovalGemCombo.ItemsSource = GetBagGems(DelegateCache.Instance.HasSocketedGems);
             CarveTargetCombo.ItemsSource = Sheet is null
                 ? Array.Empty<BagGemItem>()
                 : Sheet.Details.Where(DelegateCache.Instance.HasValidCarve).Select(ToAmkimOption).ToArray();
@@ -40,7 +40,7 @@ public partial class MainWindow : Window
                     .Where(HasThreeCopies)
                     .Select(ToGroupOption)
                     .ToArray();
-            RefreshPages();
+            RefreshRemovalHoles();
         }
 
         internal bool IsFillableItem(BridgeItem item)
@@ -71,28 +71,28 @@ public partial class MainWindow : Window
                 Sheet.GetName(group.Key) + Localization.MenuText.RD() + Sheet.CountById(group.Key),
                 group.First(), -1);
 
-        internal void RefreshPages()
+        internal void RefreshRemovalHoles()
         {
             var builder = new HoleSlotBuilder { owner = this };
             var none = new BagGemItem(-1, 0, Localization.MenuText.KL(), null, -1);
-            builder.gem = (ComboBox5.SelectedItem as BagGemItem)?.Detail;
+            builder.gem = (RemovalGemCombo.SelectedItem as BagGemItem)?.Detail;
             var items = builder.gem is not null && Sheet is not null
                 ? new[] { none }.Concat(builder.gem.GemIds
                     .Select(DelegateCache.Instance.MakePair)
                     .Where(builder.IsOpenHole)
                     .Select(builder.CreateHoleEntry)).ToArray()
                 : new[] { none };
-            ComboBox8.ItemsSource = items;
+            RemovalHoleCombo.ItemsSource = items;
             // Index 0 is always the leading "none" entry, so each refresh resets the hole choice.
-            ComboBox8.SelectedIndex = 0;
+            RemovalHoleCombo.SelectedIndex = 0;
         }
 
-        internal void OnGemSelectionChanged(object sender, SelectionChangedEventArgs e) => RefreshPages();
+        internal void OnGemSelectionChanged(object sender, SelectionChangedEventArgs e) => RefreshRemovalHoles();
 
         internal BridgeAction[] BuildGemPlan(BagGemSource vocab)
         {
-            BridgeBagGem? dst = (ComboBox1.SelectedItem as BagGemItem)?.Detail;
-            BagGemItem? amkim = ComboBox2.SelectedItem as BagGemItem;
+            BridgeBagGem? dst = (DrillGemCombo.SelectedItem as BagGemItem)?.Detail;
+            BagGemItem? amkim = DrillToolCombo.SelectedItem as BagGemItem;
             if (dst is null || amkim is null) { Owner.AppendLog(Localization.MenuText.Rd()); return null!; }
             // Targets with fewer than 3 holes take action 1 with no hole kind. With 3 or more, the
             // gem id must map to a fourth-hole kind, and 0 means it does not.
@@ -105,8 +105,8 @@ public partial class MainWindow : Window
         internal BridgeAction[] BuildInlayPlan(BagGemSource vocab)
         {
             var context = new CarveContext { bag = vocab };
-            context.gem = (CarveGemCombo.SelectedItem as BagGemItem)?.Detail;
-            BagGemItem? gem = CarveSourceCombo.SelectedItem as BagGemItem;
+            context.gem = (InlayTargetCombo.SelectedItem as BagGemItem)?.Detail;
+            BagGemItem? gem = InlayGemCombo.SelectedItem as BagGemItem;
             if (context.gem is null || gem is null) { Owner.AppendLog(Localization.MenuText.Rf()); return null!; }
             BridgeBagGem dst = context.gem;
             // Only hole indexes 0 to 3 are scanned. Clamp keeps a negative or oversized Holes
