@@ -85,7 +85,7 @@ public partial class MainWindow
             // The reload runs only after this fixed pause, and the check below reads only the
             // reloaded state.
             await Task.Delay(1200);
-            await ApplyAsync();
+            await ReloadAsync();
 
             // The reloaded sheet is the proof of removal: if the same gem id still sits in that
             // hole, the loop stops instead of spending another charm on it.
@@ -117,7 +117,7 @@ public partial class MainWindow
 
       private async void OnLoaded(object sender, EventArgs e)
       {
-         await ApplyAsync();
+         await ReloadAsync();
       }
 
       private async void OnApplyClick(object sender, RoutedEventArgs e)
@@ -130,7 +130,7 @@ public partial class MainWindow
          await ApplyPlanAsync(StringTable.vb(), InlayPlan ??= BuildInlayPlan);
       }
 
-      private async Task ApplyAsync()
+      private async Task ReloadAsync()
       {
          // The IsUpdating flag drops a reload requested while another is still running.
          if (Owner.isPreview || IsUpdating)
@@ -172,7 +172,7 @@ public partial class MainWindow
          foreach (var combo in new[] { DrillGemCombo, DrillToolCombo, InlayTargetCombo, InlayGemCombo, RemovalGemCombo, CarveTargetCombo, CombineGemCombo })
             combo.SelectedItem = null;
          await Task.Delay(900);
-         await ApplyAsync();
+         await ReloadAsync();
       }
    }
 }
