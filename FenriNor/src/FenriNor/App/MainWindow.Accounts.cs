@@ -215,7 +215,7 @@ public partial class MainWindow
         var run = _auto_states.GetValueOrDefault(row.Pid);
         return new(s.Pid, row.Account, s.Guid, row.Name, row.HasCharacter, row.Status, row.AutoEnabled, row.ThiefEnabled, s.State, s.PlayStatus, s.Running,
             s.BlockReason, row.OperationNote, s.Level, s.X, s.Z, s.Scene, s.AckId, s.AckStatus, s.StopSequence,
-            run is null ? null! : new(run.Guid, run.IsRunning, run.IsPaused, run.Attempts, run.DeviceId, run.SessionId),
+            run is null ? null! : new(run.Guid, run.IsRunning, run.HasDirective, run.HeartbeatSequence, run.MissionId, run.MissionName),
             b is null ? null! : new(b.Major, b.Instance, b.Capabilities, b.Time, b.Sequence, b.Logic, b.Target, b.Self, b.Mount, b.Items.Length,
                 b.Team?.Leader == true, b.Team?.Follow == true, b.Team!, s.Error, b.Graphics!, [], [],
                 b.Items.GroupBy(item => item.Key).ToDictionary(group => group.Key, group => group.Sum(item => item.Count)), s.Hp, s.MaxHp, [], [],

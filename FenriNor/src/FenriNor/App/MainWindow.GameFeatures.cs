@@ -144,7 +144,7 @@ public partial class MainWindow
         AutoRunState state = GetAutoRunState(row);
         if (isPreview || isClosing || state.Directive is not { } directive) return;
         BridgeAction[] actions = state.Executor.Step(directive, row.Snapshot);
-        if (actions.Length > 0 && row.OperationGate.CurrentCount > 0) await SendActionsAsync(row, state.SessionId, actions);
+        if (actions.Length > 0 && row.OperationGate.CurrentCount > 0) await SendActionsAsync(row, state.MissionName, actions);
     }
 
     /// <summary>One run state per process, replaced when another character is bound to it.</summary>
@@ -156,7 +156,7 @@ public partial class MainWindow
     }
 
     /// <summary>Counts the heartbeats of the run state: 1, 2, 3...</summary>
-    static long NextHeartbeatSequence(AutoRunState state) => ++state.Attempts;
+    static long NextHeartbeatSequence(AutoRunState state) => ++state.HeartbeatSequence;
 
     /// <summary>
     /// The account's catalog, loaded on every sign-in and refresh of its session; it also names the

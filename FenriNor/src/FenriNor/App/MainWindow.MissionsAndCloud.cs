@@ -22,25 +22,25 @@ public partial class MainWindow : Window
 
         AutoRunState state = GetAutoRunState(character);
         long now = Environment.TickCount64;
-        if (state.IsStopped || now < state.LastTick) return;
+        if (state.IsPolling || now < state.NextPollTick) return;
 
         // Stopping means a run ended without the final inactive report being acknowledged, so that
         // report is sent again.
-        bool stopping = !state.IsRunning && !state.IsReady && state.Attempts >= 0 &&
+        bool stopping = !state.IsRunning && !state.StopAcknowledged && state.HeartbeatSequence >= 0 &&
             state.ServerToken == StringTable.LookupString2101();
         if (state.IsRunning && !character.AutoEnabled)
         {
             state.IsRunning = false;
-            state.IsPaused = false;
+            state.HasDirective = false;
             state.Directive = null;
             stopping = true;
-            AppendLog(character.Name + StringTable.LookupString2110() + state.SessionId + StringTable.LookupString2111());
+            AppendLog(character.Name + StringTable.LookupString2110() + state.MissionName + StringTable.LookupString2111());
         }
 
         BridgeObservation? bridge = character.Snapshot.Bridge;
         if (!stopping && (!character.AutoEnabled || bridge is null || !bridge.Supports(StringTable.LookupString1326())))
         {
-            state.IsPaused = false;
+            state.HasDirective = false;
             state.Directive = null;
             return;
         }
@@ -48,7 +48,7 @@ public partial class MainWindow : Window
         // A new run is not requested unless the party has at least two members.
         if (!stopping && !state.IsRunning && (bridge!.Party?.Length ?? 0) < 2)
         {
-            state.IsPaused = false;
+            state.HasDirective = false;
             state.Directive = null;
             return;
         }
@@ -64,10 +64,10 @@ public partial class MainWindow : Window
         string? lease = missionLeases?.LeaseId(character.Snapshot);
         if (lease == null) return;
 
-        // IsStopped marks a request in flight, so a poll that starts while this one awaits leaves
+        // IsPolling marks a request in flight, so a poll that starts while this one awaits leaves
         // at the check above. The finally block clears it on every path, including the early
         // returns after the await.
-        state.IsStopped = true;
+        state.IsPolling = true;
         string characterGuid = character.Guid;
         // The mission ID is reported only while a run is active or being stopped.
         bool sendMission = state.IsRunning | stopping;
@@ -81,7 +81,7 @@ public partial class MainWindow : Window
             ClientMissionReply reply = await apiClient.SendAsync<ClientMissionReply>(StringTable.LookupString2008(), new
             {
                 client = vipRules,
-                missionId = sendMission ? state.DeviceId : StringTable.LookupString2112(),
+                missionId = sendMission ? state.MissionId : StringTable.LookupString2112(),
                 characterGuid,
                 ownershipLeaseId = lease,
                 active = !stopping,
@@ -113,30 +113,30 @@ public partial class MainWindow : Window
             if (reply.Orchestration != StringTable.LookupString2009() ||
                 reply.Execution != StringTable.LookupString2010() ||
                 reply.Command != null) throw new InvalidOperationException(StringTable.LookupString2011());
-            // Stopping leaves LastTick unchanged, so the next poll is not held back by a retry
+            // Stopping leaves NextPollTick unchanged, so the next poll is not held back by a retry
             // delay.
             if (stopping)
             {
-                state.IsReady = true;
+                state.StopAcknowledged = true;
                 state.ServerToken = StringTable.LookupString78();
                 return;
             }
             if (state.IsRunning) state.ServerToken = StringTable.LookupString2101();
             // The server delay is clamped to 700 ms through 10 s. For example, 200 becomes 700 and
             // 60000 becomes 10000.
-            state.LastTick = Environment.TickCount64 + Math.Clamp(reply.RetryAfterMs, 700, 10_000);
+            state.NextPollTick = Environment.TickCount64 + Math.Clamp(reply.RetryAfterMs, 700, 10_000);
             // Without a directive the active state is cleared. A log line is written only when a
             // directive had been active.
             if (reply.Status != StringTable.LookupString2113() || reply.Directive == null)
             {
-                if (state.IsPaused)
+                if (state.HasDirective)
                 {
                     AppendLog(character.Name + StringTable.LookupString100() +
                         (reply.Message != StringTable.LookupString78() ? reply.Message : StringTable.LookupString2114()));
                 }
-                state.IsPaused = false;
+                state.HasDirective = false;
                 state.Directive = null;
-                state.ClientToken = StringTable.LookupString78();
+                state.LastMessage = StringTable.LookupString78();
                 if (reply.Status == StringTable.LookupString2014() && state.IsRunning)
                 {
                     state.IsRunning = false;
@@ -149,40 +149,40 @@ public partial class MainWindow : Window
             {
                 // A new run's stop report is not yet acknowledged.
                 state.IsRunning = true;
-                state.IsReady = false;
-                state.DeviceId = reply.MissionId;
-                state.SessionId = missionCatalog.FirstOrDefault(
+                state.StopAcknowledged = false;
+                state.MissionId = reply.MissionId;
+                state.MissionName = missionCatalog.FirstOrDefault(
                     entry => entry.Value.Item1 == reply.MissionId).Key
                     ?? StringTable.LookupString2115();
             }
             // The executor is reset only when going from no directive to a directive.
-            if (!state.IsPaused)
+            if (!state.HasDirective)
             {
                 state.Executor.Reset();
-                AppendLog(character.Name + StringTable.LookupString2116() + state.SessionId + StringTable.LookupString136() +
+                AppendLog(character.Name + StringTable.LookupString2116() + state.MissionName + StringTable.LookupString136() +
                     reply.Role + StringTable.LookupString2117() + reply.Map + StringTable.LookupString150());
             }
             // The message is logged only when it changes and this row is selected.
-            if (state.ClientToken != reply.Message && characterGrid.SelectedItem == (object)character)
+            if (state.LastMessage != reply.Message && characterGrid.SelectedItem == (object)character)
             {
                 AppendLog(character.Name + StringTable.LookupString100() + reply.Message);
             }
-            state.IsPaused = true;
+            state.HasDirective = true;
             state.Directive = reply.Directive;
             state.StartedTick = Environment.TickCount64;
-            state.ClientToken = reply.Message;
-            character.OperationNote = state.SessionId + StringTable.LookupString635() + reply.Message;
+            state.LastMessage = reply.Message;
+            character.OperationNote = state.MissionName + StringTable.LookupString635() + reply.Message;
         }
         catch (Exception exception)
         {
             // A fixed 3 second backoff replaces any server delay after a failure.
-            state.LastTick = Environment.TickCount64 + 3_000;
-            if (!isClosing && (state.IsRunning || state.IsPaused))
-                character.OperationNote = state.SessionId + StringTable.LookupString635() + DescribeError(exception);
+            state.NextPollTick = Environment.TickCount64 + 3_000;
+            if (!isClosing && (state.IsRunning || state.HasDirective))
+                character.OperationNote = state.MissionName + StringTable.LookupString635() + DescribeError(exception);
             // Cancellation, including the 3 second timeout, and HTTP failures keep the mission
             // running so it can retry. Other errors stop it, but only while no directive is
             // active.
-            if (state.IsRunning && !state.IsPaused && exception is not OperationCanceledException and
+            if (state.IsRunning && !state.HasDirective && exception is not OperationCanceledException and
                 not HttpRequestException)
             {
                 state.IsRunning = false;
@@ -192,7 +192,7 @@ public partial class MainWindow : Window
         }
         finally
         {
-            state.IsStopped = false;
+            state.IsPolling = false;
         }
     }
 

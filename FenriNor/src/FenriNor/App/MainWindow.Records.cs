@@ -93,19 +93,19 @@ public partial class MainWindow
 
     sealed class AutoRunState
     {
-        public string Guid; public bool IsRunning, IsPaused, IsStopped, IsReady; public int Attempts;
-        public string DeviceId, SessionId; public readonly ClientMissionExecutor Executor; public MissionDirective? Directive;
-        public long StartedTick, LastTick; public string ClientToken, ServerToken;
+        public string Guid; public bool IsRunning, HasDirective, IsPolling, StopAcknowledged; public int HeartbeatSequence;
+        public string MissionId, MissionName; public readonly ClientMissionExecutor Executor; public MissionDirective? Directive;
+        public long StartedTick, NextPollTick; public string LastMessage, ServerToken;
         /// <summary>
         /// All flags start false, the ticks start at 0 and Directive starts null.
         /// </summary>
         public AutoRunState(string guid)
         {
             Guid = guid;
-            DeviceId = global::Resources.StringTable.LookupDeviceIdString();
-            SessionId = global::Resources.StringTable.LookupString431();
+            MissionId = global::Resources.StringTable.LookupDeviceIdString();
+            MissionName = global::Resources.StringTable.LookupString431();
             Executor = new ClientMissionExecutor();
-            ClientToken = global::Resources.StringTable.LookupInitialString();
+            LastMessage = global::Resources.StringTable.LookupInitialString();
             ServerToken = global::Resources.StringTable.LookupInitialString();
         }
     }
