@@ -665,14 +665,14 @@ namespace FenriNor.App
 
         private sealed class BugReportDraft
         {
-            public string Path;
-            public string Name3;
+            public string Executable;
+            public string ClientRoot;
             public string Description;
             public ReportData Owner;
 
             internal SupportExport CreateExport()
             {
-                return SupportBundle.Create(Owner.Path, Owner.Owner.diagnostics.Root, Path, Name3, Description, Array.Empty<SupportImage>(), true);
+                return SupportBundle.Create(Owner.Path, Owner.Owner.diagnostics.Root, Executable, ClientRoot, Description, Array.Empty<SupportImage>(), true);
             }
         }
 
@@ -828,14 +828,14 @@ namespace FenriNor.App
         {
             public SaveFileDialog Dialog;
             public MainWindow Owner;
-            public string Name2;
+            public string Executable;
+            public string ClientRoot;
             public string Description;
-            public string Extra;
             public SupportImage[] Images;
 
             internal SupportExport CreateSupportExport()
             {
-                return SupportBundle.Create(Dialog.FileName, Owner.diagnostics.Root, Name2, Description, Extra, Images, true);
+                return SupportBundle.Create(Dialog.FileName, Owner.diagnostics.Root, Executable, ClientRoot, Description, Images, true);
             }
         }
 

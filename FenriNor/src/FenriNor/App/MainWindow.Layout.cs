@@ -515,7 +515,7 @@ public partial class MainWindow
     async void OnExportSupportClicked(object sender, RoutedEventArgs e)
     {
         var request = new ExportRequest { Dialog = new SaveFileDialog { FileName = SupportBundle.DefaultOutput(), Filter = "ZIP|*.zip" }, Owner = this,
-            Name2 = Environment.ProcessPath ?? string.Empty, Description = settings.ClientRoot, Extra = ais.Text, Images = [.. attachedImages.Select(image => new SupportImage(image.Name, image.Data))] };
+            Executable = Environment.ProcessPath ?? string.Empty, ClientRoot = settings.ClientRoot, Description = ais.Text, Images = [.. attachedImages.Select(image => new SupportImage(image.Name, image.Data))] };
         if (request.Dialog.ShowDialog(this) != true) return;
         aiv.Visibility = Visibility.Visible;
         try
