@@ -82,7 +82,7 @@ public partial class MainWindow : Window
 
         internal bool HasEdColumn(DataGrid cj)
         {
-            return cj.Columns.Any(CachedIsColumnVisible ?? (CachedIsColumnVisible = new Func<DataGridColumn, bool>(Instance.IsEdColumn)));
+            return cj.Columns.Any(CachedIsEdColumn ?? (CachedIsEdColumn = new Func<DataGridColumn, bool>(Instance.IsEdColumn)));
         }
 
         internal bool IsEdColumn(DataGridColumn cj)
@@ -92,7 +92,7 @@ public partial class MainWindow : Window
 
         internal bool HasFxColumn(DataGrid cj)
         {
-            return cj.Columns.Any(CachedIsColumnHidden ?? (CachedIsColumnHidden = new Func<DataGridColumn, bool>(Instance.IsFxColumn)));
+            return cj.Columns.Any(CachedIsFxColumn ?? (CachedIsFxColumn = new Func<DataGridColumn, bool>(Instance.IsFxColumn)));
         }
 
         internal bool IsFxColumn(DataGridColumn cj)
@@ -299,7 +299,7 @@ public partial class MainWindow : Window
         /// Keeps the first item of each group, so the enumeration order of the source decides which
         /// duplicate survives.
         /// </summary>
-        internal BridgeItem CountGroupRows(IGrouping<int, BridgeItem> cj)
+        internal BridgeItem FirstOfGroup(IGrouping<int, BridgeItem> cj)
         {
             return cj.First();
         }
@@ -446,7 +446,7 @@ public partial class MainWindow : Window
         /// Keeps the last session of each group, so among sessions with the same key the one
         /// enumerated latest wins.
         /// </summary>
-        internal AuthSession CountGroupRows(IGrouping<string, AuthSession> cj)
+        internal AuthSession LastOfGroup(IGrouping<string, AuthSession> cj)
         {
             return cj.Last();
         }

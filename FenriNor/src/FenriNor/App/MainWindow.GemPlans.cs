@@ -21,7 +21,7 @@ public partial class MainWindow : Window
                 ? Array.Empty<BagGemItem>()
                 : Sheet.Bridge.Items.Where(IsFillableItem)
                     .GroupBy(DelegateCache.Instance.GetItemId)
-                    .Select(DelegateCache.Instance.CountGroupRows)
+                    .Select(DelegateCache.Instance.FirstOfGroup)
                     .Select(ToGemOption)
                     .OrderBy(DelegateCache.Instance.GetTextValue, StringComparer.CurrentCultureIgnoreCase)
                     .ToArray();

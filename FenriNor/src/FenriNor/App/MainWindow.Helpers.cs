@@ -26,7 +26,7 @@ public partial class MainWindow
     {
         public static readonly DelegateCache Instance = new();
         public static Func<TextBlock, bool>? BlockTextPredicate;
-        public static Func<DataGridColumn, bool>? CachedIsColumnVisible, CachedIsColumnHidden;
+        public static Func<DataGridColumn, bool>? CachedIsEdColumn, CachedIsFxColumn;
         public static Func<string, BridgeAction>? CachedMakeBridgeAction, CachedMakeBridgeActionFromName;
         public static Func<string, bool>? CachedIsNotBlankValue;
         public static Func<CharacterSummary, bool>? CachedIsValidEntry;

@@ -33,8 +33,8 @@ public partial class MainWindow
         settingsPage.Children.Add(CreateListEditor(Texts.ScheduleTeam, Texts.ScheduleTeamTip, MainControlKind.Members));
         settingsPage.Children.Add(CreateListEditor(Texts.ScheduleTeam, Texts.ScheduleTeamTip, MainControlKind.Pairs));
         settingsPage.Children.Add(BuildOptionsPanel());
-        _jobsRail.Child = BuildLayout();
-        previewHost.Content = BuildLayout2();
+        _jobsRail.Child = BuildScheduleCard();
+        previewHost.Content = BuildProfileList();
         var at = LoginPanel.Children.IndexOf(AccountIdentity);
         foreach (var element in new FrameworkElement[] { list, accountInput, classicPasswordInput, loginButton }) Detach(element);
         LoginPanel.Children.Insert(at, BuildSearchPanel());

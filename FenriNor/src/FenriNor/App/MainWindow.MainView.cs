@@ -17,7 +17,7 @@ public partial class MainWindow
     /// RefreshScheduleView below read it. A load failure keeps the panel usable but sets the
     /// unavailable flag, which later disables Add and shows the unavailable notice.
     /// </summary>
-    private FrameworkElement BuildLayout()
+    private FrameworkElement BuildScheduleCard()
     {
         try
         {

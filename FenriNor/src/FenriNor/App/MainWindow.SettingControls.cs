@@ -22,7 +22,7 @@ namespace FenriNor.App;
 
 partial class MainWindow
 {
-    private FrameworkElement BuildLayout2()
+    private FrameworkElement BuildProfileList()
     {
         ProfileListPanel panel = new();
         panel.Owner = this;
@@ -389,10 +389,10 @@ partial class MainWindow
         saveTimer.Stop(); saveTimer.Start();
     }
 
-    private bool IsVipKey(string dir)
+    private bool IsVipAccount(string account)
     {
         // Short-circuit order matters here. The session lookup and the policy check run only for
         // an active session.
-        return IsSessionActive(dir) && authSessions.TryGetValue(dir, out AuthSession ses) && ResolvePolicy(ses, vipRules).IsVip;
+        return IsSessionActive(account) && authSessions.TryGetValue(account, out AuthSession ses) && ResolvePolicy(ses, vipRules).IsVip;
     }
 }

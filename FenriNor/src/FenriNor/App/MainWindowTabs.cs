@@ -128,8 +128,8 @@ public partial class MainWindow
     {
         var selectedRole = _table.SelectedItem as CharacterRow;
         // The team controls show only when the selected row has a non-empty account that passes
-        // IsVipKey.
-        var visible = selectedRole is { Account.Length: > 0 } && IsVipKey(selectedRole.Account) ? Visibility.Visible : Visibility.Collapsed;
+        // IsVipAccount.
+        var visible = selectedRole is { Account.Length: > 0 } && IsVipAccount(selectedRole.Account) ? Visibility.Visible : Visibility.Collapsed;
         foreach (var item in _teamRequestControls)
             if (item.Visibility != visible) item.Visibility = visible;
     }

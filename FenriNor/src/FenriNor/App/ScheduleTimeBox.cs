@@ -89,7 +89,7 @@ public sealed class ScheduleTimeBox : TextBox
         {
             // A pasted time needs 1–2 hour digits and exactly two minute digits. "7:30" passes;
             // "7:3" is rejected.
-            if (text.Length > 5 || !complete(text) || text.Split(':')[0].Length == 0 || text.Split(':')[1].Length != 2) return false;
+            if (text.Length > 5 || !IsPartialTime(text) || text.Split(':')[0].Length == 0 || text.Split(':')[1].Length != 2) return false;
             editing = true;
             SetText(text, text.Length);
             return true;
@@ -105,7 +105,7 @@ public sealed class ScheduleTimeBox : TextBox
             // if the selection removed it.
             string v = Text.Remove(s, n).Insert(s, text);
             if (!v.Contains(':')) v += ":";
-            if (!complete(v)) return false;
+            if (!IsPartialTime(v)) return false;
             SetText(v, s + text.Length);
             return true;
         }
@@ -120,7 +120,7 @@ public sealed class ScheduleTimeBox : TextBox
         int anchor = raw.Length > 2 ? raw.Length - 2 : raw.Length;
         string value = raw.Insert(anchor, ":");
         // Ranges are checked only once three digits exist, so "99:" is accepted.
-        if (raw.Length >= 3 && !complete(value)) return false;
+        if (raw.Length >= 3 && !IsPartialTime(value)) return false;
         int next = left + text.Length;
         // The caret skips over the colon when it lands past the anchor.
         SetText(value, next > anchor ? next + 1 : next);
@@ -150,7 +150,7 @@ public sealed class ScheduleTimeBox : TextBox
     /// Either side may be empty, so ":" and "7:" are valid. int.Parse only sees one or two ASCII
     /// digits.
     /// </summary>
-    static bool complete(string s)
+    static bool IsPartialTime(string s)
     {
         string[] p = s.Split(':');
         return p.Length == 2 && p.All(x => x.Length <= 2 && x.All(char.IsAsciiDigit)) &&
