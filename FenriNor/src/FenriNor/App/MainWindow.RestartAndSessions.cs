@@ -30,9 +30,9 @@ public partial class MainWindow : Window
             // Account names are matched case-insensitively, but the guid must match exactly.
             // Timing out is logged, not thrown.
             while (attempts++ < 360 && !isClosing) {
-                CharacterRow? Row = Enumerable.FirstOrDefault<FenriNor.Core.CharacterRow>(this.Rows, B => string.Equals(B.Account, account, StringComparison.OrdinalIgnoreCase) && string.Equals(B.Guid, guid, StringComparison.Ordinal));
-                if (Row is not null) {
-                    await StartCharacterAsync(Row, false);
+                CharacterRow? row = Rows.FirstOrDefault(candidate => string.Equals(candidate.Account, account, StringComparison.OrdinalIgnoreCase) && string.Equals(candidate.Guid, guid, StringComparison.Ordinal));
+                if (row is not null) {
+                    await StartCharacterAsync(row, false);
                     AppendLog(logPrefix + Localization.MenuText.ReloginResumed());
                     return;
                 }
@@ -57,51 +57,51 @@ public partial class MainWindow : Window
     /// on. The fields are read up front because the row can change or be replaced during the
     /// awaits.
     /// </summary>
-    private async Task RestartCharacterAsync(CharacterRow Character)
+    private async Task RestartCharacterAsync(CharacterRow character)
     {
-        var account = Character.Account;
-        var guid = Character.Guid;
-        var startedAuto = Character.AutoEnabled;
-        var pid = Character.Pid;
+        var account = character.Account;
+        var guid = character.Guid;
+        var startedAuto = character.AutoEnabled;
+        var pid = character.Pid;
         // Only one restart runs per pid. The early return comes before the try block, so it never
         // removes the entry that belongs to the restart already running.
         if (restartSources.ContainsKey(pid)) {
             return;
         }
-        using CancellationTokenSource Source = CancellationTokenSource.CreateLinkedTokenSource(shutdownSource.Token);
-        restartSources[pid] = Source;
-        CancellationToken token = Source.Token;
+        using CancellationTokenSource source = CancellationTokenSource.CreateLinkedTokenSource(shutdownSource.Token);
+        restartSources[pid] = source;
+        CancellationToken token = source.Token;
         try
         {
             try
             {
                 using Process process = Process.GetProcessById(pid);
-                await Character.OperationGate.WaitAsync(token);
+                await character.OperationGate.WaitAsync(token);
                 try {
-                    var Snapshot = await bridge.SnapshotAsync(pid, token);
+                    var snapshot = await bridge.SnapshotAsync(pid, token);
                     // A pid can be reused by another process. If the guid differs, or the row
                     // can't be controlled or isn't owned, this returns without killing anything.
-                    if (!string.Equals(Snapshot.Guid, guid, StringComparison.Ordinal) || !this.CanControlRow(Character) || !this.OwnsRow(Character))
+                    if (!string.Equals(snapshot.Guid, guid, StringComparison.Ordinal) || !CanControlRow(character) || !OwnsRow(character))
                     {
                         return;
                     }
                     // Desktop play is started first when it isn't running, then the message and
                     // logout are sent in that order.
-                    if (!Snapshot.Running)
+                    if (!snapshot.Running)
                     {
-                        Snapshot = await this.WaitForSnapshotAsync(Character, Snapshot, new global::FenriNor.Core.BridgeAction(FenriNor.Core.BridgeOperation.StartDesktopPlay, 0L, 0L, 0L, 0L, FenriNor.Core.DesktopPlayController.BuffSubscription), 150);
+                        snapshot = await WaitForSnapshotAsync(character, snapshot, new BridgeAction(BridgeOperation.StartDesktopPlay, 0L, 0L, 0L, 0L, DesktopPlayController.BuffSubscription), 150);
                     }
-                    Snapshot = await this.WaitForSnapshotAsync(Character, Snapshot, new global::FenriNor.Core.BridgeAction(FenriNor.Core.BridgeOperation.Message, 0L, 0L, 0L, 0L, Localization.MenuText.ActionSource()), 150);
-                    await this.WaitForSnapshotAsync(Character, Snapshot, new global::FenriNor.Core.BridgeAction(FenriNor.Core.BridgeOperation.Logout, 2L, 0L, 0L, 0L, Localization.MenuText.ActionSource()), 150);
-                    Character.AutoEnabled = false;
+                    snapshot = await WaitForSnapshotAsync(character, snapshot, new BridgeAction(BridgeOperation.Message, 0L, 0L, 0L, 0L, Localization.MenuText.ActionSource()), 150);
+                    await WaitForSnapshotAsync(character, snapshot, new BridgeAction(BridgeOperation.Logout, 2L, 0L, 0L, 0L, Localization.MenuText.ActionSource()), 150);
+                    character.AutoEnabled = false;
                     autoPids.Remove(pid);
-                    Character.OperationNote = Localization.MenuText.RestartingNote();
+                    character.OperationNote = Localization.MenuText.RestartingNote();
                 }
                 finally
                 {
                     // The gate is released before the kill and the exit wait of up to 90 seconds,
                     // so other operations on this row aren't held that long.
-                    Character.OperationGate.Release();
+                    character.OperationGate.Release();
                 }
                 try {
                     // The process can exit between the check and the kill. Those exceptions are
@@ -120,22 +120,22 @@ public partial class MainWindow : Window
                 // Waits up to 30 × 200 ms = 6 s for the row to leave ready status. Any row still
                 // holding the pid after that aborts the relaunch.
                 while (waits++ < 30) {
-                    if (!Enumerable.Any<FenriNor.Core.CharacterRow>(Rows, Row => Row.Pid == pid && Row.Status == Localization.MenuText.ReadyStatus())) {
+                    if (!Rows.Any(candidate => candidate.Pid == pid && candidate.Status == Localization.MenuText.ReadyStatus())) {
                         break;
                     }
                     await Task.Delay(200, token);
                 }
-                if (Enumerable.Any<FenriNor.Core.CharacterRow>(Rows, Row => Row.Pid == pid))
+                if (Rows.Any(candidate => candidate.Pid == pid))
                     throw new InvalidOperationException(Localization.MenuText.ProcessStillPresent());
                 token.ThrowIfCancellationRequested();
-                await this.LaunchAccountAsync(account);
+                await LaunchAccountAsync(account);
                 if (startedAuto) {
                     // Gives the relaunched character 120 × 500 ms = 60 s to appear. If it doesn't,
                     // automation simply stays off.
                     for (int iter = 0; iter < 120 && !isClosing; iter++) {
-                        CharacterRow? Row = Enumerable.FirstOrDefault<FenriNor.Core.CharacterRow>(Rows, Row => string.Equals(Row.Account, account, StringComparison.OrdinalIgnoreCase) && string.Equals(Row.Guid, guid, StringComparison.Ordinal));
-                        if (Row != null) {
-                            await StartCharacterAsync(Row, false);
+                        CharacterRow? row = Rows.FirstOrDefault(candidate => string.Equals(candidate.Account, account, StringComparison.OrdinalIgnoreCase) && string.Equals(candidate.Guid, guid, StringComparison.Ordinal));
+                        if (row != null) {
+                            await StartCharacterAsync(row, false);
                             break;
                         }
                         await Task.Delay(500, token);
