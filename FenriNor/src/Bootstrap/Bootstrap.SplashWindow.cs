@@ -28,18 +28,18 @@ internal sealed class SplashWindow : Window
 			Maximum = 1.0,
 			IsIndeterminate = true
 		};
-		base.Title = StringTable.ps();
-		base.Width = 380.0;
+		Title = StringTable.ps();
+		Width = 380.0;
 		// With a fixed width, status text wraps and the window grows in height.
 		SizeToContent = SizeToContent.Height;
 		ResizeMode = ResizeMode.NoResize;
 		WindowStartupLocation = WindowStartupLocation.CenterScreen;
-		base.Background = Brushes.White;
-		base.FontFamily = new FontFamily(StringTable.pZ());
+		Background = Brushes.White;
+		FontFamily = new FontFamily(StringTable.pZ());
 		// A missing or unreadable icon is ignored; the window still opens without it.
 		try
 		{
-			base.Icon = BitmapFrame.Create(new Uri(StringTable.pz()));
+			Icon = BitmapFrame.Create(new Uri(StringTable.pz()));
 		}
 		catch (Exception ex) when (ex is IOException || ex is NotSupportedException || ex is UriFormatException)
 		{
@@ -56,7 +56,7 @@ internal sealed class SplashWindow : Window
 		});
 		panel.Children.Add(statusText);
 		panel.Children.Add(progressBar);
-		base.Content = panel;
+		Content = panel;
 	}
 
 	public void SetStatus(string status)

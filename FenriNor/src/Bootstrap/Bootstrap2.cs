@@ -60,9 +60,9 @@ static class Bootstrap2
         }
         // Any of these installer or settings switches skips startup logging and the crash
         // handlers, and suppresses the failure prompt below.
-        bool first = !s.Any(a => a is "/install" or "/repair" or "/uninstall" or "/repair-after-crash"
+        bool normalStart = !s.Any(a => a is "/install" or "/repair" or "/uninstall" or "/repair-after-crash"
             or "/show-user-settings-path" or "/reset-user-settings-confirmed");
-        if (first)
+        if (normalStart)
         {
             SupportDiagnostics.Starting();
             AppDomain.CurrentDomain.UnhandledException += (_, e) =>
@@ -70,7 +70,7 @@ static class Bootstrap2
                 if (e.ExceptionObject is Exception ex)
                     SupportDiagnostics.Failure("unhandled", ex);
             };
-            System.Threading.Tasks.TaskScheduler.UnobservedTaskException += (_, e) =>
+            TaskScheduler.UnobservedTaskException += (_, e) =>
                 SupportDiagnostics.Failure("unobserved-task", e.Exception);
         }
         try
@@ -81,7 +81,7 @@ static class Bootstrap2
         }
         catch (Exception ex)
         {
-            if (first)
+            if (normalStart)
             {
                 SupportDiagnostics.Failure("startup", ex);
                 // 0x14 asks Yes/No with an error icon, and 6 is the Yes result. The exception

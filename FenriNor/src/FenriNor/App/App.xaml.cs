@@ -50,7 +50,7 @@ public partial class App : Application
         }
         catch(Exception exception) when(exception is InvalidOperationException or System.ComponentModel.Win32Exception or NotSupportedException) {}
         // Reached when no other window could be focused.
-        System.Windows.MessageBox.Show("LacAnhKiem_Auto đã chạy.", "LacAnhKiem_Auto", MessageBoxButton.OK, MessageBoxImage.Information);
+        MessageBox.Show("LacAnhKiem_Auto đã chạy.", "LacAnhKiem_Auto", MessageBoxButton.OK, MessageBoxImage.Information);
     }
     protected override void OnExit(ExitEventArgs e)
     {
@@ -61,7 +61,7 @@ public partial class App : Application
         mutex?.Dispose();
         base.OnExit(e);
     }
-    private static FenriNor.Core.SignedRelease Verify(string path,string? storeRoot)
+    private static SignedRelease Verify(string path,string? storeRoot)
     {
         // The trust-root cache has to be set before verification, because the verifier depends on
         // the trust store.
@@ -90,10 +90,10 @@ public partial class App : Application
             MessageBox.Show("Không thể cài bản cập nhật: "+exception.Message+"\nVui lòng thử lại sau.","Cập nhật",MessageBoxButton.OK,MessageBoxImage.Warning);
         }
     }
-    private async void RunAndExit(string output,bool flag)
+    private async void RunAndExit(string output,bool skipRemote)
     {
         int code;
-        try{code=await StartupChecks.WriteResultAsync(output,flag);}
+        try{code=await StartupChecks.WriteResultAsync(output,skipRemote);}
         catch(Exception exception)
         {
             // A failed write of the error file is ignored, so Shutdown still runs with exit code
@@ -165,7 +165,7 @@ public partial class App : Application
         catch(Exception exception)
         {
             SupportDiagnostics.Failure("StartupUpdate",exception);
-            System.Windows.MessageBox.Show("Ứng dụng gặp lỗi bất ngờ: "+exception.Message,"LacAnhKiem_Auto",MessageBoxButton.OK,MessageBoxImage.Error);
+            MessageBox.Show("Ứng dụng gặp lỗi bất ngờ: "+exception.Message,"LacAnhKiem_Auto",MessageBoxButton.OK,MessageBoxImage.Error);
             Shutdown(1);
         }
     }
@@ -207,11 +207,11 @@ public partial class App : Application
         }
         var ensure=Array.IndexOf(e.Args,"--ensure-client");
         if(ensure>=0&&ensure+2<e.Args.Length){Ensure(e.Args[ensure+1],e.Args[ensure+2]);return;}
-        var launchName=Array.IndexOf(e.Args,"--launch-client");
-        if(launchName>=0&&launchName+1<e.Args.Length)
+        var launchClient=Array.IndexOf(e.Args,"--launch-client");
+        if(launchClient>=0&&launchClient+1<e.Args.Length)
         {
             ShutdownMode=ShutdownMode.OnExplicitShutdown;
-            RunAndExit(e.Args[launchName+1],e.Args.Contains("--minimized"));
+            RunAndExit(e.Args[launchClient+1],e.Args.Contains("--minimized"));
             return;
         }
         var verify=Array.IndexOf(e.Args,"--verify-client");
@@ -225,11 +225,11 @@ public partial class App : Application
         var write=Array.IndexOf(e.Args,"--result-file");
         bool resultWrote=false;
         bool headless=e.Args.Contains("--preview-window");
-        var idText=Array.IndexOf(e.Args,"--wait-for-parent");
+        var waitForParent=Array.IndexOf(e.Args,"--wait-for-parent");
         // A relaunch after an update passes the old process id. Waiting here, before the mutex is
         // taken, lets the exiting copy release it first. The wait is capped at 20000 ms, so a
         // parent that hangs cannot block startup.
-        if(idText>=0&&idText+1<e.Args.Length&&int.TryParse(e.Args[idText+1],out var parentId))
+        if(waitForParent>=0&&waitForParent+1<e.Args.Length&&int.TryParse(e.Args[waitForParent+1],out var parentId))
         {
             // GetProcessById throws ArgumentException when the parent has already exited, which
             // counts as done waiting.
@@ -270,9 +270,8 @@ public partial class App : Application
             }
             if(headless)
             {
-                var previewOutput=Array.IndexOf(e.Args,"--preview-window");
                 // The exception is written next to the preview output as "<output>.exception".
-                if(previewOutput>=0&&previewOutput+1<e.Args.Length) File.WriteAllText(e.Args[previewOutput+1]+".exception",args.Exception.ToString());
+                if(preview>=0&&preview+1<e.Args.Length) File.WriteAllText(e.Args[preview+1]+".exception",args.Exception.ToString());
                 args.Handled=true;
                 Shutdown(1);
             }
@@ -280,7 +279,7 @@ public partial class App : Application
             {
                 try{new LocalStore().AppendDiagnostic("DesktopUnhandledException: "+args.Exception);}catch(Exception logException) when(logException is IOException or UnauthorizedAccessException or InvalidOperationException) {}
                 // A blank exception message is replaced by the exception type name.
-                System.Windows.MessageBox.Show("Ứng dụng gặp lỗi bất ngờ: "+(string.IsNullOrWhiteSpace(args.Exception.Message)?args.Exception.GetType().Name:args.Exception.Message)+"\nNhật ký đã được lưu.", "LacAnhKiem_Auto", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show("Ứng dụng gặp lỗi bất ngờ: "+(string.IsNullOrWhiteSpace(args.Exception.Message)?args.Exception.GetType().Name:args.Exception.Message)+"\nNhật ký đã được lưu.", "LacAnhKiem_Auto", MessageBoxButton.OK, MessageBoxImage.Error);
                 args.Handled=true;
             }
         };
@@ -291,7 +290,7 @@ public partial class App : Application
             catch(Exception exception)
             {
                 SupportDiagnostics.Failure("SelfVerification",exception);
-                System.Windows.MessageBox.Show(exception.Message+"\nƯng dùng më bÆ¡Ë xi n¶¢¹.","LacAnhKiem_Auto",MessageBoxButton.OK,MessageBoxImage.Error);
+                MessageBox.Show(exception.Message+"\nƯng dùng më bÆ¡Ë xi n¶¢¹.","LacAnhKiem_Auto",MessageBoxButton.OK,MessageBoxImage.Error);
                 Shutdown(1);
                 return;
             }
@@ -305,7 +304,7 @@ public partial class App : Application
             if(firstInstance||storePath!=null)
             {
                 ShutdownMode=ShutdownMode.OnExplicitShutdown;
-                VerifyUpdate(idText>=0,e.Args.Contains("--force-check"),storePath);
+                VerifyUpdate(waitForParent>=0,e.Args.Contains("--force-check"),storePath);
                 return;
             }
         }
@@ -323,8 +322,7 @@ public partial class App : Application
             // writes the result and picks the exit code.
             Dispatcher.BeginInvoke((Action)window.Close);return;
         }
-        var preset=Array.IndexOf(e.Args,"--preview-window");
-        if(preset>=0&&preset+1<e.Args.Length)
+        if(preview>=0&&preview+1<e.Args.Length)
         {
             // RenderTargetBitmap needs whole pixels, so the size is truncated and written back to
             // keep layout and bitmap the same size.
@@ -371,10 +369,10 @@ public partial class App : Application
             head.ColumnDefinitions.Add(new ColumnDefinition{Width=new GridLength(23)});
             head.ColumnDefinitions.Add(new ColumnDefinition());
             head.ColumnDefinitions.Add(new ColumnDefinition{Width=new GridLength(120)});
-            head.Children.Add(new System.Windows.Controls.Image{Source=new BitmapImage(new Uri("pack://application:,,,/app.ico")),Width=16,Height=16,Margin=new Thickness(4,0,0,0)});
-            var headTitle=new System.Windows.Controls.TextBlock{Text=window.Title,Foreground=System.Windows.Media.Brushes.Black,VerticalAlignment=VerticalAlignment.Center,FontSize=12};
+            head.Children.Add(new Image{Source=new BitmapImage(new Uri("pack://application:,,,/app.ico")),Width=16,Height=16,Margin=new Thickness(4,0,0,0)});
+            var headTitle=new TextBlock{Text=window.Title,Foreground=Brushes.Black,VerticalAlignment=VerticalAlignment.Center,FontSize=12};
             Grid.SetColumn(headTitle,1);head.Children.Add(headTitle);
-            var headAction=new System.Windows.Controls.TextBlock{Text="Zenvovel 1-2 GOYO ît Ëªa(t.?ec240)",Foreground=System.Windows.Media.Brushes.Black,VerticalAlignment=VerticalAlignment.Center,HorizontalAlignment=System.Windows.HorizontalAlignment.Center,FontSize=13};
+            var headAction=new TextBlock{Text="Zenvovel 1-2 GOYO ît Ëªa(t.?ec240)",Foreground=Brushes.Black,VerticalAlignment=VerticalAlignment.Center,HorizontalAlignment=System.Windows.HorizontalAlignment.Center,FontSize=13};
             Grid.SetColumn(headAction,2);head.Children.Add(headAction);
             outer.Children.Add(head);
             var client=new Border{Background=window.Background,Child=roundedPreview,Margin=new Thickness(0)};
@@ -384,7 +382,7 @@ public partial class App : Application
             TextElement.SetFontFamily(framed,window.FontFamily);TextElement.SetFontSize(framed,window.FontSize);
             // The frame is never shown in a window, so layout has to be run by hand before
             // rendering.
-            framed.Measure(new System.Windows.Size(width,height));framed.Arrange(new System.Windows.Rect(0,0,width,height));framed.UpdateLayout();
+            framed.Measure(new Size(width,height));framed.Arrange(new Rect(0,0,width,height));framed.UpdateLayout();
             var menu=Array.IndexOf(e.Args,"--preview-menu");
             if(menu>=0&&menu+1<e.Args.Length)
             {
@@ -393,12 +391,12 @@ public partial class App : Application
                 window.PreviewClassicMenu(e.Args[menu+1]);framed.UpdateLayout();
             }
             // At 96 DPI one device-independent unit maps to one pixel.
-            var bitmap=new RenderTargetBitmap(width,height,96,96,System.Windows.Media.PixelFormats.Pbgra32);
+            var bitmap=new RenderTargetBitmap(width,height,96,96,PixelFormats.Pbgra32);
             bitmap.Render(framed);var encoder=new PngBitmapEncoder();
             encoder.Frames.Add(BitmapFrame.Create(bitmap));
             // The output folder may not exist yet.
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(e.Args[preset+1]))!);
-            using(var stream=File.Create(e.Args[preset+1]))encoder.Save(stream);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(e.Args[preview+1]))!);
+            using(var stream=File.Create(e.Args[preview+1]))encoder.Save(stream);
             Shutdown();return;
         }
         if(e.Args.Contains("--write-version")&&e.Args.Contains("--preview-dashboard"))
