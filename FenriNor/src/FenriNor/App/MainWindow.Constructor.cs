@@ -81,7 +81,7 @@ public partial class MainWindow : Window
         _hidden_pids = new HashSet<int>();
         _row_tasks = new Dictionary<int, CancellationTokenSource>();
         _aliases = new Dictionary<string, string>();
-        _client = new ApiClient((Uri?)null, (HttpMessageHandler?)null);
+        _client = new ApiClient(null, null);
         _bridge = new GameBridge();
         _cts = new CancellationTokenSource();
         _login_password_sha = LookupString78();
@@ -170,7 +170,7 @@ public partial class MainWindow : Window
     /// <summary>
     /// RowsView is assigned only after InitializeComponent, and TextChanged can fire before then.
     /// </summary>
-    void OnSearchTextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e) { if (RowsView != null) RowsView.Refresh(); }
+    void OnSearchTextChanged(object sender, TextChangedEventArgs e) { if (RowsView != null) RowsView.Refresh(); }
     /// <summary>
     /// Handlers are added and removed in step with the collection, so removed rows stop raising
     /// updates.

@@ -56,7 +56,7 @@ public partial class MainWindow : Window
             Edited?.Invoke(this, name);
         }
     }
-    private sealed class DelegateCommand : System.Windows.Input.ICommand
+    private sealed class DelegateCommand : ICommand
     {
         private readonly Action action;
         public DelegateCommand(Action action) => this.action = action;
@@ -69,17 +69,17 @@ public partial class MainWindow : Window
     }
     private sealed record LabelItem(string Label, bool Children = false, bool Bold = false);
     private sealed record ChatMessage(string Time, string From, string To, string Message);
-    private sealed record FileProbe(FenriNor.Core.ScheduleTeam Team, bool Exists)
+    private sealed record FileProbe(ScheduleTeam Team, bool Exists)
     {
         /// <summary>
         /// A team whose file does not exist is listed with an " (offline)" suffix.
         /// </summary>
         public override string ToString() => Team.Leader + (Exists ? "" : " (offline)");
     }
-    private sealed class ScheduleRow(FenriNor.Core.AutoSchedule entry, string[] actions) : INotifyPropertyChanged
+    private sealed class ScheduleRow(AutoSchedule entry, string[] actions) : INotifyPropertyChanged
     {
         private string mode = entry.Mode;
-        public FenriNor.Core.AutoSchedule Entry { get; } = entry;
+        public AutoSchedule Entry { get; } = entry;
         public string Time { get; set; } = entry.Time;
         /// <summary>
         /// Changing the action resets the mode to the new action's first mode, or to empty if it

@@ -113,7 +113,7 @@ public partial class MainWindow
                 BorderBrush = Brushes.Silver,
                 BorderThickness = new Thickness(1),
                 CornerRadius = new CornerRadius(6),
-                Child = new System.Windows.Controls.Image { Source = remover.Entry.Item3, Stretch = Stretch.Uniform, Margin = new Thickness(2) }
+                Child = new Image { Source = remover.Entry.Item3, Stretch = Stretch.Uniform, Margin = new Thickness(2) }
             });
             var remove = new Button
             {

@@ -13,9 +13,8 @@ namespace FenriNor.App;
 
 public partial class MainWindow
 {
-    void RefreshCharacter(CharacterRow r, bool force = false)
+    void RefreshCharacter(CharacterRow ch, bool force = false)
     {
-        var ch = r;
         if (!isDraftEnabled) return;
         UpdateSquadAndPetPanels();
         UpdateGraphicsOptions(ch);
@@ -119,9 +118,9 @@ public partial class MainWindow
         header.Background = background;
         // The blink cycle lasts 1 s. The header is white from 0 to 500 ms and orange from 500 to
         // 1000 ms, with hard switches because the key frames are discrete.
-        var animation = new ColorAnimationUsingKeyFrames { Duration = TimeSpan.FromSeconds(1), RepeatBehavior = System.Windows.Media.Animation.RepeatBehavior.Forever };
-        animation.KeyFrames.Add(new DiscreteColorKeyFrame(System.Windows.Media.Colors.White, System.Windows.Media.Animation.KeyTime.FromTimeSpan(TimeSpan.Zero)));
-        animation.KeyFrames.Add(new DiscreteColorKeyFrame(System.Windows.Media.Color.FromRgb(255, 152, 0), System.Windows.Media.Animation.KeyTime.FromTimeSpan(TimeSpan.FromMilliseconds(500))));
+        var animation = new ColorAnimationUsingKeyFrames { Duration = TimeSpan.FromSeconds(1), RepeatBehavior = RepeatBehavior.Forever };
+        animation.KeyFrames.Add(new DiscreteColorKeyFrame(System.Windows.Media.Colors.White, KeyTime.FromTimeSpan(TimeSpan.Zero)));
+        animation.KeyFrames.Add(new DiscreteColorKeyFrame(System.Windows.Media.Color.FromRgb(255, 152, 0), KeyTime.FromTimeSpan(TimeSpan.FromMilliseconds(500))));
         background.BeginAnimation(System.Windows.Media.SolidColorBrush.ColorProperty, animation);
     }
     void UpdateSelectionVisibility()
@@ -166,13 +165,12 @@ public partial class MainWindow
         _console.Margin = new Thickness(8);
         _console.Padding = new Thickness(10);
         _tabs.SelectedIndex = first;
-        var window = new Window
+        _floatingConsole = new Window
         {
             Title = StringTable.LookupString427(), Owner = this, Width = 850, Height = 670, MinWidth = 650, MinHeight = 500,
             Content = _console, WindowStartupLocation = WindowStartupLocation.CenterOwner,
             Background = FindBrush(StringTable.LookupString80()), Foreground = Foreground, FontFamily = FontFamily, FontSize = 12,
         };
-        _floatingConsole = window;
         // ReattachTools runs when the window closes.
         _floatingConsole.Closed += ReattachTools;
         _floatingConsole.Show();

@@ -68,7 +68,7 @@ public sealed class ScheduleTimeBox : TextBox
     void SetText(string value, int caret)
     {
         SetCurrentValue(TextProperty, value);
-        Select(System.Math.Clamp(caret, 0, value.Length), 0);
+        Select(Math.Clamp(caret, 0, value.Length), 0);
     }
 
     // Insertion is directed by the current caret/selection, not by a global colon search.
@@ -140,7 +140,7 @@ public sealed class ScheduleTimeBox : TextBox
             i = x; n = 1;
         }
         string v = Text.Remove(i, n);
-        if (!v.Contains(':')) v = v.Insert(System.Math.Min(i, v.Length), ":");
+        if (!v.Contains(':')) v = v.Insert(Math.Min(i, v.Length), ":");
         // Editing mode stays on unless only the colon remains.
         editing = v != ":";
         SetText(v, i);
