@@ -267,17 +267,17 @@ public partial class MainWindow : Window
                         break;
                     }
 
-                    var row = updater.KeyFilter.Key.Item1;
+                    var row = updater.KeyFilter.Key.character;
                     var key = candidates.BuildKey(row);
                     // Each slot is checked again because the awaits of earlier slots can change
                     // rows, accounts or team members. A row unseen for over ten seconds, or
                     // already done under this key, is left alone.
-                    if (completedScheduleKeys.Contains(key) || !Rows.Contains(row) || row.Account != updater.KeyFilter.Key.Item2 || row.Guid != updater.KeyFilter.Key.Item3 || !GetTeamMembers(candidates.Context.Team).Contains(updater.KeyFilter.Key.Item4) || !row.Snapshot.Ready || DateTimeOffset.UtcNow - row.LastSeenAt > TimeSpan.FromSeconds(10) || !OwnsRow(row) || !CanControlRow(row) || !IsSessionReady(row.Account))
+                    if (completedScheduleKeys.Contains(key) || !Rows.Contains(row) || row.Account != updater.KeyFilter.Key.account || row.Guid != updater.KeyFilter.Key.guid || !GetTeamMembers(candidates.Context.Team).Contains(updater.KeyFilter.Key.name) || !row.Snapshot.Ready || DateTimeOffset.UtcNow - row.LastSeenAt > TimeSpan.FromSeconds(10) || !OwnsRow(row) || !CanControlRow(row) || !IsSessionReady(row.Account))
                     {
                         continue;
                     }
 
-                    var receipt = new ScheduleReceipt(updater.KeyFilter.Key.Item2, updater.KeyFilter.Key.Item3, StringTable.ReceiptPendingText());
+                    var receipt = new ScheduleReceipt(updater.KeyFilter.Key.account, updater.KeyFilter.Key.guid, StringTable.ReceiptPendingText());
                     run = run with
                     {
                         Completed = false,
@@ -303,7 +303,7 @@ public partial class MainWindow : Window
 
                     // Success is judged by the row's state afterwards, not by the call. A stop
                     // needs auto, running and thief all off; a start needs auto on and running.
-                    updater.Succeeded = row.Account == updater.KeyFilter.Key.Item2 && row.Guid == updater.KeyFilter.Key.Item3 && (candidates.Window.Entry.Action == StringTable.StopAction() ? !row.AutoEnabled && !row.Snapshot.Running && !row.ThiefEnabled : row.AutoEnabled && row.Snapshot.Running);
+                    updater.Succeeded = row.Account == updater.KeyFilter.Key.account && row.Guid == updater.KeyFilter.Key.guid && (candidates.Window.Entry.Action == StringTable.StopAction() ? !row.AutoEnabled && !row.Snapshot.Running && !row.ThiefEnabled : row.AutoEnabled && row.Snapshot.Running);
                     if (updater.Succeeded)
                     {
                         completedScheduleKeys.Add(key);
@@ -312,7 +312,7 @@ public partial class MainWindow : Window
                     run = run with
                     {
                         Receipts = run.Receipts.Select(updater.ApplyState).ToList(),
-                        Status = updater.Succeeded ? StringTable.StartedPrefix() + updater.KeyFilter.Key.Item4 : StringTable.StartFailedPrefix() + updater.KeyFilter.Key.Item4 + StringTable.StartFailedSuffix()
+                        Status = updater.Succeeded ? StringTable.StartedPrefix() + updater.KeyFilter.Key.name : StringTable.StartFailedPrefix() + updater.KeyFilter.Key.name + StringTable.StartFailedSuffix()
                     };
 
                     if (!SaveRunProgress(run))

@@ -48,7 +48,7 @@ public partial class MainWindow : Window
     {
         if (isPreview) return;
         var (folder, fileName) = GetSelectedAccount();
-        var accountDrafts = draftStore!.LoadDraftSettings(folder, fileName);
+        var accountDrafts = draftStore.LoadDraftSettings(folder, fileName);
         var worldDrafts = draftStore.LoadDraftSettings(StringTable.BridgeAccountName(), StringTable.AllBots());
         foreach ((string id, FrameworkElement control) in draftControls)
         {
@@ -61,7 +61,7 @@ public partial class MainWindow : Window
             };
             (id.StartsWith(StringTable.GlobalFeaturePrefix()) ? worldDrafts : accountDrafts)[id] = value;
         }
-        draftStore!.SaveDraftSettings(folder, fileName, accountDrafts);
+        draftStore.SaveDraftSettings(folder, fileName, accountDrafts);
         draftStore.SaveDraftSettings(StringTable.BridgeAccountName(), StringTable.AllBots(), worldDrafts);
     }
 

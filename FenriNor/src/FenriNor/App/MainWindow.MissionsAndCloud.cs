@@ -163,7 +163,7 @@ public partial class MainWindow : Window
                     reply.Role + StringTable.LookupString2117() + reply.Map + StringTable.LookupString150());
             }
             // The message is logged only when it changes and this row is selected.
-            if (state.LastMessage != reply.Message && characterGrid.SelectedItem == (object)character)
+            if (state.LastMessage != reply.Message && characterGrid.SelectedItem == character)
             {
                 AppendLog(character.Name + StringTable.LookupString100() + reply.Message);
             }

@@ -375,7 +375,7 @@ partial class MainWindow
         {
             case CheckBox cb:      cb.IsChecked = (value == StringTable.LookupString76()); break;
             case TextBox txt:      txt.Text = value; break;
-            case ComboBox combo:   combo.SelectedItem = value; break;     case Slider slider:      if (int.TryParse(value, out int sv)) slider.Value = Math.Clamp((double)sv, slider.Minimum, slider.Maximum); break;
+            case ComboBox combo:   combo.SelectedItem = value; break;     case Slider slider:      if (int.TryParse(value, out int sv)) slider.Value = Math.Clamp(sv, slider.Minimum, slider.Maximum); break;
         }
     }
 

@@ -13,8 +13,8 @@ namespace FenriNor.App;
 
 public partial class MainWindow : Window
 {
-    [SuppressMessage("Maintainability", "CA1502:ComplexityTooHigh", Justification = "Support upload preserves typed validation and cleanup semantics.")]
-    [SuppressMessage("Reliability", "CA2016:ForwardCancellationToken", Justification = "Support operations use a linked token with an explicit timeout boundary.")]
+    [SuppressMessage("Maintainability", "CA1502:AvoidExcessiveComplexity", Justification = "Support upload preserves typed validation and cleanup semantics.")]
+    [SuppressMessage("Reliability", "CA2016:ForwardCancellationTokenToInvocations", Justification = "Support operations use a linked token with an explicit timeout boundary.")]
     private async Task SubmitSupportReportAsync()
     {
         // isSubmittingReport blocks a second submission while one is running; it is cleared in the finally block.
@@ -62,12 +62,12 @@ public partial class MainWindow : Window
                     // attempt on its own file.
                     using (Package package = Package.Open(archivePath, FileMode.CreateNew, FileAccess.ReadWrite, FileShare.None))
                     {
-                        foreach ((string, byte[]) artifact in export.Artifacts)
+                        foreach (var artifact in export.Artifacts)
                         {
-                            Uri partUri = new(Uri.EscapeUriString("/" + artifact.Item1), UriKind.Relative);
-                            PackagePart part = package.CreatePart(partUri, BugReportUpload.ContentType(artifact.Item1), CompressionOption.Maximum);
+                            Uri partUri = new(Uri.EscapeUriString("/" + artifact.Name), UriKind.Relative);
+                            PackagePart part = package.CreatePart(partUri, BugReportUpload.ContentType(artifact.Name), CompressionOption.Maximum);
                             using Stream stream = part.GetStream(FileMode.Create, FileAccess.Write);
-                            stream.Write(artifact.Item2, 0, artifact.Item2.Length);
+                            stream.Write(artifact.Data, 0, artifact.Data.Length);
                         }
                         // The manifest part lists each artifact's name, size and SHA-256.
                         PackagePart manifest = package.CreatePart(new Uri(global::Resources.StringTable.SH(), UriKind.Relative), BugReportUpload.ContentType(global::Resources.StringTable.SH()), CompressionOption.Maximum);
@@ -87,7 +87,7 @@ public partial class MainWindow : Window
                 byte[] archive = await File.ReadAllBytesAsync(archivePath, lifetimeCts.Token);
                 // Bundles up to 25 MiB (26,214,400 bytes) are attached; larger ones are left out
                 // with a notice and the report still goes out.
-                if (archive.Length <= 25 * 1024 * 1024)
+                if (archive.Length <= BugReportUpload.MaxLogBytes)
                     files.Add(new BugUploadFile(global::Resources.StringTable.tU(), global::Resources.StringTable.tu(), archive));
                 else
                     notice = global::Resources.StringTable.tV();
