@@ -111,7 +111,7 @@ public partial class MainWindow
             matcher.Name = cj;
             // True when the name matches no row or several rows, and false only when exactly one
             // row has it.
-            return !(Characters.Count(matcher.MatchesName) == 1);
+            return Characters.Count(matcher.MatchesName) != 1;
         }
 
         internal bool IsEligibleTeam(ScheduleTeam cj)
@@ -288,8 +288,7 @@ public partial class MainWindow
         internal void OnAddClicked(object cj, RoutedEventArgs ck)
         {
             var filter = new EntryIdRemovalFilter();
-            object selectedItem = ProfileSelector.SelectedItem;
-            filter.Entry = selectedItem as CharacterSummary;
+            filter.Entry = ProfileSelector.SelectedItem as CharacterSummary;
             // Skips an entry whose id is already in the list.
             if (filter.Entry != null && Entries.All(filter.IsNotSelectedEntry))
             {

@@ -157,7 +157,7 @@ public partial class MainWindow : Window
         }
         catch (Exception ex) when (ex is IOException or InvalidDataException or JsonException) { AppendLog(ex.Message); }
         BuildSettingsPages(); InitializeState(); BuildSettingsContent(); RefreshDisplay(); InitializeServices();
-        MainTabs.SelectedIndex = 0; _refresh_timer.Tick += workflows.OnStartupAsync; _keepalive_timer.Tick += workflows.OnTimerTickAsync; _background_timer.Tick += workflows.OnPeriodicRefreshAsync; Loaded += workflows.OnLoaded; Closing += workflows.OnClosing;
+        MainTabs.SelectedIndex = 0; _refresh_timer.Tick += workflows.OnStartupAsync; _keepalive_timer.Tick += workflows.OnTimerTick; _background_timer.Tick += workflows.OnPeriodicRefreshAsync; Loaded += workflows.OnLoaded; Closing += workflows.OnClosing;
     }
     /// <summary>
     /// IgnoreNonSpace drops combining accents, but Đ/đ is a separate letter rather than D plus a

@@ -502,7 +502,7 @@ public partial class MainWindow : Window
             // Variables[0] is a long, and it is clamped before the int cast so the cast cannot
             // wrap. For example, 5000000000 becomes 2147483647. The lower bound is -2147483647, so
             // int.MinValue never comes out. An empty Variables array yields 0.
-            return new int[2] { cj.Script, (int)Math.Clamp((cj.Variables.Length != 0) ? cj.Variables[0] : 0L, -2147483647L, 2147483647L) };
+            return new int[2] { cj.Script, (int)Math.Clamp((cj.Variables.Length != 0) ? cj.Variables[0] : 0L, -int.MaxValue, int.MaxValue) };
         }
 
         internal PlayDecision CreateDefaultDecision()

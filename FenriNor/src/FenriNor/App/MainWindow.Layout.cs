@@ -86,8 +86,6 @@ public partial class MainWindow
         return grid;
     }
 
-    static Grid Row(string rows, string columns) => CreateGrid(rows, columns);
-
     static TextBlock Text(string text) => new() { Text = text, VerticalAlignment = VerticalAlignment.Center };
 
     static TextBlock Label(string text) => new() { Text = text, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 6, 0) };

@@ -142,7 +142,7 @@ public partial class MainWindow
         deleteMenuItem.Click += (_, _) => DeleteSelectedRows();
         menu.Items.Add(deleteMenuItem);
         // Delete stays disabled during grid updates, and also when every selected row is in edit.
-        menu.Opened += (_, _) => deleteMenuItem.IsEnabled = _autoScheduleGridUpdating ? false : _autoScheduleGrid.SelectedItems.OfType<ScheduleRow>().Any(row => !row.IsEditing);
+        menu.Opened += (_, _) => deleteMenuItem.IsEnabled = !_autoScheduleGridUpdating && _autoScheduleGrid.SelectedItems.OfType<ScheduleRow>().Any(row => !row.IsEditing);
         _autoScheduleGrid.ContextMenu = menu;
         MenuPlacement.Attach(_autoScheduleGrid, menu);
         // Any pending edit is discarded before the context menu opens on a right click.

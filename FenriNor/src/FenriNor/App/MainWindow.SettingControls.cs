@@ -27,7 +27,7 @@ partial class MainWindow
         ProfileListPanel panel = new();
         panel.Owner = this;
 
-        Grid layout = Row(StringTable.LookupString81(), StringTable.LookupString157());
+        Grid layout = CreateGrid(StringTable.LookupString81(), StringTable.LookupString157());
 
         layout.Margin = new(4, 0, 0, 0);
 
@@ -55,7 +55,7 @@ partial class MainWindow
 
         } : [];
 
-        Grid packageGrid = Row(StringTable.LookupString168(), StringTable.LookupString169());
+        Grid packageGrid = CreateGrid(StringTable.LookupString168(), StringTable.LookupString169());
 
         packageGrid.HorizontalAlignment = HorizontalAlignment.Left;
 

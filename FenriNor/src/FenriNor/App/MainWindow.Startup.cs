@@ -55,7 +55,7 @@ public partial class MainWindow
         /// Every second after sign-in: the texts that depend on time (the 60-second session window,
         /// the 60-minute sect announcement of the update item).
         /// </summary>
-        internal void OnTimerTickAsync(object? sender, EventArgs e)
+        internal void OnTimerTick(object? sender, EventArgs e)
         {
             Window.UpdateStatusText();
             Window.RefreshUpdateMenuHeader();

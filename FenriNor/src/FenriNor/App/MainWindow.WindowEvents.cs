@@ -282,9 +282,9 @@ public partial class MainWindow
                 BuildReport(StringTable.vd(), ref report, ref layout);
                 // Each window change is followed by a delay so layout and the native window settle
                 // before the next hit-test pass.
-                Window.WindowState = System.Windows.WindowState.Minimized;
+                Window.WindowState = WindowState.Minimized;
                 await Task.Delay(500);
-                Window.WindowState = System.Windows.WindowState.Normal;
+                Window.WindowState = WindowState.Normal;
                 await Task.Delay(500);
                 BuildReport(StringTable.vE(), ref report, ref layout);
                 Window.Hide();
