@@ -16,14 +16,14 @@ public partial class MainWindow
         /// Accepts only drops whose payload came from this same grid. The target is the row under
         /// the pointer; with no row, the last non-blank key in the grid is used.
         /// </summary>
-        internal void OnDrop(object cj, System.Windows.DragEventArgs ck)
+        internal void OnDrop(object sender, System.Windows.DragEventArgs e)
         {
-            if (!ck.Data.GetDataPresent(typeof(DragPayload)))
+            if (!e.Data.GetDataPresent(typeof(DragPayload)))
             {
                 return;
             }
 
-            var keys = ck.Data.GetData(typeof(DragPayload)) as DragPayload;
+            var keys = e.Data.GetData(typeof(DragPayload)) as DragPayload;
             if (keys == null || keys.Grid != Grid)
             {
                 return;
@@ -31,7 +31,7 @@ public partial class MainWindow
 
             // Walks up from the element under the pointer to its row, so a drop on a cell or its
             // text still finds the row.
-            DataGridRow target = ck.OriginalSource is DependencyObject source ? ItemsControl.ContainerFromElement(Grid, source) as DataGridRow : null;
+            DataGridRow target = e.OriginalSource is DependencyObject source ? ItemsControl.ContainerFromElement(Grid, source) as DataGridRow : null;
             string targetName = target != null
                 ? KeySelector(target.Item)
                 : Grid.Items.Cast<object>().Select(KeySelector).LastOrDefault(DelegateCache.CachedIsNotBlankValue ?? (DelegateCache.CachedIsNotBlankValue = new(DelegateCache.Instance.IsNotDefaultText))) ?? Localization.MenuText.aN();
@@ -42,24 +42,24 @@ public partial class MainWindow
                 // True means place after the target: always when dropped below every row,
                 // otherwise when the pointer is past the row's vertical midpoint. For example, a
                 // 24-pixel row with the pointer at Y=13 places after it.
-                DropCallback(keys.Keys, targetName, target == null || ck.GetPosition(target).Y > target.ActualHeight / 2);
+                DropCallback(keys.Keys, targetName, target == null || e.GetPosition(target).Y > target.ActualHeight / 2);
             }
 
-            ck.Handled = true;
+            e.Handled = true;
         }
     }
 
     private sealed class NameFilter
     {
         public string Key;
-        internal bool Matches(CharacterRow cj) => GetRowKey(cj) == Key;
+        internal bool Matches(CharacterRow row) => GetRowKey(row) == Key;
     }
 
     private sealed class ScheduleTeamClosure
     {
         public ScheduleTeam Team;
-        internal bool MatchesEnabledTeam(ScheduleTeam cj) => cj.Id == Team.Id && cj.Enabled;
-        internal bool BelongsToTeam(AutoSchedule cj) => cj.TeamId == Team.Id;
+        internal bool MatchesEnabledTeam(ScheduleTeam team) => team.Id == Team.Id && team.Enabled;
+        internal bool BelongsToTeam(AutoSchedule schedule) => schedule.TeamId == Team.Id;
     }
 
     private sealed class CharacterFilter
@@ -68,13 +68,13 @@ public partial class MainWindow
         public string[] Members;
         public MainWindow Owner;
         public Func<CharacterRow, bool> Predicate;
-        internal bool IsLeader(CharacterRow cj) => cj.HasCharacter && cj.Name == Team.Leader;
+        internal bool IsLeader(CharacterRow row) => row.HasCharacter && row.Name == Team.Leader;
         /// <summary>
         /// Unlike IsReadyMember, this also requires auto mode to be off for the character and its
         /// account session to be ready.
         /// </summary>
-        internal bool IsReadyAutoMember(CharacterRow cj) => cj.HasCharacter && Members.Contains(cj.Name) && !cj.AutoEnabled && cj.Snapshot.Ready && Owner.IsSessionReady(cj.Account);
-        internal bool IsReadyMember(CharacterRow cj) => cj.HasCharacter && Members.Contains(cj.Name) && cj.Snapshot.Ready;
+        internal bool IsReadyAutoMember(CharacterRow row) => row.HasCharacter && Members.Contains(row.Name) && !row.AutoEnabled && row.Snapshot.Ready && Owner.IsSessionReady(row.Account);
+        internal bool IsReadyMember(CharacterRow row) => row.HasCharacter && Members.Contains(row.Name) && row.Snapshot.Ready;
     }
 
     private sealed class TeamGroupClosure
@@ -83,14 +83,14 @@ public partial class MainWindow
         /// <summary>
         /// A zero value never matches, even when Value itself is zero.
         /// </summary>
-        internal bool HasValue(KeyValuePair<string, int> cj) => cj.Value != 0 && cj.Value == Value;
+        internal bool HasValue(KeyValuePair<string, int> entry) => entry.Value != 0 && entry.Value == Value;
     }
 
     private sealed class TeamScheduleFilter
     {
         public ScheduleTeam Team;
         public MainWindow Owner;
-        internal bool BelongsToTeamSchedule(AutoSchedule cj) => cj.TeamId == Team.Id;
+        internal bool BelongsToTeamSchedule(AutoSchedule schedule) => schedule.TeamId == Team.Id;
     }
 
     private sealed class ScheduleCandidateFilter
@@ -103,21 +103,21 @@ public partial class MainWindow
         /// <summary>
         /// Strictly later than the window start, so a run starting exactly at it is excluded.
         /// </summary>
-        internal bool IsInWindow(ScheduleRun cj) => cj.TeamId == Context.Team.Id && cj.Start > Window.Start;
-        internal bool IsNamed(CharacterRow cj) => cj.HasCharacter && Members.Contains(cj.Name);
-        internal bool IsUniqueName(string cj)
+        internal bool IsInWindow(ScheduleRun run) => run.TeamId == Context.Team.Id && run.Start > Window.Start;
+        internal bool IsNamed(CharacterRow row) => row.HasCharacter && Members.Contains(row.Name);
+        internal bool IsUniqueName(string name)
         {
             var matcher = new NameMatcher();
-            matcher.Name = cj;
+            matcher.Name = name;
             // True when the name matches no row or several rows, and false only when exactly one
             // row has it.
             return Characters.Count(matcher.MatchesName) != 1;
         }
 
-        internal bool IsEligibleTeam(ScheduleTeam cj)
+        internal bool IsEligibleTeam(ScheduleTeam team)
         {
             var filter = new TeamIdFilter();
-            filter.Team = cj;
+            filter.Team = team;
             // Eligible means: another team, enabled, with at least one schedule entry, and sharing
             // at least one member name with Members.
             return filter.Team.Id != Context.Team.Id && filter.Team.Enabled && Context.Owner.scheduleStore.Entries.Any(filter.BelongsToSelectedTeam) && Context.Owner.GetTeamMembers(filter.Team).Intersect(Members).Any();
@@ -127,45 +127,45 @@ public partial class MainWindow
         /// IsKeyStoredFor builds the same prefix, separator, account, separator, guid shape; the
         /// two must stay identical, or started-key lookups stop matching.
         /// </summary>
-        internal string BuildKey(CharacterRow cj) => KeyPrefix + Localization.MenuText.jg() + cj.Account + Localization.MenuText.jg() + cj.Guid;
-        internal bool IsKeyStored(CharacterRow cj) => Context.Owner.startedKeys.Contains(BuildKey(cj));
+        internal string BuildKey(CharacterRow row) => KeyPrefix + Localization.MenuText.jg() + row.Account + Localization.MenuText.jg() + row.Guid;
+        internal bool IsKeyStored(CharacterRow row) => Context.Owner.startedKeys.Contains(BuildKey(row));
         /// <summary>
         /// &amp;&amp; binds tighter than ||, so the thief check applies only to the action
         /// comparison. A gate count of zero passes on its own.
         /// </summary>
-        internal bool CanStart(CharacterRow cj) => cj.OperationGate.CurrentCount == 0 || Window.Entry.Action == Localization.MenuText.RT() && cj.ThiefEnabled;
+        internal bool CanStart(CharacterRow row) => row.OperationGate.CurrentCount == 0 || Window.Entry.Action == Localization.MenuText.RT() && row.ThiefEnabled;
         internal bool IsKeyStoredFor((CharacterRow character, string account, string guid, string name) i) => Context.Owner.startedKeys.Contains(KeyPrefix + Localization.MenuText.jg() + i.account + Localization.MenuText.jg() + i.guid);
     }
 
     private sealed class NameMatcher
     {
         public string Name;
-        internal bool MatchesName(CharacterRow cj) => cj.Name == Name;
+        internal bool MatchesName(CharacterRow row) => row.Name == Name;
     }
 
     private sealed class TeamIdFilter
     {
         public ScheduleTeam Team;
-        internal bool BelongsToSelectedTeam(AutoSchedule cj) => cj.TeamId == Team.Id;
+        internal bool BelongsToSelectedTeam(AutoSchedule schedule) => schedule.TeamId == Team.Id;
     }
 
     private sealed class ReceiptKeyFilter
     {
         public (CharacterRow character, string account, string guid, string name) Key;
-        internal bool DiffersFromKey(ScheduleReceipt cj) => cj.Account != Key.account || cj.Guid != Key.guid;
+        internal bool DiffersFromKey(ScheduleReceipt receipt) => receipt.Account != Key.account || receipt.Guid != Key.guid;
     }
 
     private sealed class ReceiptStateUpdater
     {
         public bool Succeeded;
         public ReceiptKeyFilter KeyFilter;
-        internal ScheduleReceipt ApplyState(ScheduleReceipt cj)
+        internal ScheduleReceipt ApplyState(ScheduleReceipt receipt)
         {
             // Only the receipt for this account and guid gets a new state; the with-expression
             // leaves every other field as it was.
-            return cj.Account != KeyFilter.Key.account || cj.Guid != KeyFilter.Key.guid
-                ? cj
-                : cj with { State = Succeeded ? Localization.MenuText.RU() : Localization.MenuText.Rt() };
+            return receipt.Account != KeyFilter.Key.account || receipt.Guid != KeyFilter.Key.guid
+                ? receipt
+                : receipt with { State = Succeeded ? Localization.MenuText.RU() : Localization.MenuText.Rt() };
         }
     }
 
@@ -195,14 +195,14 @@ public partial class MainWindow
             AddButton.IsEnabled = false;
         }
 
-        internal bool HasNewId(CharacterSummary cj)
+        internal bool HasNewId(CharacterSummary entry)
         {
             var filter = new CandidateIdFilter();
-            filter.Candidate = cj;
+            filter.Candidate = entry;
             return Entries.All(filter.HasDifferentId);
         }
 
-        internal async void OnDropDownOpened(object cj, EventArgs ck)
+        internal async void OnDropDownOpened(object sender, EventArgs e)
         {
             // IsLoading stops a second DropDownOpened from starting an overlapping load, since this
             // async void handler returns at its first await.
@@ -229,10 +229,10 @@ public partial class MainWindow
             }
         }
 
-        internal bool HasUniqueEntryId(CharacterSummary cj)
+        internal bool HasUniqueEntryId(CharacterSummary entry)
         {
             var filter = new ReplacedIdFilter();
-            filter.Replaced = cj;
+            filter.Replaced = entry;
             return Entries.All(filter.IsNotReplaced);
         }
 
@@ -279,13 +279,13 @@ public partial class MainWindow
             Owner.SaveOptions(false, true);
         }
 
-        internal void OnSelectionChanged(object cj, System.Windows.Controls.SelectionChangedEventArgs ck)
+        internal void OnSelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             PlaceholderText.Visibility = ProfileSelector.SelectedItem == null ? Visibility.Visible : Visibility.Collapsed;
             AddButton.IsEnabled = !LoadFailed && ProfileSelector.SelectedItem is CharacterSummary;
         }
 
-        internal void OnAddClicked(object cj, RoutedEventArgs ck)
+        internal void OnAddClicked(object sender, RoutedEventArgs e)
         {
             var filter = new EntryIdRemovalFilter();
             filter.Entry = ProfileSelector.SelectedItem as CharacterSummary;
@@ -311,13 +311,13 @@ public partial class MainWindow
             SaveToJson();
         }
 
-        internal void OnRemoveClicked(object cj, RoutedEventArgs ck) => RemoveSelected();
-        internal void OnMenuOpened(object cj, RoutedEventArgs ck) => RemoveMenuItem.IsEnabled = EntryGrid.SelectedItems.Count > 0;
-        internal void OnPreviewMouseDown(object cj, System.Windows.Input.MouseButtonEventArgs ck)
+        internal void OnRemoveClicked(object sender, RoutedEventArgs e) => RemoveSelected();
+        internal void OnMenuOpened(object sender, RoutedEventArgs e) => RemoveMenuItem.IsEnabled = EntryGrid.SelectedItems.Count > 0;
+        internal void OnPreviewMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             // Clicks outside any row, such as on headers or empty space, fall through to the
             // grid's normal handling.
-            if (!(ck.OriginalSource is DependencyObject source) || !(ItemsControl.ContainerFromElement(EntryGrid, source) is DataGridRow dataGridRow))
+            if (!(e.OriginalSource is DependencyObject source) || !(ItemsControl.ContainerFromElement(EntryGrid, source) is DataGridRow dataGridRow))
             {
                 return;
             }
@@ -330,52 +330,52 @@ public partial class MainWindow
                 dataGridRow.IsSelected = true;
             }
 
-            ck.Handled = true;
+            e.Handled = true;
         }
 
-        internal void OnKeyDown(object cj, System.Windows.Input.KeyEventArgs ck)
+        internal void OnKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (ck.Key != System.Windows.Input.Key.Delete)
+            if (e.Key != System.Windows.Input.Key.Delete)
             {
                 return;
             }
 
             RemoveSelected();
-            ck.Handled = true;
+            e.Handled = true;
         }
 
-        internal void OnJsonChanged(object cj, TextChangedEventArgs ck) => LoadFromJson();
+        internal void OnJsonChanged(object sender, TextChangedEventArgs e) => LoadFromJson();
     }
 
     private sealed class CandidateIdFilter
     {
         public CharacterSummary Candidate;
-        internal bool HasDifferentId(CharacterSummary cj) => cj.Id != Candidate.Id;
+        internal bool HasDifferentId(CharacterSummary entry) => entry.Id != Candidate.Id;
     }
 
     private sealed class ReplacedIdFilter
     {
         public CharacterSummary Replaced;
-        internal bool IsNotReplaced(CharacterSummary cj) => cj.Id != Replaced.Id;
+        internal bool IsNotReplaced(CharacterSummary entry) => entry.Id != Replaced.Id;
     }
 
     private sealed class EntryIdRemovalFilter
     {
         public CharacterSummary Entry;
-        internal bool IsNotSelectedEntry(CharacterSummary cj) => cj.Id != Entry.Id;
+        internal bool IsNotSelectedEntry(CharacterSummary other) => other.Id != Entry.Id;
     }
 
     private sealed class IdSetFilter
     {
         public HashSet<string> SelectedIds;
-        internal bool IsSelected(CharacterSummary cj) => SelectedIds.Contains(cj.Id);
+        internal bool IsSelected(CharacterSummary entry) => SelectedIds.Contains(entry.Id);
     }
 
     private sealed class CharacterContext
     {
         public string Guid;
-        internal bool HasGuid(CharacterRow cj) => cj.HasCharacter && cj.Guid == Guid;
-        internal bool IsBridgeWithGuid(BridgeObject cj) => cj.Kind == 2 && cj.Guid == Guid;
+        internal bool HasGuid(CharacterRow row) => row.HasCharacter && row.Guid == Guid;
+        internal bool IsBridgeWithGuid(BridgeObject item) => item.Kind == 2 && item.Guid == Guid;
     }
 
     private sealed class CharacterNameRowFilter
@@ -384,7 +384,7 @@ public partial class MainWindow
         /// <summary>
         /// Requires each array to have at least two elements; a shorter one throws.
         /// </summary>
-        internal bool MatchesCharacterName(string[] cj) => cj[1] == Character.Name;
+        internal bool MatchesCharacterName(string[] pair) => pair[1] == Character.Name;
     }
 
     private sealed class HwndHookInstaller
@@ -392,7 +392,7 @@ public partial class MainWindow
         public System.Windows.Interop.HwndSource Source;
         public MainWindow Owner;
         public Action Callback;
-        internal void OnSourceInitialized(object cj, EventArgs ck)
+        internal void OnSourceInitialized(object sender, EventArgs e)
         {
             Source = System.Windows.Interop.HwndSource.FromHwnd(new System.Windows.Interop.WindowInteropHelper(Owner).Handle);
             // The hook is attached later, at Loaded priority, once the window handle exists.
@@ -414,7 +414,7 @@ public partial class MainWindow
         /// <summary>
         /// Source is null if the window closed before SourceInitialized.
         /// </summary>
-        internal void OnClosed(object cj, EventArgs ck) => Source?.RemoveHook(Owner.WndProc);
+        internal void OnClosed(object sender, EventArgs e) => Source?.RemoveHook(Owner.WndProc);
     }
 
     private sealed class CharacterHolder
@@ -424,7 +424,7 @@ public partial class MainWindow
         /// Reference comparison excludes the holder's own row even when another row has equal
         /// values.
         /// </summary>
-        internal bool IsOtherSameAccount(CharacterRow cj) => cj != Reference && cj.Account == Reference.Account && (cj.AutoEnabled || cj.Snapshot.Running);
+        internal bool IsOtherSameAccount(CharacterRow row) => row != Reference && row.Account == Reference.Account && (row.AutoEnabled || row.Snapshot.Running);
     }
 
     private sealed class ClientHeaderUpdater
@@ -432,12 +432,12 @@ public partial class MainWindow
         public MainWindow Owner;
         public System.Windows.Controls.MenuItem HeaderItem;
 
-        internal async void OnHeaderLoadedAsync(object cj, RoutedEventArgs ck)
+        internal async void OnHeaderLoadedAsync(object sender, RoutedEventArgs e)
         {
             await Owner.CheckClientUpdate(true);
         }
 
-        internal void UpdateHeader(object cj, RoutedEventArgs ck)
+        internal void UpdateHeader(object sender, RoutedEventArgs e)
         {
             // A sequence of zero gives the short header, without the sequence number or the
             // key-storage suffix.
@@ -453,13 +453,13 @@ public partial class MainWindow
         public MainWindow Owner;
         public string SettingKey;
 
-        internal void OnRefreshClicked(object cj, RoutedEventArgs ck) => Owner.RefreshSettings();
+        internal void OnRefreshClicked(object sender, RoutedEventArgs e) => Owner.RefreshSettings();
 
-        internal void OnCheckBoxClicked(object cj, RoutedEventArgs ck) => Owner.MarkSettingChanged(SettingKey);
+        internal void OnCheckBoxClicked(object sender, RoutedEventArgs e) => Owner.MarkSettingChanged(SettingKey);
 
-        internal void OnTextChanged(object cj, TextChangedEventArgs ck) => Owner.MarkSettingChanged(SettingKey);
+        internal void OnTextChanged(object sender, TextChangedEventArgs e) => Owner.MarkSettingChanged(SettingKey);
 
-        internal void OnValueChanged(object cj, RoutedPropertyChangedEventArgs<double> ck) => Owner.MarkSettingChanged(SettingKey);
+        internal void OnValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e) => Owner.MarkSettingChanged(SettingKey);
     }
 
     private sealed class ControlBinding
@@ -467,7 +467,7 @@ public partial class MainWindow
         public System.Windows.Controls.ComboBox Combo;
         public SettingContext Context;
 
-        internal void OnSettingChanged(object cj, System.Windows.Controls.SelectionChangedEventArgs ck)
+        internal void OnSettingChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             // While a draft is being applied, the stored value is left alone but the key is still
             // marked changed. A null selection is stored as the fallback text.
@@ -489,12 +489,12 @@ public partial class MainWindow
         /// True when the control's current value differs from the default; a key with no default
         /// compares against the fallback text.
         /// </summary>
-        internal bool MatchesSetting(string cj) => MainWindow.ReadControlValue(Owner.controlsByKey[cj]) != Defaults.GetValueOrDefault(cj, Localization.MenuText.aN());
+        internal bool MatchesSetting(string key) => MainWindow.ReadControlValue(Owner.controlsByKey[key]) != Defaults.GetValueOrDefault(key, Localization.MenuText.aN());
     }
 
     private sealed class PidFilter3
     {
         public int Pid;
-        internal bool HasPid(CharacterRow cj) => cj.Pid == Pid;
+        internal bool HasPid(CharacterRow row) => row.Pid == Pid;
     }
 }

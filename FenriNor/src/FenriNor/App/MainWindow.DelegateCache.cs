@@ -14,316 +14,316 @@ public partial class MainWindow : Window
 {
     private sealed partial class DelegateCache
     {
-        internal string GetHeaderText(MenuItem cj)
+        internal string GetHeaderText(MenuItem item)
         {
-            return cj.Header as string;
+            return item.Header as string;
         }
 
-        internal bool HeaderMatchesBf(MenuItem cj)
+        internal bool HeaderMatchesBf(MenuItem item)
         {
-            return cj.Header as string == Localization.MenuText.Bf();
+            return item.Header as string == Localization.MenuText.Bf();
         }
 
-        internal string GetMenuHeaderOrDefault(object cj)
+        internal string GetMenuHeaderOrDefault(object value)
         {
             // Anything that is not a MenuItem yields the BH() text rather than null.
-            MenuItem ck = cj as MenuItem;
-            if (ck == null)
+            MenuItem item = value as MenuItem;
+            if (item == null)
             {
                 return Localization.MenuText.BH();
             }
-            return ck.Header as string;
+            return item.Header as string;
         }
 
-        internal bool HeaderMatchesIk(MenuItem cj)
+        internal bool HeaderMatchesIk(MenuItem item)
         {
-            return cj.Header as string == Localization.MenuText.Ik();
+            return item.Header as string == Localization.MenuText.Ik();
         }
 
-        internal bool IsIdleCharacter(CharacterRow cj)
+        internal bool IsIdleCharacter(CharacterRow row)
         {
             // A row with auto on but not running, or auto off but running, matches neither this
             // nor IsRunningAutoCharacter.
-            return !cj.AutoEnabled && !cj.Snapshot.Running;
+            return !row.AutoEnabled && !row.Snapshot.Running;
         }
 
-        internal bool IsRunningAutoCharacter(CharacterRow cj)
+        internal bool IsRunningAutoCharacter(CharacterRow row)
         {
-            return cj.AutoEnabled && cj.Snapshot.Running;
+            return row.AutoEnabled && row.Snapshot.Running;
         }
 
-        internal bool TagMatchesDp(MenuItem cj)
+        internal bool TagMatchesDp(MenuItem item)
         {
-            return cj.Tag as string == Localization.MenuText.LookupString394();
+            return item.Tag as string == Localization.MenuText.LookupString394();
         }
 
-        internal string GetHeaderString(MenuItem cj)
+        internal string GetHeaderString(MenuItem item)
         {
             // Unlike the as string getters, a non-string header gives its ToString() text here; a
             // null header still gives null.
-            return cj.Header?.ToString();
+            return item.Header?.ToString();
         }
 
-        internal bool HasMatchingTextBlock(Border cj)
+        internal bool HasMatchingTextBlock(Border border)
         {
-            if (cj.Child is StackPanel ck)
+            if (border.Child is StackPanel panel)
             {
                 // The delegate is created on the first call and reused from the cached field
                 // afterwards.
-                return ck.Children.OfType<TextBlock>().Any(BlockTextPredicate ?? (BlockTextPredicate = new Func<TextBlock, bool>(Instance.TextMatchesEf)));
+                return panel.Children.OfType<TextBlock>().Any(BlockTextPredicate ?? (BlockTextPredicate = new Func<TextBlock, bool>(Instance.TextMatchesEf)));
             }
             return false;
         }
 
-        internal bool TextMatchesEf(TextBlock cj)
+        internal bool TextMatchesEf(TextBlock block)
         {
-            return cj.Text == Localization.MenuText.LookupString479();
+            return block.Text == Localization.MenuText.LookupString479();
         }
 
-        internal bool HasEdColumn(DataGrid cj)
+        internal bool HasEdColumn(DataGrid grid)
         {
-            return cj.Columns.Any(CachedIsEdColumn ?? (CachedIsEdColumn = new Func<DataGridColumn, bool>(Instance.IsEdColumn)));
+            return grid.Columns.Any(CachedIsEdColumn ?? (CachedIsEdColumn = new Func<DataGridColumn, bool>(Instance.IsEdColumn)));
         }
 
-        internal bool IsEdColumn(DataGridColumn cj)
+        internal bool IsEdColumn(DataGridColumn column)
         {
-            return cj.Header as string == Localization.MenuText.LookupString423();
+            return column.Header as string == Localization.MenuText.LookupString423();
         }
 
-        internal bool HasFxColumn(DataGrid cj)
+        internal bool HasFxColumn(DataGrid grid)
         {
-            return cj.Columns.Any(CachedIsFxColumn ?? (CachedIsFxColumn = new Func<DataGridColumn, bool>(Instance.IsFxColumn)));
+            return grid.Columns.Any(CachedIsFxColumn ?? (CachedIsFxColumn = new Func<DataGridColumn, bool>(Instance.IsFxColumn)));
         }
 
-        internal bool IsFxColumn(DataGridColumn cj)
+        internal bool IsFxColumn(DataGridColumn column)
         {
-            return cj.Header as string == Localization.MenuText.LookupString566();
+            return column.Header as string == Localization.MenuText.LookupString566();
         }
 
-        internal string GetHeaderValue(MenuItem cj)
+        internal string GetHeaderValue(MenuItem item)
         {
-            return cj.Header as string;
+            return item.Header as string;
         }
 
-        internal bool IsMenuEnabled(MenuItem cj)
+        internal bool IsMenuEnabled(MenuItem item)
         {
-            return cj.IsEnabled;
+            return item.IsEnabled;
         }
 
-        internal string GetTagText(MenuItem cj)
+        internal string GetTagText(MenuItem item)
         {
-            return cj.Tag as string;
+            return item.Tag as string;
         }
 
-        internal string GetItemHeader(MenuItem cj)
+        internal string GetItemHeader(MenuItem item)
         {
-            return cj.Header as string;
+            return item.Header as string;
         }
 
-        internal string GetItemLabel(MenuItem cj)
+        internal string GetItemLabel(MenuItem item)
         {
-            return cj.Header as string;
+            return item.Header as string;
         }
 
-        internal string GetItemCaption(MenuItem cj)
+        internal string GetItemCaption(MenuItem item)
         {
-            return cj.Header as string;
+            return item.Header as string;
         }
 
-        internal string GetItemTitle(MenuItem cj)
+        internal string GetItemTitle(MenuItem item)
         {
-            return cj.Header as string;
+            return item.Header as string;
         }
 
-        internal string GetItemName(MenuItem cj)
+        internal string GetItemName(MenuItem item)
         {
-            return cj.Header as string;
+            return item.Header as string;
         }
 
-        internal string GetItemKey(MenuItem cj)
+        internal string GetItemKey(MenuItem item)
         {
-            return cj.Header as string;
+            return item.Header as string;
         }
 
-        internal string GetItemText(MenuItem cj)
+        internal string GetItemText(MenuItem item)
         {
-            return cj.Header as string;
+            return item.Header as string;
         }
 
-        internal string BuildIndexedLabel(int cj)
+        internal string BuildIndexedLabel(int index)
         {
-            return Localization.MenuText.LookupString454() + cj.ToString();
+            return Localization.MenuText.LookupString454() + index.ToString();
         }
 
-        internal string GetItemCode(MenuItem cj)
+        internal string GetItemCode(MenuItem item)
         {
-            return cj.Header as string;
+            return item.Header as string;
         }
 
-        internal bool IsQnColumn(DataGridColumn cj)
+        internal bool IsQnColumn(DataGridColumn column)
         {
-            return cj.Header as string == Localization.MenuText.qn();
+            return column.Header as string == Localization.MenuText.qn();
         }
 
-        internal bool IsBoundTextColumn(DataGridTextColumn cj)
+        internal bool IsBoundTextColumn(DataGridTextColumn column)
         {
             // The cast runs only after the header matches, because && short-circuits. It throws
             // InvalidCastException if Binding is not a Binding there, and a null Binding makes the
             // Path access fail.
-            return cj.Header as string == Localization.MenuText.LookupString512() && ((Binding)cj.Binding).Path.Path == Localization.MenuText.LookupString513();
+            return column.Header as string == Localization.MenuText.LookupString512() && ((Binding)column.Binding).Path.Path == Localization.MenuText.LookupString513();
         }
 
-        internal bool IsMenuVisible(MenuItem cj)
+        internal bool IsMenuVisible(MenuItem item)
         {
-            return cj.Visibility == Visibility.Visible;
+            return item.Visibility == Visibility.Visible;
         }
 
-        internal string GetHeaderDisplay(MenuItem cj)
+        internal string GetHeaderDisplay(MenuItem item)
         {
-            return cj.Header?.ToString();
+            return item.Header?.ToString();
         }
 
-        internal bool IsMenuShown(MenuItem cj)
+        internal bool IsMenuShown(MenuItem item)
         {
-            return cj.Visibility == Visibility.Visible;
+            return item.Visibility == Visibility.Visible;
         }
 
-        internal bool HeaderMatchesFa(MenuItem cj)
+        internal bool HeaderMatchesFa(MenuItem item)
         {
-            return cj.Header as string == Localization.MenuText.LookupString520();
+            return item.Header as string == Localization.MenuText.LookupString520();
         }
 
-        internal string GetAccountName(MainWindow.AccountRow cj)
+        internal string GetAccountName(MainWindow.AccountRow row)
         {
-            return cj.Account;
+            return row.Account;
         }
 
-        internal bool HasSentinelSkillId(MainWindow.SkillRow cj)
+        internal bool HasSentinelSkillId(MainWindow.SkillRow row)
         {
-            return cj.SkillId == 9999;
+            return row.SkillId == 9999;
         }
 
-        internal bool IsSentinelPlaySkill(PlaySkill cj)
+        internal bool IsSentinelPlaySkill(PlaySkill skill)
         {
             // IsDefaultPlaySkill and IsSentinelPlaySkillAlt apply the same test as this method;
             // keep all three in step.
-            return cj.Id == 9999 && cj.Modes == 1;
+            return skill.Id == 9999 && skill.Modes == 1;
         }
 
-        internal bool IsDefaultPlaySkill(PlaySkill cj)
+        internal bool IsDefaultPlaySkill(PlaySkill skill)
         {
-            return cj.Id == 9999 && cj.Modes == 1;
+            return skill.Id == 9999 && skill.Modes == 1;
         }
 
-        internal bool IsNonSentinelSkill(PlaySkill cj)
+        internal bool IsNonSentinelSkill(PlaySkill skill)
         {
-            return cj.Id != 9999;
+            return skill.Id != 9999;
         }
 
-        internal bool IsSentinelPlaySkillAlt(PlaySkill cj)
+        internal bool IsSentinelPlaySkillAlt(PlaySkill skill)
         {
-            return cj.Id == 9999 && cj.Modes == 1;
+            return skill.Id == 9999 && skill.Modes == 1;
         }
 
-        internal bool IsFilteredPrefix(string cj)
+        internal bool IsFilteredPrefix(string name)
         {
             // An ordinal prefix match, with the two exact strings q() and aa() excluded even
             // though they may carry the prefix.
-            return cj.StartsWith(Localization.MenuText.pq(), StringComparison.Ordinal)
-                && !(cj == Localization.MenuText.q() || cj == Localization.MenuText.aa());
+            return name.StartsWith(Localization.MenuText.pq(), StringComparison.Ordinal)
+                && !(name == Localization.MenuText.q() || name == Localization.MenuText.aa());
         }
 
-        internal bool HasCharacterRow(CharacterRow cj)
+        internal bool HasCharacterRow(CharacterRow row)
         {
-            return cj.HasCharacter;
+            return row.HasCharacter;
         }
 
-        internal bool IsAutoReadyRow(CharacterRow cj)
+        internal bool IsAutoReadyRow(CharacterRow row)
         {
             // This does not check HasCharacter, unlike IsManualReadyRow.
-            return cj.AutoEnabled && !cj.ThiefEnabled && !cj.SchedulePaused;
+            return row.AutoEnabled && !row.ThiefEnabled && !row.SchedulePaused;
         }
 
-        internal bool IsManualReadyRow(CharacterRow cj)
+        internal bool IsManualReadyRow(CharacterRow row)
         {
-            return !cj.AutoEnabled && !cj.ThiefEnabled && cj.HasCharacter;
+            return !row.AutoEnabled && !row.ThiefEnabled && row.HasCharacter;
         }
 
-        internal bool IsKindTwo(BridgeObject cj)
+        internal bool IsKindTwo(BridgeObject item)
         {
-            return cj.Kind == 2;
+            return item.Kind == 2;
         }
 
-        internal bool IsPopulatedRow(CharacterRow cj)
+        internal bool IsPopulatedRow(CharacterRow row)
         {
-            return cj.HasCharacter;
+            return row.HasCharacter;
         }
 
-        internal bool IsOccupiedRow(CharacterRow cj)
+        internal bool IsOccupiedRow(CharacterRow row)
         {
-            return cj.HasCharacter;
+            return row.HasCharacter;
         }
 
-        internal int GetItemSlot(BridgeItem cj)
+        internal int GetItemSlot(BridgeItem item)
         {
-            return cj.Slot;
+            return item.Slot;
         }
 
-        internal int GetRowPid(CharacterRow cj)
+        internal int GetRowPid(CharacterRow row)
         {
-            return cj.Pid;
+            return row.Pid;
         }
 
-        internal int GetRowPidAlt(CharacterRow cj)
+        internal int GetRowPidAlt(CharacterRow row)
         {
-            return cj.Pid;
+            return row.Pid;
         }
 
-        internal bool IsPositiveNumber(int cj)
+        internal bool IsPositiveNumber(int id)
         {
-            return cj > 0;
+            return id > 0;
         }
 
-        internal bool HasFewHoles(BridgeBagGem cj)
+        internal bool HasFewHoles(BridgeBagGem gem)
         {
             // Only gems with 0 to 3 holes pass.
-            return cj.Holes < 4;
+            return gem.Holes < 4;
         }
 
-        internal int GetItemId(BridgeItem cj)
+        internal int GetItemId(BridgeItem item)
         {
-            return cj.Id;
+            return item.Id;
         }
 
         /// <summary>
         /// Keeps the first item of each group, so the enumeration order of the source decides which
         /// duplicate survives.
         /// </summary>
-        internal BridgeItem FirstOfGroup(IGrouping<int, BridgeItem> cj)
+        internal BridgeItem FirstOfGroup(IGrouping<int, BridgeItem> group)
         {
-            return cj.First();
+            return group.First();
         }
 
-        internal string GetTextValue(MainWindow.BagGemItem cj)
+        internal string GetTextValue(MainWindow.BagGemItem item)
         {
-            return cj.Text;
+            return item.Text;
         }
 
-        internal bool HasOpenHoles(BridgeBagGem cj)
+        internal bool HasOpenHoles(BridgeBagGem gem)
         {
-            // True only when Holes is positive and MainWindow.CountFilledHoles(cj) is below it; Holes
-            // 3 with 3 filled gives false.
-            return cj.Holes > 0 && MainWindow.CountFilledHoles(cj) < cj.Holes;
+            // True only when Holes is positive and MainWindow.CountFilledHoles(gem) is below it;
+            // Holes 3 with 3 filled gives false.
+            return gem.Holes > 0 && MainWindow.CountFilledHoles(gem) < gem.Holes;
         }
 
-        internal bool IsGem(BridgeBagGem cj)
+        internal bool IsGem(BridgeBagGem gem)
         {
-            return cj.Gem;
+            return gem.Gem;
         }
 
-        internal bool HasSocketedGems(BridgeBagGem cj)
+        internal bool HasSocketedGems(BridgeBagGem gem)
         {
-            return MainWindow.CountFilledHoles(cj) > 0;
+            return MainWindow.CountFilledHoles(gem) > 0;
         }
 
         /// <summary>
@@ -331,178 +331,178 @@ public partial class MainWindow : Window
         /// exactly three entries with a positive first entry; a null Carve gives false rather than
         /// throwing.
         /// </summary>
-        internal bool HasValidCarve(BridgeBagGem cj)
+        internal bool HasValidCarve(BridgeBagGem gem)
         {
-            if (cj.Gem)
+            if (gem.Gem)
             {
-                if (!cj.Amkim)
+                if (!gem.Amkim)
                 {
-                    int[] ck = cj.Carve;
-                    return ck != null && ck.Length == 3 && cj.Carve[0] > 0;
+                    int[] carve = gem.Carve;
+                    return carve != null && carve.Length == 3 && gem.Carve[0] > 0;
                 }
                 return true;
             }
             return false;
         }
 
-        internal bool IsGemAlt(BridgeBagGem cj)
+        internal bool IsGemAlt(BridgeBagGem gem)
         {
-            return cj.Gem;
+            return gem.Gem;
         }
 
-        internal int GetGemId(BridgeBagGem cj)
+        internal int GetGemId(BridgeBagGem gem)
         {
-            return cj.Id;
+            return gem.Id;
         }
 
-        internal (int, int) MakePair(int cj, int ck)
+        internal (int, int) MakePair(int id, int hole)
         {
-            return (cj, ck);
+            return (id, hole);
         }
 
-        internal bool IsSpecialCharmStack(BridgeItem cj)
+        internal bool IsSpecialCharmStack(BridgeItem item)
         {
             // Zero-count stacks of this id are excluded.
-            return cj.Id == 30900010 && cj.Count > 0;
+            return item.Id == 30900010 && item.Count > 0;
         }
 
-        internal bool IsNonNullItem(BridgeItem cj)
+        internal bool IsNonNullItem(BridgeItem item)
         {
-            return cj != null;
+            return item != null;
         }
 
-        internal int GetItemIdAlt(BridgeItem cj)
+        internal int GetItemIdAlt(BridgeItem item)
         {
-            return cj.Id;
+            return item.Id;
         }
 
-        internal int GetItemIdCopy(BridgeItem cj)
+        internal int GetItemIdCopy(BridgeItem item)
         {
-            return cj.Id;
+            return item.Id;
         }
 
-        internal bool IsCombinableCharm(BridgeItem cj)
+        internal bool IsCombinableCharm(BridgeItem item)
         {
             // Requires a positive count and membership in GemRules.CombineCharms.
-            return cj.Count > 0 && GemRules.CombineCharms.Contains(cj.Id);
+            return item.Count > 0 && GemRules.CombineCharms.Contains(item.Id);
         }
 
-        internal bool IsFilledRow(CharacterRow cj)
+        internal bool IsFilledRow(CharacterRow row)
         {
-            return cj.HasCharacter;
+            return row.HasCharacter;
         }
 
-        internal bool IsReadyRow(CharacterRow cj)
+        internal bool IsReadyRow(CharacterRow row)
         {
-            return cj.HasCharacter && cj.Snapshot.Ready;
+            return row.HasCharacter && row.Snapshot.Ready;
         }
 
-        internal bool IsAssignedRow(CharacterRow cj)
+        internal bool IsAssignedRow(CharacterRow row)
         {
-            return cj.HasCharacter;
+            return row.HasCharacter;
         }
 
-        internal string AccountNameOf(MainWindow.AccountRow cj)
+        internal string AccountNameOf(MainWindow.AccountRow row)
         {
-            return cj.Account;
+            return row.Account;
         }
 
-        internal bool HasText(string cj)
+        internal bool HasText(string text)
         {
-            return !string.IsNullOrWhiteSpace(cj);
+            return !string.IsNullOrWhiteSpace(text);
         }
 
-        internal string GetRowAccount(CharacterRow cj)
+        internal string GetRowAccount(CharacterRow row)
         {
-            return cj.Account;
+            return row.Account;
         }
 
-        internal string GetAccountNameAlt(MainWindow.AccountRow cj)
+        internal string GetAccountNameAlt(MainWindow.AccountRow row)
         {
-            return cj.Account;
+            return row.Account;
         }
 
-        internal bool IsBoundRow(CharacterRow cj)
+        internal bool IsBoundRow(CharacterRow row)
         {
-            return cj.HasCharacter;
+            return row.HasCharacter;
         }
 
-        internal bool IsRunningRow(CharacterRow cj)
+        internal bool IsRunningRow(CharacterRow row)
         {
-            return cj.Snapshot.Running;
+            return row.Snapshot.Running;
         }
 
-        internal string GetRowAccountName(CharacterRow cj)
+        internal string GetRowAccountName(CharacterRow row)
         {
-            return cj.Account;
+            return row.Account;
         }
 
-        internal string GetSessionAccountName(AuthSession cj)
+        internal string GetSessionAccountName(AuthSession session)
         {
-            return cj.Account.Name;
+            return session.Account.Name;
         }
 
         /// <summary>
         /// Keeps the last session of each group, so among sessions with the same key the one
         /// enumerated latest wins.
         /// </summary>
-        internal AuthSession LastOfGroup(IGrouping<string, AuthSession> cj)
+        internal AuthSession LastOfGroup(IGrouping<string, AuthSession> group)
         {
-            return cj.Last();
+            return group.Last();
         }
 
-        internal IEnumerable<CharacterInfo> GetSessionCharacters(AuthSession cj)
+        internal IEnumerable<CharacterInfo> GetSessionCharacters(AuthSession session)
         {
-            return cj.Account.Characters;
+            return session.Account.Characters;
         }
 
-        internal string GetCharacterGuid(CharacterInfo cj)
+        internal string GetCharacterGuid(CharacterInfo info)
         {
-            return cj.Guid;
+            return info.Guid;
         }
 
-        internal string GetSessionKey(KeyValuePair<string, AuthSession> cj)
+        internal string GetSessionKey(KeyValuePair<string, AuthSession> entry)
         {
-            return cj.Key;
+            return entry.Key;
         }
 
-        internal AuthSession GetSessionValue(KeyValuePair<string, AuthSession> cj)
+        internal AuthSession GetSessionValue(KeyValuePair<string, AuthSession> entry)
         {
-            return cj.Value;
+            return entry.Value;
         }
 
-        internal SkillChoice BuildSkillChoice(string cj, int ck)
+        internal SkillChoice BuildSkillChoice(string name, int index)
         {
-            // Only ck values 10 and 11 get their own reason text; every other value, including
+            // Only index values 10 and 11 get their own reason text; every other value, including
             // those below 10, shares the aN() text.
-            string reason = ck switch
+            string reason = index switch
             {
                 11 => Localization.MenuText.Pf(),
                 10 => Localization.MenuText.PF(),
                 _ => Localization.MenuText.aN()
             };
-            // The first argument is ck + 1 for ck below 10 and 0 for 10 and above; the third is
-            // 849 + ck. For example, ck = 3 gives 4 and 852, and ck = 10 gives 0 and 859, with the
-            // fourth argument true only for 10.
-            return new SkillChoice(ck < 10 ? ck + 1 : 0, cj, 849 + ck, ck == 10, true, ck < 10, reason, int.MinValue);
+            // The first argument is index + 1 for index below 10 and 0 for 10 and above; the third
+            // is 849 + index. For example, index = 3 gives 4 and 852, and index = 10 gives 0 and
+            // 859, with the fourth argument true only for 10.
+            return new SkillChoice(index < 10 ? index + 1 : 0, name, 849 + index, index == 10, true, index < 10, reason, int.MinValue);
         }
 
-        internal string GetRowAccountAlt(CharacterRow cj)
+        internal string GetRowAccountAlt(CharacterRow row)
         {
-            return cj.Account;
+            return row.Account;
         }
 
-        internal string GetPartyMemberGuid(BridgePartyMember cj)
+        internal string GetPartyMemberGuid(BridgePartyMember member)
         {
-            return cj.Guid;
+            return member.Guid;
         }
 
-        internal int[] GetQuestValues(BridgeQuest cj)
+        internal int[] GetQuestValues(BridgeQuest quest)
         {
             // Variables[0] is a long, and it is clamped before the int cast so the cast cannot
             // wrap. For example, 5000000000 becomes 2147483647. The lower bound is -2147483647, so
             // int.MinValue never comes out. An empty Variables array yields 0.
-            return new int[2] { cj.Script, (int)Math.Clamp((cj.Variables.Length != 0) ? cj.Variables[0] : 0L, -int.MaxValue, int.MaxValue) };
+            return new int[2] { quest.Script, (int)Math.Clamp((quest.Variables.Length != 0) ? quest.Variables[0] : 0L, -int.MaxValue, int.MaxValue) };
         }
 
         internal PlayDecision CreateDefaultDecision()
@@ -510,257 +510,257 @@ public partial class MainWindow : Window
             return new PlayDecision(Localization.MenuText.PV(), null);
         }
 
-        internal bool IsLinkedRow(CharacterRow cj)
+        internal bool IsLinkedRow(CharacterRow row)
         {
-            return cj.HasCharacter;
+            return row.HasCharacter;
         }
 
-        internal (BridgeAction[], string) BuildDefaultActions(CharacterRow cj, GameSnapshot ck, CharacterRow[] cl)
+        internal (BridgeAction[], string) BuildDefaultActions(CharacterRow row, GameSnapshot snapshot, CharacterRow[] rows)
         {
-            return MainWindow.SelfCastActions(ck, SkillPresentation.StealthSkill, Localization.MenuText.BG());
+            return MainWindow.SelfCastActions(snapshot, SkillPresentation.StealthSkill, Localization.MenuText.BG());
         }
 
-        internal (BridgeAction[], string) BuildRideActions(CharacterRow cj, GameSnapshot ck, CharacterRow[] cl)
+        internal (BridgeAction[], string) BuildRideActions(CharacterRow row, GameSnapshot snapshot, CharacterRow[] rows)
         {
             // Two actions are returned only when Mount is 0 or more and Ride gives a positive
             // value; otherwise the single-action fallback built by MainWindow.SelfCastActions is used.
-            if (ck.Bridge.Mount >= 0)
+            if (snapshot.Bridge.Mount >= 0)
             {
-                int cm = SkillPresentation.Ride(ck.Bridge);
-                if (cm > 0)
+                int rideSkill = SkillPresentation.Ride(snapshot.Bridge);
+                if (rideSkill > 0)
                 {
                     return (new BridgeAction[2]
                     {
-                        MainWindow.SelfCast(cm, ck),
-                        MainWindow.SelfCast(22, ck)
+                        MainWindow.SelfCast(rideSkill, snapshot),
+                        MainWindow.SelfCast(22, snapshot)
                     }, Localization.MenuText.qo());
                 }
             }
-            return MainWindow.SelfCastActions(ck, 22, Localization.MenuText.qO());
+            return MainWindow.SelfCastActions(snapshot, 22, Localization.MenuText.qO());
         }
 
-        internal (BridgeAction[], string) BuildDismountActions(CharacterRow cj, GameSnapshot ck, CharacterRow[] cl)
+        internal (BridgeAction[], string) BuildDismountActions(CharacterRow row, GameSnapshot snapshot, CharacterRow[] rows)
         {
             // This branch applies only when Mount is negative; a Ride value of 0 or less gives the
             // qP() result with no actions.
-            if (ck.Bridge.Mount < 0)
+            if (snapshot.Bridge.Mount < 0)
             {
-                int cm = SkillPresentation.Ride(ck.Bridge);
-                if (cm <= 0)
+                int rideSkill = SkillPresentation.Ride(snapshot.Bridge);
+                if (rideSkill <= 0)
                 {
                     return MainWindow.NoActions(Localization.MenuText.qP());
                 }
-                return MainWindow.Actions(MainWindow.SelfCast(cm, ck), Localization.MenuText.qp());
+                return MainWindow.Actions(MainWindow.SelfCast(rideSkill, snapshot), Localization.MenuText.qp());
             }
             return MainWindow.NoActions(Localization.MenuText.qQ());
         }
 
-        internal (BridgeAction[], string) BuildMountActions(CharacterRow cj, GameSnapshot ck, CharacterRow[] cl)
+        internal (BridgeAction[], string) BuildMountActions(CharacterRow row, GameSnapshot snapshot, CharacterRow[] rows)
         {
             // This mirrors BuildDismountActions with the Mount test inverted; a negative Mount
             // gives the qR() result.
-            if (ck.Bridge.Mount >= 0)
+            if (snapshot.Bridge.Mount >= 0)
             {
-                int cm = SkillPresentation.Ride(ck.Bridge);
-                if (cm <= 0)
+                int rideSkill = SkillPresentation.Ride(snapshot.Bridge);
+                if (rideSkill <= 0)
                 {
                     return MainWindow.NoActions(Localization.MenuText.qP());
                 }
-                return MainWindow.Actions(MainWindow.SelfCast(cm, ck), Localization.MenuText.qq());
+                return MainWindow.Actions(MainWindow.SelfCast(rideSkill, snapshot), Localization.MenuText.qq());
             }
             return MainWindow.NoActions(Localization.MenuText.qR());
         }
 
-        internal (BridgeAction[], string) BuildNamedActions(CharacterRow cj, GameSnapshot ck, CharacterRow[] cl)
+        internal (BridgeAction[], string) BuildNamedActions(CharacterRow row, GameSnapshot snapshot, CharacterRow[] rows)
         {
-            string[] cm = MainWindow.OtherNameHexes(cj, cl);
+            string[] names = MainWindow.OtherNameHexes(row, rows);
             // Both null and empty name lists end in the qr() result instead of an empty action
             // array.
-            if (cm == null || cm.Length <= 0)
+            if (names == null || names.Length <= 0)
             {
                 return MainWindow.NoActions(Localization.MenuText.qr());
             }
             // The status text embeds the action count. For example, three names give qS() + "3" +
             // qs().
-            return (cm.Select(CachedMakeBridgeAction ?? (CachedMakeBridgeAction = new Func<string, BridgeAction>(Instance.CreateActionOne))).ToArray(), Localization.MenuText.qS() + cm.Length.ToString() + Localization.MenuText.qs());
+            return (names.Select(CachedMakeBridgeAction ?? (CachedMakeBridgeAction = new Func<string, BridgeAction>(Instance.CreateActionOne))).ToArray(), Localization.MenuText.qS() + names.Length.ToString() + Localization.MenuText.qs());
         }
 
-        internal BridgeAction CreateActionOne(string cj)
+        internal BridgeAction CreateActionOne(string name)
         {
             // This differs from CreateActionTwo only in the second argument, 1 here and 2 there.
-            return new BridgeAction(BridgeOperation.Party, 1L, 0L, 0L, 0L, cj);
+            return new BridgeAction(BridgeOperation.Party, 1L, 0L, 0L, 0L, name);
         }
 
-        internal (BridgeAction[], string) BuildCommandActions(CharacterRow cj, GameSnapshot ck, CharacterRow[] cl)
+        internal (BridgeAction[], string) BuildCommandActions(CharacterRow row, GameSnapshot snapshot, CharacterRow[] rows)
         {
-            string[] cm = MainWindow.OtherNameHexes(cj, cl);
-            if (cm == null || cm.Length <= 0)
+            string[] names = MainWindow.OtherNameHexes(row, rows);
+            if (names == null || names.Length <= 0)
             {
                 return MainWindow.NoActions(Localization.MenuText.qT());
             }
-            return (cm.Select(CachedMakeBridgeActionFromName ?? (CachedMakeBridgeActionFromName = new Func<string, BridgeAction>(Instance.CreateActionTwo))).ToArray(), Localization.MenuText.qt() + cm.Length.ToString() + Localization.MenuText.qs());
+            return (names.Select(CachedMakeBridgeActionFromName ?? (CachedMakeBridgeActionFromName = new Func<string, BridgeAction>(Instance.CreateActionTwo))).ToArray(), Localization.MenuText.qt() + names.Length.ToString() + Localization.MenuText.qs());
         }
 
-        internal BridgeAction CreateActionTwo(string cj)
+        internal BridgeAction CreateActionTwo(string name)
         {
-            return new BridgeAction(BridgeOperation.Party, 2L, 0L, 0L, 0L, cj);
+            return new BridgeAction(BridgeOperation.Party, 2L, 0L, 0L, 0L, name);
         }
 
-        internal bool IsAttachedRow(CharacterRow cj)
+        internal bool IsAttachedRow(CharacterRow row)
         {
-            return cj.HasCharacter;
+            return row.HasCharacter;
         }
 
         /// <summary>
         /// Lowercased so it has the same form as the lowercase hex MakeThiefMember produces from
         /// Convert.ToHexString.
         /// </summary>
-        internal string GetRawNameHex(CharacterRow cj)
+        internal string GetRawNameHex(CharacterRow row)
         {
-            return cj.Snapshot.RawNameHex.ToLowerInvariant();
+            return row.Snapshot.RawNameHex.ToLowerInvariant();
         }
 
-        internal bool IsRegisteredRow(CharacterRow cj)
+        internal bool IsRegisteredRow(CharacterRow row)
         {
-            return cj.HasCharacter;
+            return row.HasCharacter;
         }
 
-        internal bool IsNotDefaultString(string cj)
+        internal bool IsNotDefaultString(string key)
         {
-            return cj != Localization.MenuText.aN();
+            return key != Localization.MenuText.aN();
         }
 
-        internal bool IsNotDefaultText(string cj)
+        internal bool IsNotDefaultText(string key)
         {
-            return cj != Localization.MenuText.aN();
+            return key != Localization.MenuText.aN();
         }
 
-        internal string GetAccountLabel(MainWindow.AccountRow cj)
+        internal string GetAccountLabel(MainWindow.AccountRow row)
         {
-            return cj.Account;
+            return row.Account;
         }
 
-        internal bool IsNotDefaultValue(string cj)
+        internal bool IsNotDefaultValue(string value)
         {
-            return cj != Localization.MenuText.aN();
+            return value != Localization.MenuText.aN();
         }
 
-        internal bool IsActiveRow(CharacterRow cj)
+        internal bool IsActiveRow(CharacterRow row)
         {
-            return cj.HasCharacter;
+            return row.HasCharacter;
         }
 
-        internal bool IsEmptyRow(CharacterRow cj)
+        internal bool IsEmptyRow(CharacterRow row)
         {
-            return !cj.HasCharacter;
+            return !row.HasCharacter;
         }
 
-        internal int GetRowScene(CharacterRow cj)
+        internal int GetRowScene(CharacterRow row)
         {
-            return cj.Snapshot.Scene;
+            return row.Snapshot.Scene;
         }
 
-        internal int CountGroupRows(IGrouping<int, CharacterRow> cj)
+        internal int CountGroupRows(IGrouping<int, CharacterRow> group)
         {
-            return cj.Count();
+            return group.Count();
         }
 
-        internal int GetGroupKey(IGrouping<int, CharacterRow> cj)
+        internal int GetGroupKey(IGrouping<int, CharacterRow> group)
         {
-            return cj.Key;
+            return group.Key;
         }
 
-        internal bool IsTeamEnabled(ScheduleTeam cj)
+        internal bool IsTeamEnabled(ScheduleTeam team)
         {
-            return cj.Enabled;
+            return team.Enabled;
         }
 
-        internal (CharacterRow, string, string, string) MakeRowTuple(CharacterRow cj)
+        internal (CharacterRow, string, string, string) MakeRowTuple(CharacterRow row)
         {
-            return (cj, cj.Account, cj.Guid, cj.Name);
+            return (row, row.Account, row.Guid, row.Name);
         }
 
-        internal bool IsSlottedRow(CharacterRow cj)
+        internal bool IsSlottedRow(CharacterRow row)
         {
-            return cj.HasCharacter;
+            return row.HasCharacter;
         }
 
-        internal bool IsHeldRow(CharacterRow cj)
+        internal bool IsHeldRow(CharacterRow row)
         {
-            return cj.HasCharacter;
+            return row.HasCharacter;
         }
 
-        internal string GetRowName(CharacterRow cj)
+        internal string GetRowName(CharacterRow row)
         {
-            return cj.Name;
+            return row.Name;
         }
 
-        internal bool IsTrackedRow(CharacterRow cj)
+        internal bool IsTrackedRow(CharacterRow row)
         {
-            return cj.HasCharacter;
+            return row.HasCharacter;
         }
 
-        internal bool IsListedRow(CharacterRow cj)
+        internal bool IsListedRow(CharacterRow row)
         {
-            return cj.HasCharacter;
+            return row.HasCharacter;
         }
 
-        internal bool IsKnownRow(CharacterRow cj)
+        internal bool IsKnownRow(CharacterRow row)
         {
-            return cj.HasCharacter;
+            return row.HasCharacter;
         }
 
-        internal string GetRowNameAlt(CharacterRow cj)
+        internal string GetRowNameAlt(CharacterRow row)
         {
-            return cj.Name;
+            return row.Name;
         }
 
-        internal bool IsIndexedRow(CharacterRow cj)
+        internal bool IsIndexedRow(CharacterRow row)
         {
-            return cj.HasCharacter;
+            return row.HasCharacter;
         }
 
-        internal string[] SplitTabFields(string cj)
+        internal string[] SplitTabFields(string line)
         {
             // A line with more than one tab splits into more than two fields and is then rejected
             // by HasTwoFields.
-            return cj.Split('\t');
+            return line.Split('\t');
         }
 
-        internal bool HasTwoFields(string[] cj)
+        internal bool HasTwoFields(string[] fields)
         {
-            return cj.Length == 2;
+            return fields.Length == 2;
         }
 
-        internal string GetFirstField(string[] cj)
+        internal string GetFirstField(string[] fields)
         {
-            return cj[0];
+            return fields[0];
         }
 
-        internal string GetRowNameCopy(CharacterRow cj)
+        internal string GetRowNameCopy(CharacterRow row)
         {
-            return cj.Name;
+            return row.Name;
         }
 
-        internal ThiefMember MakeThiefMember(string cj, int ck)
+        internal ThiefMember MakeThiefMember(string name, int index)
         {
-            // The first field is 100 + ck as text, and the last is ck * 1.8. The name becomes
-            // lowercase hex of its UTF-8 bytes. For example, ck = 2 with "ab" gives "102", "6162"
+            // The first field is 100 + index as text, and the last is index * 1.8. The name becomes
+            // lowercase hex of its UTF-8 bytes. For example, index = 2 with "ab" gives "102", "6162"
             // and 3.6.
-            return new ThiefMember((100 + ck).ToString(), Convert.ToHexString(Encoding.UTF8.GetBytes(cj)).ToLowerInvariant(), true, true, true, ck * 1.8);
+            return new ThiefMember((100 + index).ToString(), Convert.ToHexString(Encoding.UTF8.GetBytes(name)).ToLowerInvariant(), true, true, true, index * 1.8);
         }
 
-        internal string FormatSkillChoice(SkillChoice cj)
+        internal string FormatSkillChoice(SkillChoice choice)
         {
             string separator = Localization.MenuText.LookupString418();
             // The output joins Id, Index, Name, Passive, CanAuto and Reason in that order with one
             // separator between each.
-            return $"{cj.Id}{separator}{cj.Index}{separator}{cj.Name}{separator}{cj.Passive}{separator}{cj.CanAuto}{separator}{cj.Reason}";
+            return $"{choice.Id}{separator}{choice.Index}{separator}{choice.Name}{separator}{choice.Passive}{separator}{choice.CanAuto}{separator}{choice.Reason}";
         }
 
-        internal bool HasSkillChoiceTag(CheckBox cj)
+        internal bool HasSkillChoiceTag(CheckBox checkBox)
         {
-            return cj.Tag is SkillChoice;
+            return checkBox.Tag is SkillChoice;
         }
 
         /// <summary>
@@ -768,9 +768,9 @@ public partial class MainWindow : Window
         /// the matching test. Choices with Id 0 or below return the negated Index, for example
         /// Index 4 gives -4, so they never equal a positive Id.
         /// </summary>
-        internal int GetCheckBoxSkillNumber(CheckBox cj)
+        internal int GetCheckBoxSkillNumber(CheckBox checkBox)
         {
-            SkillChoice choice = (SkillChoice)cj.Tag;
+            SkillChoice choice = (SkillChoice)checkBox.Tag;
             if (choice.Id <= 0)
             {
                 return -choice.Index;
@@ -778,19 +778,19 @@ public partial class MainWindow : Window
             return choice.Id;
         }
 
-        internal bool IsCheckBoxChecked(CheckBox cj)
+        internal bool IsCheckBoxChecked(CheckBox checkBox)
         {
-            return cj.IsChecked.GetValueOrDefault();
+            return checkBox.IsChecked.GetValueOrDefault();
         }
 
-        internal bool CanAutoSkill(SkillChoice cj)
+        internal bool CanAutoSkill(SkillChoice choice)
         {
-            return cj.CanAuto;
+            return choice.CanAuto;
         }
 
-        internal string FormatIndexLabel(int cj)
+        internal string FormatIndexLabel(int index)
         {
-            return Localization.MenuText.LookupString454() + cj.ToString();
+            return Localization.MenuText.LookupString454() + index.ToString();
         }
     }
 
@@ -800,7 +800,7 @@ public partial class MainWindow : Window
 
         public string Target;
 
-        internal void OnTargetClick(object cj, RoutedEventArgs ck)
+        internal void OnTargetClick(object sender, RoutedEventArgs e)
         {
             Window.CopyText(Target);
         }
@@ -812,7 +812,7 @@ public partial class MainWindow : Window
 
         public MainWindow Window;
 
-        internal async void OnModeClick(object cj, RoutedEventArgs ck)
+        internal async void OnModeClick(object sender, RoutedEventArgs e)
         {
             // DL() maps to 2 and Dl() to 1; any other mode, including null, maps to 0.
             await Window.SetPkModeAsync(Mode == Localization.MenuText.DL() ? 2 : (Mode == Localization.MenuText.Dl() ? 1 : 0));
@@ -834,7 +834,7 @@ public partial class MainWindow : Window
             Indicator.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
         }
 
-        internal void OnSelectionChanged(object cj, SelectionChangedEventArgs ck)
+        internal void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             Update();
         }
@@ -844,10 +844,10 @@ public partial class MainWindow : Window
     {
         public string Filter;
 
-        internal bool NameContains(MainWindow.SkillRow cj)
+        internal bool NameContains(MainWindow.SkillRow row)
         {
             // The match is a current-culture substring test that ignores case; a null Name throws.
-            return cj.Name.Contains(Filter, StringComparison.CurrentCultureIgnoreCase);
+            return row.Name.Contains(Filter, StringComparison.CurrentCultureIgnoreCase);
         }
     }
 
@@ -859,14 +859,14 @@ public partial class MainWindow : Window
 
         public Func<BridgePartyMember, bool> OtherMemberPredicateAlt;
 
-        internal bool IsOtherMember(BridgePartyMember cj)
+        internal bool IsOtherMember(BridgePartyMember member)
         {
-            return cj.Guid != Row.Guid;
+            return member.Guid != Row.Guid;
         }
 
-        internal bool IsOtherMemberAlt(BridgePartyMember cj)
+        internal bool IsOtherMemberAlt(BridgePartyMember member)
         {
-            return cj.Guid != Row.Guid;
+            return member.Guid != Row.Guid;
         }
     }
 
@@ -876,14 +876,14 @@ public partial class MainWindow : Window
 
         public BridgeHotkey Hotkey;
 
-        internal bool MatchesSlot(BridgeHotkey cj)
+        internal bool MatchesSlot(BridgeHotkey hotkey)
         {
-            return cj.Slot == SlotNumber;
+            return hotkey.Slot == SlotNumber;
         }
 
-        internal bool MatchesSkill(SkillChoice cj)
+        internal bool MatchesSkill(SkillChoice choice)
         {
-            return cj.Id == Hotkey.Skill;
+            return choice.Id == Hotkey.Skill;
         }
     }
 
@@ -893,15 +893,15 @@ public partial class MainWindow : Window
 
         public string PetKey;
 
-        internal bool MatchesPet(PetChoice cj)
+        internal bool MatchesPet(PetChoice pet)
         {
             // When the key is the aN() text the pet is matched by name; otherwise only the key is
             // compared and the name is ignored.
             if (PetKey == Localization.MenuText.aN())
             {
-                return cj.Name == PetName;
+                return pet.Name == PetName;
             }
-            return cj.Key == PetKey;
+            return pet.Key == PetKey;
         }
     }
 
@@ -913,10 +913,10 @@ public partial class MainWindow : Window
 
         public Func<CharacterRow, bool> ReadyPredicate;
 
-        internal bool MatchesReadyCharacter(CharacterRow cj)
+        internal bool MatchesReadyCharacter(CharacterRow row)
         {
             // All three must hold: same account, same guid, and a ready snapshot.
-            return cj.Account == Account && cj.Guid == Guid && cj.Snapshot.Ready;
+            return row.Account == Account && row.Guid == Guid && row.Snapshot.Ready;
         }
     }
 
@@ -933,22 +933,22 @@ public partial class MainWindow : Window
 
         public MainWindow.MenuContext Context;
 
-        internal void OnRemoveClick(object cj, RoutedEventArgs ck)
+        internal void OnRemoveClick(object sender, RoutedEventArgs e)
         {
             Context.Owner.ForgetCharacters(Guid);
         }
 
-        internal void OnSwitchClick(object cj, RoutedEventArgs ck)
+        internal void OnSwitchClick(object sender, RoutedEventArgs e)
         {
             Context.Owner.SelectCharacter(Context.AccountName, Guid);
         }
 
-        internal void OnResetClick(object cj, RoutedEventArgs ck)
+        internal void OnResetClick(object sender, RoutedEventArgs e)
         {
             Context.Owner.SelectCharacter(Guid, Localization.MenuText.aN());
         }
 
-        internal void OnCopyClick(object cj, RoutedEventArgs ck)
+        internal void OnCopyClick(object sender, RoutedEventArgs e)
         {
             // The copied text is the account name, then the LookupString635() separator, then the
             // guid.
@@ -968,21 +968,21 @@ public partial class MainWindow : Window
 
         public Func<CharacterRow, bool> PidPredicateAlt;
 
-        internal bool MatchesPid(CharacterRow cj)
+        internal bool MatchesPid(CharacterRow row)
         {
-            return cj.Pid == Pid;
+            return row.Pid == Pid;
         }
 
-        internal bool MatchesPidAlt(CharacterRow cj)
+        internal bool MatchesPidAlt(CharacterRow row)
         {
-            return cj.Pid == Pid;
+            return row.Pid == Pid;
         }
 
-        internal bool MatchesReadyAccount(CharacterRow cj)
+        internal bool MatchesReadyAccount(CharacterRow row)
         {
             // Same rule as PendingEntry.MatchesReadyCharacter: account, guid and readiness must
             // all match.
-            return cj.Account == Account && cj.Guid == Guid && cj.Snapshot.Ready;
+            return row.Account == Account && row.Guid == Guid && row.Snapshot.Ready;
         }
     }
 
@@ -996,7 +996,7 @@ public partial class MainWindow : Window
 
         public RoutedEventHandler ContextHandler;
 
-        internal void OpenContextMenu(object cj, RoutedEventArgs ck)
+        internal void OpenContextMenu(object sender, RoutedEventArgs e)
         {
             // PlacementTarget and the position are set before IsOpen, so the menu opens already
             // placed below the item.
@@ -1005,7 +1005,7 @@ public partial class MainWindow : Window
             Item.ContextMenu.IsOpen = true;
         }
 
-        internal void RefreshItem(object cj, RoutedEventArgs ck)
+        internal void RefreshItem(object sender, RoutedEventArgs e)
         {
             Owner.RefreshMenuCheckState(Item);
         }
@@ -1017,7 +1017,7 @@ public partial class MainWindow : Window
 
         public MainWindow.ContextMenuOpener Opener;
 
-        internal void OnLabelClick(object cj, RoutedEventArgs ck)
+        internal void OnLabelClick(object sender, RoutedEventArgs e)
         {
             // A label equal to LookupString431() opens the settings window with 6 instead of going
             // to CopyText; the return stops both from running.
