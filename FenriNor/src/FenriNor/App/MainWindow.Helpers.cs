@@ -33,16 +33,16 @@ public partial class MainWindow
         public static Func<CharacterSummary, string>? CachedEntryIdOf, CachedEntryLabelOf;
 
         /// <summary>An entry without an id or a name rejects the whole list text.</summary>
-        internal bool IsBlankEntry(CharacterSummary cj) => string.IsNullOrWhiteSpace(cj.Id) || string.IsNullOrWhiteSpace(cj.Name);
-        internal string EntryIdOf(CharacterSummary cj) => cj.Id;
-        internal string EntryKeyOf(CharacterSummary cj) => cj.Id;
+        internal bool IsBlankEntry(CharacterSummary entry) => string.IsNullOrWhiteSpace(entry.Id) || string.IsNullOrWhiteSpace(entry.Name);
+        internal string EntryIdOf(CharacterSummary entry) => entry.Id;
+        internal string EntryKeyOf(CharacterSummary entry) => entry.Id;
         /// <summary>A numbered slot entry; the number is both its id and its name.</summary>
-        internal CharacterSummary MakeSlotEntry(int cj) => new(cj.ToString(CultureInfo.InvariantCulture), cj.ToString(CultureInfo.InvariantCulture));
+        internal CharacterSummary MakeSlotEntry(int slot) => new(slot.ToString(CultureInfo.InvariantCulture), slot.ToString(CultureInfo.InvariantCulture));
         /// <summary>"All" is the one mode that is never offered (see ScheduleRow.Modes).</summary>
-        internal bool IsNotPlaceholderText(string cj) => cj != "All";
-        internal long ChatSequenceOf(BridgeChatRow cj) => cj.Seq;
+        internal bool IsNotPlaceholderText(string mode) => mode != "All";
+        internal long ChatSequenceOf(BridgeChatRow row) => row.Seq;
         /// <summary>An id that is not a number gives 0, which the positive filter drops.</summary>
-        internal int ParseSlotIdOf(CharacterSummary cj) => int.TryParse(cj.Id, NumberStyles.Integer, CultureInfo.InvariantCulture, out var id) ? id : 0;
+        internal int ParseSlotIdOf(CharacterSummary entry) => int.TryParse(entry.Id, NumberStyles.Integer, CultureInfo.InvariantCulture, out var id) ? id : 0;
     }
 
     private sealed partial record CharacterSummary
